@@ -1,0 +1,343 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media.Imaging;
+
+namespace App.Printing
+{
+    /// <summary>
+    /// Arranges photos as a collage whose cells are rectangles in unit coordinates (0..1). One cell
+    /// is marked as the center, and every further photo splits an existing non-center cell.
+    /// </summary>
+    class CollageLayout : LayoutStrategy
+    {
+        public bool AllowSplit;
+
+        public CollageLayout() : base()
+        {
+            LayoutName = PackedStrings.ReadPackedString(1217);
+            Spacing = 0.06;
+            AllowSplit = true;
+        }
+
+        /// <summary>
+        /// Returns the index of the non-center cell to split next, or -1 when there are no cells or
+        /// only the center. With splitting allowed, it prefers the largest cell whose mirror image
+        /// across x = 0.5 is not already covered by a single cell, so the layout stays balanced.
+        /// </summary>
+        public override int ChooseSplitIndex()
+        {
+            if (Cells.Count <= 0)
+            {
+                return -1;
+            }
+
+            int index = -1;
+            double size = -1.0;
+            int i = 0;
+            while (i < Cells.Count)
+            {
+                PhotoCell tile = (PhotoCell)Cells[i];
+                if (!tile.IsCenter)
+                {
+                    double area = tile.GetArea(CanvasWidth, CanvasHeight);
+                    // The strict comparison means that when areas are equal, the earliest cell
+                    // wins.
+                    if (area > size)
+                    {
+                        size = area;
+                        index = i;
+                    }
+                }
+                i++;
+            }
+            if (index == -1)
+            {
+                return index;
+            }
+
+            if (!CanSplit())
+            {
+                return index;
+            }
+            
+            ArrayList equals = new ArrayList();
+            int j = 0;
+            while (j < Cells.Count)
+            {
+                PhotoCell tile = (PhotoCell)Cells[j];
+                if (!tile.IsCenter)
+                {
+                    double area = tile.GetArea(CanvasWidth, CanvasHeight);
+                    // A 0.1% tolerance treats cells as equal in size despite floating-point drift.
+                    // The largest cell always passes this test, so the list is never empty.
+                    if (area > 0.999 * size && area < 1.001 * size)
+                    {
+                        equals.Add(j);
+                    }
+                }
+                j++;
+            }
+            for (int k = 0; k < equals.Count; k++)
+            {
+                int x = (int)equals[k];
+                PhotoCell tile = (PhotoCell)Cells[x];
+                Rect huh = tile.Bounds;
+                // This mirrors the cell horizontally. For example, X=0.1, W=0.3 becomes X=0.6,
+                // W=0.3.
+                Rect symm = new Rect(1.0 - huh.Width - huh.X, huh.Y, huh.Width, huh.Height);
+                // The points are pulled 0.0001 inside the corners so that shared edges do not
+                // count as containment. The mirror is covered only if one cell holds both inset
+                // corners. A cell whose mirror is itself counts as covered.
+                Point start = new Point(symm.X + 0.0001, symm.Y + 0.0001);
+                Point end = new Point(symm.X + symm.Width - 0.0001, symm.Y + symm.Height - 0.0001);
+                bool unique = true;
+                for (int j2 = 0; j2 < Cells.Count; j2++)
+                {
+                    PhotoCell two = (PhotoCell)Cells[j2];
+                    if (two.Bounds.Contains(start))
+                    {
+                        if (two.Bounds.Contains(end))
+                        {
+                            unique = false;
+                        }
+                    }
+                }
+                if (unique)
+                {
+                    return x;
+                }
+            }
+
+            // Every equal-sized cell already has a mirror partner, so the first one is used.
+            return (int)equals[0];
+        }
+        
+        /// <summary>
+        /// This fills Cells from the photos list. An empty layout gets the 7-cell seed. A layout
+        /// that holds repeated photos has those duplicates replaced by new photos. Each remaining
+        /// photo then gets a cell carved out of the cell that ChooseSplitIndex picks.
+        /// </summary>
+        public void BuildLayout(ArrayList photos, System.Collections.Generic.Dictionary<string, BitmapImage> images)
+        {
+            int index = 0;
+            LayoutSlot nextTile = null;
+            string url = null;
+            Dictionary<string, int> pics = new Dictionary<string, int>();
+            // This counts how many cells show each photo path. A count above 1 means the cell is a
+            // duplicate that can be overwritten.
+            foreach (CloudItemBase tile in Cells)
+            {
+                if (pics.ContainsKey(tile.PhotoPath))
+                {
+                    pics[tile.PhotoPath] = 1 + pics[tile.PhotoPath];
+                }
+                else
+                {
+                    pics.Add(tile.PhotoPath, 1);
+                }
+            }
+            if (Cells.Count <= 0)
+            {
+                // cam is the side of the square center, from 0.4 to 0.49. Taking cam = 0.4, the
+                // middle band spans y 0.3 to 0.7, and the side cells are 0.3 wide.
+                double cam = 0.4 + BusyIndicator.NextRandom(10) / 100.0;
+                // The split point between the two bottom cells is 0.5 when mirroring is on, and
+                // random in 0.4 to 0.59 otherwise. The top row picks its own split point
+                // independently below.
+                double center = CanSplit() ? 0.5 : 0.4 + BusyIndicator.NextRandom(20) / 100.0;
+                // The modulo wraps around, so fewer than 7 photos repeat across the seed cells.
+                // These repeats are what the duplicate branch later replaces.
+                url = (string)photos[index % photos.Count];
+                nextTile = new PhotoCell(url, new Rect(0.0, (1 + cam) / 2.0, center, (1 - cam) / 2.0), false);
+                Cells.Add(nextTile);
+                ++index;
+                url = (string)photos[index % photos.Count];
+                nextTile = new PhotoCell(url, new Rect(center, (1 + cam) / 2.0, 1 - center, (1 - cam) / 2.0), false);
+                Cells.Add(nextTile);
+                ++index;
+                url = (string)photos[index % photos.Count];
+                nextTile = new PhotoCell(url, new Rect(0.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
+                Cells.Add(nextTile);
+                ++index;
+                url = (string)photos[index % photos.Count];
+                // This is the square center tile, the only seed cell flagged as center.
+                nextTile = new PhotoCell(url, new Rect((1 - cam) / 2.0, (1 - cam) / 2.0, cam, cam), true);
+                Cells.Add(nextTile);
+                ++index;
+                url = (string)photos[index % photos.Count];
+                nextTile = new PhotoCell(url, new Rect((1 + cam) / 2.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
+                Cells.Add(nextTile);
+                ++index;
+                double center2 = CanSplit() ? 0.5 : 0.4 + BusyIndicator.NextRandom(20) / 100.0;
+                url = (string)photos[index % photos.Count];
+                nextTile = new PhotoCell(url, new Rect(0.0, 0.0, center2, (1 - cam) / 2.0), false);
+                Cells.Add(nextTile);
+                ++index;
+                url = (string)photos[index % photos.Count];
+                nextTile = new PhotoCell(url, new Rect(center2, 0.0, 1 - center2, (1 - cam) / 2.0), false);
+                Cells.Add(nextTile);
+                ++index;
+            }
+            else if (pics.Keys.Count < 7)
+            {
+                // Cells minus distinct photos equals the number of duplicate cells available for
+                // reuse. It is capped at the number of photos.
+                int start = Cells.Count - pics.Keys.Count;
+                int effStart = start < photos.Count ? start : photos.Count;
+                for (int j = 0; j < effStart; j++)
+                {
+                    // index advances once per reused duplicate, so the split loop below skips the
+                    // photos already placed.
+                    ++index;
+                    for (int k = 0; k < Cells.Count; k++)
+                    {
+                        if (pics.ContainsKey(((CloudItemBase)Cells[k]).PhotoPath))
+                        {
+                            if (pics[((CloudItemBase)Cells[k]).PhotoPath] > 1)
+                            {
+                                pics[((CloudItemBase)Cells[k]).PhotoPath] = pics[((CloudItemBase)Cells[k]).PhotoPath] - 1;
+                                CloudItemBase tile = (CloudItemBase)Cells[k];
+                                tile.PhotoPath = (string)photos[j];
+                                tile.Image = null;
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+
+            // Each remaining photo either takes the whole canvas, when no cell can be split, or
+            // takes the rectangle returned by SplitCell.
+            for (int i = index; i < photos.Count; i++)
+            {
+                url = (string)photos[i % photos.Count];
+                int bigTile = ChooseSplitIndex();
+                if (bigTile < 0)
+                {
+                    Rect whole = new Rect(0.0, 0.0, 1.0, 1.0);
+                    nextTile = new PhotoCell(url, whole, false);
+                }
+                else
+                {
+                    Rect rect = SplitCell(bigTile);
+                    nextTile = new PhotoCell(url, rect, false);
+                }
+                Cells.Add(nextTile);
+            }
+        }
+        
+        public override bool CanSplit()
+        {
+            return AllowSplit;
+        }
+        
+        public override Dictionary<object, object> SaveState(Dictionary<object, object> state)
+        {
+            Dictionary<object, object> dictionary = base.SaveState(state);
+            // Only the AllowSplit flag is added on top of whatever the base class saves. The entry
+            // is written into the caller's dictionary, and that same dictionary is returned.
+            state.Add(PackedStrings.ReadPackedString(1206), AllowSplit);
+            return state;
+        }
+
+        public override void LoadState(Dictionary<object, object> state)
+        {
+            base.LoadState(state);
+            // The flag is optional in saved state, so state without it keeps the current value.
+            if (state.ContainsKey(PackedStrings.ReadPackedString(1206)))
+            {
+                AllowSplit = (bool)state[PackedStrings.ReadPackedString(1206)];
+            }
+        }
+        
+        public override CloudItemBase CreateItem()
+        {
+            return new PhotoCell();
+        }
+        
+        public override void LoadPhotos(ArrayList paths, Dictionary<string, BitmapImage> images)
+        {
+            ClearSelection();
+            if (paths == null || paths.Count <= 0)
+            {
+                return;
+            }
+            bool start = false;
+            // This is recorded before building, so OnLayoutCreated fires only when the layout
+            // starts out empty.
+            if (Cells.Count <= 0)
+            {
+                start = true;
+            }
+            ArrayList pics = new ArrayList();
+            foreach (string s in paths)
+            {
+                int index = pics.Add(s);
+            }
+            // The layout is built before the paths are recorded. Each path must have an entry in
+            // images, or the lookup throws.
+            BuildLayout(pics, images);
+            foreach (string s in paths)
+            {
+                int index = PhotoPaths.Add(s);
+                PhotoImages.Add(s, images[s]);
+            }
+            if (start)
+            {
+                OnLayoutCreated();
+            }
+        }
+
+        public override void Reset()
+        {
+            ClearSelection();
+            // An empty layout stays empty. Otherwise it is rebuilt from scratch with fresh random
+            // sizes.
+            if (Cells.Count <= 0)
+            {
+                return;
+            }
+            Cells.Clear();
+            BuildLayout(GetPhotoPaths(), PhotoImages);
+            OnLayoutCreated();
+        }
+
+        /// <summary>
+        /// This exchanges the photo and image of the selected cell with the center cell. Selecting
+        /// the center only clears the selection.
+        /// </summary>
+        public void SwapSelected()
+        {
+            if (SelectedIndex >= 0)
+            {
+                PhotoCell tile = (PhotoCell)Cells[SelectedIndex];
+                if (!tile.IsCenter)
+                {
+                    PhotoCell big = null;
+                    for (int i = 0; i < Cells.Count; i++)
+                    {
+                        big = (PhotoCell)Cells[i];
+                        if (big.IsCenter)
+                        {
+                            break;
+                        }
+                    }
+                    string key = big.PhotoPath;
+                    var value = big.Image;
+                    big.PhotoPath = tile.PhotoPath;
+                    big.Image = tile.Image;
+                    tile.PhotoPath = key;
+                    tile.Image = value;
+                }
+                ClearSelection();
+            }
+        }
+        
+        public bool IsSplitAllowed()
+        {
+            return AllowSplit;
+        }
+    }
+}

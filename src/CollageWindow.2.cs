@@ -1,0 +1,468 @@
+#pragma warning disable 1591
+
+namespace App.Printing {
+
+    public partial class CollageWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+
+        private void contentTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
+            // Skipped while the panels are being filled from the selection, so loading a caption's
+            // text is not recorded as an edit.
+            if (isRefreshPending) {
+                return;
+            }
+            StyledText l = document.GetSelectedText();
+            if (l != null) {
+                SaveUndoState();
+                // The undo state is saved before the change so it holds the old wording.
+                l.Text = FileNameBox.Text;
+            }
+            AppHost.InvalidateVisual();
+        }
+
+        private void changeTextAlignment(object sender, System.Windows.RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            SaveUndoState();
+            // IsChecked is a nullable bool; the value and HasValue tests both have to pass, so a
+            // null (indeterminate) radio counts as unchecked. If no radio is checked, an undo
+            // state is still saved but the alignment stays as it was.
+            bool? l = PngRadio.IsChecked;
+            if ((l.GetValueOrDefault() == true) 
+                        && l.HasValue) {
+                // Alignment codes 0, 1, 2 go with the radios in the same order that
+                // RefreshEditorControls maps from Left, Center and Right.
+                document.SetTextAlignment(0);
+            }
+            else {
+                bool? m = JpegRadio.IsChecked;
+                if ((m.GetValueOrDefault() == true) 
+                            && m.HasValue) {
+                    document.SetTextAlignment(1);
+                }
+                else {
+                    bool? n = TiffRadio.IsChecked;
+                    if ((n.GetValueOrDefault() == true) 
+                                && n.HasValue) {
+                        document.SetTextAlignment(2);
+                    }
+                }
+            }
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshPageControls();
+            this.UpdateButtonStates();
+        }
+
+        private void changeTextColor(object sender, System.Windows.RoutedEventArgs e) {
+            StyledText l = document.GetSelectedText();
+            if (l != null) {
+                ColorPickerDialog m = new ColorPickerDialog();
+                m.StartingColor = l.Color;
+                m.Owner = this;
+                // Only an explicit true result applies the colour; cancelling or closing the
+                // dialog (false or null) leaves the caption and the undo history untouched.
+                bool? n = m.ShowDialog();
+                if (n.HasValue) {
+                    if (n.Value) {
+                        SaveUndoState();
+                        l.Color = m.SelectedColor;
+                        AppHost.InvalidateVisual();
+                        AccentRect.Fill = new System.Windows.Media.SolidColorBrush(l.Color);
+                        this.RefreshEditorControls();
+                        this.RefreshPageControls();
+                        this.UpdateButtonStates();
+                    }
+                }
+            }
+        }
+
+        private void changeTextDrawShadow(object sender, System.Windows.RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            StyledText l = document.GetSelectedText();
+            if (l != null) {
+                SaveUndoState();
+                l.DrawShadow = ShadowCheck.IsChecked.GetValueOrDefault();
+                AppHost.InvalidateVisual();
+                // The three shadow sliders are usable only while a shadow is drawn, the same rule
+                // RefreshEditorControls applies.
+                HeightSlider.IsEnabled = l.DrawShadow;
+                RotationSlider.IsEnabled = l.DrawShadow;
+                SharpnessSlider.IsEnabled = l.DrawShadow;
+            }
+        }
+
+        private void changeTextShadowXOffset(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            StyledText l = document.GetSelectedText();
+            if (l != null) {
+                SaveUndoState();
+                l.ShadowXOffset = HeightSlider.Value;
+                AppHost.InvalidateVisual();
+            }
+        }
+
+        private void changeTextShadowYOffset(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            StyledText l = document.GetSelectedText();
+            if (l != null) {
+                SaveUndoState();
+                l.ShadowYOffset = RotationSlider.Value;
+                AppHost.InvalidateVisual();
+            }
+        }
+
+        private void changeTextShadowBlur(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            StyledText l = document.GetSelectedText();
+            if (l != null) {
+                SaveUndoState();
+                l.ShadowBlur = SharpnessSlider.Value;
+                AppHost.InvalidateVisual();
+            }
+        }
+
+        private void selectFontButton_Click(object sender, System.Windows.RoutedEventArgs e) {
+            StyledText l = document.GetSelectedText();
+            if (l != null) {
+                FontPickerDialog m = new FontPickerDialog();
+                m.Owner = this;
+                m.FontFamily = new System.Windows.Media.FontFamily(l.FontFamilyName);
+                // The size is fixed for the dialog's sample display; only family, weight and style
+                // are carried back to the caption.
+                m.FontSize = 14D;
+                m.FontWeight = l.FontWeight;
+                m.FontStyle = l.FontStyle;
+                m.ShowDialog();
+                bool? n = m.DialogResult;
+                if ((n.GetValueOrDefault() == true) 
+                            && n.HasValue) {
+                    SaveUndoState();
+                    l.FontFamilyName = m.FontFamily.Source;
+                    l.FontWeight = m.FontWeight;
+                    l.FontStyle = m.FontStyle;
+                }
+                // Runs even when the dialog was cancelled, so the display is refreshed either way.
+                AppHost.InvalidateVisual();
+                this.RefreshEditorControls();
+                this.RefreshPageControls();
+                this.UpdateButtonStates();
+            }
+        }
+
+        private void changeTextBackgroundColor(object sender, System.Windows.RoutedEventArgs e) {
+            StyledText l = document.GetSelectedText();
+            if (l != null) {
+                ColorPickerDialog m = new ColorPickerDialog();
+                m.StartingColor = l.BackgroundColor;
+                m.Owner = this;
+                bool? n = m.ShowDialog();
+                if (n.HasValue) {
+                    if (n.Value) {
+                        SaveUndoState();
+                        l.BackgroundColor = m.SelectedColor;
+                        AppHost.InvalidateVisual();
+                        MarginRect.Fill = new System.Windows.Media.SolidColorBrush(l.BackgroundColor);
+                        this.RefreshEditorControls();
+                        this.RefreshPageControls();
+                        this.UpdateButtonStates();
+                    }
+                }
+            }
+        }
+
+        private void textBackgroundOpacityChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            SaveUndoState();
+            // Applied through the document rather than to the selected caption, and unlike the
+            // other handlers this one does not require a selection. AppHost is null-checked
+            // because the slider can fire before the canvas host exists.
+            document.SetTextBackgroundOpacity(WidthSlider.Value);
+            if ((AppHost != null)) {
+                AppHost.InvalidateVisual();
+            }
+        }
+
+        /// <summary>
+        /// Returns the largest rectangle with the document's aspect ratio that fits inside the
+        /// bounds, centred on the axis with spare room. The mouse handlers and the preview both use
+        /// it, so hit points and drawing agree.
+        /// </summary>
+        public System.Windows.Rect ComputeContentRect(System.Windows.Rect bounds) {
+            double documentWidth = document.Width;
+            double documentHeight = document.Height;
+            System.Windows.Point origin;
+            System.Windows.Size size;
+            // Compares aspect ratios (height over width) to choose the fitting axis. Example: a
+            // 100x200 document in 400x400 bounds gives 2 against 1, so the else branch fits the
+            // height: size 200x400, origin (100, 0). A zero document or bounds width makes the
+            // ratio infinite or NaN.
+            if (((documentHeight / documentWidth) 
+                        < (bounds.Height / bounds.Width))) {
+                size = new System.Windows.Size(bounds.Width, ((bounds.Width / documentWidth) 
+                                * documentHeight));
+                origin = new System.Windows.Point(0, ((bounds.Height - size.Height) 
+                                / 2));
+            }
+            else {
+                size = new System.Windows.Size(((bounds.Height / documentHeight) 
+                                * documentWidth), bounds.Height);
+                origin = new System.Windows.Point(((bounds.Width - size.Width) 
+                                / 2), 0);
+            }
+            return new System.Windows.Rect(origin.X, origin.Y, size.Width, size.Height);
+        }
+
+        public void RenderPreview(System.Windows.Media.VisualCollection visuals, double width, double height) {
+            // Rebuilds the whole preview each call: a white page, then the document inside its
+            // content rectangle with a soft drop shadow.
+            visuals.Clear();
+            System.Windows.Media.DrawingVisual background = new System.Windows.Media.DrawingVisual();
+            using (System.Windows.Media.DrawingContext context = background.RenderOpen()) {
+                context.DrawRectangle(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(((byte)(255)), ((byte)(255)), ((byte)(255)), ((byte)(255)))), null, new System.Windows.Rect(0, 0, width, height));
+            }
+            {
+                System.Windows.Rect contentRect = this.ComputeContentRect(new System.Windows.Rect(0, 0, width, height));
+                {
+                    System.Windows.Media.ContainerVisual shadowContainer = new System.Windows.Media.ContainerVisual();
+                    shadowContainer.Offset = new System.Windows.Vector(contentRect.X, contentRect.Y);
+                    {
+                        System.Windows.Media.Effects.DropShadowEffect shadow = new System.Windows.Media.Effects.DropShadowEffect();
+                        shadow.Opacity = 0.6;
+                        shadow.ShadowDepth = 2.5;
+                        shadow.Direction = 320;
+                        shadowContainer.Effect = shadow;
+                        {
+                            System.Windows.Media.ContainerVisual clipContainer = new System.Windows.Media.ContainerVisual();
+                            // The clip keeps document drawing from spilling outside the content
+                            // rectangle while the shadow is taken from the clipped shape.
+                            clipContainer.Clip = new System.Windows.Media.RectangleGeometry(new System.Windows.Rect(0, 0, contentRect.Width, contentRect.Height));
+                            document.Render(clipContainer, contentRect.Width, contentRect.Height, false);
+                            shadowContainer.Children.Add(clipContainer);
+                            background.Children.Add(shadowContainer);
+                            visuals.Add(background);
+                        }
+                    }
+                }
+            }
+        }
+
+        private void onScreenDrawingView_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) {
+            document.IsMouseDown = true;
+            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
+            System.Windows.Point position = e.GetPosition(AppHost);
+            // Converts from view coordinates to coordinates relative to the letterboxed content
+            // area; the document also receives the content width and height to scale further.
+            System.Windows.Point point = new System.Windows.Point((position.X - contentRect.X), (position.Y 
+                            - contentRect.Y));
+            document.OnMouseDown(AppHost, point, contentRect.Width, contentRect.Height);
+            // Switches the tab to match what was hit: images take precedence over text, and with
+            // neither selected the current tab stays.
+            if ((document.SelectedImageIndex != -1)) {
+                MainTabs.SelectedIndex = 1;
+            }
+            else {
+                if ((document.SelectedTextIndex != -1)) {
+                    MainTabs.SelectedIndex = 2;
+                    // Focus goes to the wording box so typing after clicking a caption edits it
+                    // straight away.
+                    FileNameBox.Focus();
+                }
+            }
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshPageControls();
+            this.UpdateButtonStates();
+        }
+
+        private void onScreenDrawingView_MouseMove(object sender, System.Windows.Input.MouseEventArgs e) {
+            // Only drags are forwarded; plain hovering reaches the document not at all. An undo
+            // state is saved on every move event while the button is held, not once per drag.
+            if ((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)) {
+                SaveUndoState();
+                System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
+                System.Windows.Point position = e.GetPosition(AppHost);
+                System.Windows.Point point = new System.Windows.Point((position.X - contentRect.X), (position.Y 
+                                - contentRect.Y));
+                document.OnMouseMove(AppHost, point, contentRect.Width, contentRect.Height);
+                AppHost.InvalidateVisual();
+            }
+        }
+
+        private void onScreenDrawingView_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
+            document.IsMouseDown = false;
+            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
+            System.Windows.Point position = e.GetPosition(AppHost);
+            System.Windows.Point point = new System.Windows.Point((position.X - contentRect.X), (position.Y 
+                            - contentRect.Y));
+            document.OnMouseUp(AppHost, point, contentRect.Width, contentRect.Height);
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshPageControls();
+            this.UpdateButtonStates();
+        }
+
+        private void onScreenDrawingView_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e) {
+            document.IsMouseDown = false;
+            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
+            // A point of (-1, -1) lies outside the content area, so leaving the canvas ends a drag
+            // as a release that cannot land on any item.
+            document.OnMouseUp(AppHost, new System.Windows.Point(-1, -1), contentRect.Width, contentRect.Height);
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshPageControls();
+            this.UpdateButtonStates();
+        }
+
+        /// <summary>
+        /// Maps the document's font category to a list position; an unrecognised category falls
+        /// back to 0, the same as the first entry.
+        /// </summary>
+        public int GetFontCategoryIndex() {
+            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(2160))) {
+                return 0;
+            }
+            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(2151))) {
+                return 1;
+            }
+            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(1193))) {
+                return 2;
+            }
+            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(1217))) {
+                return 3;
+            }
+            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(2169))) {
+                return 4;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Finds the page size entry that matches the document in either orientation and at the
+        /// same resolution. When nothing matches it returns 0, which cannot be told apart from a
+        /// match on the first entry.
+        /// </summary>
+        public int FindItemIndex() {
+            int index = 0;
+            while ((index < drawnItems.Count)) {
+                PageSize item = ((PageSize)(drawnItems[index]));
+                // Exact floating-point equality, so sizes that differ only by rounding are not
+                // matched.
+                if ((((item.Height == document.Height) 
+                            && (item.Width == document.Width)) 
+                            || ((item.Height == document.Width) 
+                            && (item.Width == document.Height)))) {
+                    if ((item.Resolution == document.Resolution)) {
+                        return index;
+                    }
+                }
+                index = (index + 1);
+            }
+            return 0;
+        }
+
+        public void UpdateButtonStates() {
+            UndoButton.IsEnabled = true;
+            RedoButton.IsEnabled = document.CanRedo();
+            NextPageButton.IsEnabled = (document.HasPages() 
+                        && !document.IsLastPage);
+            // Next is additionally blocked on the last page; previous is enabled whenever pages
+            // exist.
+            PreviousPageButton.IsEnabled = document.HasPages();
+            ZoomInButton.IsEnabled = document.HasPages();
+            ZoomOutButton.IsEnabled = document.HasPages();
+            FitButton.IsEnabled = true;
+            ResetButton.IsEnabled = true;
+        }
+
+        public void RefreshEditorControls() {
+            // Set before any control is written: assigning the text box, radios, check box and
+            // sliders below raises their change handlers, and each handler returns early while
+            // this flag is set, so refreshing the panels records no undo state and does not write
+            // the values back into the selection.
+            isRefreshPending = true;
+            StyledText selectedText = document.GetSelectedText();
+            if ((selectedText != null)) {
+                FilenamePanel.Visibility = global::System.Windows.Visibility.Visible;
+                FormatPanel.Visibility = global::System.Windows.Visibility.Visible;
+                BottomPanel.Visibility = global::System.Windows.Visibility.Visible;
+                BackgroundPanel.Visibility = global::System.Windows.Visibility.Visible;
+                LayoutGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                PreviewGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                FileNameBox.Text = selectedText.Text;
+                FormatTitleLabel.Content = selectedText.FontFamilyName;
+                FormatTitleLabel.FontFamily = new System.Windows.Media.FontFamily(selectedText.FontFamilyName);
+                FormatTitleLabel.FontStyle = selectedText.FontStyle;
+                FormatTitleLabel.FontWeight = selectedText.FontWeight;
+                FormatTitleLabel.FontStretch = selectedText.FontStretch;
+                // An alignment other than Left, Center or Right leaves the radios as they were.
+                if ((selectedText.Alignment == System.Windows.TextAlignment.Left)) {
+                    PngRadio.IsChecked = true;
+                    JpegRadio.IsChecked = false;
+                    TiffRadio.IsChecked = false;
+                }
+                else {
+                    if ((selectedText.Alignment == System.Windows.TextAlignment.Center)) {
+                        PngRadio.IsChecked = false;
+                        JpegRadio.IsChecked = true;
+                        TiffRadio.IsChecked = false;
+                    }
+                    else {
+                        if ((selectedText.Alignment == System.Windows.TextAlignment.Right)) {
+                            PngRadio.IsChecked = false;
+                            JpegRadio.IsChecked = false;
+                            TiffRadio.IsChecked = true;
+                        }
+                    }
+                }
+                AccentRect.Fill = new System.Windows.Media.SolidColorBrush(selectedText.Color);
+                ShadowCheck.IsChecked = selectedText.DrawShadow;
+                HeightSlider.Value = selectedText.ShadowXOffset;
+                RotationSlider.Value = selectedText.ShadowYOffset;
+                SharpnessSlider.Value = selectedText.ShadowBlur;
+                HeightSlider.IsEnabled = selectedText.DrawShadow;
+                RotationSlider.IsEnabled = selectedText.DrawShadow;
+                SharpnessSlider.IsEnabled = selectedText.DrawShadow;
+                WidthSlider.Value = selectedText.BackgroundOpacity;
+                MarginRect.Fill = new System.Windows.Media.SolidColorBrush(selectedText.BackgroundColor);
+            }
+            else {
+                FilenamePanel.Visibility = global::System.Windows.Visibility.Hidden;
+                FormatPanel.Visibility = global::System.Windows.Visibility.Hidden;
+                BottomPanel.Visibility = global::System.Windows.Visibility.Hidden;
+                BackgroundPanel.Visibility = global::System.Windows.Visibility.Hidden;
+                // With no caption selected, the grid shown depends on state: the preview while the
+                // document is busy (refresh disabled), otherwise the layout grid, and only when
+                // there are images.
+                if (document.IsBusy) {
+                    RefreshButton.IsEnabled = false;
+                    LayoutGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                    PreviewGrid.Visibility = global::System.Windows.Visibility.Visible;
+                }
+                else {
+                    RefreshButton.IsEnabled = true;
+                    if ((document.Images.Count > 0)) {
+                        LayoutGrid.Visibility = global::System.Windows.Visibility.Visible;
+                    }
+                    else {
+                        LayoutGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                    }
+                    PreviewGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                }
+            }
+            // Cleared only at the end; if any step above throws, the flag stays set and every
+            // guarded handler keeps ignoring user edits until the next refresh completes.
+            isRefreshPending = false;
+        }
+    }
+}

@@ -1,0 +1,556 @@
+namespace App.Printing {
+    using System;
+    using System.Collections.Generic;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Interop;
+    using System.Windows.Media;
+    using Microsoft.Win32;
+    
+    
+    public partial class CollageWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+
+        /// <summary>
+        /// Locking pictures also clears the selection (index -1), so no picture stays selected
+        /// while they are locked. Unlocking leaves the selection as it is.
+        /// </summary>
+        private void changeLockPictures(object sender, RoutedEventArgs e) {
+            document.LockPictures = AutoRotateCheck.IsChecked.GetValueOrDefault();
+            
+            if (AutoRotateCheck.IsChecked.GetValueOrDefault()) {
+                document.SelectedIndex = -1;
+            }
+            
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void changeBackgroundColor(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            // The preview image is cleared before the dialog opens, so it stays cleared even if
+            // the user cancels.
+            PreviewImage.Source = null;
+            
+            ColorPickerDialog colorDialog = new ColorPickerDialog();
+            colorDialog.StartingColor = document.FillColor;
+            colorDialog.Owner = this;
+            
+            // ShowDialog returns a nullable bool. Only an explicit true applies the colour; false
+            // or null leaves the document unchanged.
+            bool? result = colorDialog.ShowDialog();
+            if (result.HasValue) {
+                if (result.Value) {
+                    document.FillColor = colorDialog.SelectedColor;
+                    // Choosing a colour turns off the background image, so the fill colour is what
+                    // gets drawn.
+                    document.UseBackgroundImage = false;
+                    AppHost.InvalidateVisual();
+                    // The page shadow rectangle is recoloured directly here, because the host
+                    // redraw does not touch it.
+                    PageShadow.Fill = new SolidColorBrush(document.FillColor);
+                }
+            }
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void changeBorderColor(object sender, RoutedEventArgs e) {
+            // Border colour applies only to this one layout type. For every other layout the
+            // controls are refreshed but nothing changes.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
+                this.PrepareForChange();
+                
+                // The cast is only reached after the layout type check above, so document is
+                // assumed to be an ImageCloudPanel here. Casting through object lets the compiler
+                // accept a conversion it cannot verify from the declared type.
+                ImageCloudPanel collage = (ImageCloudPanel)(object)document;
+                
+                ColorPickerDialog colorDialog = new ColorPickerDialog();
+                colorDialog.StartingColor = collage.BackgroundColor;
+                colorDialog.Owner = this;
+                
+                bool? result = colorDialog.ShowDialog();
+                if (result.HasValue) {
+                    if (result.Value) {
+                        collage.BackgroundColor = colorDialog.SelectedColor;
+                        AppHost.InvalidateVisual();
+                        // The page border rectangle is recoloured directly to match the new
+                        // collage colour.
+                        PageBorderRect.Fill = new SolidColorBrush(collage.BackgroundColor);
+                    }
+                }
+            }
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void changeBackgroundImage(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = PackedStrings.ReadPackedString(2998);
+            openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+            openFileDialog.Title = PackedStrings.ReadPackedString(3215);
+            openFileDialog.CheckFileExists = true;
+            openFileDialog.CheckPathExists = true;
+            openFileDialog.DereferenceLinks = true;
+            openFileDialog.Multiselect = false;
+            openFileDialog.ValidateNames = true;
+            
+            bool? result = openFileDialog.ShowDialog();
+            // Nothing happens on cancel: the document and controls are only touched when a file
+            // was chosen. Multiselect is off, so FileName is the single choice.
+            if (result.GetValueOrDefault() && openFileDialog.FileNames.Length > 0) {
+                String fileName = openFileDialog.FileName;
+                document.SetBackgroundImage(fileName);
+                // A new background image resets the pattern row count to -1. This blocks the row
+                // +/- buttons, which require a count above 0.
+                document.PatternRowCount = -1;
+                // The preview shows whatever image the document now holds as its background.
+                PreviewImage.Source = document.BackgroundImage;
+                AppHost.InvalidateVisual();
+                
+                this.RefreshEditorControls();
+                this.RefreshSelectionControls();
+                this.UpdateButtonStates();
+            }
+        }
+        
+        private void changeSpacing(object sender, RoutedPropertyChangedEventArgs<double> e) {
+            // This guard is needed because these handlers also fire when the refresh code sets
+            // control values itself. Returning here stops that echo from calling PrepareForChange
+            // and from writing the control value back into the document.
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            document.Spacing = ZoomSlider.Value;
+            AppHost.InvalidateVisual();
+        }
+        
+        private void changeBorderWidth(object sender, RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            document.Spacing = BorderSlider.Value;
+            AppHost.InvalidateVisual();
+        }
+        
+        private void changeCornerRadius(object sender, RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            document.CornerRadius = ContrastSlider.Value;
+            AppHost.InvalidateVisual();
+        }
+        
+        private void changeOrientation(object sender, RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            if (PortraitRadio.IsChecked.GetValueOrDefault()) {
+                document.SetOrientation(0);
+            } else if (LandscapeRadio.IsChecked.GetValueOrDefault()) {
+                document.SetOrientation(1);
+            }
+            
+            // A change of orientation resets the pattern row count in the same way as a new
+            // background image.
+            document.PatternRowCount = -1;
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void changeDrawShadow(object sender, RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            // The three sliders below control shadow X, Y and blur. They are enabled only while
+            // the shadow is drawn.
+            document.DrawShadow = FitToPageCheck.IsChecked.GetValueOrDefault();
+            AppHost.InvalidateVisual();
+            
+            DpiSlider.IsEnabled = document.DrawShadow;
+            QualitySlider.IsEnabled = document.DrawShadow;
+            OpacitySlider.IsEnabled = document.DrawShadow;
+        }
+        
+        private void changeShadowXOffset(object sender, RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            document.ShadowXOffset = DpiSlider.Value;
+            AppHost.InvalidateVisual();
+        }
+        
+        private void changeShadowYOffset(object sender, RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            document.ShadowYOffset = QualitySlider.Value;
+            AppHost.InvalidateVisual();
+        }
+        
+        private void changeShadowBlur(object sender, RoutedPropertyChangedEventArgs<double> e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            document.ShadowBlur = OpacitySlider.Value;
+            AppHost.InvalidateVisual();
+        }
+        
+        private void changeBackgroundTransparency(object sender, RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            document.TransparentBackground = IncludeDateCheck.IsChecked.GetValueOrDefault();
+            // Preview and Save As stay disabled while the background is transparent, and are
+            // enabled again when it is turned off.
+            PreviewButton.IsEnabled = !document.TransparentBackground;
+            SaveAsButton.IsEnabled = !document.TransparentBackground;
+            
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void changeCollageSize(object sender, SelectionChangedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            // The size is read from drawnItems using the combo's index, so the two lists must stay
+            // in the same order. An index of -1 (nothing selected) falls outside the list.
+            PageSize size = (PageSize)drawnItems[PageSizeCombo.SelectedIndex];
+            
+            this.PrepareForChange();
+            
+            document.SetSize(size.Width, size.Height, size.Unit);
+            
+            // A new page size resets the pattern row count, as orientation and background image
+            // changes do.
+            document.PatternRowCount = -1;
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void removeSelectedPictureOrText(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            
+            document.RemoveSelected();
+            // The selection controls are cleared first, so they show nothing left over from the
+            // removed item before the refresh below.
+            this.ClearSelectionControls();
+            AppHost.InvalidateVisual();
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void setSelectedPictureAsBackground(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            
+            // The preview is updated from the document after the selected picture becomes the
+            // background.
+            document.OpenSelected();
+            
+            PreviewImage.Source = document.BackgroundImage;
+            AppHost.InvalidateVisual();
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        /// <summary>
+        /// Pattern rows can only be stepped once the count is positive. After a new background
+        /// image, orientation or page size the count is -1, and both buttons do nothing until
+        /// something sets it to a positive value again.
+        /// </summary>
+        private void increaseImagePatternRowCount(object sender, RoutedEventArgs e) {
+            if (document.PatternRowCount > 0) {
+                if (document.BackgroundIsPattern) {
+                    this.PrepareForChange();
+                    document.PatternRowCount = document.PatternRowCount + 1;
+                    AppHost.InvalidateVisual();
+                    this.RefreshEditorControls();
+                    this.RefreshSelectionControls();
+                    this.UpdateButtonStates();
+                }
+            }
+        }
+        
+        private void decreaseImagePatternRowCount(object sender, RoutedEventArgs e) {
+            // The lower bound is 1, not 0, so stepping down never drops the count below one row.
+            // For example, 2 goes to 1, and 1 stays at 1.
+            if (document.PatternRowCount > 1) {
+                if (document.BackgroundIsPattern) {
+                    this.PrepareForChange();
+                    document.PatternRowCount = document.PatternRowCount - 1;
+                    AppHost.InvalidateVisual();
+                    this.RefreshEditorControls();
+                    this.RefreshSelectionControls();
+                    this.UpdateButtonStates();
+                }
+            }
+        }
+        
+        private void changeBackgroundPictureIsPattern(object sender, RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            // The checkbox state is read as false when it is indeterminate (null).
+            document.BackgroundIsPattern = ShowGridCheck.IsChecked.GetValueOrDefault() ? true : false;
+            AppHost.InvalidateVisual();
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void remix(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            
+            // Remixing only affects the ImageCloudPanel layout. For other layouts it just redraws
+            // and refreshes.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
+                ((ImageCloudPanel)(object)document).AssignImageKeys();
+            }
+            
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void setAllRotationsZero(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            
+            // Rotations are reset only for the ImageCloudPanel layout. This handler redraws
+            // without refreshing the other controls.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
+                ((ImageCloudPanel)(object)document).ResetRotations();
+            }
+            
+            AppHost.InvalidateVisual();
+        }
+        
+        private void moveSelectedPictureUp(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            
+            // Bringing a picture forward only applies to the ImageCloudPanel layout.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
+                ((ImageCloudPanel)(object)document).BringToFront();
+            }
+            
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void moveSelectedPictureDown(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            
+            // Sending a picture back only applies to the ImageCloudPanel layout.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
+                ((ImageCloudPanel)(object)document).SendToBack();
+            }
+            
+            AppHost.InvalidateVisual();
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void changeInstantCameraBorder(object sender, RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            // The flag must be set before EncodeShapeModeNested is called, because that call works
+            // from the current flag values.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
+                ((ImageCloudPanel)(object)document).UseExtraHeight = GrayscaleCheck.IsChecked.GetValueOrDefault();
+                ((ImageCloudPanel)(object)document).EncodeShapeModeNested();
+            }
+            
+            AppHost.InvalidateVisual();
+        }
+        
+        private void changeStampBorder(object sender, RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            this.PrepareForChange();
+            
+            // UseCloudShape must be set before EncodeShapeMode runs, so the encoding uses the new
+            // value.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
+                ((ImageCloudPanel)(object)document).UseCloudShape = BorderCheck.IsChecked.GetValueOrDefault();
+                ((ImageCloudPanel)(object)document).EncodeShapeMode();
+            }
+            
+            AppHost.InvalidateVisual();
+        }
+        
+        private void increaseRowCount(object sender, RoutedEventArgs e) {
+            // The row and column buttons only apply to the GridModel layout.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
+                this.PrepareForChange();
+                
+                ((GridModel)(object)document).IncreaseRows();
+                AppHost.InvalidateVisual();
+                
+                // Both count labels are rewritten from the model after every change, so they show
+                // what the model actually accepted.
+                MarginLabel.Content = "" + ((GridModel)(object)document).RowCount;
+                ScaleLabel.Content = "" + ((GridModel)(object)document).ColumnCount;
+            }
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void decreaseRowCount(object sender, RoutedEventArgs e) {
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
+                this.PrepareForChange();
+                
+                ((GridModel)(object)document).DecreaseRows();
+                AppHost.InvalidateVisual();
+                
+                MarginLabel.Content = "" + ((GridModel)(object)document).RowCount;
+                ScaleLabel.Content = "" + ((GridModel)(object)document).ColumnCount;
+            }
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void increaseColumnCount(object sender, RoutedEventArgs e) {
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
+                this.PrepareForChange();
+                
+                ((GridModel)(object)document).IncreaseColumns();
+                AppHost.InvalidateVisual();
+                
+                MarginLabel.Content = "" + ((GridModel)(object)document).RowCount;
+                ScaleLabel.Content = "" + ((GridModel)(object)document).ColumnCount;
+            }
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void decreaseColumnCount(object sender, RoutedEventArgs e) {
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
+                this.PrepareForChange();
+                
+                ((GridModel)(object)document).DecreaseColumns();
+                AppHost.InvalidateVisual();
+                
+                MarginLabel.Content = "" + ((GridModel)(object)document).RowCount;
+                ScaleLabel.Content = "" + ((GridModel)(object)document).ColumnCount;
+            }
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void setSelectedPictureAsCenter(object sender, RoutedEventArgs e) {
+            // Swapping the selected picture into the centre only applies to the CollageLayout
+            // layout.
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
+                this.PrepareForChange();
+                
+                ((CollageLayout)(object)document).SwapSelected();
+                AppHost.InvalidateVisual();
+            }
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+        
+        private void changeSymmetric(object sender, RoutedEventArgs e) {
+            if (isRefreshPending) {
+                return;
+            }
+            
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
+                this.PrepareForChange();
+                
+                ((CollageLayout)(object)document).AllowSplit = IncludeTitleCheck.IsChecked.GetValueOrDefault();
+                document.Reset();
+                AppHost.InvalidateVisual();
+                
+                this.RefreshEditorControls();
+                this.RefreshSelectionControls();
+                this.UpdateButtonStates();
+            }
+        }
+        
+        private void addTextButton_Click(object sender, RoutedEventArgs e) {
+            this.PrepareForChange();
+            
+            // The text is added before the focus moves to the name box, so the box can edit the
+            // new item.
+            document.AddText();
+            
+            bool focused = FileNameBox.Focus();
+            AppHost.InvalidateVisual();
+            
+            this.RefreshEditorControls();
+            this.RefreshSelectionControls();
+            this.UpdateButtonStates();
+        }
+    }
+}

@@ -1,0 +1,687 @@
+#region Using Directives
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Media.Effects;
+using System.Windows.Input;
+
+#endregion
+
+
+
+namespace App.Printing
+{
+	internal class DiagramEditor: DrawingView
+	{
+		public bool IsOverFirstIcon;
+		public bool IsOverSecondIcon;
+		
+		public DiagramEditor(): base()
+		{
+			imagePositionID = PackedStrings.ReadPackedString(2169);
+			minTileMargin = 0.06;
+			IsOverFirstIcon = false;
+			IsOverSecondIcon = false;
+		}
+		
+		/// <summary>
+		/// Returns -1 for no tiles. On ties the earliest tile wins because the comparison is
+		/// strict.
+		/// </summary>
+		public virtual int FindLargestNodeIndex()
+		{
+			if(tileArray.Count <= 0) return -1;
+			
+			int index = 0;
+			Node mT = (Node)(tileArray[0]);
+			double mR = mT.calcSizeRatio(tileMonitorMargin, importBoundary)[PackedStrings.ReadPackedString(1240)];
+			for(int i=1; i<tileArray.Count; i++)
+			{
+				Node T = (Node)(tileArray[i]);
+				double sR = T.calcSizeRatio(tileMonitorMargin, importBoundary)[PackedStrings.ReadPackedString(1240)];
+				if(sR>mR)
+				{
+					mR = sR;
+					index = i;
+				}
+			}
+			return index;
+		}
+		
+		public System.Collections.ArrayList SplitCurve(int whichTile)
+		{			
+			Node T = (Node)(tileArray[whichTile]);
+			
+			// For a non-negative Next(), each ratio falls in 0.42..0.58, so neither half gets
+			// thinner than 42% of the tile. A draw of 7 gives 0.49, which puts the cut point 49%
+			// of the way from p1 toward p0.
+			double ratioW = 0.42 + (BusyIndicator.Next()%17)/100.0;
+			double ratioH = 0.42 + (BusyIndicator.Next()%17)/100.0;			
+
+			int vNum = (int)T.calcSizeRatio(tileMonitorMargin, importBoundary)[PackedStrings.ReadPackedString(1272)];
+			Point p0 = (Point)T.tileBorderLinePointsDiv[0];
+			Point p1 = (Point)T.tileBorderLinePointsDiv[1];
+			Point p2 = (Point)T.tileBorderLinePointsDiv[2];
+			Point p3 = (Point)T.tileBorderLinePointsDiv[3];
+			
+			// The parity of vNum picks which pair of opposite edges is cut. Even cuts p0-p1 and
+			// p3-p2; odd cuts p1-p2 and p0-p3.
+			if(vNum%2==0)
+			{
+				Point p12 = new Point(p0.X*ratioW + p1.X*(1-ratioW), p0.Y*ratioW + p1.Y*(1-ratioW));
+				Point p32 = new Point(p2.X*ratioH + p3.X*(1-ratioH), p2.Y*ratioH + p3.Y*(1-ratioH));
+				
+				ArrayList tileLines1 = new ArrayList();
+				tileLines1.Add(p0);
+				tileLines1.Add(p12);
+				tileLines1.Add(p32);
+				tileLines1.Add(p3);
+				// The existing tile is shrunk in place to one half. Only the other half's corners
+				// are returned, listed in the same winding as the original corner list.
+				T.tileBorderLinePointsDiv = tileLines1;
+	
+				ArrayList tileLines2 = new ArrayList();
+				tileLines2.Add(p12);
+				tileLines2.Add(p1);
+				tileLines2.Add(p2);
+				tileLines2.Add(p32);
+				return tileLines2;
+			}
+			else
+			{
+				Point p12 = new Point(p1.X*ratioW + p2.X*(1-ratioW), p1.Y*ratioW + p2.Y*(1-ratioW));
+				Point p32 = new Point(p3.X*ratioH + p0.X*(1-ratioH), p3.Y*ratioH + p0.Y*(1-ratioH));
+				
+				ArrayList tileLines1 = new ArrayList();
+				tileLines1.Add(p0);
+				tileLines1.Add(p1);
+				tileLines1.Add(p12);
+				tileLines1.Add(p32);
+				T.tileBorderLinePointsDiv = tileLines1;
+				
+				ArrayList tileLines2 = new ArrayList();
+				tileLines2.Add(p2);
+				tileLines2.Add(p3);
+				tileLines2.Add(p32);
+				tileLines2.Add(p12);
+				return tileLines2;
+			}
+		}
+		
+		public double MinimumNodeValue(double arbWidth, double arbHeight)
+		{
+			// With no tiles this gives 0, which makes both spacing and margin 0.
+			if(tileArray.Count <= 0) return 0.0;
+
+			Node first = (Node)(tileArray[0]);
+			double minMaxSideLen = first.calcSizeRatio(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
+			foreach(Node T in tileArray)
+			{
+				double maxSideLen = T.calcSizeRatio(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
+				if(maxSideLen<minMaxSideLen)
+				{
+					minMaxSideLen = maxSideLen;
+				}
+			}
+			return minMaxSideLen;
+		}
+		
+		public double ComputeSpacing(double arbWidth, double arbHeight)
+		{
+			// With minTileMargin at 0.06, the spacing is 4.2% of the smallest tile value: 500
+			// gives 21.
+			return MinimumNodeValue(arbWidth, arbHeight)*0.7*minTileMargin;
+		}
+		
+		public double ComputeMargin(double arbWidth, double arbHeight)
+		{
+			return MinimumNodeValue(arbWidth, arbHeight)*outerTileMargin;
+		}		
+		
+		public int HitTestNode(Point pt, double arbWidth, double arbHeight)
+		{
+			double mgn = ComputeSpacing(arbWidth, arbHeight);
+			
+			for(int i=0; i<tileArray.Count; i++)
+			{
+				Node T = (Node)(tileArray[i]);
+				// The tile is inset by the spacing with no outer margin, so a point in the gap
+				// between tiles hits nothing and returns -1.
+				Geometry tileGeo = T.getPolyTile(arbWidth, arbHeight, mgn, 0);
+
+				if(tileGeo.FillContains(pt))
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+		
+		public void UpdateHandlePositions(double arbWidth, double arbHeight)
+		{
+			if(focusedTile<0) return;
+			
+			Node T = (Node)(tileArray[focusedTile]);
+			Rect retButtonRect = T.getTileBoundRect();
+
+			Point posToUse = new Point((retButtonRect.X+retButtonRect.Width/2.0)*arbWidth, (retButtonRect.Y+retButtonRect.Height/2.0)*arbHeight);
+			
+			// Handles sit 80 and 120 px right of the tile centre and flip to the left when the
+			// centre is within 160 px of the right edge.
+			if(posToUse.X<arbWidth-160.0)
+			{
+				deleteButtonPos = new Point(posToUse.X+80.0, (posToUse.Y - deleteButtonImage.Height/2.0));
+				twistButtonPos = new Point(posToUse.X+120.0, (posToUse.Y - twistButtonImage.Height/2.0));
+			}
+			else
+			{
+				deleteButtonPos = new Point(posToUse.X-80.0, (posToUse.Y - deleteButtonImage.Height/2.0));
+				twistButtonPos = new Point(posToUse.X-120.0, (posToUse.Y - twistButtonImage.Height/2.0));
+			}
+		}
+		
+		public void SortNodes()
+		{
+			if(tileArray.Count <= 0) return;
+			
+			NodeComparer tileSort = new NodeComparer();
+			tileArray.Sort(tileSort);
+			
+			ArrayList tileImgNames = new ArrayList();
+			foreach(Node T in tileArray)
+			{
+				tileImgNames.Add(T.Title);
+			}
+			ImageNameComparer tileImgNamesComparer = new ImageNameComparer();
+			tileImgNamesComparer.innerDictRef = innerDict;
+			tileImgNames.Sort(tileImgNamesComparer);
+			
+			// Tiles and titles are sorted independently and titles are then dealt out in tile
+			// order. Extra is cleared because the stored pan and zoom were sized for the photo's
+			// previous tile.
+			for(int i=0; i<tileArray.Count; i++)
+			{
+				Node T = (Node)(tileArray[i]);
+				T.Title = (string)(tileImgNames[i]);
+				T.Extra = null;
+			}
+		}
+		
+		public override System.Collections.Generic.Dictionary<object, object> SaveState(System.Collections.Generic.Dictionary<object, object> dict)
+		{
+			Dictionary<object, object> dict1 = base.SaveState(dict);
+			return dict;
+		}
+		
+		public override void LoadState(System.Collections.Generic.Dictionary<object, object> dict)
+		{
+			base.LoadState(dict);
+		}
+		
+		public override SerializableState CreateNode()
+		{
+			return new Node();
+		}
+		
+		public override void AddItems(System.Collections.ArrayList imgNames, System.Collections.Generic.Dictionary<string, BitmapImage> imgBmpDict)
+		{
+			createTileFilters();
+			if(imgNames == null || imgNames.Count == 0) return;
+			
+			bool TA = false;
+			if(tileArray.Count <= 0)
+			{
+				TA = true;
+			}
+			
+			foreach(string imgN in imgNames)
+			{
+				int iDtB = FindLargestNodeIndex();
+				Node T = null;
+				if(iDtB<0)
+				{
+					ArrayList tileLs = new ArrayList();
+					tileLs.Add(new Point(0.0, 0.0));
+					tileLs.Add(new Point(1.0, 0.0));
+					tileLs.Add(new Point(1.0, 1.0));
+					tileLs.Add(new Point(0.0, 1.0));
+					T = new Node(imgN, tileLs);
+				}
+				else
+				{
+					ArrayList tileLs = SplitCurve(iDtB);
+
+					T = new Node(imgN, tileLs);
+				}
+				tileArray.Add(T);
+			}
+		 
+			foreach(string imgN in imgNames)
+			{
+				imageFilterNames.Add(imgN);
+				// Every added name must have a bitmap in imgBmpDict, otherwise the indexer throws.
+				innerDict[imgN] = imgBmpDict[imgN];
+			}
+			
+			// Sorting only happens when the collage started empty, so adding photos to an existing
+			// layout does not reshuffle photos already placed.
+			if(TA)
+			{
+				SortNodes();
+			}
+		}
+		
+		public override void RemoveItems(ArrayList idxs)
+		{
+			createTileFilters();
+			if(idxs == null || idxs.Count == 0 || imageFilterNames == null || imageFilterNames.Count <= 0) return;
+			
+			// Sorting puts the smallest and largest index at the ends, so the two bounds checks
+			// cover every index. The indices refer to positions in imageFilterNames.
+			idxs.Sort();
+			if((int)(idxs[0])>=imageFilterNames.Count) return;
+			if((int)(idxs[idxs.Count-1])>=imageFilterNames.Count) return;
+			
+			ArrayList tileNmsToDel = new ArrayList();
+		 
+			foreach(int idx in idxs)
+			{
+				tileNmsToDel.Add(imageFilterNames[idx]);
+			}
+			
+			ArrayList tileNmsRemained = new ArrayList();
+			foreach(string tn in imageFilterNames)
+			{
+				if(!(tileNmsToDel.Contains(tn)))
+				{
+					tileNmsRemained.Add(tn);
+				}
+			}
+			
+			if(tileNmsRemained.Count > 0)
+			{
+				int rndIdx = BusyIndicator.Next()%tileNmsRemained.Count;
+				for(int i=0; i<tileArray.Count; i++)
+				{
+					Node T = (Node)(tileArray[i]);
+					if(tileNmsToDel.Contains(T.Title))
+					{
+						// Tiles that lost their photo take the remaining photos round-robin from a
+						// random start, so the tile count is unchanged and one photo may fill
+						// several tiles.
+						T.Title = (string)(tileNmsRemained[(rndIdx)%tileNmsRemained.Count]);
+						T.Extra = null;
+						rndIdx+=1;
+					}
+				}
+			}
+			else
+			{
+				// With no photos left, every tile is dropped.
+				tileArray.Clear();
+			}
+			foreach(string tn in tileNmsToDel)
+			{
+				imageFilterNames.Remove(tn);
+				innerDict.Remove(tn);
+			}
+		}
+		
+		public override void Render(ContainerVisual canvas, double arbWidth, double arbHeight, bool isSnapShot)
+		{
+			if(tileArray.Count <= 0) return;
+			
+			ContainerVisual tilesVisual = new ContainerVisual();
+			if(shadowEnabled)
+			{
+				DropShadowEffect shadow = new DropShadowEffect();
+				// Shadow sizes are tuned for a 2400-pixel-wide canvas and scale with width. An
+				// offset of 1 gives 30 px at 2400 wide and 15 px at 1200.
+				shadow.BlurRadius = shadowBlur*30.0*(arbWidth/2400.0);
+				shadow.Opacity = 0.7;
+				double shadowX = shadowOffsetX*(arbWidth/2400.0)*30.0;
+				double shadowY = shadowOffsetY*(arbWidth/2400.0)*30.0;
+				shadow.Direction = Math.Atan2(shadowY, shadowX)*(180.0/Math.PI);
+				shadow.ShadowDepth = Math.Sqrt(shadowX*shadowX + shadowY*shadowY);
+				// Snapshots use the slower, higher-quality shadow and carry no outline or handles.
+				if(isSnapShot)
+				{
+					shadow.RenderingBias = RenderingBias.Quality;
+				}
+				else
+				{
+					shadow.RenderingBias = RenderingBias.Performance;
+				}
+				tilesVisual.Effect = shadow;
+			}
+			
+			double outerMgn = ComputeMargin(arbWidth, arbHeight);
+			double innerMgn = ComputeSpacing(arbWidth, arbHeight);
+			double tileOpacity = 1.0;
+			// While a handle is being dragged, the focused photo is drawn whole behind the tiles
+			// and every other tile fades to 0.2. The loop below skips the focused tile's clipped
+			// draw.
+			if(focusedTile >= 0 && (IsOverFirstIcon || IsOverSecondIcon) && !isSnapShot)
+			{
+				Node focused = (Node)(tileArray[focusedTile]);
+				Rect focusedRect = focused.calcTileRect(innerMgn, arbWidth, arbHeight);
+				drawBackgroundImage(tilesVisual, loadImage(focused.Title, isSnapShot, -1), focusedRect, focused.Extra, 1.0);
+				tileOpacity = 0.2;
+			}
+			
+			Rect focusedTileRect = new Rect();
+			for(int i=0; i<tileArray.Count; i++)
+			{
+				Node T = (Node)(tileArray[i]);
+				Geometry tileGeo = T.getPolyTile(arbWidth, arbHeight, innerMgn, outerMgn);
+				DrawingVisual tileVisual = new DrawingVisual();
+				tileVisual.Clip = tileGeo;
+				Rect tileRect = T.calcTileRect(innerMgn, arbWidth, arbHeight);
+				if(focusedTile != i || (!IsOverFirstIcon && !IsOverSecondIcon) || isSnapShot)
+				{
+					drawTileImage(tileVisual, T.Title, isSnapShot, false, tileRect, T.Extra, tileOpacity);
+				}
+				tilesVisual.Children.Add(tileVisual);
+				
+				if(!isSnapShot && focusedTile == i)
+				{
+					focusedTileRect = tileRect;
+					DrawingVisual borderVisual = new DrawingVisual();
+					using(DrawingContext dc = borderVisual.RenderOpen())
+					{
+						// The wide white stroke under the narrow blue one keeps the outline
+						// visible on both dark and light photos.
+						dc.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), 2.5), tileGeo);
+						dc.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 0, 0, 255)), 1.5), tileGeo);
+					}
+					tilesVisual.Children.Add(borderVisual);
+				}
+			}
+			canvas.Children.Add(tilesVisual);
+			
+			if(focusedTile >= 0 && !isSnapShot)
+			{
+				Node F = (Node)(tileArray[focusedTile]);
+				double dragX = tileHovering.X - mouseDownPosition.X;
+				double dragY = tileHovering.Y - mouseDownPosition.Y;
+				if(moseveCursorHand && !IsOverFirstIcon && !IsOverSecondIcon)
+				{
+					Rect dragRect = new Rect(focusedTileRect.X + dragX, focusedTileRect.Y + dragY, focusedTileRect.Width, focusedTileRect.Height);
+					drawTileImage(canvas, F.Title, isSnapShot, false, dragRect, F.Extra, 0.7);
+					// During a tile drag only the photo preview is drawn, at 0.7 opacity, and the
+					// handles are left out.
+					return;
+				}
+				if(!moseveCursorHand || IsOverFirstIcon)
+				{
+					Point deletePos = deleteButtonPos;
+					if(moseveCursorHand && IsOverFirstIcon)
+					{
+						deletePos.X = deletePos.X + dragX;
+						deletePos.Y = deletePos.Y + dragY;
+					}
+					DrawingVisual deleteVisual = new DrawingVisual();
+					using(DrawingContext dc = deleteVisual.RenderOpen())
+					{
+						dc.DrawImage(deleteButtonImage, new Rect(deletePos.X, deletePos.Y, deleteButtonImage.Width, deleteButtonImage.Height));
+					}
+					canvas.Children.Add(deleteVisual);
+				}
+				if(!moseveCursorHand || IsOverSecondIcon)
+				{
+					Point twistPos = twistButtonPos;
+					if(moseveCursorHand && IsOverSecondIcon)
+					{
+						twistPos.X = twistPos.X + dragX;
+						twistPos.Y = twistPos.Y + dragY;
+					}
+					DrawingVisual twistVisual = new DrawingVisual();
+					using(DrawingContext dc = twistVisual.RenderOpen())
+					{
+						dc.DrawImage(twistButtonImage, new Rect(twistPos.X, twistPos.Y, twistButtonImage.Width, twistButtonImage.Height));
+					}
+					canvas.Children.Add(twistVisual);
+				}
+			}
+		}
+		
+		public override void RebuildNodes()
+		{
+			createTileFilters();
+			if(tileArray.Count <= 0) return;
+			
+			// Every tile is re-split from scratch with fresh random ratios, so each rebuild gives
+			// a new layout. The early return keeps an empty collage empty.
+			tileArray.Clear();
+			ArrayList imgNames = collectImageNames();
+			foreach(string imgN in imgNames)
+			{
+				int iDtB = FindLargestNodeIndex();
+				Node T = null;
+				if(iDtB<0)
+				{
+					ArrayList tileLs = new ArrayList();
+					tileLs.Add(new Point(0.0, 0.0));
+					tileLs.Add(new Point(1.0, 0.0));
+					tileLs.Add(new Point(1.0, 1.0));
+					tileLs.Add(new Point(0.0, 1.0));
+					T = new Node(imgN, tileLs);
+				}
+				else
+				{
+					ArrayList tileLs = SplitCurve(iDtB);
+
+					T = new Node(imgN, tileLs);
+				}
+				tileArray.Add(T);
+			}
+			SortNodes();
+		}
+		
+		public override void DeleteSelected()
+		{
+			if(focusedTile >= 0)
+			{
+				int innerIndex = imageFilterNames.IndexOf(((Node)(tileArray[focusedTile])).Title);
+				ArrayList idxs = new ArrayList();
+				idxs.Add(innerIndex);
+				RemoveItems(idxs);
+				hideDeleteAndTwistButtons();
+				RebuildNodes();
+			}
+		}
+		
+		public override void EditSelected()
+		{
+			if(focusedTile >= 0)
+			{
+				string name = ((Node)(tileArray[focusedTile])).Title;
+				editImageWithName(name);
+			}
+		}
+		
+		public override void decideTileMarginChoice(int margOption)
+		{
+			createTileFilters();
+			if(margOption==0)
+			{
+				// tileMonitorMargin and importBoundary are passed where width and height go, so
+				// swapping them turns the page. Option 0 makes importBoundary the smaller one and
+				// option 1 the larger, and the rebuild only happens when a swap took place.
+				if(importBoundary>tileMonitorMargin)
+				{
+					int tmpSwp = importBoundary;
+					importBoundary = tileMonitorMargin;
+					tileMonitorMargin = tmpSwp;
+					RebuildNodes();
+					return;
+				}
+			}
+			else if(margOption==1)
+			{
+				if(importBoundary<tileMonitorMargin)
+				{
+					int tmpSwp = importBoundary;
+					importBoundary = tileMonitorMargin;
+					tileMonitorMargin = tmpSwp;
+					RebuildNodes();
+					return;
+				}
+			}
+		}
+		
+		public override void HandleMouseDown(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		{
+			mouseDownPosition = mousePosWithinLine;
+			originalMousePosition = mousePosWithinLine;
+			tileHovering = mousePosWithinLine;
+			IsOverFirstIcon = false;
+			IsOverSecondIcon = false;
+
+			if(focusedTile >= 0)
+			{
+				Rect deleteButtonRect = new Rect(deleteButtonPos.X, deleteButtonPos.Y, deleteButtonImage.Width, deleteButtonImage.Height);
+				Rect twistButtonRect = new Rect(twistButtonPos.X, twistButtonPos.Y, twistButtonImage.Width, twistButtonImage.Height);
+				// Handles are tested before tiles, so a handle lying over a tile takes the press.
+				if(deleteButtonRect.Contains(mouseDownPosition))
+				{
+					IsOverFirstIcon = true;
+					IsOverSecondIcon = false;
+					opt.Cursor = Cursors.Hand;
+				}
+				else if(twistButtonRect.Contains(mouseDownPosition))
+				{
+					IsOverFirstIcon = false;
+					IsOverSecondIcon = true;
+					opt.Cursor = Cursors.Hand;
+				}
+			}
+			
+			if(!IsOverFirstIcon && !IsOverSecondIcon)
+			{
+				hideDeleteAndTwistButtons();
+				int pt = HitTestNode(mousePosWithinLine, arbWidth, arbHeight);
+				if(pt >= 0)
+				{
+					stickyTile();
+					focusedTile = pt;
+					UpdateHandlePositions(arbWidth, arbHeight);
+					opt.Cursor = Cursors.Hand;
+				}
+			}
+			
+			if(focusedTile >= 0)
+			{
+				SerializableState T = (SerializableState)(tileArray[focusedTile]);
+				if(T.Extra != null)
+				{
+					// This value is the baseline the second handle scales from for the whole drag.
+					tileImageRotationEngagementDegree = T.Extra.sourceRotationDegree;
+				}
+			}
+		}
+		
+		public override void HandleMouseMove(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		{
+			moseveCursorHand = true;
+			// The previous move position becomes the reference, so tdiffX and tdiffY below are
+			// per-event deltas. The second handle instead measures from mouseDownPosition, the
+			// press point.
+			originalMousePosition = tileHovering;
+			tileHovering = mousePosWithinLine;
+			if(focusedTile >= 0)
+			{
+				double old_tMgn = ComputeSpacing(arbWidth, arbHeight);
+				Node T = (Node)(tileArray[focusedTile]);
+				Rect oriTileBndRect = T.getTileBoundRect();
+				// This is the tile size in pixels less the spacing on both sides, the area the
+				// photo has to fill.
+				double profileWidth = oriTileBndRect.Width*arbWidth - 2.0*old_tMgn;
+				double profileHeight = T.getTileBoundRect().Height*arbHeight - 2.0*old_tMgn;
+				if(IsOverFirstIcon || IsOverSecondIcon)
+				{
+					double tdiffX = tileHovering.X-originalMousePosition.X;
+					double tdiffY = tileHovering.Y-originalMousePosition.Y;
+					Highlight T_tileImageData = T.Extra;
+					BitmapImage tileBmp = innerDict[T.Title];
+					if(T_tileImageData == null)
+					{
+						T_tileImageData = Highlight.createFilter(tileBmp, profileWidth, profileHeight);
+						tileImageRotationEngagementDegree = T_tileImageData.sourceRotationDegree;
+					}
+
+					if(T_tileImageData.changeFilters(tileBmp, profileWidth, profileHeight))
+					{
+						tileImageRotationEngagementDegree = T_tileImageData.sourceRotationDegree;
+					}
+					if(IsOverFirstIcon)
+					{
+						T_tileImageData.setRotationScale(tileBmp, profileWidth, profileHeight, tdiffX, tdiffY);
+					}
+					else if(IsOverSecondIcon)
+					{
+						Rect oriTileRect = T.calcTileRect(old_tMgn, arbWidth, arbHeight);
+						Point tileCntr = new Point(oriTileRect.X+oriTileRect.Width/2.0, oriTileRect.Y+oriTileRect.Height/2.0);
+						double oriDis = BusyIndicator.Distance(tileCntr, mouseDownPosition);
+						double newDis = BusyIndicator.Distance(tileCntr, tileHovering);
+						// Scales the value captured at press by how far the pointer now is from
+						// the tile centre compared with the press point, capped at 1.0. Dragging
+						// outward lowers it: a baseline of 0.8 with the distance going from 100 to
+						// 200 gives 0.4.
+						double tmpRotDeg = tileImageRotationEngagementDegree*(oriDis/newDis);
+						if(tmpRotDeg>1.0) tmpRotDeg = 1.0;
+						T_tileImageData.sourceRotationDegree = tmpRotDeg;
+					}
+					if(T_tileImageData.changeFilters(tileBmp, profileWidth, profileHeight))
+					{
+						tileImageRotationEngagementDegree = T_tileImageData.sourceRotationDegree;
+					}
+					((SerializableState)(tileArray[focusedTile])).Extra = T_tileImageData;
+				}
+			}
+		}
+		
+		public override void HandleMouseUp(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		{
+			moseveCursorHand = false;
+			originalMousePosition = tileHovering;
+			tileHovering = mousePosWithinLine;
+			if(focusedTile >= 0)
+			{
+				opt.Cursor = Cursors.Arrow;
+				if(!IsOverFirstIcon && !IsOverSecondIcon)
+				{
+					int pt = HitTestNode(mousePosWithinLine, arbWidth, arbHeight);
+					// Dropping on another tile swaps photo and pan/zoom data between the two
+					// tiles. Focus then moves to the drop target, so the selection follows the
+					// dragged photo.
+					if(pt >= 0 && focusedTile != pt)
+					{
+						Node End = (Node)(tileArray[focusedTile]);
+						Node Start = (Node)(tileArray[pt]);
+
+						string endTileImageFileName = End.Title;
+						Highlight endTileImageData = End.Extra;
+						
+						End.Title = Start.Title;
+						End.Extra = Start.Extra;
+						
+						Start.Title = endTileImageFileName;
+						Start.Extra = endTileImageData;
+						
+						focusedTile = pt;
+					}
+				}
+				UpdateHandlePositions(arbWidth, arbHeight);
+			}
+			// The handle flags are cleared on release, so the next render shows both handles
+			// again.
+			IsOverFirstIcon = false;
+			IsOverSecondIcon = false;
+		}
+	}
+}

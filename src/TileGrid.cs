@@ -1,0 +1,696 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Effects;
+using System.Windows.Media.Imaging;
+
+namespace App.Printing {
+    internal class TileGrid : DrawingView {
+        public int Rows;
+        public int Columns;
+
+        public bool IsOverFirstHandle = false;
+        public bool IsOverSecondHandle = false;
+
+        public TileGrid() {
+            layoutName = PackedStrings.ReadPackedString(2151);
+            marginInPercent = 0.06;
+
+            // An empty 0x0 grid. The first AddItems grows it.
+            Rows = 0;
+            Columns = 0;
+        }
+
+        public void RebuildTiles() {
+            imageSources.Clear();
+
+            for (int i = 0; i < Rows * Columns; i++) {
+                // New StringState objects are built from titles only, and cell i gets picture i
+                // mod count. For example, 3 pictures in 2x3 give 0,1,2,0,1,2.
+                StringState imageSource = new StringState((string)numberedSources[i % numberedSources.Count]);
+                int temp = imageSources.Add(imageSource);
+            }
+        }
+
+        public int GetCellIndexAt(Point pt, double W, double H) {
+            double sizeOfBlockW = W / Columns;
+            double sizeOfBlockH = H / Rows;
+
+            // The margin is marginInPercent of the smaller raw cell side, and there are Columns +
+            // 1 and Rows + 1 gaps. For example, W=1000, H=600 in 4x2 gives a margin of
+            // 0.06*250=15, cells of (1000-5*15)/4=231.25 by (600-3*15)/2=277.5.
+            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * marginInPercent : sizeOfBlockH * marginInPercent;
+
+            sizeOfBlockW = (W - (Columns + 1) * margin) / Columns;
+            sizeOfBlockH = (H - (Rows + 1) * margin) / Rows;
+
+            int row = -1;
+            for (int i = 0; i < Rows; i++) {
+                // The bounds are strict, so a point in a margin or exactly on a cell edge matches
+                // no row and the method returns -1.
+                if (pt.Y > (i * sizeOfBlockH + (i + 1) * margin) && pt.Y < ((i + 1) * sizeOfBlockH + (i + 1) * margin)) {
+                    row = i;
+                    break;
+                }
+            }
+
+            int col = -1;
+            for (int i = 0; i < Columns; i++) {
+                if (pt.X > (i * sizeOfBlockW + (i + 1) * margin) && pt.X < ((i + 1) * sizeOfBlockW + (i + 1) * margin)) {
+                    col = i;
+                    break;
+                }
+            }
+
+            // Cells are numbered row by row: index = row * Columns + col.
+            if (row != -1 && col != -1)
+                return row * Columns + col;
+            else
+                return -1;
+        }
+        
+        public void PositionHandles(double W, double H) {
+            if (dragedImageId < 0)
+                return;
+
+            double sizeOfBlockW = W / Columns;
+            double sizeOfBlockH = H / Rows;
+
+            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * marginInPercent : sizeOfBlockH * marginInPercent;
+
+            sizeOfBlockW = (W - (Columns + 1) * margin) / Columns;
+            sizeOfBlockH = (H - (Rows + 1) * margin) / Rows;
+            
+            int row = dragedImageId / Columns;
+            int col = dragedImageId % Columns;
+
+            Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
+
+            Point buttonPosition = new Point((r.X + r.Width / 2), (r.Y + r.Height / 2));
+            // The handles go on the side of the cell facing the canvas centre, 40 and 80 px beyond
+            // its edge, and are centred vertically on the cell. For example, a cell centred at
+            // x=125 and 231.25 wide puts the first handle at 125+115.6+40=280.6.
+            if (buttonPosition.X < W / 2) {
+                zoomInButtonPosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 40, buttonPosition.Y - zoomInButton.Height / 2);
+                zoomOutButtonPosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 80, buttonPosition.Y - zoomOutButton.Height / 2);
+            }
+            else {
+                zoomInButtonPosition = new Point(buttonPosition.X - sizeOfBlockW / 2 - 40, buttonPosition.Y - zoomInButton.Height / 2);
+                zoomOutButtonPosition = new Point(buttonPosition.X - sizeOfBlockW / 2 - 80, buttonPosition.Y - zoomOutButton.Height / 2);
+            }
+        }
+        
+        public override Dictionary<object, object> WriteSettings(Dictionary<object, object> dict) {
+            var dictArray = base.WriteSettings(dict);
+            // Dictionary.Add throws if either key is already present in dict.
+            dict.Add(PackedStrings.ReadPackedString(5515), Rows);
+            dict.Add(PackedStrings.ReadPackedString(5522), Columns);
+            return dict;
+        }
+        public override void ReadSettings(Dictionary<object, object> dict) {
+            base.ReadSettings(dict);
+            if (dict.ContainsKey(PackedStrings.ReadPackedString(5515))) {
+                // The stored value must be a boxed Int64, because unboxing to any other type
+                // throws.
+                Rows = (int)(Int64)dict[PackedStrings.ReadPackedString(5515)];
+            }
+            if (dict.ContainsKey(PackedStrings.ReadPackedString(5522))) {
+                Columns = (int)(Int64)dict[PackedStrings.ReadPackedString(5522)];
+            }
+        }
+
+        public override SerializableState CreateItem() {
+            return new StringState();
+        }
+
+        public override void AddItems(ArrayList pictureforCollage, Dictionary<string, BitmapImage> cache) {
+            InitializeThreadSources();
+            if (pictureforCollage == null || pictureforCollage.Count <= 0)
+                return;
+
+            int totalNumberOfPictures = numberedSources.Count + pictureforCollage.Count;
+
+            if (Rows * Columns < totalNumberOfPictures) {
+                // Alternates between adding a row and adding a column until every picture has a
+                // cell. For example, from 0x0 with 5 pictures and initForWidth <= initForHeight,
+                // the columns grow first: 0x1, 1x1, 1x2, 2x2, 2x3, which ends at 2 rows and 3
+                // columns.
+                bool addRow = (Columns > Rows || (Columns == Rows && initForWidth > initForHeight));
+
+                while (Rows * Columns < totalNumberOfPictures) {
+                    if (addRow) {
+                        Rows++;
+                        addRow = false;
+                    }
+                    else {
+                        Columns++;
+                        addRow = true;
+                    }
+                }
+            }
+
+            ArrayList urlList = new ArrayList();
+            foreach (string s in pictureforCollage)
+                urlList.Add(s);
+
+            // First fill of an empty collage: the new URLs are cycled over all cells. For example,
+            // 5 URLs in 6 cells put URL 0 in cell 5 as well.
+            if (Rows * Columns > imageSources.Count && numberedSources.Count == 0) {
+                for (int i = 0; i < Rows * Columns; i++) {
+                    StringState imageSource = new StringState((string)urlList[i % urlList.Count]);
+                    int temp = imageSources.Add(imageSource);
+                }
+            }
+            else {
+                // The grid grew, so the new cells are first filled by cycling the pictures already
+                // present. Some of those copies are then replaced below.
+                if (Rows * Columns > imageSources.Count && numberedSources.Count > 0) {
+                    int existingCount = imageSources.Count;
+                    for (int i = 0; i < Rows * Columns - existingCount; i++) {
+                        StringState imageSource = new StringState((string)numberedSources[i % numberedSources.Count]);
+                        imageSources.Add(imageSource);
+                    }
+                }
+
+                // Rounded down. For example, 12 cells and 5 pictures give 2 copies for each new
+                // picture.
+                int copiesPerPicture = Rows * Columns / totalNumberOfPictures;
+
+                // Only the second and later appearances of a URL are recorded, so every picture
+                // already in the collage keeps at least one cell.
+                ArrayList duplicatePositions = new ArrayList();
+                ArrayList seenUrls = new ArrayList();
+                for (int i = 0; i < imageSources.Count; i++) {
+                    string url = ((StringState)imageSources[i]).Title;
+                    if (seenUrls.Contains(url))
+                        duplicatePositions.Add(i);
+                    else
+                        seenUrls.Add(url);
+                }
+
+                int numberOfReplacements = pictureforCollage.Count * copiesPerPicture;
+                // Spreads the new pictures over the surplus positions at a fixed step, rounded
+                // down. For example, 12 duplicate positions and 4 replacements give step 3, so
+                // positions 0, 3, 6 and 9 of the duplicate list are overwritten.
+                int step = duplicatePositions.Count / numberOfReplacements;
+                for (int i = 0; i < numberOfReplacements; i++) {
+                    StringState imageSource = new StringState((string)urlList[i % urlList.Count]);
+                    imageSources[(int)duplicatePositions[i * step]] = imageSource;
+                }
+            }
+
+            // Runs last because the grid growth and the branch above depend on the old
+            // numberedSources count. Every new URL must be a key in cache, because the Dictionary
+            // indexer throws for a missing key.
+            foreach (string s in pictureforCollage) {
+                numberedSources.Add(s);
+                imageLoader.Add(s, cache[s]);
+            }
+        }
+
+        public override void RemoveItems(ArrayList pictureNumbersToRemove) {
+            InitializeThreadSources();
+            if (pictureNumbersToRemove == null || pictureNumbersToRemove.Count == 0 || numberedSources == null || numberedSources.Count <= 0)
+                return;
+
+            // Sorting puts the smallest and largest index at the ends for the two range checks.
+            // Every element must be an int.
+            pictureNumbersToRemove.Sort();
+
+            if ((int)pictureNumbersToRemove[0] >= numberedSources.Count)
+                return;
+
+            if ((int)pictureNumbersToRemove[pictureNumbersToRemove.Count - 1] >= numberedSources.Count)
+                return;
+
+            ArrayList pictureUrlsToRemove = new ArrayList();
+            foreach (int i in pictureNumbersToRemove)
+                pictureUrlsToRemove.Add(numberedSources[(int)i]);
+
+            ArrayList elemsNotInCollage = new ArrayList();
+            foreach (string s in numberedSources) {
+                if (!pictureUrlsToRemove.Contains(s))
+                    elemsNotInCollage.Add(s);
+            }
+
+            // Removing every picture resets the grid to 0x0, which RenderGrid draws as nothing.
+            if (elemsNotInCollage.Count <= 0) {
+                Rows = 0;
+                Columns = 0;
+                imageSources.Clear();
+            }
+            else {
+                // The refill starts at a random remaining picture and walks through the rest in
+                // turn, so the freed cells are spread over them.
+                int newPos = BusyIndicator.NextRandom() % elemsNotInCollage.Count;
+                for (int i = 0; i < imageSources.Count; i++) {
+                    if (pictureUrlsToRemove.Contains((imageSources[i] as StringState).Title)) {
+                        StringState imageSource = new StringState((string)elemsNotInCollage[newPos % elemsNotInCollage.Count]);
+                        imageSources[i] = imageSource;
+                        newPos++;
+                    }
+                }
+            }
+
+            // numberedSources is changed last because the URLs were looked up by the old indices.
+            foreach (string s in pictureUrlsToRemove) {
+                numberedSources.Remove(s);
+                imageLoader.Remove(s);
+            }
+        }
+
+        public override void RenderGrid(ContainerVisual renderTarget, double w, double h, bool isForSaving) {
+            if (Rows == 0 || Columns == 0)
+                return;
+
+            ContainerVisual containerVisual = new ContainerVisual();
+            if (useShadow) {
+                DropShadowEffect dropShadowEffect = new DropShadowEffect();
+                // The shadow is scaled to a 2400-wide canvas, with both offsets scaled by width.
+                // For example, w=1200 and offsets 1,1 give shadowX=shadowY=15, Direction 45 and
+                // ShadowDepth about 21.2.
+                dropShadowEffect.BlurRadius = shadowBlurRadius * 30 * (w / 2400);
+                dropShadowEffect.Opacity = 0.7;
+                double shadowX = shadowOffsetX * (w / 2400) * 30;
+                double shadowY = shadowOffsetY * (w / 2400) * 30;
+                dropShadowEffect.Direction = Math.Atan2(shadowY, shadowX) * 180 / Math.PI;
+                dropShadowEffect.ShadowDepth = Math.Sqrt((shadowX * shadowX) + (shadowY * shadowY));
+
+                if (isForSaving)
+                    dropShadowEffect.RenderingBias = RenderingBias.Quality;
+                else
+                    dropShadowEffect.RenderingBias = RenderingBias.Performance;
+
+                // The effect sits on the cell container only. The handles and the dragged copy are
+                // added to renderTarget directly and get no shadow.
+                containerVisual.Effect = dropShadowEffect;
+            }
+
+            double sizeOfBlockW = w / Columns;
+            double sizeOfBlockH = h / Rows;
+
+            double cornerRadius = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * cornerRadiusInPercent : sizeOfBlockH * cornerRadiusInPercent;
+            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * marginInPercent : sizeOfBlockH * marginInPercent;
+
+            sizeOfBlockW = (w - (Columns + 1) * margin) / Columns;
+            sizeOfBlockH = (h - (Rows + 1) * margin) / Rows;
+            
+            double dashThickness = 1;
+
+            // While a handle is held on screen, the selected photo is drawn first through
+            // drawAdjustedImage. The loop below skips its cell, and every other cell gets
+            // dashThickness 0.2 instead of 1.
+            if (dragedImageId >= 0) {
+                if (IsOverFirstHandle || IsOverSecondHandle) {
+                    if (!isForSaving) {
+                        int row = dragedImageId / Columns;
+                        int col = dragedImageId % Columns;
+                        Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
+
+                        drawAdjustedImage(containerVisual, getImageForUrl(((StringState)imageSources[dragedImageId]).Title, isForSaving, -1), r, ((StringState)imageSources[dragedImageId]).Extra, 1);
+                        dashThickness = 0.2;
+                    }
+                }
+            }
+            
+            Rect groupRectangle = new Rect();
+            
+            for (int j = 0; j < Rows; j++) {
+                for (int i = 0; i < Columns; i++) {
+                    Rect r = new Rect((i * sizeOfBlockW + (i + 1) * margin), (j * sizeOfBlockH + (j + 1) * margin), sizeOfBlockW, sizeOfBlockH);
+                    if (dragedImageId != (j * Columns + i) || !(IsOverFirstHandle || IsOverSecondHandle) || isForSaving) {
+                        generateDash(containerVisual, ((StringState)imageSources[j * Columns + i]).Title, isForSaving, false, r, ((StringState)imageSources[j * Columns + i]).Extra, dashThickness, cornerRadius);
+                    }
+                    if (!isForSaving && dragedImageId == (j * Columns + i)) {
+                        groupRectangle = r;
+                        DrawingVisual dv = new DrawingVisual();
+                        using (DrawingContext dc = dv.RenderOpen()) {
+                            // The white 2.5 pen is drawn under the blue 1.5 pen, so the blue frame
+                            // keeps a white rim on any photo.
+                            dc.DrawRoundedRectangle(null,
+                                    new Pen(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), 2.5),
+                                    r,
+                                    cornerRadius,
+                                    cornerRadius);
+
+                            dc.DrawRoundedRectangle(null,
+                                    new Pen(new SolidColorBrush(Color.FromArgb(255, 0, 0, 255)), 1.5),
+                                    r,
+                                    cornerRadius,
+                                    cornerRadius);
+                        }
+
+                        containerVisual.Children.Add(dv);
+                    }
+                }
+            }
+
+            int index = renderTarget.Children.Add(containerVisual);
+
+            if (dragedImageId >= 0 && !isForSaving) {
+                // During a cell drag, a copy of the photo follows the pointer offset from the
+                // press point. Handles are not drawn meanwhile.
+                if (draggedImageMoved && !IsOverFirstHandle && !IsOverSecondHandle) {
+                    Rect r = new Rect(groupRectangle.X + (currMousePoint - zoomInMousePoint).X,
+                                        groupRectangle.Y + (currMousePoint - zoomInMousePoint).Y,
+                                        groupRectangle.Width,
+                                        groupRectangle.Height);
+
+                    generateDash(renderTarget, ((StringState)imageSources[dragedImageId]).Title, isForSaving, false, r, ((StringState)imageSources[dragedImageId]).Extra, 0.7);
+
+                    return;
+                }
+
+                // Both handles show while nothing moves. During a handle drag, only the held one
+                // is drawn, and it follows the pointer.
+                if (!draggedImageMoved || IsOverFirstHandle) {
+                    Point pointOff = zoomInButtonPosition;
+                    if (draggedImageMoved && IsOverFirstHandle) {
+                        pointOff.X += (currMousePoint - zoomInMousePoint).X;
+                        pointOff.Y += (currMousePoint - zoomInMousePoint).Y;
+                    }
+                    DrawingVisual dvZoomInButton = new DrawingVisual();
+                    using (DrawingContext dc = dvZoomInButton.RenderOpen()) {
+                        dc.DrawImage(zoomInButton,
+                            new Rect(pointOff.X,
+                                     pointOff.Y,
+                                     zoomInButton.Width,
+                                     zoomInButton.Height));
+                    }
+                    int petart = renderTarget.Children.Add(dvZoomInButton);
+                }
+
+                if (!draggedImageMoved || IsOverSecondHandle) {
+                    Point pointOff = zoomOutButtonPosition;
+                    if (draggedImageMoved && IsOverSecondHandle) {
+                        pointOff.X += (currMousePoint - zoomInMousePoint).X;
+                        pointOff.Y += (currMousePoint - zoomInMousePoint).Y;
+                    }
+                    DrawingVisual dvZoomOutButton = new DrawingVisual();
+                    using (DrawingContext dc = dvZoomOutButton.RenderOpen()) {
+                        dc.DrawImage(zoomOutButton,
+                            new Rect(pointOff.X,
+                                     pointOff.Y,
+                                     zoomOutButton.Width,
+                                     zoomOutButton.Height));
+                    }
+                    int atrouser = renderTarget.Children.Add(dvZoomOutButton);
+                }
+            }
+        }
+        
+        public override void Transpose(int direction) {
+            InitializeThreadSources();
+            if (direction == 0) {
+                // Direction 0 makes the collage portrait and 1 makes it landscape. Other values,
+                // or a collage already in that orientation, change nothing. imageSources keeps its
+                // order, so cells refill row by row in the new shape.
+                if (initForWidth > initForHeight) {
+                    int temp = initForWidth;
+                    initForWidth = initForHeight;
+                    initForHeight = temp;
+
+                    temp = Rows;
+                    Rows = Columns;
+                    Columns = temp;
+                }
+            }
+            else if (direction == 1) {
+                if (initForWidth < initForHeight) {
+                    int temp = initForWidth;
+                    initForWidth = initForHeight;
+                    initForHeight = temp;
+
+                    temp = Rows;
+                    Rows = Columns;
+                    Columns = temp;
+                }
+            }
+        }
+        
+        public void SetRows(int v) {
+            InitializeThreadSources();
+
+            if (Rows != v) {
+                // If the new shape cannot show every picture once, columns grow to the smallest
+                // count that can. For example, 7 pictures, 3 columns and v=2 give 4 columns.
+                if (v * Columns < imageSources.Count) {
+                    if (v * Columns < numberedSources.Count) {
+                        int i = Columns;
+                        for (; v * i < numberedSources.Count; i++) {
+                        }
+                        Columns = i;
+                    }
+                }
+
+                Rows = v;
+                RebuildTiles();
+            }
+        }
+        public void SetColumns(int v) {
+            InitializeThreadSources();
+
+            if (Columns != v) {
+                // Same rule as SetRows with the roles swapped: rows grow until Rows * v holds
+                // every picture.
+                if (Rows * v < imageSources.Count) {
+                    if (v * Rows < numberedSources.Count) {
+                        int i = Rows;
+                        for (; i * v < numberedSources.Count; i++) {
+                        }
+                        Rows = i;
+                    }
+                }
+
+                Columns = v;
+                RebuildTiles();
+            }
+        }
+
+        public void AddRow() {
+            int temp = Rows + 1;
+            SetRows(temp);
+        }
+        public void RemoveRow() {
+            int temp = Rows - 1;
+            // Never goes below one row. Reaching 0x0 happens only by removing every picture.
+            if (temp > 0) {
+                SetRows(temp);
+            }
+        }
+        public void AddColumn() {
+            int temp = Columns + 1;
+            SetColumns(temp);
+        }
+        public void RemoveColumn() {
+            int temp = Columns - 1;
+            if (temp > 0) {
+                SetColumns(temp);
+            }
+        }
+
+        public override void ShuffleTiles() {
+            if (numberedSources.Count <= 0)
+                return;
+
+            InitializeThreadSources();
+
+            ArrayList newOrder = new ArrayList();
+
+            foreach (object o in imageSources)
+                newOrder.Add(o);
+
+            imageSources.Clear();
+
+            while (newOrder.Count > 0) {
+                // Moves the existing StringState objects, so each cell keeps its pan and zoom
+                // adjustment.
+                int i = BusyIndicator.NextRandom() % newOrder.Count;
+                StringState imageSource = (StringState)newOrder[i];
+                int index = imageSources.Add(imageSource);
+
+                newOrder.RemoveAt(i);
+            }
+        }
+
+        public override void RemoveSelected() {
+            if (dragedImageId >= 0) {
+                // Removing by picture clears every cell that shows the same URL, not only the
+                // selected one.
+                int newId = numberedSources.IndexOf(((StringState)imageSources[dragedImageId]).Title);
+
+                ArrayList indexes = new ArrayList();
+                indexes.Add(newId);
+
+                RemoveItems(indexes);
+
+                clearSelection();
+                ShuffleTiles();
+            }
+        }
+        public override void OpenSelected() {
+            if (dragedImageId >= 0) {
+                String url = ((StringState)imageSources[dragedImageId]).Title;
+
+                zoomOnSignleImage(url);
+            }
+        }
+
+        public override void HandlePress(ImagePreviewHost customCanvas, Point pt, double w, double h) {
+            zoomInMousePoint = pt;
+            prevMousePoint = pt;
+            currMousePoint = pt;
+
+            IsOverFirstHandle = false;
+            IsOverSecondHandle = false;
+            
+            if (dragedImageId >= 0) {
+                Rect zoomInRect = new Rect(zoomInButtonPosition.X,
+                                            zoomInButtonPosition.Y,
+                                            zoomInButton.Width,
+                                            zoomInButton.Height);
+
+                Rect zoomOutRect = new Rect(zoomOutButtonPosition.X,
+                                            zoomOutButtonPosition.Y,
+                                            zoomOutButton.Width,
+                                            zoomOutButton.Height);
+
+                // Hit-testing uses the handle positions from the last PositionHandles. A handle
+                // takes precedence over any cell beneath it.
+                if (zoomInRect.Contains(zoomInMousePoint)) {
+                    IsOverFirstHandle = true;
+                    IsOverSecondHandle = false;
+                    customCanvas.Cursor = Cursors.Hand;
+                }
+                else if (zoomOutRect.Contains(zoomInMousePoint)) {
+                    IsOverFirstHandle = false;
+                    IsOverSecondHandle = true;
+                    customCanvas.Cursor = Cursors.Hand;
+                }
+            }
+
+            if (!IsOverFirstHandle && !IsOverSecondHandle) {
+                clearSelection();
+
+                int draggedId = GetCellIndexAt(pt, w, h);
+                if (draggedId >= 0) {
+                    // The undo point is saved before the selection changes, so it precedes any
+                    // later swap or adjustment.
+                    saveUndoState();
+                    dragedImageId = draggedId;
+
+                    PositionHandles(w, h);
+
+                    customCanvas.Cursor = Cursors.Hand;
+                }
+            }
+
+            if (dragedImageId >= 0) {
+                SerializableState imageSource = (SerializableState)imageSources[dragedImageId];
+                if (imageSource.Extra != null) {
+                    // Captured at press as the base that the zoom drag scales.
+                    initialSchinkDegree = imageSource.Extra.ShrinkDegree;
+                }
+            }
+        }
+
+        public override void HandleDrag(ImagePreviewHost customCanvas, Point pt, double w, double h) {
+            draggedImageMoved = true;
+            prevMousePoint = currMousePoint;
+            currMousePoint = pt;
+
+            if (dragedImageId >= 0) {
+                double sizeOfBlockW = w / Columns;
+                double sizeOfBlockH = h / Rows;
+
+                double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * marginInPercent : sizeOfBlockH * marginInPercent;
+
+                sizeOfBlockW = (w - (Columns + 1) * margin) / Columns;
+                sizeOfBlockH = (h - (Rows + 1) * margin) / Rows;
+
+                if (IsOverFirstHandle || IsOverSecondHandle) {
+                    double deltaX = currMousePoint.X - prevMousePoint.X;
+                    double deltaY = currMousePoint.Y - prevMousePoint.Y;
+
+                    Highlight adjustment = ((StringState)imageSources[dragedImageId]).Extra;
+                    BitmapImage bitmap = imageLoader[((StringState)imageSources[dragedImageId]).Title];
+
+                    if (adjustment == null) {
+                        adjustment = Highlight.Create(bitmap, sizeOfBlockW, sizeOfBlockH);
+                        initialSchinkDegree = adjustment.ShrinkDegree;
+                    }
+
+                    // Fit runs both before and after the change. When it alters the adjustment,
+                    // the zoom base is rebased so later ratios start from the fitted degree.
+                    if (adjustment.Fit(bitmap, sizeOfBlockW, sizeOfBlockH)) {
+                        initialSchinkDegree = adjustment.ShrinkDegree;
+                    }
+
+                    // The move uses the step since the previous drag event, while the zoom above
+                    // uses the total distance from the press point.
+                    if (IsOverFirstHandle) {
+                        adjustment.Move(bitmap, sizeOfBlockW, sizeOfBlockH, deltaX, deltaY);
+                    }
+                    else if (IsOverSecondHandle) {
+                        int row = dragedImageId / Columns;
+                        int col = dragedImageId % Columns;
+                        Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
+                        Point center = new Point((r.X + r.Width / 2), (r.Y + r.Height / 2));
+
+                        double initialDistance = BusyIndicator.Distance(center, zoomInMousePoint);
+                        double currentDistance = BusyIndicator.Distance(center, currMousePoint);
+
+                        // The zoom is measured against the press point, not the previous move.
+                        // Pulling away from the cell centre lowers the degree. For example, 0.8
+                        // with the press 100 px from the centre and the pointer now at 200 px
+                        // gives 0.4. The cap keeps the value at most 1.
+                        double shrink = initialSchinkDegree * (initialDistance / currentDistance);
+
+                        if (shrink > 1)
+                            shrink = 1;
+
+                        adjustment.ShrinkDegree = shrink;
+                    }
+
+                    if (adjustment.Fit(bitmap, sizeOfBlockW, sizeOfBlockH)) {
+                        initialSchinkDegree = adjustment.ShrinkDegree;
+                    }
+
+                    ((SerializableState)imageSources[dragedImageId]).Extra = adjustment;
+                }
+            }
+        }
+
+        public override void HandleRelease(ImagePreviewHost customCanvas, Point pt, double w, double h) {
+            draggedImageMoved = false;
+            prevMousePoint = currMousePoint;
+            currMousePoint = pt;
+
+            if (dragedImageId >= 0) {
+                customCanvas.Cursor = Cursors.Arrow;
+
+                if (!IsOverFirstHandle && !IsOverSecondHandle) {
+                    int dropId = GetCellIndexAt(pt, w, h);
+                    // A drop in a margin, outside the grid or on the same cell keeps the order. A
+                    // swap moves the selection with the dragged photo.
+                    if (dropId >= 0 && dragedImageId != dropId) {
+                        StringState draggedSource = (StringState)imageSources[dragedImageId];
+                        StringState targetSource = (StringState)imageSources[dropId];
+                        imageSources[dragedImageId] = targetSource;
+                        imageSources[dropId] = draggedSource;
+                        dragedImageId = dropId;
+                    }
+                }
+
+                // Runs after the swap so the handles follow the photo to its new cell.
+                PositionHandles(w, h);
+            }
+
+            IsOverFirstHandle = false;
+            IsOverSecondHandle = false;
+        }
+    }
+}
