@@ -26,7 +26,7 @@ namespace App.Printing
         /// only the center. With splitting allowed, it prefers the largest cell whose mirror image
         /// across x = 0.5 is not already covered by a single cell, so the layout stays balanced.
         /// </summary>
-        public override int ChooseSplitIndex()
+        public override int IndexOfLargest()
         {
             if (Cells.Count <= 0)
             {
@@ -38,7 +38,7 @@ namespace App.Printing
             int i = 0;
             while (i < Cells.Count)
             {
-                PhotoCell tile = (PhotoCell)Cells[i];
+                FlaggedState tile = (FlaggedState)Cells[i];
                 if (!tile.IsCenter)
                 {
                     double area = tile.GetArea(CanvasWidth, CanvasHeight);
@@ -66,7 +66,7 @@ namespace App.Printing
             int j = 0;
             while (j < Cells.Count)
             {
-                PhotoCell tile = (PhotoCell)Cells[j];
+                FlaggedState tile = (FlaggedState)Cells[j];
                 if (!tile.IsCenter)
                 {
                     double area = tile.GetArea(CanvasWidth, CanvasHeight);
@@ -82,7 +82,7 @@ namespace App.Printing
             for (int k = 0; k < equals.Count; k++)
             {
                 int x = (int)equals[k];
-                PhotoCell tile = (PhotoCell)Cells[x];
+                FlaggedState tile = (FlaggedState)Cells[x];
                 Rect huh = tile.Bounds;
                 // This mirrors the cell horizontally. For example, X=0.1, W=0.3 becomes X=0.6,
                 // W=0.3.
@@ -95,7 +95,7 @@ namespace App.Printing
                 bool unique = true;
                 for (int j2 = 0; j2 < Cells.Count; j2++)
                 {
-                    PhotoCell two = (PhotoCell)Cells[j2];
+                    FlaggedState two = (FlaggedState)Cells[j2];
                     if (two.Bounds.Contains(start))
                     {
                         if (two.Bounds.Contains(end))
@@ -122,12 +122,12 @@ namespace App.Printing
         public void BuildLayout(ArrayList photos, System.Collections.Generic.Dictionary<string, BitmapImage> images)
         {
             int index = 0;
-            LayoutSlot nextTile = null;
+            ViewportState nextTile = null;
             string url = null;
             Dictionary<string, int> pics = new Dictionary<string, int>();
             // This counts how many cells show each photo path. A count above 1 means the cell is a
             // duplicate that can be overwritten.
-            foreach (CloudItemBase tile in Cells)
+            foreach (SerializableState tile in Cells)
             {
                 if (pics.ContainsKey(tile.PhotoPath))
                 {
@@ -150,33 +150,33 @@ namespace App.Printing
                 // The modulo wraps around, so fewer than 7 photos repeat across the seed cells.
                 // These repeats are what the duplicate branch later replaces.
                 url = (string)photos[index % photos.Count];
-                nextTile = new PhotoCell(url, new Rect(0.0, (1 + cam) / 2.0, center, (1 - cam) / 2.0), false);
+                nextTile = new FlaggedState(url, new Rect(0.0, (1 + cam) / 2.0, center, (1 - cam) / 2.0), false);
                 Cells.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
-                nextTile = new PhotoCell(url, new Rect(center, (1 + cam) / 2.0, 1 - center, (1 - cam) / 2.0), false);
+                nextTile = new FlaggedState(url, new Rect(center, (1 + cam) / 2.0, 1 - center, (1 - cam) / 2.0), false);
                 Cells.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
-                nextTile = new PhotoCell(url, new Rect(0.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
+                nextTile = new FlaggedState(url, new Rect(0.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
                 Cells.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
                 // This is the square center tile, the only seed cell flagged as center.
-                nextTile = new PhotoCell(url, new Rect((1 - cam) / 2.0, (1 - cam) / 2.0, cam, cam), true);
+                nextTile = new FlaggedState(url, new Rect((1 - cam) / 2.0, (1 - cam) / 2.0, cam, cam), true);
                 Cells.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
-                nextTile = new PhotoCell(url, new Rect((1 + cam) / 2.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
+                nextTile = new FlaggedState(url, new Rect((1 + cam) / 2.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
                 Cells.Add(nextTile);
                 ++index;
                 double center2 = CanSplit() ? 0.5 : 0.4 + BusyIndicator.NextRandom(20) / 100.0;
                 url = (string)photos[index % photos.Count];
-                nextTile = new PhotoCell(url, new Rect(0.0, 0.0, center2, (1 - cam) / 2.0), false);
+                nextTile = new FlaggedState(url, new Rect(0.0, 0.0, center2, (1 - cam) / 2.0), false);
                 Cells.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
-                nextTile = new PhotoCell(url, new Rect(center2, 0.0, 1 - center2, (1 - cam) / 2.0), false);
+                nextTile = new FlaggedState(url, new Rect(center2, 0.0, 1 - center2, (1 - cam) / 2.0), false);
                 Cells.Add(nextTile);
                 ++index;
             }
@@ -193,12 +193,12 @@ namespace App.Printing
                     ++index;
                     for (int k = 0; k < Cells.Count; k++)
                     {
-                        if (pics.ContainsKey(((CloudItemBase)Cells[k]).PhotoPath))
+                        if (pics.ContainsKey(((SerializableState)Cells[k]).PhotoPath))
                         {
-                            if (pics[((CloudItemBase)Cells[k]).PhotoPath] > 1)
+                            if (pics[((SerializableState)Cells[k]).PhotoPath] > 1)
                             {
-                                pics[((CloudItemBase)Cells[k]).PhotoPath] = pics[((CloudItemBase)Cells[k]).PhotoPath] - 1;
-                                CloudItemBase tile = (CloudItemBase)Cells[k];
+                                pics[((SerializableState)Cells[k]).PhotoPath] = pics[((SerializableState)Cells[k]).PhotoPath] - 1;
+                                SerializableState tile = (SerializableState)Cells[k];
                                 tile.PhotoPath = (string)photos[j];
                                 tile.Image = null;
                                 break;
@@ -217,18 +217,18 @@ namespace App.Printing
                 if (bigTile < 0)
                 {
                     Rect whole = new Rect(0.0, 0.0, 1.0, 1.0);
-                    nextTile = new PhotoCell(url, whole, false);
+                    nextTile = new FlaggedState(url, whole, false);
                 }
                 else
                 {
                     Rect rect = SplitCell(bigTile);
-                    nextTile = new PhotoCell(url, rect, false);
+                    nextTile = new FlaggedState(url, rect, false);
                 }
                 Cells.Add(nextTile);
             }
         }
         
-        public override bool CanSplit()
+        public override bool IsCompactLayout()
         {
             return AllowSplit;
         }
@@ -252,12 +252,12 @@ namespace App.Printing
             }
         }
         
-        public override CloudItemBase CreateItem()
+        public override SerializableState CreateItem()
         {
-            return new PhotoCell();
+            return new FlaggedState();
         }
         
-        public override void LoadPhotos(ArrayList paths, Dictionary<string, BitmapImage> images)
+        public override void AddItems(ArrayList paths, Dictionary<string, BitmapImage> images)
         {
             ClearSelection();
             if (paths == null || paths.Count <= 0)
@@ -312,13 +312,13 @@ namespace App.Printing
         {
             if (SelectedIndex >= 0)
             {
-                PhotoCell tile = (PhotoCell)Cells[SelectedIndex];
+                FlaggedState tile = (FlaggedState)Cells[SelectedIndex];
                 if (!tile.IsCenter)
                 {
-                    PhotoCell big = null;
+                    FlaggedState big = null;
                     for (int i = 0; i < Cells.Count; i++)
                     {
-                        big = (PhotoCell)Cells[i];
+                        big = (FlaggedState)Cells[i];
                         if (big.IsCenter)
                         {
                             break;

@@ -439,17 +439,17 @@ namespace App.Printing {
         }
         
         private void increaseRowCount(object sender, RoutedEventArgs e) {
-            // The row and column buttons only apply to the GridModel layout.
+            // The row and column buttons only apply to the TileGrid layout.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 this.PrepareForChange();
                 
-                ((GridModel)(object)document).IncreaseRows();
+                ((TileGrid)(object)document).AddRow();
                 AppHost.InvalidateVisual();
                 
                 // Both count labels are rewritten from the model after every change, so they show
                 // what the model actually accepted.
-                MarginLabel.Content = "" + ((GridModel)(object)document).RowCount;
-                ScaleLabel.Content = "" + ((GridModel)(object)document).ColumnCount;
+                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -461,11 +461,11 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 this.PrepareForChange();
                 
-                ((GridModel)(object)document).DecreaseRows();
+                ((TileGrid)(object)document).RemoveRow();
                 AppHost.InvalidateVisual();
                 
-                MarginLabel.Content = "" + ((GridModel)(object)document).RowCount;
-                ScaleLabel.Content = "" + ((GridModel)(object)document).ColumnCount;
+                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -477,11 +477,11 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 this.PrepareForChange();
                 
-                ((GridModel)(object)document).IncreaseColumns();
+                ((TileGrid)(object)document).AddColumn();
                 AppHost.InvalidateVisual();
                 
-                MarginLabel.Content = "" + ((GridModel)(object)document).RowCount;
-                ScaleLabel.Content = "" + ((GridModel)(object)document).ColumnCount;
+                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -493,11 +493,11 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 this.PrepareForChange();
                 
-                ((GridModel)(object)document).DecreaseColumns();
+                ((TileGrid)(object)document).RemoveColumn();
                 AppHost.InvalidateVisual();
                 
-                MarginLabel.Content = "" + ((GridModel)(object)document).RowCount;
-                ScaleLabel.Content = "" + ((GridModel)(object)document).ColumnCount;
+                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
             
             this.RefreshEditorControls();

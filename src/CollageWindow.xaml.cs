@@ -239,13 +239,13 @@ namespace App.Printing {
 			if (typeString.Equals (PackedStrings.ReadPackedString (2160))) {
 				worker.Document = new ImageCloudPanel ();
 			} else if (typeString.Equals (PackedStrings.ReadPackedString (2151))) {
-				worker.Document = new GridModel ();
+				worker.Document = new TileGrid ();
 			} else if (typeString.Equals (PackedStrings.ReadPackedString (1193))) {
 				worker.Document = new LayoutStrategy ();
 			} else if (typeString.Equals (PackedStrings.ReadPackedString (1217))) {
 				worker.Document = new CollageLayout ();
 			} else if (typeString.Equals (PackedStrings.ReadPackedString (2169))) {
-				worker.Document = new SquareCollageLayout ();
+				worker.Document = new DiagramEditor ();
 			} else {
 				NotCollageFile ();
 				return;
@@ -487,7 +487,7 @@ namespace App.Printing {
 				newDocument = new ImageCloudPanel ();
 			} else if (OrientationCombo.SelectedIndex == 1 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (2151))) {
 				MarkModified ();
-				newDocument = new GridModel ();
+				newDocument = new TileGrid ();
 			} else if (OrientationCombo.SelectedIndex == 2 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (1193))) {
 				MarkModified ();
 				newDocument = new LayoutStrategy ();
@@ -496,7 +496,7 @@ namespace App.Printing {
 				newDocument = new CollageLayout ();
 			} else if (OrientationCombo.SelectedIndex == 4 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (2169))) {
 				MarkModified ();
-				newDocument = new SquareCollageLayout ();
+				newDocument = new DiagramEditor ();
 			}
 			if (newDocument == null) {
 				return;

@@ -222,7 +222,7 @@ namespace App.Printing
 			base.LoadState(dict);
 		}
 		
-		public override SerializableState CreateNode()
+		public override SerializableState CreateItem()
 		{
 			return new Node();
 		}
@@ -331,7 +331,7 @@ namespace App.Printing
 			}
 		}
 		
-		public override void Render(ContainerVisual canvas, double arbWidth, double arbHeight, bool isSnapShot)
+		public override void RenderItems(ContainerVisual canvas, double arbWidth, double arbHeight, bool isSnapShot)
 		{
 			if(tileArray.Count <= 0) return;
 			
@@ -449,7 +449,7 @@ namespace App.Printing
 			}
 		}
 		
-		public override void RebuildNodes()
+		public override void Reset()
 		{
 			createTileFilters();
 			if(tileArray.Count <= 0) return;
@@ -495,7 +495,7 @@ namespace App.Printing
 			}
 		}
 		
-		public override void EditSelected()
+		public override void OpenSelected()
 		{
 			if(focusedTile >= 0)
 			{
@@ -504,7 +504,7 @@ namespace App.Printing
 			}
 		}
 		
-		public override void decideTileMarginChoice(int margOption)
+		public override void Transpose(int margOption)
 		{
 			createTileFilters();
 			if(margOption==0)
@@ -534,7 +534,7 @@ namespace App.Printing
 			}
 		}
 		
-		public override void HandleMouseDown(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		public override void OnPointerDown(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
 		{
 			mouseDownPosition = mousePosWithinLine;
 			originalMousePosition = mousePosWithinLine;
@@ -585,7 +585,7 @@ namespace App.Printing
 			}
 		}
 		
-		public override void HandleMouseMove(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		public override void OnPointerMove(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
 		{
 			moseveCursorHand = true;
 			// The previous move position becomes the reference, so tdiffX and tdiffY below are
@@ -645,7 +645,7 @@ namespace App.Printing
 			}
 		}
 		
-		public override void HandleMouseUp(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		public override void OnPointerUp(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
 		{
 			moseveCursorHand = false;
 			originalMousePosition = tileHovering;

@@ -7,6 +7,9 @@ namespace App.Printing
     {
         public bool IsFlagged;
 
+        // CollageLayout's name for IsFlagged.
+        public bool IsCenter { get { return IsFlagged; } set { IsFlagged = value; } }
+
         public FlaggedState() { }
         public FlaggedState(string title, Rect bounds, bool flagged) : base(title, bounds) { IsFlagged = flagged; }
 

@@ -243,12 +243,12 @@ namespace App.Printing {
 		public double RandomScaleFactor() {
 			// Yields a fraction of the page in [0.1, 0.9), assuming RandomInt(n) returns 0 to n -
 			// 1.
-			return (double) (CloudMath.RandomInt(80) / 100.0 + 0.1);
+			return (double) (BusyIndicator.RandomInt(80) / 100.0 + 0.1);
 		}
 
 		public override Dictionary<object, object> SaveState(Dictionary<object, object> state) {
 			Dictionary<object, object> baseState = base.SaveState(state);
-			state.Add(PackedStrings.ReadPackedString(5396), CloudMath.ColorToDictionary(BackgroundColor));
+			state.Add(PackedStrings.ReadPackedString(5396), BusyIndicator.ColorToDictionary(BackgroundColor));
 			state.Add(PackedStrings.ReadPackedString(5405), ShapeMode);
 			return state;
 		}
@@ -256,7 +256,7 @@ namespace App.Printing {
 		public override void LoadState(Dictionary<object, object> state) {
 			base.LoadState(state);
 			if (state.ContainsKey(PackedStrings.ReadPackedString(5396))) {
-				BackgroundColor = CloudMath.ColorFromDictionary(((JObject) state[PackedStrings.ReadPackedString(5396)]).ToObject<Dictionary<object, object>>());
+				BackgroundColor = BusyIndicator.ColorFromDictionary(((JObject) state[PackedStrings.ReadPackedString(5396)]).ToObject<Dictionary<object, object>>());
 			}
 
 			if (state.ContainsKey(PackedStrings.ReadPackedString(5405))) {
@@ -281,16 +281,16 @@ namespace App.Printing {
 			}
 		}
 
-		public override CloudItemBase CreateItem() {
+		public override SerializableState CreateItem() {
 			return new CloudItem();
 		}
 
 		public CloudItem MakeItem(string key, BitmapImage image, int gridSide) {
-			int sign = CloudMath.RandomInt(10) < 5 ? 1 : -1;
+			int sign = BusyIndicator.RandomInt(10) < 5 ? 1 : -1;
 			double rotation = 0;
 			// Rotation is in radians, up to about 0.19 either way.
-			rotation = CloudMath.RandomInt(20) / 100d * sign;
-			sign = CloudMath.RandomInt(10) < 5 ? 1 : -1;
+			rotation = BusyIndicator.RandomInt(20) / 100d * sign;
+			sign = BusyIndicator.RandomInt(10) < 5 ? 1 : -1;
 			double scale = 1;
 			// Small grids get one more slot per row, so photos are smaller when there are few of
 			// them.
@@ -321,7 +321,7 @@ namespace App.Printing {
 			return new CloudItem(key, x, y, rotation, scale);
 		}
 
-		public override void AddImages(ArrayList urls, Dictionary<string, BitmapImage> images) {
+		public override void AddItems(ArrayList urls, Dictionary<string, BitmapImage> images) {
 			EnsureInitialized();
 
 			if (urls == null || urls.Count == 0) {
@@ -352,7 +352,7 @@ namespace App.Printing {
 			}
 		}
 
-		public override void RemoveImages(ArrayList indexes) {
+		public override void RemoveItems(ArrayList indexes) {
 			EnsureInitialized();
 
 			if (indexes == null || indexes.Count == 0 || ImageUrls == null || ImageUrls.Count <= 0) {
@@ -530,7 +530,7 @@ namespace App.Printing {
 			}
 		}
 
-		public override void Relayout() {
+		public override void Reset() {
 			ScatterItems();
 		}
 
@@ -642,7 +642,7 @@ namespace App.Printing {
 			}
 		}
 
-		public override void RemoveSelected() {
+		public override void DeleteSelected() {
 			if (SelectedIndex >= 0) {
 				int idx = ImageUrls.IndexOf(((CloudItem) Items[SelectedIndex]).ImageKey);
 				ArrayList indexes = new ArrayList();
@@ -755,8 +755,8 @@ namespace App.Printing {
 				CloudItem curCi = (CloudItem) Items[SelectedIndex];
 				if (IsPointerOverItem) {
 					Point center = new Point(curCi.Position.X * width, curCi.Position.Y * height);
-					double previousDistance = CloudMath.Distance(center, PreviousPoint);
-					double currentDistance = CloudMath.Distance(center, CurrentPoint);
+					double previousDistance = BusyIndicator.Distance(center, PreviousPoint);
+					double currentDistance = BusyIndicator.Distance(center, CurrentPoint);
 
 					// Scales by the ratio of the pointer's distance from the center. A move that
 					// starts at the exact center divides by zero.

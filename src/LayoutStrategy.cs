@@ -49,6 +49,12 @@ namespace App.Printing
 			return -1;
 		}
 
+		// CollageLayout's names for IndexOfLargest, IsCompactLayout, SplitAreaAt and ReassignNames.
+		public int ChooseSplitIndex() { return IndexOfLargest(); }
+		public bool CanSplit() { return IsCompactLayout(); }
+		public Rect SplitCell(int index) { return SplitAreaAt(index); }
+		public void OnLayoutCreated() { ReassignNames(); }
+
 		public Rect SplitAreaAt(int index)
 		{
 			ViewportState slot = (ViewportState)items[index];
@@ -199,9 +205,9 @@ namespace App.Printing
 			return state;
 		}
 
-		public override void RestoreState(Dictionary<object, object> state)
+		public override void LoadState(Dictionary<object, object> state)
 		{
-			base.RestoreState(state);
+			base.LoadState(state);
 		}
 
 		public override SerializableState CreateItem()
@@ -306,7 +312,7 @@ namespace App.Printing
 			}
 		}
 
-		public override void DrawItems(ContainerVisual container, double width, double height, bool highQuality)
+		public override void RenderItems(ContainerVisual container, double width, double height, bool highQuality)
 		{
 			if (items.Count <= 0)
 			{
@@ -419,7 +425,7 @@ namespace App.Printing
 			container.Children.Add(drawingVisual3);
 		}
 
-		public override void RebuildItems()
+		public override void Reset()
 		{
 			MarkDirty();
 			// An empty layout stays empty. Otherwise every cell is re-split from the full page.
@@ -448,7 +454,7 @@ namespace App.Printing
 			ReassignNames();
 		}
 
-		public override void RemoveSelected()
+		public override void DeleteSelected()
 		{
 			if (selectedIndex >= 0)
 			{
@@ -463,7 +469,7 @@ namespace App.Printing
 			}
 		}
 
-		public override void RenameSelected()
+		public override void OpenSelected()
 		{
 			if (selectedIndex >= 0)
 			{
@@ -472,7 +478,7 @@ namespace App.Printing
 			}
 		}
 
-		public override void MoveSelected(int orientation)
+		public override void Transpose(int orientation)
 		{
 			MarkDirty();
 			// 0 forces landscape and 1 forces portrait. Nothing happens if the page already has
@@ -496,7 +502,7 @@ namespace App.Printing
 			}
 		}
 
-		public override void OnMouseDown(ImagePreviewHost host, Point point, double width, double height)
+		public override void OnPointerDown(ImagePreviewHost host, Point point, double width, double height)
 		{
 			PressPoint = point;
 			PreviousPoint = point;
@@ -544,7 +550,7 @@ namespace App.Printing
 			}
 		}
 
-		public override void OnMouseMove(ImagePreviewHost host, Point point, double width, double height)
+		public override void OnPointerMove(ImagePreviewHost host, Point point, double width, double height)
 		{
 			IsDragging = true;
 			PreviousPoint = CurrentPoint;
@@ -603,7 +609,7 @@ namespace App.Printing
 			}
 		}
 
-		public override void OnMouseUp(ImagePreviewHost host, Point point, double width, double height)
+		public override void OnPointerUp(ImagePreviewHost host, Point point, double width, double height)
 		{
 			IsDragging = false;
 			PreviousPoint = CurrentPoint;

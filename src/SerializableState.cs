@@ -12,6 +12,10 @@ namespace App.Printing
         public string Title;
         public Highlight Extra;
 
+        // CollageLayout's names for Title and Extra.
+        public string PhotoPath { get { return Title; } set { Title = value; } }
+        public Highlight Image { get { return Extra; } set { Extra = value; } }
+
         public SerializableState() { }
         public SerializableState(string title) { Title = title; Extra = null; }
 

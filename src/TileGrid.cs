@@ -26,6 +26,7 @@ namespace App.Printing {
 
         public void RebuildTiles() {
             imageSources.Clear();
+            if (numberedSources.Count <= 0) { Rows = 0; Columns = 0; return; }
 
             for (int i = 0; i < Rows * Columns; i++) {
                 // New StringState objects are built from titles only, and cell i gets picture i
@@ -103,15 +104,15 @@ namespace App.Printing {
             }
         }
         
-        public override Dictionary<object, object> WriteSettings(Dictionary<object, object> dict) {
-            var dictArray = base.WriteSettings(dict);
+        public override Dictionary<object, object> SaveState(Dictionary<object, object> dict) {
+            var dictArray = base.SaveState(dict);
             // Dictionary.Add throws if either key is already present in dict.
             dict.Add(PackedStrings.ReadPackedString(5515), Rows);
             dict.Add(PackedStrings.ReadPackedString(5522), Columns);
             return dict;
         }
-        public override void ReadSettings(Dictionary<object, object> dict) {
-            base.ReadSettings(dict);
+        public override void LoadState(Dictionary<object, object> dict) {
+            base.LoadState(dict);
             if (dict.ContainsKey(PackedStrings.ReadPackedString(5515))) {
                 // The stored value must be a boxed Int64, because unboxing to any other type
                 // throws.
@@ -262,7 +263,7 @@ namespace App.Printing {
             }
         }
 
-        public override void RenderGrid(ContainerVisual renderTarget, double w, double h, bool isForSaving) {
+        public override void RenderItems(ContainerVisual renderTarget, double w, double h, bool isForSaving) {
             if (Rows == 0 || Columns == 0)
                 return;
 
@@ -405,7 +406,7 @@ namespace App.Printing {
         public override void Transpose(int direction) {
             InitializeThreadSources();
             if (direction == 0) {
-                // Direction 0 makes the collage portrait and 1 makes it landscape. Other values,
+                // Direction 0 makes it landscape and 1 portrait (initForWidth is the height). Other values,
                 // or a collage already in that orientation, change nothing. imageSources keeps its
                 // order, so cells refill row by row in the new shape.
                 if (initForWidth > initForHeight) {
@@ -492,7 +493,7 @@ namespace App.Printing {
             }
         }
 
-        public override void ShuffleTiles() {
+        public override void Reset() {
             if (numberedSources.Count <= 0)
                 return;
 
@@ -516,7 +517,7 @@ namespace App.Printing {
             }
         }
 
-        public override void RemoveSelected() {
+        public override void DeleteSelected() {
             if (dragedImageId >= 0) {
                 // Removing by picture clears every cell that shows the same URL, not only the
                 // selected one.
@@ -539,7 +540,7 @@ namespace App.Printing {
             }
         }
 
-        public override void HandlePress(ImagePreviewHost customCanvas, Point pt, double w, double h) {
+        public override void OnPointerDown(ImagePreviewHost customCanvas, Point pt, double w, double h) {
             zoomInMousePoint = pt;
             prevMousePoint = pt;
             currMousePoint = pt;
@@ -597,7 +598,7 @@ namespace App.Printing {
             }
         }
 
-        public override void HandleDrag(ImagePreviewHost customCanvas, Point pt, double w, double h) {
+        public override void OnPointerMove(ImagePreviewHost customCanvas, Point pt, double w, double h) {
             draggedImageMoved = true;
             prevMousePoint = currMousePoint;
             currMousePoint = pt;
@@ -664,7 +665,7 @@ namespace App.Printing {
             }
         }
 
-        public override void HandleRelease(ImagePreviewHost customCanvas, Point pt, double w, double h) {
+        public override void OnPointerUp(ImagePreviewHost customCanvas, Point pt, double w, double h) {
             draggedImageMoved = false;
             prevMousePoint = currMousePoint;
             currMousePoint = pt;

@@ -21,6 +21,9 @@ namespace App.Printing
 			return r1 < r2 ? r2 : r1;
 		}
 
+		// CollageLayout's name for ScaleToFit.
+		public double GetArea(double wdth, double hght) { return ScaleToFit(wdth, hght); }
+
 		public double GetAspectRatio()
 		{
 			// A zero height gives infinity or NaN, because double division does not throw.
