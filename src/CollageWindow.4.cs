@@ -26,7 +26,7 @@ namespace App.Printing {
         public byte[] SerializeDocument() { return serializeCollage(); }
         private BitmapImage LoadImage(string path) { return loadCachedImage(path); }
         public string RenderToPng(int width, int height) { return renderSmartCollageToDisk(width, height); }
-        public string GetEncodeType(string path) { return GetImageFormat(path); }
+        public string GetEncodeType(string path) { string format = GetImageFormat(path); return format.Equals(PackedStrings.ReadPackedString(2875)) ? "svg" : format; }
         private void RefreshPageControls() { RefreshPageSettings(); }
         private void RefreshSelectionControls() { RefreshPageSettings(); }
         private void RefreshPreview() { RefreshPageSettings(); }
@@ -75,7 +75,7 @@ namespace App.Printing {
         }
 
         /// <summary>
-        /// Writes the document's page settings into the controls of the Photos and Collage tabs.
+        /// Writes the document's page settings into the controls of the Collage tab and the locks.
         /// The flag keeps the guarded change handlers from writing the values back; it is restored,
         /// not cleared, because callers may already hold it.
         /// </summary>
@@ -320,8 +320,8 @@ namespace App.Printing {
         }
 
         /// <summary>
-        /// Prints the collage as large as the printable area allows, keeping the page's aspect and
-        /// centred.
+        /// Prints the collage as large as the page's imageable area allows, keeping the page's
+        /// aspect and centred in that area (the whole sheet when the printer gives no area).
         /// </summary>
         private void PrintCmdExecuted(object sender, ExecutedRoutedEventArgs e) {
             if (isBusy) {
@@ -331,7 +331,11 @@ namespace App.Printing {
             if (dialog.ShowDialog() != true) {
                 return;
             }
-            Rect area = ComputeContentRect(new Rect(0, 0, dialog.PrintableAreaWidth, dialog.PrintableAreaHeight));
+            System.Printing.PageImageableArea imageable = dialog.PrintQueue.GetPrintCapabilities(dialog.PrintTicket).PageImageableArea;
+            Rect sheet = imageable == null ? new Rect(0, 0, dialog.PrintableAreaWidth, dialog.PrintableAreaHeight)
+                : new Rect(imageable.OriginWidth, imageable.OriginHeight, imageable.ExtentWidth, imageable.ExtentHeight);
+            Rect area = ComputeContentRect(sheet);
+            area.Offset(sheet.X, sheet.Y);
             DrawingVisual collage = new DrawingVisual();
             document.RenderTo(collage, (int)area.Width, (int)area.Height, true);
             collage.Offset = new Vector(area.X, area.Y);

@@ -275,6 +275,7 @@ namespace App.Printing {
             this.PrepareForChange();
             
             document.RemoveSelected();
+            this.RefreshImageList();
             // The selection controls are cleared first, so they show nothing left over from the
             // removed item before the refresh below.
             this.ClearSelectionControls();

@@ -558,7 +558,7 @@ namespace App.Printing
 		}
 
 		/// <summary>
-		/// Shows the picture at path as the page background: a thumbnail of at most 640 px for the
+		/// Shows the picture at path as the page background: a thumbnail decoded 640 px tall for the
 		/// preview (the export loads the file again), in rows chosen when it is first tiled.
 		/// </summary>
 		public void SetBackgroundImage(string path)
@@ -758,9 +758,10 @@ namespace App.Printing
 		#region Helpers for the layouts
 
 		/// <summary>
-		/// Runs first in every add, remove, rebuild and orientation change (also on the worker
-		/// thread that adds photos). The picture selection is dropped: no layout re-checks the
-		/// selected index after its items change.
+		/// The layouts call it, under the names below, in most of their add, remove, rebuild and
+		/// orientation changes (also on the worker thread that adds photos); CollageLayout's
+		/// AddItems and Reset clear only the selection. It creates any missing list and drops the
+		/// picture selection: no layout re-checks the selected index after its items change.
 		/// </summary>
 		public void BeforeStructureChange()
 		{
@@ -962,16 +963,7 @@ namespace App.Printing
 		public abstract void OpenSelected();
 
 		/// <summary>0 makes the page landscape and 1 portrait; nothing happens if it already is.</summary>
-		public virtual void Transpose(int orientation)
-		{
-			BeforeStructureChange();
-			if ((orientation == 0 && Height > Width) || (orientation == 1 && Height < Width))
-			{
-				int width = Width;
-				Width = Height;
-				Height = width;
-			}
-		}
+		public abstract void Transpose(int orientation);
 
 		/// <summary>Pointer press, move and release on the page, in page pixels of a w x h page.</summary>
 		public abstract void OnPointerDown(ImagePreviewHost host, Point point, double width, double height);

@@ -156,9 +156,9 @@ namespace App.Printing
         public override void ReadState(Dictionary<object, object> dict)
         {
             base.ReadState(dict);
-            // After JSON parsing the list is a JArray of long or double values, so every value is
-            // converted rather than unboxed. A missing or malformed list leaves the corners as they
-            // were.
+            // After JSON parsing the list is a JArray of JValue tokens, which Convert accepts, so
+            // every value is converted rather than unboxed. A missing or malformed list leaves the
+            // corners as they were.
             if (!dict.ContainsKey("Corners")) return;
             IEnumerable values = dict["Corners"] as IEnumerable;
             if (values == null || values is string) return;
