@@ -115,6 +115,7 @@ namespace App.Printing
                 thisAssembly = null;
                 string datasetName = args.Name;
                 string location = string.Empty;
+                string matchedKey = null;
 
                 foreach (string dataset in assemblyNames.Keys)
                 {
@@ -130,6 +131,7 @@ namespace App.Printing
                             return thisAssembly;
                         }
                         location = assemblyNames[dataset] as string;
+                        matchedKey = dataset;
                         break;
                     }
                 }
@@ -239,8 +241,9 @@ namespace App.Printing
 
                         }
 
-                        // Cache the assembly to avoid excessive Assembly Loading
-                        resolveCache[datasetName] = thisAssembly;
+                        // Cache the assembly under the matched key, which the lookup above reads, to
+                        // avoid excessive Assembly Loading
+                        resolveCache[matchedKey] = thisAssembly;
                         // Only the first resource with the matching name is loaded.
                         break;
                     }
