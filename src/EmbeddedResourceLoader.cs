@@ -231,7 +231,7 @@ namespace App.Printing
 
                             if (pdb != null)
                             {
-                                string pdbPath = WriteAssemblyToTempFile(bytesLoad,
+                                string pdbPath = WriteAssemblyToTempFile(pdb,
                                     location, fileName, PackedStrings.ReadPackedString(11211));
 
                             }
