@@ -154,6 +154,7 @@ namespace App.Printing
 
 
                         byte[] bytesLoad = StreamUtil.ReadAllBytes(0, assemblyStream);
+                        assemblyStream.Close();
 
                         // Symbols are optional. Any error while looking them up leaves pdb null,
                         // and the assembly is loaded without them.
@@ -171,6 +172,7 @@ namespace App.Printing
 
                                     pdb = StreamUtil.ReadAllBytes(0,
                                     pdbStream);
+                                    pdbStream.Close();
                                 }
                             }
                         }
