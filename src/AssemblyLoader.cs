@@ -46,6 +46,7 @@ namespace App.Printing
             {
                 Stream stream = assembly.GetManifestResourceStream(resource);
                 byte[] bytes = StreamUtil.ReadAllBytes(0, stream);
+                stream.Close();
                 return Assembly.Load(bytes);
             }
             return null;
