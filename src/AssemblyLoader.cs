@@ -40,10 +40,12 @@ namespace App.Printing
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
             string resource = GetResource(assembly);
-            // Only requests whose name begins with the derived resource name are answered. All
-            // others get null, so normal probing continues.
+            // Only requests whose name begins with the derived resource name are answered, with
+            // the copy loaded at start once there is one. All others get null, so normal probing
+            // continues.
             if (args.Name.StartsWith(resource))
             {
+                if (formsAssembly != null) return formsAssembly;
                 Stream stream = assembly.GetManifestResourceStream(resource);
                 byte[] bytes = StreamUtil.ReadAllBytes(0, stream);
                 stream.Close();
