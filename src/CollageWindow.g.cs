@@ -242,6 +242,7 @@ namespace App.Printing {
                         this.OpenDocument(data, startupPath);
                     }
                     catch (System.Exception ) {
+                        this.NotCollageFile();
                     }
                 }
             }
