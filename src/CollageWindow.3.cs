@@ -534,7 +534,9 @@ namespace App.Printing {
         private void OnWorkCompleted(object s, RunWorkerCompletedEventArgs args) {
             BusyIndicator.Hide();
 
-            string outputFile = (string)args.Result;
+            // A failed render has no Result to read (reading it rethrows the error), so it counts as
+            // no file.
+            string outputFile = args.Error == null ? (string)args.Result : null;
 
             // A null result means no file was produced, so nothing is opened.
             if (outputFile != null) {
