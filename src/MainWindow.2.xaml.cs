@@ -26,6 +26,11 @@ namespace App.Printing {
             // encoded image file.
             BusyIndicator.Toggle();
             EndBusyAndLoad(null);
+            // A failed render has no Result to read (reading it rethrows the error).
+            if (args.Error != null) {
+                shareStatus.ShareFailed();
+                return;
+            }
             string imagePath = (string)args.Result;
             var client = new Facebook.FacebookClient((string)Application.Current.Properties["access_token"]);
             byte[] imageBytes = System.IO.File.ReadAllBytes(imagePath);
