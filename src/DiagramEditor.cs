@@ -345,7 +345,7 @@ namespace App.Printing
 				shadow.Opacity = 0.7;
 				double shadowX = shadowOffsetX*(arbWidth/2400.0)*30.0;
 				double shadowY = shadowOffsetY*(arbWidth/2400.0)*30.0;
-				shadow.Direction = Math.Atan2(shadowY, shadowX)*(180.0/Math.PI);
+				shadow.Direction = Math.Atan2(-shadowY, shadowX)*(180.0/Math.PI);
 				shadow.ShadowDepth = Math.Sqrt(shadowX*shadowX + shadowY*shadowY);
 				// Snapshots use the slower, higher-quality shadow and carry no outline or handles.
 				if(isSnapShot)

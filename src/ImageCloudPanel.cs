@@ -415,9 +415,9 @@ namespace App.Printing {
 				shadow.Opacity = 0.7;
 				double ee = ShadowOffsetX * (width / 2400) * 30;
 				double edds = ShadowOffsetY * (width / 2400) * 30;
-				// The X and Y offsets are turned into the angle in degrees and the length that
-				// DropShadowEffect expects.
-				shadow.Direction = Math.Atan2(edds, ee) * 180 / Math.PI;
+				// The X and Y offsets (Y down the page) are turned into the angle in degrees
+				// (counter-clockwise, Y up) and the length that DropShadowEffect expects.
+				shadow.Direction = Math.Atan2(-edds, ee) * 180 / Math.PI;
 				shadow.ShadowDepth = Math.Sqrt(ee * ee + edds * edds);
 				if (highQuality) {
 					shadow.RenderingBias = RenderingBias.Quality;

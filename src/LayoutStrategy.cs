@@ -329,7 +329,7 @@ namespace App.Printing
 				double num = ShadowOffsetX * (width / 2400.0) * 30.0;
 				double num2 = ShadowOffsetY * (width / 2400.0) * 30.0;
 				// Converts the atan2 result from radians to degrees.
-				dropShadowEffect.Direction = Math.Atan2(num2, num) * 57.29577951308232;
+				dropShadowEffect.Direction = Math.Atan2(-num2, num) * 57.29577951308232;
 				dropShadowEffect.ShadowDepth = Math.Sqrt(num * num + num2 * num2);
 				if (highQuality)
 				{

@@ -103,7 +103,7 @@ namespace App.Printing
 				shadow.Opacity = 0.7;
 				double shadowX = ShadowXOffset * (width / 2400.0) * 30.0;
 				double shadowY = ShadowYOffset * (width / 2400.0) * 30.0;
-				shadow.Direction = Math.Atan2(shadowY, shadowX) * 180.0 / Math.PI;
+				shadow.Direction = Math.Atan2(-shadowY, shadowX) * 180.0 / Math.PI;
 				shadow.ShadowDepth = Math.Sqrt(shadowX * shadowX + shadowY * shadowY);
 				shadow.RenderingBias = highQuality ? RenderingBias.Quality : RenderingBias.Performance;
 				visual.Effect = shadow;

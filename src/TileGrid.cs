@@ -271,13 +271,13 @@ namespace App.Printing {
             if (useShadow) {
                 DropShadowEffect dropShadowEffect = new DropShadowEffect();
                 // The shadow is scaled to a 2400-wide canvas, with both offsets scaled by width.
-                // For example, w=1200 and offsets 1,1 give shadowX=shadowY=15, Direction 45 and
+                // For example, w=1200 and offsets 1,1 give shadowX=shadowY=15, Direction -45 and
                 // ShadowDepth about 21.2.
                 dropShadowEffect.BlurRadius = shadowBlurRadius * 30 * (w / 2400);
                 dropShadowEffect.Opacity = 0.7;
                 double shadowX = shadowOffsetX * (w / 2400) * 30;
                 double shadowY = shadowOffsetY * (w / 2400) * 30;
-                dropShadowEffect.Direction = Math.Atan2(shadowY, shadowX) * 180 / Math.PI;
+                dropShadowEffect.Direction = Math.Atan2(-shadowY, shadowX) * 180 / Math.PI;
                 dropShadowEffect.ShadowDepth = Math.Sqrt((shadowX * shadowX) + (shadowY * shadowY));
 
                 if (isForSaving)
