@@ -29,8 +29,8 @@ namespace App.Printing {
         
         private void changeBackgroundColor(object sender, RoutedEventArgs e) {
             this.PrepareForChange();
-            // The preview image is cleared before the dialog opens, so it stays cleared even if
-            // the user cancels.
+            // The preview image is cleared before the dialog opens; the refresh at the end shows
+            // the document's background image again, also when the user cancels.
             PreviewImage.Source = null;
             
             ColorPickerDialog colorDialog = new ColorPickerDialog();
