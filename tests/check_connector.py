@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Checks the window's wiring: the markup compiler's Connect for CollageWindow.xaml against the
-hand-kept Connect switch in src/CollageWindow.3.cs.
+hand-kept Connect switch in src/CollageWindow.Connect.cs.
 
 The markup compiler numbers every named or evented element of CollageWindow.xaml in document
 order and writes a Connect switch to obj/ (the build drops that file from compilation and uses
@@ -17,7 +17,7 @@ import re
 import sys
 
 ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
-HAND_FILE = os.path.join(ROOT, "src", "CollageWindow.3.cs")
+HAND_FILE = os.path.join(ROOT, "src", "CollageWindow.Connect.cs")
 DEFAULT_GENERATED = os.path.join(ROOT, "src", "obj", "Release", "net48", "CollageWindow.g.cs")
 
 CONNECT_SIGNATURE = re.compile(r"IComponentConnector\.Connect\s*\(\s*int\s+connectionId\s*,\s*object\s+target\s*\)")
@@ -112,11 +112,11 @@ def main(argv):
     differences = []
     for number in sorted(set(hand) | set(markup)):
         if number not in markup:
-            differences.append("case %d: only in CollageWindow.3.cs: %s" % (number, "; ".join(hand[number])))
+            differences.append("case %d: only in CollageWindow.Connect.cs: %s" % (number, "; ".join(hand[number])))
         elif number not in hand:
             differences.append("case %d: only in the XAML's connector: %s" % (number, "; ".join(markup[number])))
         elif hand[number] != markup[number]:
-            differences.append("case %d differs:\n    CollageWindow.3.cs: %s\n    XAML connector:     %s"
+            differences.append("case %d differs:\n    CollageWindow.Connect.cs: %s\n    XAML connector:     %s"
                                % (number, "; ".join(hand[number]), "; ".join(markup[number])))
     if not differences and hand_order != markup_order:
         differences.append("the cases are in a different order")
@@ -130,7 +130,7 @@ def main(argv):
         print("check_connector: FAIL - %d difference(s) between %s and %s"
               % (len(differences), os.path.relpath(HAND_FILE, ROOT), generated))
         return 1
-    print("check_connector: PASS - %d connections (ids %d-%d) in CollageWindow.xaml match CollageWindow.3.cs"
+    print("check_connector: PASS - %d connections (ids %d-%d) in CollageWindow.xaml match CollageWindow.Connect.cs"
           % (len(hand), min(hand), max(hand)))
     return 0
 

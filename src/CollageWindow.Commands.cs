@@ -11,8 +11,8 @@ using Microsoft.Win32;
 
 namespace App.Printing {
 
-    // Kept apart from CollageWindow.3.cs, whose WinForms using makes Button, MessageBox and the
-    // file dialogs ambiguous there.
+    // Kept apart from CollageWindow.Connect.cs, whose WinForms using makes Button, MessageBox and
+    // the file dialogs ambiguous there.
     public partial class CollageWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
 
         // The window files call some existing members by other names; each name forwards to the

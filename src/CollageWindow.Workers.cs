@@ -1,6 +1,6 @@
 /**
- * @file MainWindow.xaml.cs
- * Defines the main application. Provides most of the user interface.
+ * @file CollageWindow.Workers.cs
+ * The window's background work: adding, loading and saving collages, and preparing a post.
  */
 
 using System;
