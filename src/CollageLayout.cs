@@ -16,7 +16,7 @@ namespace App.Printing
 
         public CollageLayout() : base()
         {
-            LayoutName = PackedStrings.ReadPackedString(1217);
+            LayoutType = PackedStrings.ReadPackedString(1217);
             Spacing = 0.06;
             AllowSplit = true;
         }
@@ -28,7 +28,7 @@ namespace App.Printing
         /// </summary>
         public override int IndexOfLargest()
         {
-            if (Cells.Count <= 0)
+            if (Items.Count <= 0)
             {
                 return -1;
             }
@@ -36,12 +36,12 @@ namespace App.Printing
             int index = -1;
             double size = -1.0;
             int i = 0;
-            while (i < Cells.Count)
+            while (i < Items.Count)
             {
-                FlaggedState tile = (FlaggedState)Cells[i];
+                FlaggedState tile = (FlaggedState)Items[i];
                 if (!tile.IsCenter)
                 {
-                    double area = tile.GetArea(CanvasWidth, CanvasHeight);
+                    double area = tile.GetArea(Width, Height);
                     // The strict comparison means that when areas are equal, the earliest cell
                     // wins.
                     if (area > size)
@@ -64,12 +64,12 @@ namespace App.Printing
             
             ArrayList equals = new ArrayList();
             int j = 0;
-            while (j < Cells.Count)
+            while (j < Items.Count)
             {
-                FlaggedState tile = (FlaggedState)Cells[j];
+                FlaggedState tile = (FlaggedState)Items[j];
                 if (!tile.IsCenter)
                 {
-                    double area = tile.GetArea(CanvasWidth, CanvasHeight);
+                    double area = tile.GetArea(Width, Height);
                     // A 0.1% tolerance treats cells as equal in size despite floating-point drift.
                     // The largest cell always passes this test, so the list is never empty.
                     if (area > 0.999 * size && area < 1.001 * size)
@@ -82,7 +82,7 @@ namespace App.Printing
             for (int k = 0; k < equals.Count; k++)
             {
                 int x = (int)equals[k];
-                FlaggedState tile = (FlaggedState)Cells[x];
+                FlaggedState tile = (FlaggedState)Items[x];
                 Rect huh = tile.Bounds;
                 // This mirrors the cell horizontally. For example, X=0.1, W=0.3 becomes X=0.6,
                 // W=0.3.
@@ -93,9 +93,9 @@ namespace App.Printing
                 Point start = new Point(symm.X + 0.0001, symm.Y + 0.0001);
                 Point end = new Point(symm.X + symm.Width - 0.0001, symm.Y + symm.Height - 0.0001);
                 bool unique = true;
-                for (int j2 = 0; j2 < Cells.Count; j2++)
+                for (int j2 = 0; j2 < Items.Count; j2++)
                 {
-                    FlaggedState two = (FlaggedState)Cells[j2];
+                    FlaggedState two = (FlaggedState)Items[j2];
                     if (two.Bounds.Contains(start))
                     {
                         if (two.Bounds.Contains(end))
@@ -115,7 +115,7 @@ namespace App.Printing
         }
         
         /// <summary>
-        /// This fills Cells from the photos list. An empty layout gets the 7-cell seed. A layout
+        /// This fills Items from the photos list. An empty layout gets the 7-cell seed. A layout
         /// that holds repeated photos has those duplicates replaced by new photos. Each remaining
         /// photo then gets a cell carved out of the cell that ChooseSplitIndex picks.
         /// </summary>
@@ -127,7 +127,7 @@ namespace App.Printing
             Dictionary<string, int> pics = new Dictionary<string, int>();
             // This counts how many cells show each photo path. A count above 1 means the cell is a
             // duplicate that can be overwritten.
-            foreach (SerializableState tile in Cells)
+            foreach (SerializableState tile in Items)
             {
                 if (pics.ContainsKey(tile.PhotoPath))
                 {
@@ -138,7 +138,7 @@ namespace App.Printing
                     pics.Add(tile.PhotoPath, 1);
                 }
             }
-            if (Cells.Count <= 0)
+            if (Items.Count <= 0)
             {
                 // cam is the side of the square center, from 0.4 to 0.49. Taking cam = 0.4, the
                 // middle band spans y 0.3 to 0.7, and the side cells are 0.3 wide.
@@ -151,54 +151,54 @@ namespace App.Printing
                 // These repeats are what the duplicate branch later replaces.
                 url = (string)photos[index % photos.Count];
                 nextTile = new FlaggedState(url, new Rect(0.0, (1 + cam) / 2.0, center, (1 - cam) / 2.0), false);
-                Cells.Add(nextTile);
+                Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
                 nextTile = new FlaggedState(url, new Rect(center, (1 + cam) / 2.0, 1 - center, (1 - cam) / 2.0), false);
-                Cells.Add(nextTile);
+                Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
                 nextTile = new FlaggedState(url, new Rect(0.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
-                Cells.Add(nextTile);
+                Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
                 // This is the square center tile, the only seed cell flagged as center.
                 nextTile = new FlaggedState(url, new Rect((1 - cam) / 2.0, (1 - cam) / 2.0, cam, cam), true);
-                Cells.Add(nextTile);
+                Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
                 nextTile = new FlaggedState(url, new Rect((1 + cam) / 2.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
-                Cells.Add(nextTile);
+                Items.Add(nextTile);
                 ++index;
                 double center2 = CanSplit() ? 0.5 : 0.4 + BusyIndicator.NextRandom(20) / 100.0;
                 url = (string)photos[index % photos.Count];
                 nextTile = new FlaggedState(url, new Rect(0.0, 0.0, center2, (1 - cam) / 2.0), false);
-                Cells.Add(nextTile);
+                Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
                 nextTile = new FlaggedState(url, new Rect(center2, 0.0, 1 - center2, (1 - cam) / 2.0), false);
-                Cells.Add(nextTile);
+                Items.Add(nextTile);
                 ++index;
             }
             else if (pics.Keys.Count < 7)
             {
                 // Cells minus distinct photos equals the number of duplicate cells available for
                 // reuse. It is capped at the number of photos.
-                int start = Cells.Count - pics.Keys.Count;
+                int start = Items.Count - pics.Keys.Count;
                 int effStart = start < photos.Count ? start : photos.Count;
                 for (int j = 0; j < effStart; j++)
                 {
                     // index advances once per reused duplicate, so the split loop below skips the
                     // photos already placed.
                     ++index;
-                    for (int k = 0; k < Cells.Count; k++)
+                    for (int k = 0; k < Items.Count; k++)
                     {
-                        if (pics.ContainsKey(((SerializableState)Cells[k]).PhotoPath))
+                        if (pics.ContainsKey(((SerializableState)Items[k]).PhotoPath))
                         {
-                            if (pics[((SerializableState)Cells[k]).PhotoPath] > 1)
+                            if (pics[((SerializableState)Items[k]).PhotoPath] > 1)
                             {
-                                pics[((SerializableState)Cells[k]).PhotoPath] = pics[((SerializableState)Cells[k]).PhotoPath] - 1;
-                                SerializableState tile = (SerializableState)Cells[k];
+                                pics[((SerializableState)Items[k]).PhotoPath] = pics[((SerializableState)Items[k]).PhotoPath] - 1;
+                                SerializableState tile = (SerializableState)Items[k];
                                 tile.PhotoPath = (string)photos[j];
                                 tile.Image = null;
                                 break;
@@ -224,7 +224,7 @@ namespace App.Printing
                     Rect rect = SplitCell(bigTile);
                     nextTile = new FlaggedState(url, rect, false);
                 }
-                Cells.Add(nextTile);
+                Items.Add(nextTile);
             }
         }
         
@@ -267,7 +267,7 @@ namespace App.Printing
             bool start = false;
             // This is recorded before building, so OnLayoutCreated fires only when the layout
             // starts out empty.
-            if (Cells.Count <= 0)
+            if (Items.Count <= 0)
             {
                 start = true;
             }
@@ -281,8 +281,8 @@ namespace App.Printing
             BuildLayout(pics, images);
             foreach (string s in paths)
             {
-                int index = PhotoPaths.Add(s);
-                PhotoImages.Add(s, images[s]);
+                int index = ImagePaths.Add(s);
+                Images.Add(s, images[s]);
             }
             if (start)
             {
@@ -295,12 +295,12 @@ namespace App.Printing
             ClearSelection();
             // An empty layout stays empty. Otherwise it is rebuilt from scratch with fresh random
             // sizes.
-            if (Cells.Count <= 0)
+            if (Items.Count <= 0)
             {
                 return;
             }
-            Cells.Clear();
-            BuildLayout(GetPhotoPaths(), PhotoImages);
+            Items.Clear();
+            BuildLayout(GetImagePathsForRebuild(), Images);
             OnLayoutCreated();
         }
 
@@ -310,15 +310,15 @@ namespace App.Printing
         /// </summary>
         public void SwapSelected()
         {
-            if (SelectedIndex >= 0)
+            if (SelectedImageIndex >= 0)
             {
-                FlaggedState tile = (FlaggedState)Cells[SelectedIndex];
+                FlaggedState tile = (FlaggedState)Items[SelectedImageIndex];
                 if (!tile.IsCenter)
                 {
                     FlaggedState big = null;
-                    for (int i = 0; i < Cells.Count; i++)
+                    for (int i = 0; i < Items.Count; i++)
                     {
-                        big = (FlaggedState)Cells[i];
+                        big = (FlaggedState)Items[i];
                         if (big.IsCenter)
                         {
                             break;

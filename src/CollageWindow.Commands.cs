@@ -138,8 +138,8 @@ namespace App.Printing {
             if (AutoRotateCheck.IsChecked.GetValueOrDefault() != document.LockPictures) {
                 AutoRotateCheck.IsChecked = document.LockPictures;
             }
-            if (CenterCheck.IsChecked.GetValueOrDefault() != document.IsCentered) {
-                CenterCheck.IsChecked = document.IsCentered;
+            if (CenterCheck.IsChecked.GetValueOrDefault() != document.LockText) {
+                CenterCheck.IsChecked = document.LockText;
             }
 
             isRefreshPending = wasRefreshPending;

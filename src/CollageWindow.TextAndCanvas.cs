@@ -329,19 +329,19 @@ namespace App.Printing {
         /// back to 0, the same as the first entry.
         /// </summary>
         public int GetFontCategoryIndex() {
-            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(2160))) {
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
                 return 0;
             }
-            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(2151))) {
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 return 1;
             }
-            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(1193))) {
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1193))) {
                 return 2;
             }
-            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(1217))) {
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
                 return 3;
             }
-            if (document.FontCategory.Equals(PackedStrings.ReadPackedString(2169))) {
+            if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2169))) {
                 return 4;
             }
             return 0;
@@ -375,7 +375,7 @@ namespace App.Printing {
             UndoButton.IsEnabled = true;
             RedoButton.IsEnabled = document.CanRedo();
             NextPageButton.IsEnabled = (document.HasPages() 
-                        && !document.IsLastPage);
+                        && !document.TransparentBackground);
             // Next is additionally blocked on the last page; previous is enabled whenever pages
             // exist.
             PreviousPageButton.IsEnabled = document.HasPages();
@@ -444,7 +444,7 @@ namespace App.Printing {
                 // With no caption selected, the grid shown depends on state: the preview while the
                 // document is busy (refresh disabled), otherwise the layout grid, and only when
                 // there are images.
-                if (document.IsBusy) {
+                if (document.LockText) {
                     RefreshButton.IsEnabled = false;
                     LayoutGrid.Visibility = global::System.Windows.Visibility.Hidden;
                     PreviewGrid.Visibility = global::System.Windows.Visibility.Visible;

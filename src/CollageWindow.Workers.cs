@@ -121,7 +121,7 @@ namespace App.Printing {
                 }
                 // foundPaths keeps drop order, while foundImages maps each path to its decoded
                 // bitmap.
-                OwnerWindow.document.AddImages(foundPaths, foundImages);
+                OwnerWindow.document.AddItems(foundPaths, foundImages);
             }
         }
 
@@ -135,7 +135,7 @@ namespace App.Printing {
             // LAMBDA
             public void LoadImages(object sender, DoWorkEventArgs args) {
                 // Each position in FilePaths is kept or recorded as failed. FailedIndices
-                // therefore stays in ascending order for RemoveImagesAt.
+                // therefore stays in ascending order for RemoveItems.
                 for (int index=0; index<FilePaths.Count; index++) {
                     string path = (string)FilePaths[index];
                     BitmapImage image = OwnerWindow.LoadImage(path);
@@ -159,21 +159,21 @@ namespace App.Printing {
                     OwnerWindow.HandleMissingInputs();
                     // Failed entries are removed before the document is checked and installed, so
                     // the canvas never sees unloaded images.
-                    Document.RemoveImagesAt(FailedIndices);
+                    Document.RemoveItems(FailedIndices);
                 }
-                if (Document.OrientationImagePath!=null) {
+                if (Document.BackgroundImagePath!=null) {
                     // The orientation image is loaded here on the UI thread, as a thumbnail capped
                     // at 640.
-                    BitmapImage orientationImage = BusyIndicator.LoadThumbnail(Document.OrientationImagePath,false,640);
+                    BitmapImage orientationImage = BusyIndicator.LoadThumbnail(Document.BackgroundImagePath,false,640);
                     if (orientationImage!=null) {
-                        Document.OrientationImage = orientationImage;
+                        Document.BackgroundImage = orientationImage;
                         OwnerWindow.PreviewImage.Source = orientationImage;
                     } else {
                         inputMissing = true;
                         OwnerWindow.HandleMissingInputs();
-                        Document.OrientationImagePath=null;
-                        Document.OrientationImage=null;
-                        Document.UseOrientationImage = false;
+                        Document.BackgroundImagePath=null;
+                        Document.BackgroundImage=null;
+                        Document.UseBackgroundImage = false;
                     }
                 }
                 if (inputMissing) {
@@ -184,9 +184,9 @@ namespace App.Printing {
                 }
                 // A loaded project is accepted only with width and height from 100 to 9000 and dpi
                 // from 72 to 600. Otherwise a fresh document replaces it, and nothing below runs.
-                if ( (Document.OutputWidth<100) || (Document.OutputWidth>9000)  ||
-                    (Document.OutputHeight<100) || (Document.OutputHeight>9000)  ||
-                    (Document.Dpi<72) || (Document.Dpi>600) ) {
+                if ( (Document.Width<100) || (Document.Width>9000)  ||
+                    (Document.Height<100) || (Document.Height>9000)  ||
+                    (Document.Resolution<72) || (Document.Resolution>600) ) {
                     OwnerWindow.CreateNewDocument();
                     return;
                 }
@@ -243,7 +243,7 @@ namespace App.Printing {
                     result["_save_success"] = success;
                 } else {
                     try {
-                        var bitmap = OwnerWindow.RenderBitmap(OwnerWindow.document.OutputWidth,OwnerWindow.document.OutputHeight);
+                        var bitmap = OwnerWindow.RenderBitmap(OwnerWindow.document.Width,OwnerWindow.document.Height);
                         // Freezing lets the bitmap, made on this worker thread, be used in
                         // OnSaveCompleted on the UI thread.
                         bitmap.Freeze();

@@ -18,7 +18,7 @@ namespace App.Printing {
             document.LockPictures = AutoRotateCheck.IsChecked.GetValueOrDefault();
             
             if (AutoRotateCheck.IsChecked.GetValueOrDefault()) {
-                document.SelectedIndex = -1;
+                document.SelectedImageIndex = -1;
             }
             
             AppHost.InvalidateVisual();
@@ -166,9 +166,9 @@ namespace App.Printing {
             this.PrepareForChange();
             
             if (PortraitRadio.IsChecked.GetValueOrDefault()) {
-                document.SetOrientation(0);
+                document.Transpose(0);
             } else if (LandscapeRadio.IsChecked.GetValueOrDefault()) {
-                document.SetOrientation(1);
+                document.Transpose(1);
             }
             
             // A change of orientation resets the pattern row count in the same way as a new

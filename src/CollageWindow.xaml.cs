@@ -149,7 +149,7 @@ namespace App.Printing {
 			BusyIndicator.ToggleKeyboardInput();
 			MarkModified ();
 
-			document.RemoveImages (indices);
+			document.RemoveItems (indices);
 
 			RefreshPageList ();
 			AppHost.InvalidateVisual();
@@ -504,7 +504,7 @@ namespace App.Printing {
 			// Settings and images are copied before the swap, so the new layout starts with the
 			// same pictures.
 			newDocument.CopySettingsFrom (document);
-			newDocument.AddImages (document.ImagePaths, document.ImageInfo);
+			newDocument.AddItems (document.ImagePaths, document.Images);
 			document = newDocument;
 			// updateLayout runs only after the swap, so panel visibility follows the new layout
 			// type.
@@ -528,11 +528,11 @@ namespace App.Printing {
 
 		private void changeLockText(object sender, RoutedEventArgs e)
 		{
-			document.IsCentered = CenterCheck.IsChecked == true;
+			document.LockText = CenterCheck.IsChecked == true;
 			if (CenterCheck.IsChecked == true) {
-				// Turning centring on clears any chosen centre image, and -1 means no image is
-				// chosen.
-				document.CenterImageIndex = -1;
+				// Locking the text clears the caption selection, and -1 means no caption is
+				// selected.
+				document.SelectedTextIndex = -1;
 			}
 			AppHost.InvalidateVisual();
 			RefreshEditorControls ();

@@ -22,8 +22,8 @@ namespace App.Printing
 		
 		public DiagramEditor(): base()
 		{
-			imagePositionID = PackedStrings.ReadPackedString(2169);
-			minTileMargin = 0.06;
+			LayoutType = PackedStrings.ReadPackedString(2169);
+			Spacing = 0.06;
 			IsOverFirstIcon = false;
 			IsOverSecondIcon = false;
 		}
@@ -34,15 +34,15 @@ namespace App.Printing
 		/// </summary>
 		public virtual int FindLargestNodeIndex()
 		{
-			if(tileArray.Count <= 0) return -1;
+			if(Items.Count <= 0) return -1;
 			
 			int index = 0;
-			Node mT = (Node)(tileArray[0]);
-			double mR = mT.calcSizeRatio(tileMonitorMargin, importBoundary)[PackedStrings.ReadPackedString(1240)];
-			for(int i=1; i<tileArray.Count; i++)
+			Node mT = (Node)(Items[0]);
+			double mR = mT.calcSizeRatio(Width, Height)[PackedStrings.ReadPackedString(1240)];
+			for(int i=1; i<Items.Count; i++)
 			{
-				Node T = (Node)(tileArray[i]);
-				double sR = T.calcSizeRatio(tileMonitorMargin, importBoundary)[PackedStrings.ReadPackedString(1240)];
+				Node T = (Node)(Items[i]);
+				double sR = T.calcSizeRatio(Width, Height)[PackedStrings.ReadPackedString(1240)];
 				if(sR>mR)
 				{
 					mR = sR;
@@ -54,7 +54,7 @@ namespace App.Printing
 		
 		public System.Collections.ArrayList SplitCurve(int whichTile)
 		{			
-			Node T = (Node)(tileArray[whichTile]);
+			Node T = (Node)(Items[whichTile]);
 			
 			// For a non-negative Next(), each ratio falls in 0.42..0.58, so neither half gets
 			// thinner than 42% of the tile. A draw of 7 gives 0.49, which puts the cut point 49%
@@ -62,7 +62,7 @@ namespace App.Printing
 			double ratioW = 0.42 + (BusyIndicator.Next()%17)/100.0;
 			double ratioH = 0.42 + (BusyIndicator.Next()%17)/100.0;			
 
-			int vNum = (int)T.calcSizeRatio(tileMonitorMargin, importBoundary)[PackedStrings.ReadPackedString(1272)];
+			int vNum = (int)T.calcSizeRatio(Width, Height)[PackedStrings.ReadPackedString(1272)];
 			Point p0 = (Point)T.tileBorderLinePointsDiv[0];
 			Point p1 = (Point)T.tileBorderLinePointsDiv[1];
 			Point p2 = (Point)T.tileBorderLinePointsDiv[2];
@@ -115,11 +115,11 @@ namespace App.Printing
 		public double MinimumNodeValue(double arbWidth, double arbHeight)
 		{
 			// With no tiles this gives 0, which makes both spacing and margin 0.
-			if(tileArray.Count <= 0) return 0.0;
+			if(Items.Count <= 0) return 0.0;
 
-			Node first = (Node)(tileArray[0]);
+			Node first = (Node)(Items[0]);
 			double minMaxSideLen = first.calcSizeRatio(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
-			foreach(Node T in tileArray)
+			foreach(Node T in Items)
 			{
 				double maxSideLen = T.calcSizeRatio(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
 				if(maxSideLen<minMaxSideLen)
@@ -132,23 +132,23 @@ namespace App.Printing
 		
 		public double ComputeSpacing(double arbWidth, double arbHeight)
 		{
-			// With minTileMargin at 0.06, the spacing is 4.2% of the smallest tile value: 500
+			// With Spacing at 0.06, the spacing is 4.2% of the smallest tile value: 500
 			// gives 21.
-			return MinimumNodeValue(arbWidth, arbHeight)*0.7*minTileMargin;
+			return MinimumNodeValue(arbWidth, arbHeight)*0.7*Spacing;
 		}
 		
 		public double ComputeMargin(double arbWidth, double arbHeight)
 		{
-			return MinimumNodeValue(arbWidth, arbHeight)*outerTileMargin;
+			return MinimumNodeValue(arbWidth, arbHeight)*CornerRadius;
 		}		
 		
 		public int HitTestNode(Point pt, double arbWidth, double arbHeight)
 		{
 			double mgn = ComputeSpacing(arbWidth, arbHeight);
 			
-			for(int i=0; i<tileArray.Count; i++)
+			for(int i=0; i<Items.Count; i++)
 			{
-				Node T = (Node)(tileArray[i]);
+				Node T = (Node)(Items[i]);
 				// The tile is inset by the spacing with no outer margin, so a point in the gap
 				// between tiles hits nothing and returns -1.
 				Geometry tileGeo = T.getPolyTile(arbWidth, arbHeight, mgn, 0);
@@ -163,9 +163,9 @@ namespace App.Printing
 		
 		public void UpdateHandlePositions(double arbWidth, double arbHeight)
 		{
-			if(focusedTile<0) return;
+			if(SelectedImageIndex<0) return;
 			
-			Node T = (Node)(tileArray[focusedTile]);
+			Node T = (Node)(Items[SelectedImageIndex]);
 			Rect retButtonRect = T.getTileBoundRect();
 
 			Point posToUse = new Point((retButtonRect.X+retButtonRect.Width/2.0)*arbWidth, (retButtonRect.Y+retButtonRect.Height/2.0)*arbHeight);
@@ -174,38 +174,38 @@ namespace App.Printing
 			// centre is within 160 px of the right edge.
 			if(posToUse.X<arbWidth-160.0)
 			{
-				deleteButtonPos = new Point(posToUse.X+80.0, (posToUse.Y - deleteButtonImage.Height/2.0));
-				twistButtonPos = new Point(posToUse.X+120.0, (posToUse.Y - twistButtonImage.Height/2.0));
+				PanHandlePosition = new Point(posToUse.X+80.0, (posToUse.Y - PanHandleImage.Height/2.0));
+				ZoomHandlePosition = new Point(posToUse.X+120.0, (posToUse.Y - ZoomHandleImage.Height/2.0));
 			}
 			else
 			{
-				deleteButtonPos = new Point(posToUse.X-80.0, (posToUse.Y - deleteButtonImage.Height/2.0));
-				twistButtonPos = new Point(posToUse.X-120.0, (posToUse.Y - twistButtonImage.Height/2.0));
+				PanHandlePosition = new Point(posToUse.X-80.0, (posToUse.Y - PanHandleImage.Height/2.0));
+				ZoomHandlePosition = new Point(posToUse.X-120.0, (posToUse.Y - ZoomHandleImage.Height/2.0));
 			}
 		}
 		
 		public void SortNodes()
 		{
-			if(tileArray.Count <= 0) return;
+			if(Items.Count <= 0) return;
 			
 			NodeComparer tileSort = new NodeComparer();
-			tileArray.Sort(tileSort);
+			Items.Sort(tileSort);
 			
 			ArrayList tileImgNames = new ArrayList();
-			foreach(Node T in tileArray)
+			foreach(Node T in Items)
 			{
 				tileImgNames.Add(T.Title);
 			}
 			ImageNameComparer tileImgNamesComparer = new ImageNameComparer();
-			tileImgNamesComparer.innerDictRef = innerDict;
+			tileImgNamesComparer.innerDictRef = Images;
 			tileImgNames.Sort(tileImgNamesComparer);
 			
 			// Tiles and titles are sorted independently and titles are then dealt out in tile
 			// order. Extra is cleared because the stored pan and zoom were sized for the photo's
 			// previous tile.
-			for(int i=0; i<tileArray.Count; i++)
+			for(int i=0; i<Items.Count; i++)
 			{
-				Node T = (Node)(tileArray[i]);
+				Node T = (Node)(Items[i]);
 				T.Title = (string)(tileImgNames[i]);
 				T.Extra = null;
 			}
@@ -229,11 +229,11 @@ namespace App.Printing
 		
 		public override void AddItems(System.Collections.ArrayList imgNames, System.Collections.Generic.Dictionary<string, BitmapImage> imgBmpDict)
 		{
-			createTileFilters();
+			BeforeStructureChange();
 			if(imgNames == null || imgNames.Count == 0) return;
 			
 			bool TA = false;
-			if(tileArray.Count <= 0)
+			if(Items.Count <= 0)
 			{
 				TA = true;
 			}
@@ -257,14 +257,14 @@ namespace App.Printing
 
 					T = new Node(imgN, tileLs);
 				}
-				tileArray.Add(T);
+				Items.Add(T);
 			}
 		 
 			foreach(string imgN in imgNames)
 			{
-				imageFilterNames.Add(imgN);
+				ImagePaths.Add(imgN);
 				// Every added name must have a bitmap in imgBmpDict, otherwise the indexer throws.
-				innerDict[imgN] = imgBmpDict[imgN];
+				Images[imgN] = imgBmpDict[imgN];
 			}
 			
 			// Sorting only happens when the collage started empty, so adding photos to an existing
@@ -277,24 +277,24 @@ namespace App.Printing
 		
 		public override void RemoveItems(ArrayList idxs)
 		{
-			createTileFilters();
-			if(idxs == null || idxs.Count == 0 || imageFilterNames == null || imageFilterNames.Count <= 0) return;
+			BeforeStructureChange();
+			if(idxs == null || idxs.Count == 0 || ImagePaths == null || ImagePaths.Count <= 0) return;
 			
 			// Sorting puts the smallest and largest index at the ends, so the two bounds checks
-			// cover every index. The indices refer to positions in imageFilterNames.
+			// cover every index. The indices refer to positions in ImagePaths.
 			idxs.Sort();
-			if((int)(idxs[0])>=imageFilterNames.Count) return;
-			if((int)(idxs[idxs.Count-1])>=imageFilterNames.Count) return;
+			if((int)(idxs[0])>=ImagePaths.Count) return;
+			if((int)(idxs[idxs.Count-1])>=ImagePaths.Count) return;
 			
 			ArrayList tileNmsToDel = new ArrayList();
 		 
 			foreach(int idx in idxs)
 			{
-				tileNmsToDel.Add(imageFilterNames[idx]);
+				tileNmsToDel.Add(ImagePaths[idx]);
 			}
 			
 			ArrayList tileNmsRemained = new ArrayList();
-			foreach(string tn in imageFilterNames)
+			foreach(string tn in ImagePaths)
 			{
 				if(!(tileNmsToDel.Contains(tn)))
 				{
@@ -305,9 +305,9 @@ namespace App.Printing
 			if(tileNmsRemained.Count > 0)
 			{
 				int rndIdx = BusyIndicator.Next()%tileNmsRemained.Count;
-				for(int i=0; i<tileArray.Count; i++)
+				for(int i=0; i<Items.Count; i++)
 				{
-					Node T = (Node)(tileArray[i]);
+					Node T = (Node)(Items[i]);
 					if(tileNmsToDel.Contains(T.Title))
 					{
 						// Tiles that lost their photo take the remaining photos round-robin from a
@@ -322,29 +322,29 @@ namespace App.Printing
 			else
 			{
 				// With no photos left, every tile is dropped.
-				tileArray.Clear();
+				Items.Clear();
 			}
 			foreach(string tn in tileNmsToDel)
 			{
-				imageFilterNames.Remove(tn);
-				innerDict.Remove(tn);
+				ImagePaths.Remove(tn);
+				Images.Remove(tn);
 			}
 		}
 		
 		public override void RenderItems(ContainerVisual canvas, double arbWidth, double arbHeight, bool isSnapShot)
 		{
-			if(tileArray.Count <= 0) return;
+			if(Items.Count <= 0) return;
 			
 			ContainerVisual tilesVisual = new ContainerVisual();
-			if(shadowEnabled)
+			if(DrawShadow)
 			{
 				DropShadowEffect shadow = new DropShadowEffect();
 				// Shadow sizes are tuned for a 2400-pixel-wide canvas and scale with width. An
 				// offset of 1 gives 30 px at 2400 wide and 15 px at 1200.
-				shadow.BlurRadius = shadowBlur*30.0*(arbWidth/2400.0);
+				shadow.BlurRadius = ShadowBlur*30.0*(arbWidth/2400.0);
 				shadow.Opacity = 0.7;
-				double shadowX = shadowOffsetX*(arbWidth/2400.0)*30.0;
-				double shadowY = shadowOffsetY*(arbWidth/2400.0)*30.0;
+				double shadowX = ShadowXOffset*(arbWidth/2400.0)*30.0;
+				double shadowY = ShadowYOffset*(arbWidth/2400.0)*30.0;
 				shadow.Direction = Math.Atan2(-shadowY, shadowX)*(180.0/Math.PI);
 				shadow.ShadowDepth = Math.Sqrt(shadowX*shadowX + shadowY*shadowY);
 				// Snapshots use the slower, higher-quality shadow and carry no outline or handles.
@@ -365,29 +365,29 @@ namespace App.Printing
 			// While a handle is being dragged, the focused photo is drawn whole behind the tiles
 			// and every other tile fades to 0.2. The loop below skips the focused tile's clipped
 			// draw.
-			if(focusedTile >= 0 && (IsOverFirstIcon || IsOverSecondIcon) && !isSnapShot)
+			if(SelectedImageIndex >= 0 && (IsOverFirstIcon || IsOverSecondIcon) && !isSnapShot)
 			{
-				Node focused = (Node)(tileArray[focusedTile]);
+				Node focused = (Node)(Items[SelectedImageIndex]);
 				Rect focusedRect = focused.calcTileRect(innerMgn, arbWidth, arbHeight);
-				drawBackgroundImage(tilesVisual, loadImage(focused.Title, isSnapShot, -1), focusedRect, focused.Extra, 1.0);
+				DrawFullImage(tilesVisual, GetImage(focused.Title, isSnapShot, -1), focusedRect, focused.Extra, 1.0);
 				tileOpacity = 0.2;
 			}
 			
 			Rect focusedTileRect = new Rect();
-			for(int i=0; i<tileArray.Count; i++)
+			for(int i=0; i<Items.Count; i++)
 			{
-				Node T = (Node)(tileArray[i]);
+				Node T = (Node)(Items[i]);
 				Geometry tileGeo = T.getPolyTile(arbWidth, arbHeight, innerMgn, outerMgn);
 				DrawingVisual tileVisual = new DrawingVisual();
 				tileVisual.Clip = tileGeo;
 				Rect tileRect = T.calcTileRect(innerMgn, arbWidth, arbHeight);
-				if(focusedTile != i || (!IsOverFirstIcon && !IsOverSecondIcon) || isSnapShot)
+				if(SelectedImageIndex != i || (!IsOverFirstIcon && !IsOverSecondIcon) || isSnapShot)
 				{
-					drawTileImage(tileVisual, T.Title, isSnapShot, false, tileRect, T.Extra, tileOpacity);
+					DrawImageItem(tileVisual, T.Title, isSnapShot, false, tileRect, T.Extra, tileOpacity);
 				}
 				tilesVisual.Children.Add(tileVisual);
 				
-				if(!isSnapShot && focusedTile == i)
+				if(!isSnapShot && SelectedImageIndex == i)
 				{
 					focusedTileRect = tileRect;
 					DrawingVisual borderVisual = new DrawingVisual();
@@ -403,23 +403,23 @@ namespace App.Printing
 			}
 			canvas.Children.Add(tilesVisual);
 			
-			if(focusedTile >= 0 && !isSnapShot)
+			if(SelectedImageIndex >= 0 && !isSnapShot)
 			{
-				Node F = (Node)(tileArray[focusedTile]);
-				double dragX = tileHovering.X - mouseDownPosition.X;
-				double dragY = tileHovering.Y - mouseDownPosition.Y;
-				if(moseveCursorHand && !IsOverFirstIcon && !IsOverSecondIcon)
+				Node F = (Node)(Items[SelectedImageIndex]);
+				double dragX = CurrentPoint.X - PressPoint.X;
+				double dragY = CurrentPoint.Y - PressPoint.Y;
+				if(IsDragging && !IsOverFirstIcon && !IsOverSecondIcon)
 				{
 					Rect dragRect = new Rect(focusedTileRect.X + dragX, focusedTileRect.Y + dragY, focusedTileRect.Width, focusedTileRect.Height);
-					drawTileImage(canvas, F.Title, isSnapShot, false, dragRect, F.Extra, 0.7);
+					DrawImageItem(canvas, F.Title, isSnapShot, false, dragRect, F.Extra, 0.7);
 					// During a tile drag only the photo preview is drawn, at 0.7 opacity, and the
 					// handles are left out.
 					return;
 				}
-				if(!moseveCursorHand || IsOverFirstIcon)
+				if(!IsDragging || IsOverFirstIcon)
 				{
-					Point deletePos = deleteButtonPos;
-					if(moseveCursorHand && IsOverFirstIcon)
+					Point deletePos = PanHandlePosition;
+					if(IsDragging && IsOverFirstIcon)
 					{
 						deletePos.X = deletePos.X + dragX;
 						deletePos.Y = deletePos.Y + dragY;
@@ -427,14 +427,14 @@ namespace App.Printing
 					DrawingVisual deleteVisual = new DrawingVisual();
 					using(DrawingContext dc = deleteVisual.RenderOpen())
 					{
-						dc.DrawImage(deleteButtonImage, new Rect(deletePos.X, deletePos.Y, deleteButtonImage.Width, deleteButtonImage.Height));
+						dc.DrawImage(PanHandleImage, new Rect(deletePos.X, deletePos.Y, PanHandleImage.Width, PanHandleImage.Height));
 					}
 					canvas.Children.Add(deleteVisual);
 				}
-				if(!moseveCursorHand || IsOverSecondIcon)
+				if(!IsDragging || IsOverSecondIcon)
 				{
-					Point twistPos = twistButtonPos;
-					if(moseveCursorHand && IsOverSecondIcon)
+					Point twistPos = ZoomHandlePosition;
+					if(IsDragging && IsOverSecondIcon)
 					{
 						twistPos.X = twistPos.X + dragX;
 						twistPos.Y = twistPos.Y + dragY;
@@ -442,7 +442,7 @@ namespace App.Printing
 					DrawingVisual twistVisual = new DrawingVisual();
 					using(DrawingContext dc = twistVisual.RenderOpen())
 					{
-						dc.DrawImage(twistButtonImage, new Rect(twistPos.X, twistPos.Y, twistButtonImage.Width, twistButtonImage.Height));
+						dc.DrawImage(ZoomHandleImage, new Rect(twistPos.X, twistPos.Y, ZoomHandleImage.Width, ZoomHandleImage.Height));
 					}
 					canvas.Children.Add(twistVisual);
 				}
@@ -451,13 +451,13 @@ namespace App.Printing
 		
 		public override void Reset()
 		{
-			createTileFilters();
-			if(tileArray.Count <= 0) return;
+			BeforeStructureChange();
+			if(Items.Count <= 0) return;
 			
 			// Every tile is re-split from scratch with fresh random ratios, so each rebuild gives
 			// a new layout. The early return keeps an empty collage empty.
-			tileArray.Clear();
-			ArrayList imgNames = collectImageNames();
+			Items.Clear();
+			ArrayList imgNames = GetImagePathsForRebuild();
 			foreach(string imgN in imgNames)
 			{
 				int iDtB = FindLargestNodeIndex();
@@ -477,58 +477,57 @@ namespace App.Printing
 
 					T = new Node(imgN, tileLs);
 				}
-				tileArray.Add(T);
+				Items.Add(T);
 			}
 			SortNodes();
 		}
 		
 		public override void DeleteSelected()
 		{
-			if(focusedTile >= 0)
+			if(SelectedImageIndex >= 0)
 			{
-				int innerIndex = imageFilterNames.IndexOf(((Node)(tileArray[focusedTile])).Title);
+				int innerIndex = ImagePaths.IndexOf(((Node)(Items[SelectedImageIndex])).Title);
 				ArrayList idxs = new ArrayList();
 				idxs.Add(innerIndex);
 				RemoveItems(idxs);
-				hideDeleteAndTwistButtons();
-				RebuildNodes();
+				ClearSelection();
+				Reset();
 			}
 		}
 		
 		public override void OpenSelected()
 		{
-			if(focusedTile >= 0)
+			if(SelectedImageIndex >= 0)
 			{
-				string name = ((Node)(tileArray[focusedTile])).Title;
-				editImageWithName(name);
+				string name = ((Node)(Items[SelectedImageIndex])).Title;
+				SetBackgroundImage(name);
 			}
 		}
 		
 		public override void Transpose(int margOption)
 		{
-			createTileFilters();
+			BeforeStructureChange();
 			if(margOption==0)
 			{
-				// tileMonitorMargin and importBoundary are passed where width and height go, so
-				// swapping them turns the page. Option 0 makes importBoundary the smaller one and
-				// option 1 the larger, and the rebuild only happens when a swap took place.
-				if(importBoundary>tileMonitorMargin)
+				// Swapping Width and Height turns the page. Option 0 makes Height the smaller one
+				// and option 1 the larger, and the rebuild only happens when a swap took place.
+				if(Height>Width)
 				{
-					int tmpSwp = importBoundary;
-					importBoundary = tileMonitorMargin;
-					tileMonitorMargin = tmpSwp;
-					RebuildNodes();
+					int tmpSwp = Height;
+					Height = Width;
+					Width = tmpSwp;
+					Reset();
 					return;
 				}
 			}
 			else if(margOption==1)
 			{
-				if(importBoundary<tileMonitorMargin)
+				if(Height<Width)
 				{
-					int tmpSwp = importBoundary;
-					importBoundary = tileMonitorMargin;
-					tileMonitorMargin = tmpSwp;
-					RebuildNodes();
+					int tmpSwp = Height;
+					Height = Width;
+					Width = tmpSwp;
+					Reset();
 					return;
 				}
 			}
@@ -536,24 +535,24 @@ namespace App.Printing
 		
 		public override void OnPointerDown(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
 		{
-			mouseDownPosition = mousePosWithinLine;
-			originalMousePosition = mousePosWithinLine;
-			tileHovering = mousePosWithinLine;
+			PressPoint = mousePosWithinLine;
+			PreviousPoint = mousePosWithinLine;
+			CurrentPoint = mousePosWithinLine;
 			IsOverFirstIcon = false;
 			IsOverSecondIcon = false;
 
-			if(focusedTile >= 0)
+			if(SelectedImageIndex >= 0)
 			{
-				Rect deleteButtonRect = new Rect(deleteButtonPos.X, deleteButtonPos.Y, deleteButtonImage.Width, deleteButtonImage.Height);
-				Rect twistButtonRect = new Rect(twistButtonPos.X, twistButtonPos.Y, twistButtonImage.Width, twistButtonImage.Height);
+				Rect deleteButtonRect = new Rect(PanHandlePosition.X, PanHandlePosition.Y, PanHandleImage.Width, PanHandleImage.Height);
+				Rect twistButtonRect = new Rect(ZoomHandlePosition.X, ZoomHandlePosition.Y, ZoomHandleImage.Width, ZoomHandleImage.Height);
 				// Handles are tested before tiles, so a handle lying over a tile takes the press.
-				if(deleteButtonRect.Contains(mouseDownPosition))
+				if(deleteButtonRect.Contains(PressPoint))
 				{
 					IsOverFirstIcon = true;
 					IsOverSecondIcon = false;
 					opt.Cursor = Cursors.Hand;
 				}
-				else if(twistButtonRect.Contains(mouseDownPosition))
+				else if(twistButtonRect.Contains(PressPoint))
 				{
 					IsOverFirstIcon = false;
 					IsOverSecondIcon = true;
@@ -563,40 +562,40 @@ namespace App.Printing
 			
 			if(!IsOverFirstIcon && !IsOverSecondIcon)
 			{
-				hideDeleteAndTwistButtons();
+				ClearSelection();
 				int pt = HitTestNode(mousePosWithinLine, arbWidth, arbHeight);
 				if(pt >= 0)
 				{
-					stickyTile();
-					focusedTile = pt;
+					OnPictureSelecting();
+					SelectedImageIndex = pt;
 					UpdateHandlePositions(arbWidth, arbHeight);
 					opt.Cursor = Cursors.Hand;
 				}
 			}
 			
-			if(focusedTile >= 0)
+			if(SelectedImageIndex >= 0)
 			{
-				SerializableState T = (SerializableState)(tileArray[focusedTile]);
+				SerializableState T = (SerializableState)(Items[SelectedImageIndex]);
 				if(T.Extra != null)
 				{
 					// This value is the baseline the second handle scales from for the whole drag.
-					tileImageRotationEngagementDegree = T.Extra.sourceRotationDegree;
+					ZoomAtPress = T.Extra.sourceRotationDegree;
 				}
 			}
 		}
 		
 		public override void OnPointerMove(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
 		{
-			moseveCursorHand = true;
+			IsDragging = true;
 			// The previous move position becomes the reference, so tdiffX and tdiffY below are
-			// per-event deltas. The second handle instead measures from mouseDownPosition, the
+			// per-event deltas. The second handle instead measures from PressPoint, the
 			// press point.
-			originalMousePosition = tileHovering;
-			tileHovering = mousePosWithinLine;
-			if(focusedTile >= 0)
+			PreviousPoint = CurrentPoint;
+			CurrentPoint = mousePosWithinLine;
+			if(SelectedImageIndex >= 0)
 			{
 				double old_tMgn = ComputeSpacing(arbWidth, arbHeight);
-				Node T = (Node)(tileArray[focusedTile]);
+				Node T = (Node)(Items[SelectedImageIndex]);
 				Rect oriTileBndRect = T.getTileBoundRect();
 				// This is the tile size in pixels less the spacing on both sides, the area the
 				// photo has to fill.
@@ -604,19 +603,19 @@ namespace App.Printing
 				double profileHeight = T.getTileBoundRect().Height*arbHeight - 2.0*old_tMgn;
 				if(IsOverFirstIcon || IsOverSecondIcon)
 				{
-					double tdiffX = tileHovering.X-originalMousePosition.X;
-					double tdiffY = tileHovering.Y-originalMousePosition.Y;
+					double tdiffX = CurrentPoint.X-PreviousPoint.X;
+					double tdiffY = CurrentPoint.Y-PreviousPoint.Y;
 					Highlight T_tileImageData = T.Extra;
-					BitmapImage tileBmp = innerDict[T.Title];
+					BitmapImage tileBmp = Images[T.Title];
 					if(T_tileImageData == null)
 					{
 						T_tileImageData = Highlight.createFilter(tileBmp, profileWidth, profileHeight);
-						tileImageRotationEngagementDegree = T_tileImageData.sourceRotationDegree;
+						ZoomAtPress = T_tileImageData.sourceRotationDegree;
 					}
 
 					if(T_tileImageData.changeFilters(tileBmp, profileWidth, profileHeight))
 					{
-						tileImageRotationEngagementDegree = T_tileImageData.sourceRotationDegree;
+						ZoomAtPress = T_tileImageData.sourceRotationDegree;
 					}
 					if(IsOverFirstIcon)
 					{
@@ -626,31 +625,31 @@ namespace App.Printing
 					{
 						Rect oriTileRect = T.calcTileRect(old_tMgn, arbWidth, arbHeight);
 						Point tileCntr = new Point(oriTileRect.X+oriTileRect.Width/2.0, oriTileRect.Y+oriTileRect.Height/2.0);
-						double oriDis = BusyIndicator.Distance(tileCntr, mouseDownPosition);
-						double newDis = BusyIndicator.Distance(tileCntr, tileHovering);
+						double oriDis = BusyIndicator.Distance(tileCntr, PressPoint);
+						double newDis = BusyIndicator.Distance(tileCntr, CurrentPoint);
 						// Scales the value captured at press by how far the pointer now is from
 						// the tile centre compared with the press point, capped at 1.0. Dragging
 						// outward lowers it: a baseline of 0.8 with the distance going from 100 to
 						// 200 gives 0.4.
-						double tmpRotDeg = tileImageRotationEngagementDegree*(oriDis/newDis);
+						double tmpRotDeg = ZoomAtPress*(oriDis/newDis);
 						if(tmpRotDeg>1.0) tmpRotDeg = 1.0;
 						T_tileImageData.sourceRotationDegree = tmpRotDeg;
 					}
 					if(T_tileImageData.changeFilters(tileBmp, profileWidth, profileHeight))
 					{
-						tileImageRotationEngagementDegree = T_tileImageData.sourceRotationDegree;
+						ZoomAtPress = T_tileImageData.sourceRotationDegree;
 					}
-					((SerializableState)(tileArray[focusedTile])).Extra = T_tileImageData;
+					((SerializableState)(Items[SelectedImageIndex])).Extra = T_tileImageData;
 				}
 			}
 		}
 		
 		public override void OnPointerUp(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
 		{
-			moseveCursorHand = false;
-			originalMousePosition = tileHovering;
-			tileHovering = mousePosWithinLine;
-			if(focusedTile >= 0)
+			IsDragging = false;
+			PreviousPoint = CurrentPoint;
+			CurrentPoint = mousePosWithinLine;
+			if(SelectedImageIndex >= 0)
 			{
 				opt.Cursor = Cursors.Arrow;
 				if(!IsOverFirstIcon && !IsOverSecondIcon)
@@ -659,10 +658,10 @@ namespace App.Printing
 					// Dropping on another tile swaps photo and pan/zoom data between the two
 					// tiles. Focus then moves to the drop target, so the selection follows the
 					// dragged photo.
-					if(pt >= 0 && focusedTile != pt)
+					if(pt >= 0 && SelectedImageIndex != pt)
 					{
-						Node End = (Node)(tileArray[focusedTile]);
-						Node Start = (Node)(tileArray[pt]);
+						Node End = (Node)(Items[SelectedImageIndex]);
+						Node Start = (Node)(Items[pt]);
 
 						string endTileImageFileName = End.Title;
 						Highlight endTileImageData = End.Extra;
@@ -673,7 +672,7 @@ namespace App.Printing
 						Start.Title = endTileImageFileName;
 						Start.Extra = endTileImageData;
 						
-						focusedTile = pt;
+						SelectedImageIndex = pt;
 					}
 				}
 				UpdateHandlePositions(arbWidth, arbHeight);

@@ -15,8 +15,7 @@ namespace App.Printing
 	/// <summary>
 	/// The collage document: the page, its photos and its captions. The five layouts derive from it
 	/// and arrange the photos through the virtual hooks at the end of this class; the page
-	/// background, the captions and the locks are handled here. Each shared member is declared once;
-	/// the other names the layouts and the window use for it forward to it.
+	/// background, the captions and the locks are handled here.
 	/// </summary>
 	internal abstract class DrawingView
 	{
@@ -25,50 +24,17 @@ namespace App.Printing
 		/// <summary>One of the layout type keys 1193, 1217, 2151, 2160, 2169, set by each layout.</summary>
 		public string LayoutType;
 
-		// The layouts' and the window's names for LayoutType.
-		public string DisplayText { get { return LayoutType; } set { LayoutType = value; } }
-		public string LayoutName { get { return LayoutType; } set { LayoutType = value; } }
-		public string imagePositionID { get { return LayoutType; } set { LayoutType = value; } }
-		public string layoutName { get { return LayoutType; } set { LayoutType = value; } }
-		public string FontCategory { get { return LayoutType; } set { LayoutType = value; } }
-
 		/// <summary>The photo paths (strings), in the order they were added.</summary>
 		public ArrayList ImagePaths;
-
-		// The layouts' names for ImagePaths.
-		public ArrayList names { get { return ImagePaths; } set { ImagePaths = value; } }
-		public ArrayList PhotoPaths { get { return ImagePaths; } set { ImagePaths = value; } }
-		public ArrayList ImageUrls { get { return ImagePaths; } set { ImagePaths = value; } }
-		public ArrayList imageFilterNames { get { return ImagePaths; } set { ImagePaths = value; } }
-		public ArrayList numberedSources { get { return ImagePaths; } set { ImagePaths = value; } }
 
 		/// <summary>The preview bitmap of each photo, by path.</summary>
 		public Dictionary<string, BitmapImage> Images;
 
-		// The layouts' and the window's names for Images.
-		public Dictionary<string, BitmapImage> imageCache { get { return Images; } set { Images = value; } }
-		public Dictionary<string, BitmapImage> PhotoImages { get { return Images; } set { Images = value; } }
-		public Dictionary<string, BitmapImage> innerDict { get { return Images; } set { Images = value; } }
-		public Dictionary<string, BitmapImage> imageLoader { get { return Images; } set { Images = value; } }
-		public Dictionary<string, BitmapImage> ImageInfo { get { return Images; } set { Images = value; } }
-
 		/// <summary>The layout's items (SerializableState, of the type CreateItem returns).</summary>
 		public ArrayList Items;
 
-		// The layouts' names for Items.
-		public ArrayList items { get { return Items; } set { Items = value; } }
-		public ArrayList Cells { get { return Items; } set { Items = value; } }
-		public ArrayList tileArray { get { return Items; } set { Items = value; } }
-		public ArrayList imageSources { get { return Items; } set { Items = value; } }
-
 		/// <summary>Index of the selected item in Items, or -1.</summary>
 		public int SelectedImageIndex;
-
-		// The layouts' and the window's names for SelectedImageIndex.
-		public int selectedIndex { get { return SelectedImageIndex; } set { SelectedImageIndex = value; } }
-		public int SelectedIndex { get { return SelectedImageIndex; } set { SelectedImageIndex = value; } }
-		public int focusedTile { get { return SelectedImageIndex; } set { SelectedImageIndex = value; } }
-		public int dragedImageId { get { return SelectedImageIndex; } set { SelectedImageIndex = value; } }
 
 		#endregion
 
@@ -78,61 +44,20 @@ namespace App.Printing
 		public int Width;
 		public int Height;
 
-		// The layouts' and the window's names for the page size.
-		public int PageWidth { get { return Width; } set { Width = value; } }
-		public int PageHeight { get { return Height; } set { Height = value; } }
-		public int CanvasWidth { get { return Width; } set { Width = value; } }
-		public int CanvasHeight { get { return Height; } set { Height = value; } }
-		public int tileMonitorMargin { get { return Width; } set { Width = value; } }
-		public int importBoundary { get { return Height; } set { Height = value; } }
-		public int OutputWidth { get { return Width; } set { Width = value; } }
-		public int OutputHeight { get { return Height; } set { Height = value; } }
-
-		// TileGrid's names for the page size go the other way round: initForWidth is the height and
-		// initForHeight the width, so that its orientation 0 is landscape as in the other layouts.
-		public int initForWidth { get { return Height; } set { Height = value; } }
-		public int initForHeight { get { return Width; } set { Width = value; } }
-
 		/// <summary>Page resolution in dpi.</summary>
 		public int Resolution;
-
-		// The window's other name for Resolution.
-		public int Dpi { get { return Resolution; } set { Resolution = value; } }
 
 		/// <summary>Gap between the photos (the frame width for the cloud), as a ratio.</summary>
 		public double Spacing;
 
-		// The layouts' names for Spacing.
-		public double SpacingRatio { get { return Spacing; } set { Spacing = value; } }
-		public double PaddingRatio { get { return Spacing; } set { Spacing = value; } }
-		public double minTileMargin { get { return Spacing; } set { Spacing = value; } }
-		public double marginInPercent { get { return Spacing; } set { Spacing = value; } }
-
 		/// <summary>Corner radius as a ratio of the smallest cell side.</summary>
 		public double CornerRadius;
-
-		// The layouts' names for CornerRadius.
-		public double ShadowInset { get { return CornerRadius; } set { CornerRadius = value; } }
-		public double outerTileMargin { get { return CornerRadius; } set { CornerRadius = value; } }
-		public double cornerRadiusInPercent { get { return CornerRadius; } set { CornerRadius = value; } }
 
 		/// <summary>Photo shadow: on/off, blur and offsets (each 30 px at a 2400-px page width).</summary>
 		public bool DrawShadow;
 		public double ShadowBlur;
 		public double ShadowXOffset;
 		public double ShadowYOffset;
-
-		// The layouts' names for the shadow settings.
-		public bool ShowShadow { get { return DrawShadow; } set { DrawShadow = value; } }
-		public bool ShadowEnabled { get { return DrawShadow; } set { DrawShadow = value; } }
-		public bool shadowEnabled { get { return DrawShadow; } set { DrawShadow = value; } }
-		public bool useShadow { get { return DrawShadow; } set { DrawShadow = value; } }
-		public double shadowBlur { get { return ShadowBlur; } set { ShadowBlur = value; } }
-		public double shadowBlurRadius { get { return ShadowBlur; } set { ShadowBlur = value; } }
-		public double ShadowOffsetX { get { return ShadowXOffset; } set { ShadowXOffset = value; } }
-		public double shadowOffsetX { get { return ShadowXOffset; } set { ShadowXOffset = value; } }
-		public double ShadowOffsetY { get { return ShadowYOffset; } set { ShadowYOffset = value; } }
-		public double shadowOffsetY { get { return ShadowYOffset; } set { ShadowYOffset = value; } }
 
 		/// <summary>Page background: colour, image (a thumbnail for the preview), its path, whether it
 		/// is used, whether it is tiled and in how many rows (-1 = not chosen yet), or no background.</summary>
@@ -143,12 +68,6 @@ namespace App.Printing
 		public bool BackgroundIsPattern;
 		public int PatternRowCount;
 		public bool TransparentBackground;
-
-		// The window's other names for the background settings.
-		public BitmapImage OrientationImage { get { return BackgroundImage; } set { BackgroundImage = value; } }
-		public string OrientationImagePath { get { return BackgroundImagePath; } set { BackgroundImagePath = value; } }
-		public bool UseOrientationImage { get { return UseBackgroundImage; } set { UseBackgroundImage = value; } }
-		public bool IsLastPage { get { return TransparentBackground; } set { TransparentBackground = value; } }
 
 		/// <summary>Rows of the tiled background when PatternRowCount is not chosen yet.</summary>
 		private const int DefaultPatternRowCount = 4;
@@ -163,18 +82,11 @@ namespace App.Printing
 		/// <summary>Index of the selected caption, or -1.</summary>
 		public int SelectedTextIndex;
 
-		// The window's other name for SelectedTextIndex.
-		public int CenterImageIndex { get { return SelectedTextIndex; } set { SelectedTextIndex = value; } }
-
 		/// <summary>Pictures cannot be selected or moved.</summary>
 		public bool LockPictures;
 
 		/// <summary>Captions cannot be selected or moved.</summary>
 		public bool LockText;
-
-		// The window's other names for LockText.
-		public bool IsCentered { get { return LockText; } set { LockText = value; } }
-		public bool IsBusy { get { return LockText; } set { LockText = value; } }
 
 		public bool IsModified;
 
@@ -190,29 +102,11 @@ namespace App.Printing
 		public Point PreviousPoint;
 		public Point CurrentPoint;
 
-		// The layouts' names for the pointer positions.
-		public Point DragStartPoint { get { return PressPoint; } set { PressPoint = value; } }
-		public Point mouseDownPosition { get { return PressPoint; } set { PressPoint = value; } }
-		public Point zoomInMousePoint { get { return PressPoint; } set { PressPoint = value; } }
-		public Point originalMousePosition { get { return PreviousPoint; } set { PreviousPoint = value; } }
-		public Point prevMousePoint { get { return PreviousPoint; } set { PreviousPoint = value; } }
-		public Point tileHovering { get { return CurrentPoint; } set { CurrentPoint = value; } }
-		public Point currMousePoint { get { return CurrentPoint; } set { CurrentPoint = value; } }
-
 		/// <summary>The pointer moved since the press.</summary>
 		public bool IsDragging;
 
-		// The layouts' names for IsDragging.
-		public bool moseveCursorHand { get { return IsDragging; } set { IsDragging = value; } }
-		public bool draggedImageMoved { get { return IsDragging; } set { IsDragging = value; } }
-
 		/// <summary>The crop's zoom when the press started, the base of the zoom handle.</summary>
 		public double ZoomAtPress;
-
-		// The layouts' names for ZoomAtPress.
-		public double Scale { get { return ZoomAtPress; } set { ZoomAtPress = value; } }
-		public double tileImageRotationEngagementDegree { get { return ZoomAtPress; } set { ZoomAtPress = value; } }
-		public double initialSchinkDegree { get { return ZoomAtPress; } set { ZoomAtPress = value; } }
 
 		/// <summary>The cloud item's rotation (radians) when the press started.</summary>
 		public double DragStartRotation;
@@ -222,20 +116,6 @@ namespace App.Printing
 		public Point PanHandlePosition;
 		public BitmapImage ZoomHandleImage;
 		public Point ZoomHandlePosition;
-
-		// The layouts' names for the pan and zoom handles.
-		public BitmapImage LeftHandleImage { get { return PanHandleImage; } }
-		public BitmapImage deleteButtonImage { get { return PanHandleImage; } }
-		public BitmapImage zoomInButton { get { return PanHandleImage; } }
-		public Point LeftHandlePosition { get { return PanHandlePosition; } set { PanHandlePosition = value; } }
-		public Point deleteButtonPos { get { return PanHandlePosition; } set { PanHandlePosition = value; } }
-		public Point zoomInButtonPosition { get { return PanHandlePosition; } set { PanHandlePosition = value; } }
-		public BitmapImage RightHandleImage { get { return ZoomHandleImage; } }
-		public BitmapImage twistButtonImage { get { return ZoomHandleImage; } }
-		public BitmapImage zoomOutButton { get { return ZoomHandleImage; } }
-		public Point RightHandlePosition { get { return ZoomHandlePosition; } set { ZoomHandlePosition = value; } }
-		public Point twistButtonPos { get { return ZoomHandlePosition; } set { ZoomHandlePosition = value; } }
-		public Point zoomOutButtonPosition { get { return ZoomHandlePosition; } set { ZoomHandlePosition = value; } }
 
 		/// <summary>The cloud's rotate and scale handle, and the overlay drawn on the selected cloud item.</summary>
 		public BitmapImage HandleImage;
@@ -569,12 +449,6 @@ namespace App.Printing
 			PatternRowCount = -1;
 		}
 
-		// The layouts' names for SetBackgroundImage (what opening the selected photo does).
-		public void RenameImage(string path) { SetBackgroundImage(path); }
-		public void OpenImage(string path) { SetBackgroundImage(path); }
-		public void editImageWithName(string path) { SetBackgroundImage(path); }
-		public void zoomOnSignleImage(string path) { SetBackgroundImage(path); }
-
 		/// <summary>
 		/// Takes over the page settings and captions of the document this one replaces. The layout
 		/// type, its own settings and spacing, the photos and the picture selection stay; the window
@@ -615,12 +489,6 @@ namespace App.Printing
 		{
 			return SelectedImageIndex >= 0 && SelectedImageIndex < Items.Count;
 		}
-
-		// The window's names for the add and remove hooks and the orientation.
-		public void AddImages(ArrayList paths, Dictionary<string, BitmapImage> images) { AddItems(paths, images); }
-		public void RemoveImages(ArrayList indices) { RemoveItems(indices); }
-		public void RemoveImagesAt(ArrayList indices) { RemoveItems(indices); }
-		public void SetOrientation(int orientation) { Transpose(orientation); }
 
 		#endregion
 
@@ -758,7 +626,7 @@ namespace App.Printing
 		#region Helpers for the layouts
 
 		/// <summary>
-		/// The layouts call it, under the names below, in most of their add, remove, rebuild and
+		/// The layouts call it in most of their add, remove, rebuild and
 		/// orientation changes (also on the worker thread that adds photos); CollageLayout's
 		/// AddItems and Reset clear only the selection. It creates any missing list and drops the
 		/// picture selection: no layout re-checks the selected index after its items change.
@@ -772,33 +640,17 @@ namespace App.Printing
 			SelectedImageIndex = -1;
 		}
 
-		// The layouts' names for BeforeStructureChange.
-		public void MarkDirty() { BeforeStructureChange(); }
-		public void EnsureInitialized() { BeforeStructureChange(); }
-		public void createTileFilters() { BeforeStructureChange(); }
-		public void InitializeThreadSources() { BeforeStructureChange(); }
-
 		/// <summary>No picture is selected.</summary>
 		public void ClearSelection()
 		{
 			SelectedImageIndex = -1;
 		}
 
-		// The layouts' names for ClearSelection.
-		public void clearSelection() { ClearSelection(); }
-		public void hideDeleteAndTwistButtons() { ClearSelection(); }
-
 		/// <summary>Runs when a press selects a picture: picture and caption selection exclude each other.</summary>
 		public void OnPictureSelecting()
 		{
 			SelectedTextIndex = -1;
 		}
-
-		// The layouts' names for OnPictureSelecting.
-		public void BeginSelection() { OnPictureSelecting(); }
-		public void OnSelectionChanging() { OnPictureSelecting(); }
-		public void stickyTile() { OnPictureSelecting(); }
-		public void saveUndoState() { OnPictureSelecting(); }
 
 		/// <summary>A new list of the photo paths in random order, for a rebuild or a remix.</summary>
 		public ArrayList GetImagePathsForRebuild()
@@ -813,12 +665,6 @@ namespace App.Printing
 			}
 			return paths;
 		}
-
-		// The layouts' names for GetImagePathsForRebuild.
-		public ArrayList GetNamesInOrder() { return GetImagePathsForRebuild(); }
-		public ArrayList GetPhotoPaths() { return GetImagePathsForRebuild(); }
-		public ArrayList GetImageOrder() { return GetImagePathsForRebuild(); }
-		public ArrayList collectImageNames() { return GetImagePathsForRebuild(); }
 
 		/// <summary>
 		/// The photo at name: the preview bitmap, or with highQuality the file decoded again at size
@@ -842,11 +688,6 @@ namespace App.Printing
 			}
 			return preview;
 		}
-
-		// The layouts' names for GetImage.
-		public BitmapImage LoadImage(string name, bool highQuality, int size) { return GetImage(name, highQuality, size); }
-		public BitmapImage loadImage(string name, bool highQuality, int size) { return GetImage(name, highQuality, size); }
-		public BitmapImage getImageForUrl(string name, bool highQuality, int size) { return GetImage(name, highQuality, size); }
 
 		/// <summary>
 		/// Adds a child visual to target that draws the crop of the photo at name into rect, with
@@ -882,10 +723,6 @@ namespace App.Printing
 			target.Children.Add(visual);
 		}
 
-		// The layouts' names for DrawImageItem.
-		public void drawTileImage(ContainerVisual target, string name, bool highQuality, bool flag, Rect rect, Highlight crop, double opacity, double cornerRadius = 0.0) { DrawImageItem(target, name, highQuality, flag, rect, crop, opacity, cornerRadius); }
-		public void generateDash(ContainerVisual target, string name, bool highQuality, bool flag, Rect rect, Highlight crop, double opacity, double cornerRadius = 0.0) { DrawImageItem(target, name, highQuality, flag, rect, crop, opacity, cornerRadius); }
-
 		/// <summary>
 		/// Adds a child visual to target that draws the whole photo, unclipped, placed so its crop
 		/// lands exactly on rect (shown while a handle of the selected cell is held).
@@ -906,10 +743,6 @@ namespace App.Printing
 			visual.Opacity = opacity;
 			target.Children.Add(visual);
 		}
-
-		// The layouts' names for DrawFullImage.
-		public void drawBackgroundImage(ContainerVisual target, BitmapImage image, Rect rect, Highlight crop, double opacity) { DrawFullImage(target, image, rect, crop, opacity); }
-		public void drawAdjustedImage(ContainerVisual target, BitmapImage image, Rect rect, Highlight crop, double opacity) { DrawFullImage(target, image, rect, crop, opacity); }
 
 		/// <summary>Where the whole image goes when its source rect (fractions of the image) fills rect.</summary>
 		private static Rect GetWholeImageRect(Rect rect, Rect source)
@@ -950,11 +783,6 @@ namespace App.Printing
 
 		/// <summary>Builds the layout again (the shuffle).</summary>
 		public abstract void Reset();
-
-		// The layouts' names for Reset.
-		public void RebuildItems() { Reset(); }
-		public void RebuildNodes() { Reset(); }
-		public void ShuffleTiles() { Reset(); }
 
 		/// <summary>Removes the photo of the selected item.</summary>
 		public abstract void DeleteSelected();

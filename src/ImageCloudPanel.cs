@@ -32,8 +32,8 @@ namespace App.Printing {
 
 		public ImageCloudPanel()
 			: base() {
-			LayoutName = PackedStrings.ReadPackedString(2160);
-			PaddingRatio = 0.02;
+			LayoutType = PackedStrings.ReadPackedString(2160);
+			Spacing = 0.02;
 
 			BackgroundColor = Color.FromArgb(255, 255, 255, 255);
 			ShapeMode = 0;
@@ -47,7 +47,7 @@ namespace App.Printing {
 		/// padding stay under the short edge. Example: 300 by 400 with ratio 0.02 gives 10.
 		/// </summary>
 		public double ComputeFramePadding(double width, double height) {
-			double fe = PaddingRatio * Math.Sqrt(width * width + height * height);
+			double fe = Spacing * Math.Sqrt(width * width + height * height);
 
 			double shortEdge = width < height ? width : height;
 			if (fe > 0.45 * shortEdge) {
@@ -224,11 +224,11 @@ namespace App.Printing {
 		/// height - page h in pixel
 		/// </summary>
 		public void PositionCallout(double width, double height) {
-			if (SelectedIndex < 0) {
+			if (SelectedImageIndex < 0) {
 				return;
 			}
 
-			CloudItem dd = (CloudItem) Items[SelectedIndex];
+			CloudItem dd = (CloudItem) Items[SelectedImageIndex];
 			Point center = new Point(dd.Position.X * width, dd.Position.Y * height);
 			// The handle sits 80 px right of the item's center, or to the left when the center is
 			// within 120 px of the right page edge.
@@ -303,7 +303,7 @@ namespace App.Printing {
 			// A photo whose orientation differs from the page is scaled by its aspect ratio: a
 			// portrait photo shrinks on a landscape page, while a landscape photo on a portrait
 			// page grows.
-			if (PageHeight < PageWidth) {
+			if (Height < Width) {
 				if (image.Height > image.Width) {
 					scale *= image.Width / image.Height;
 				}
@@ -322,7 +322,7 @@ namespace App.Printing {
 		}
 
 		public override void AddItems(ArrayList urls, Dictionary<string, BitmapImage> images) {
-			EnsureInitialized();
+			BeforeStructureChange();
 
 			if (urls == null || urls.Count == 0) {
 				return;
@@ -334,7 +334,7 @@ namespace App.Printing {
 
 			// The grid side counts the images already present plus the new ones, so new photos
 			// match the size of a full pile.
-			int totalCount = ImageUrls.Count + urls.Count;
+			int totalCount = ImagePaths.Count + urls.Count;
 			int gridSide = ComputeGridSide(totalCount);
 
 			foreach (string url in urls) {
@@ -343,7 +343,7 @@ namespace App.Printing {
 			}
 
 			foreach (string url in urls) {
-				ImageUrls.Add(url);
+				ImagePaths.Add(url);
 				Images.Add(url, images[url]);
 			}
 
@@ -353,27 +353,27 @@ namespace App.Printing {
 		}
 
 		public override void RemoveItems(ArrayList indexes) {
-			EnsureInitialized();
+			BeforeStructureChange();
 
-			if (indexes == null || indexes.Count == 0 || ImageUrls == null || ImageUrls.Count <= 0) {
+			if (indexes == null || indexes.Count == 0 || ImagePaths == null || ImagePaths.Count <= 0) {
 				return;
 			}
 
 			// After sorting, checking only the first and last index covers the whole range.
 			indexes.Sort();
 
-			if ((int) indexes[0] >= ImageUrls.Count) {
+			if ((int) indexes[0] >= ImagePaths.Count) {
 				//	Error safe
 				return;
 			}
 
-			if ((int) indexes[indexes.Count - 1] >= ImageUrls.Count) {
+			if ((int) indexes[indexes.Count - 1] >= ImagePaths.Count) {
 				return;
 			}
 
 			ArrayList removedUrls = new ArrayList();
 			foreach (int index in indexes) {
-				removedUrls.Add(ImageUrls[index]);
+				removedUrls.Add(ImagePaths[index]);
 			}
 
 			// Removes every item whose key is in removedUrls, including duplicates of the same
@@ -394,7 +394,7 @@ namespace App.Printing {
 					}
 				} while (found != null);
 
-				ImageUrls.Remove(url);
+				ImagePaths.Remove(url);
 				Images.Remove(url);
 			}
 		}
@@ -406,15 +406,15 @@ namespace App.Printing {
 
 			DropShadowEffect shadow = null;
 
-			if (ShadowEnabled) {
+			if (DrawShadow) {
 				shadow = new DropShadowEffect();
 				// Blur and offset are scaled to the page width against a 2400 px base, so shadows
 				// look the same at preview and print sizes.
 				shadow.BlurRadius = ShadowBlur * 30 * (width / 2400);
 
 				shadow.Opacity = 0.7;
-				double ee = ShadowOffsetX * (width / 2400) * 30;
-				double edds = ShadowOffsetY * (width / 2400) * 30;
+				double ee = ShadowXOffset * (width / 2400) * 30;
+				double edds = ShadowYOffset * (width / 2400) * 30;
 				// The X and Y offsets (Y down the page) are turned into the angle in degrees
 				// (counter-clockwise, Y up) and the length that DropShadowEffect expects.
 				shadow.Direction = Math.Atan2(-edds, ee) * 180 / Math.PI;
@@ -432,8 +432,8 @@ namespace App.Printing {
 
 			for (int i = 0; i < Items.Count; i++) {
 				CloudItem item = (CloudItem) Items[i];
-				if (SelectedIndex >= 0) {
-					if (i != SelectedIndex && i == SelectedIndex + 1) {
+				if (SelectedImageIndex >= 0) {
+					if (i != SelectedImageIndex && i == SelectedImageIndex + 1) {
 						if (IsPointerOverItem || IsDragging) {
 							if (!highQuality) {
 								opacity = 0.65;
@@ -447,7 +447,7 @@ namespace App.Printing {
 					t.PushTransform(new TranslateTransform(width * item.Position.X, height * item.Position.Y));
 					t.PushTransform(new RotateTransform(item.Rotation * 180 / Math.PI));
 
-					BitmapImage image = LoadImage(item.ImageKey, false, -1);
+					BitmapImage image = GetImage(item.ImageKey, false, -1);
 					double iw = width * item.Scale;
 					double ih = iw * (image.Height / image.Width);
 					//	Width based pixels
@@ -472,13 +472,13 @@ namespace App.Printing {
 					if (highQuality) {
 						// Loaded again at the height of the drawn image, in pixels, for printing;
 						// the preview bitmap above is used only for its aspect ratio.
-						image = LoadImage(item.ImageKey, true, (int) imageRect.Height);
+						image = GetImage(item.ImageKey, true, (int) imageRect.Height);
 					}
 
 					t.DrawImage(image, imageRect);
 
 					if (!highQuality) {
-						if (SelectedIndex == i) {
+						if (SelectedImageIndex == i) {
 							if (UseCloudShape == true) {
 								t.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0xff, 0xff, 0xff)), 2.5), geo);
 								t.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0x00, 0x00, 0xff)), 1.5), geo);
@@ -490,7 +490,7 @@ namespace App.Printing {
 					}
 				}
 
-				if (ShadowEnabled) {
+				if (DrawShadow) {
 					visual.Effect = shadow;
 				}
 
@@ -498,14 +498,14 @@ namespace App.Printing {
 				container.Children.Add(visual);
 			}
 
-			if (SelectedIndex >= 0 && !highQuality) {
+			if (SelectedImageIndex >= 0 && !highQuality) {
 				// The handle is hidden while a photo is being moved and shown while it is rotated;
 				// during rotation it follows the pointer.
 				if (!IsDragging || IsPointerOverItem) {
 					Point pa = HandlePosition;
 					if (IsDragging && IsPointerOverItem) {
-						pa.X += CurrentPoint.X - DragStartPoint.X;
-						pa.Y += CurrentPoint.Y - DragStartPoint.Y;
+						pa.X += CurrentPoint.X - PressPoint.X;
+						pa.Y += CurrentPoint.Y - PressPoint.Y;
 					}
 					DrawingVisual handleVisual = new DrawingVisual();
 					using (DrawingContext re = handleVisual.RenderOpen()) {
@@ -513,7 +513,7 @@ namespace App.Printing {
 					}
 					int handleIndex = container.Children.Add(handleVisual);
 					{
-						CloudItem curCi = (CloudItem) Items[SelectedIndex];
+						CloudItem curCi = (CloudItem) Items[SelectedImageIndex];
 						{
 							DrawingVisual overlayVisual = new DrawingVisual();
 							using (DrawingContext overlayContext = overlayVisual.RenderOpen()) {
@@ -535,13 +535,13 @@ namespace App.Printing {
 		}
 
 		public void ScatterItems() {
-			EnsureInitialized();
+			BeforeStructureChange();
 
-			if (ImageUrls.Count <= 0) {
+			if (ImagePaths.Count <= 0) {
 				return;
 			}
 
-			ArrayList orderedUrls = GetImageOrder();
+			ArrayList orderedUrls = GetImagePathsForRebuild();
 
 			// The count comes from the old Items before they are cleared; each one is rebuilt over
 			// the ordered URLs, cycling when there are more items than URLs.
@@ -551,7 +551,7 @@ namespace App.Printing {
 
 			Items.Clear();
 
-			int columns = (int) (2 * gridSide * (((double) PageWidth) / (PageWidth + PageHeight)));
+			int columns = (int) (2 * gridSide * (((double) Width) / (Width + Height)));
 			int rows = 2 * gridSide - columns;
 
 			// Grows both sides until the grid has at least one cell per item. Example: 5 items on
@@ -620,13 +620,13 @@ namespace App.Printing {
 		}
 
 		public void AssignImageKeys() {
-			EnsureInitialized();
+			BeforeStructureChange();
 
-			if (ImageUrls.Count <= 0) {
+			if (ImagePaths.Count <= 0) {
 				return;
 			}
 
-			ArrayList orderedUrls = GetImageOrder();
+			ArrayList orderedUrls = GetImagePathsForRebuild();
 
 			for (int i = 0; i < Items.Count; i++) {
 				CloudItem item = (CloudItem) Items[i];
@@ -643,37 +643,37 @@ namespace App.Printing {
 		}
 
 		public override void DeleteSelected() {
-			if (SelectedIndex >= 0) {
-				int idx = ImageUrls.IndexOf(((CloudItem) Items[SelectedIndex]).ImageKey);
+			if (SelectedImageIndex >= 0) {
+				int idx = ImagePaths.IndexOf(((CloudItem) Items[SelectedImageIndex]).ImageKey);
 				ArrayList indexes = new ArrayList();
 				indexes.Add(idx);
-				RemoveImages(indexes);
+				RemoveItems(indexes);
 				ClearSelection();
 			}
 		}
 
 		public override void OpenSelected() {
-			if (SelectedIndex >= 0) {
-				string url = ((CloudItem) Items[SelectedIndex]).ImageKey;
-				OpenImage(url);
+			if (SelectedImageIndex >= 0) {
+				string url = ((CloudItem) Items[SelectedImageIndex]).ImageKey;
+				SetBackgroundImage(url);
 			}
 		}
 
 		public void BringToFront() {
-			if (SelectedIndex >= 0) {
-				CloudItem selected = (CloudItem) Items[SelectedIndex];
-				Items.RemoveAt(SelectedIndex);
+			if (SelectedImageIndex >= 0) {
+				CloudItem selected = (CloudItem) Items[SelectedImageIndex];
+				Items.RemoveAt(SelectedImageIndex);
 				Items.Add(selected);
-				SelectedIndex = Items.Count - 1;
+				SelectedImageIndex = Items.Count - 1;
 			}
 		}
 
 		public void SendToBack() {
-			if (SelectedIndex >= 0) {
-				CloudItem selected = (CloudItem) Items[SelectedIndex];
-				Items.RemoveAt(SelectedIndex);
+			if (SelectedImageIndex >= 0) {
+				CloudItem selected = (CloudItem) Items[SelectedImageIndex];
+				Items.RemoveAt(SelectedImageIndex);
 				Items.Insert(0, selected);
-				SelectedIndex = 0;
+				SelectedImageIndex = 0;
 			}
 		}
 
@@ -711,19 +711,19 @@ namespace App.Printing {
 		}
 
 		public override void OnPointerDown(ImagePreviewHost host, Point point, double width, double height) {
-			DragStartPoint = point;
+			PressPoint = point;
 			PreviousPoint = point;
 			CurrentPoint = point;
 			IsDragging = false;
 			IsPointerOverItem = false;
 
-			if (SelectedIndex >= 0) {
+			if (SelectedImageIndex >= 0) {
 				Rect handleRect = new Rect(HandlePosition.X, HandlePosition.Y, HandleImage.Width, HandleImage.Height);
 				// A press on the handle starts a rotate and scale of the selected item; any other
 				// press picks a new item by hit test.
-				if (handleRect.Contains(DragStartPoint)) {
+				if (handleRect.Contains(PressPoint)) {
 					IsPointerOverItem = true;
-					DragStartRotation = ((CloudItem) Items[SelectedIndex]).Rotation;
+					DragStartRotation = ((CloudItem) Items[SelectedImageIndex]).Rotation;
 					host.Cursor = Cursors.Hand;
 				}
 			}
@@ -734,8 +734,8 @@ namespace App.Printing {
 				int idx = HitTestItem(point, width, height);
 
 				if (idx >= 0) {
-					OnSelectionChanging();
-					SelectedIndex = idx;
+					OnPictureSelecting();
+					SelectedImageIndex = idx;
 
 					double pageWidth = width;
 					double pageHeight = height;
@@ -751,8 +751,8 @@ namespace App.Printing {
 			PreviousPoint = CurrentPoint;
 			CurrentPoint = point;
 
-			if (SelectedIndex >= 0) {
-				CloudItem curCi = (CloudItem) Items[SelectedIndex];
+			if (SelectedImageIndex >= 0) {
+				CloudItem curCi = (CloudItem) Items[SelectedImageIndex];
 				if (IsPointerOverItem) {
 					Point center = new Point(curCi.Position.X * width, curCi.Position.Y * height);
 					double previousDistance = BusyIndicator.Distance(center, PreviousPoint);
@@ -762,7 +762,7 @@ namespace App.Printing {
 					// starts at the exact center divides by zero.
 					curCi.Scale = curCi.Scale * (currentDistance / previousDistance);
 
-					double startAngle = AngleBetween(center, DragStartPoint);
+					double startAngle = AngleBetween(center, PressPoint);
 					double currentAngle = AngleBetween(center, CurrentPoint);
 
 					double newRotation = DragStartRotation + (startAngle - currentAngle);
@@ -786,7 +786,7 @@ namespace App.Printing {
 			PreviousPoint = CurrentPoint;
 			CurrentPoint = point;
 
-			if (SelectedIndex >= 0) {
+			if (SelectedImageIndex >= 0) {
 				host.Cursor = Cursors.Arrow;
 				// The handle is placed again after a drag, since the item's center may have moved.
 				PositionCallout(width, height);

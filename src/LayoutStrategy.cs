@@ -17,8 +17,8 @@ namespace App.Printing
 
 		public LayoutStrategy()
 		{
-			DisplayText = PackedStrings.ReadPackedString(1193);
-			SpacingRatio = 0.06;
+			LayoutType = PackedStrings.ReadPackedString(1193);
+			Spacing = 0.06;
 			IsOverLeftHandle = false;
 			IsOverRightHandle = false;
 		}
@@ -29,15 +29,15 @@ namespace App.Printing
 		/// </summary>
 		public virtual int IndexOfLargest()
 		{
-			if (items.Count > 0)
+			if (Items.Count > 0)
 			{
 				int num = 0;
-				ViewportState slot = (ViewportState)items[0];
-				double num2 = slot.ScaleToFit(PageWidth, PageHeight);
-				for (int i = 1; i < items.Count; i++)
+				ViewportState slot = (ViewportState)Items[0];
+				double num2 = slot.ScaleToFit(Width, Height);
+				for (int i = 1; i < Items.Count; i++)
 				{
-					slot = (ViewportState)items[i];
-					double num3 = slot.ScaleToFit(PageWidth, PageHeight);
+					slot = (ViewportState)Items[i];
+					double num3 = slot.ScaleToFit(Width, Height);
 					if (num3 > num2)
 					{
 						num2 = num3;
@@ -57,7 +57,7 @@ namespace App.Printing
 
 		public Rect SplitAreaAt(int index)
 		{
-			ViewportState slot = (ViewportState)items[index];
+			ViewportState slot = (ViewportState)Items[index];
 			// Split ratio is exactly 0.5 for a compact layout. Otherwise it is 0.4 plus
 			// RandomInt(20)/100, so each rebuild yields a different arrangement.
 			double num = (IsCompactLayout() ? 0.5 : (0.4 + (double)BusyIndicator.RandomInt(20) / 100.0));
@@ -66,7 +66,7 @@ namespace App.Printing
 			// example, a 0.5×1.0 cell on a 1000×1500 page is 500 wide and 1500 tall, so its height
 			// is split. The existing slot keeps the top or left part and the returned rect is the
 			// remainder.
-			if (slot.Bounds.Width * PageWidth < slot.Bounds.Height * PageHeight)
+			if (slot.Bounds.Width * Width < slot.Bounds.Height * Height)
 			{
 				slot.Bounds = new Rect(bounds.X, bounds.Y, bounds.Width, bounds.Height * num);
 				return new Rect(bounds.X, bounds.Y + bounds.Height * num, bounds.Width, (1.0 - num) * bounds.Height);
@@ -81,10 +81,10 @@ namespace App.Printing
 		/// </summary>
 		public double MinimumCellSize(double width, double height)
 		{
-			if (items.Count > 0)
+			if (Items.Count > 0)
 			{
-				double num = width * ((ViewportState)items[0]).Bounds.Width;
-				foreach (ViewportState item in items)
+				double num = width * ((ViewportState)Items[0]).Bounds.Width;
+				foreach (ViewportState item in Items)
 				{
 					double num2 = width * item.Bounds.Width;
 					if (num2 < num)
@@ -105,14 +105,14 @@ namespace App.Printing
 		public double ComputeCellPadding(double width, double height)
 		{
 			// Padding is taken from the smallest cell side, so every gap is equal. With the
-			// default SpacingRatio of 0.06 and a smallest side of 500 px, padding is 500 × 0.7 ×
+			// default Spacing of 0.06 and a smallest side of 500 px, padding is 500 × 0.7 ×
 			// 0.06 = 21 px.
-			return MinimumCellSize(width, height) * 0.7 * SpacingRatio;
+			return MinimumCellSize(width, height) * 0.7 * Spacing;
 		}
 
 		public double ComputeInsetOffset(double width, double height)
 		{
-			return MinimumCellSize(width, height) * ShadowInset;
+			return MinimumCellSize(width, height) * CornerRadius;
 		}
 
 		public Rect GetItemRect(ViewportState slot, double padding, double width, double height)
@@ -132,9 +132,9 @@ namespace App.Printing
 		public int HitTestItem(Point point, double width, double height)
 		{
 			double padding = ComputeCellPadding(width, height);
-			for (int i = 0; i < items.Count; i++)
+			for (int i = 0; i < Items.Count; i++)
 			{
-				ViewportState slot = (ViewportState)items[i];
+				ViewportState slot = (ViewportState)Items[i];
 				if (GetItemRect(slot, padding, width, height).Contains(point))
 				{
 					return i;
@@ -145,22 +145,22 @@ namespace App.Printing
 
 		public void UpdateHandlePositions(double width, double height)
 		{
-			if (selectedIndex >= 0)
+			if (SelectedImageIndex >= 0)
 			{
-				ViewportState slot = (ViewportState)items[selectedIndex];
+				ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 				Point point = new Point((slot.Bounds.X + slot.Bounds.Width / 2.0) * width, (slot.Bounds.Y + slot.Bounds.Height / 2.0) * height);
 				// Handles go to the right of the cell centre, or are mirrored to the left within
 				// 160 px of the right edge. When mirrored, the right handle sits left of the left
 				// handle.
 				if (point.X < width - 160.0)
 				{
-					LeftHandlePosition = new Point(point.X + 80.0, point.Y - LeftHandleImage.Height / 2.0);
-					RightHandlePosition = new Point(point.X + 120.0, point.Y - RightHandleImage.Height / 2.0);
+					PanHandlePosition = new Point(point.X + 80.0, point.Y - PanHandleImage.Height / 2.0);
+					ZoomHandlePosition = new Point(point.X + 120.0, point.Y - ZoomHandleImage.Height / 2.0);
 				}
 				else
 				{
-					LeftHandlePosition = new Point(point.X - 80.0, point.Y - LeftHandleImage.Height / 2.0);
-					RightHandlePosition = new Point(point.X - 120.0, point.Y - RightHandleImage.Height / 2.0);
+					PanHandlePosition = new Point(point.X - 80.0, point.Y - PanHandleImage.Height / 2.0);
+					ZoomHandlePosition = new Point(point.X - 120.0, point.Y - ZoomHandleImage.Height / 2.0);
 				}
 			}
 		}
@@ -171,23 +171,23 @@ namespace App.Printing
 		/// </summary>
 		public void ReassignNames()
 		{
-			if (items.Count > 0)
+			if (Items.Count > 0)
 			{
 				ItemPositionComparer comparer = new ItemPositionComparer();
-				items.Sort(comparer);
+				Items.Sort(comparer);
 				ArrayList arrayList = new ArrayList();
-				foreach (ViewportState item in items)
+				foreach (ViewportState item in Items)
 				{
 					arrayList.Add(item.Title);
 				}
 				ImageNameComparer comparer2 = new ImageNameComparer
 				{
-					imageCache = imageCache
+					imageCache = Images
 				};
 				arrayList.Sort(comparer2);
-				for (int i = 0; i < items.Count; i++)
+				for (int i = 0; i < Items.Count; i++)
 				{
-					ViewportState slot = (ViewportState)items[i];
+					ViewportState slot = (ViewportState)Items[i];
 					slot.Title = (string)arrayList[i];
 					slot.Extra = null;
 				}
@@ -217,13 +217,13 @@ namespace App.Printing
 
 		public override void AddItems(ArrayList fileNames, Dictionary<string, BitmapImage> images)
 		{
-			MarkDirty();
+			BeforeStructureChange();
 			if (fileNames == null || fileNames.Count == 0)
 			{
 				return;
 			}
 			bool flag = false;
-			if (items.Count <= 0)
+			if (Items.Count <= 0)
 			{
 				flag = true;
 			}
@@ -242,12 +242,12 @@ namespace App.Printing
 					Rect bounds2 = SplitAreaAt(num);
 					slot = new ViewportState(item, bounds2);
 				}
-				items.Add(slot);
+				Items.Add(slot);
 			}
 			foreach (string item2 in fileNames)
 			{
-				names.Add(item2);
-				imageCache.Add(item2, images[item2]);
+				ImagePaths.Add(item2);
+				Images.Add(item2, images[item2]);
 			}
 			// Names are reordered only for a fresh layout, so adding to an existing one keeps the
 			// user's swaps.
@@ -259,25 +259,25 @@ namespace App.Printing
 
 		public override void RemoveItems(ArrayList indices)
 		{
-			MarkDirty();
-			if (indices == null || indices.Count == 0 || names == null || names.Count <= 0)
+			BeforeStructureChange();
+			if (indices == null || indices.Count == 0 || ImagePaths == null || ImagePaths.Count <= 0)
 			{
 				return;
 			}
 			// After sorting, the first and last entries are the smallest and largest index, which
 			// is all the range check needs.
 			indices.Sort();
-			if ((int)indices[0] >= names.Count || (int)indices[indices.Count - 1] >= names.Count)
+			if ((int)indices[0] >= ImagePaths.Count || (int)indices[indices.Count - 1] >= ImagePaths.Count)
 			{
 				return;
 			}
 			ArrayList arrayList = new ArrayList();
 			foreach (int item2 in indices)
 			{
-				arrayList.Add(names[item2]);
+				arrayList.Add(ImagePaths[item2]);
 			}
 			ArrayList arrayList2 = new ArrayList();
-			foreach (string item3 in names)
+			foreach (string item3 in ImagePaths)
 			{
 				if (!arrayList.Contains(item3))
 				{
@@ -286,7 +286,7 @@ namespace App.Printing
 			}
 			if (arrayList2.Count <= 0)
 			{
-				items.Clear();
+				Items.Clear();
 			}
 			else
 			{
@@ -294,9 +294,9 @@ namespace App.Printing
 				// starting at a random one. The cell count therefore stays the same until a
 				// rebuild.
 				int num = BusyIndicator.RandomInt(arrayList2.Count);
-				for (int i = 0; i < items.Count; i++)
+				for (int i = 0; i < Items.Count; i++)
 				{
-					ViewportState slot = (ViewportState)items[i];
+					ViewportState slot = (ViewportState)Items[i];
 					if (arrayList.Contains(slot.Title))
 					{
 						slot.Title = (string)arrayList2[num % arrayList2.Count];
@@ -307,27 +307,27 @@ namespace App.Printing
 			}
 			foreach (string item4 in arrayList)
 			{
-				names.Remove(item4);
-				imageCache.Remove(item4);
+				ImagePaths.Remove(item4);
+				Images.Remove(item4);
 			}
 		}
 
 		public override void RenderItems(ContainerVisual container, double width, double height, bool highQuality)
 		{
-			if (items.Count <= 0)
+			if (Items.Count <= 0)
 			{
 				return;
 			}
 			ContainerVisual containerVisual = new ContainerVisual();
-			if (ShowShadow)
+			if (DrawShadow)
 			{
 				DropShadowEffect dropShadowEffect = new DropShadowEffect();
 				// Shadow sizes scale with width/2400, so the shadow looks the same at preview and
 				// print resolution.
 				dropShadowEffect.BlurRadius = ShadowBlur * 30.0 * (width / 2400.0);
 				dropShadowEffect.Opacity = 0.7;
-				double num = ShadowOffsetX * (width / 2400.0) * 30.0;
-				double num2 = ShadowOffsetY * (width / 2400.0) * 30.0;
+				double num = ShadowXOffset * (width / 2400.0) * 30.0;
+				double num2 = ShadowYOffset * (width / 2400.0) * 30.0;
 				// Converts the atan2 result from radians to degrees.
 				dropShadowEffect.Direction = Math.Atan2(-num2, num) * 57.29577951308232;
 				dropShadowEffect.ShadowDepth = Math.Sqrt(num * num + num2 * num2);
@@ -346,23 +346,23 @@ namespace App.Printing
 			double num3 = 1.0;
 			// While a handle is used in the preview, the selected photo is drawn uncropped and
 			// every other cell is dimmed to 0.2.
-			if (selectedIndex >= 0 && (IsOverLeftHandle || IsOverRightHandle) && !highQuality)
+			if (SelectedImageIndex >= 0 && (IsOverLeftHandle || IsOverRightHandle) && !highQuality)
 			{
-				ViewportState slot = (ViewportState)items[selectedIndex];
+				ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 				Rect selectedRect = GetItemRect(slot, padding, width, height);
 				DrawFullImage(containerVisual, GetImage(slot.Title, highQuality, -1), selectedRect, slot.Extra, 1.0);
 				num3 = 0.2;
 			}
 			Rect rect3 = default(Rect);
-			for (int i = 0; i < items.Count; i++)
+			for (int i = 0; i < Items.Count; i++)
 			{
-				ViewportState slot2 = (ViewportState)items[i];
+				ViewportState slot2 = (ViewportState)Items[i];
 				Rect itemRect = GetItemRect(slot2, padding, width, height);
-				if (selectedIndex != i || ((!IsOverLeftHandle && !IsOverRightHandle) || highQuality))
+				if (SelectedImageIndex != i || ((!IsOverLeftHandle && !IsOverRightHandle) || highQuality))
 				{
 					DrawImageItem(containerVisual, slot2.Title, highQuality, false, itemRect, slot2.Extra, num3, rectRadius);
 				}
-				if (highQuality || selectedIndex != i)
+				if (highQuality || SelectedImageIndex != i)
 				{
 					continue;
 				}
@@ -378,11 +378,11 @@ namespace App.Printing
 				containerVisual.Children.Add(drawingVisual);
 			}
 			container.Children.Add(containerVisual);
-			if (selectedIndex < 0 || highQuality)
+			if (SelectedImageIndex < 0 || highQuality)
 			{
 				return;
 			}
-			ViewportState selected = (ViewportState)items[selectedIndex];
+			ViewportState selected = (ViewportState)Items[SelectedImageIndex];
 			// Dragging a cell shows a 0.7-opacity copy that follows the pointer, and no handles
 			// are drawn.
 			if (IsDragging && !IsOverLeftHandle && !IsOverRightHandle)
@@ -394,7 +394,7 @@ namespace App.Printing
 			// During a handle drag only the dragged handle is drawn.
 			if (!IsDragging || IsOverLeftHandle)
 			{
-				Point point = LeftHandlePosition;
+				Point point = PanHandlePosition;
 				if (IsDragging && IsOverLeftHandle)
 				{
 					point.X += CurrentPoint.X - PressPoint.X;
@@ -403,7 +403,7 @@ namespace App.Printing
 				DrawingVisual drawingVisual2 = new DrawingVisual();
 				using (DrawingContext drawingContext2 = drawingVisual2.RenderOpen())
 				{
-					drawingContext2.DrawImage(LeftHandleImage, new Rect(point.X, point.Y, LeftHandleImage.Width, LeftHandleImage.Height));
+					drawingContext2.DrawImage(PanHandleImage, new Rect(point.X, point.Y, PanHandleImage.Width, PanHandleImage.Height));
 				}
 				container.Children.Add(drawingVisual2);
 			}
@@ -411,7 +411,7 @@ namespace App.Printing
 			{
 				return;
 			}
-			Point point2 = RightHandlePosition;
+			Point point2 = ZoomHandlePosition;
 			if (IsDragging && IsOverRightHandle)
 			{
 				point2.X += CurrentPoint.X - PressPoint.X;
@@ -420,21 +420,21 @@ namespace App.Printing
 			DrawingVisual drawingVisual3 = new DrawingVisual();
 			using (DrawingContext drawingContext3 = drawingVisual3.RenderOpen())
 			{
-				drawingContext3.DrawImage(RightHandleImage, new Rect(point2.X, point2.Y, RightHandleImage.Width, RightHandleImage.Height));
+				drawingContext3.DrawImage(ZoomHandleImage, new Rect(point2.X, point2.Y, ZoomHandleImage.Width, ZoomHandleImage.Height));
 			}
 			container.Children.Add(drawingVisual3);
 		}
 
 		public override void Reset()
 		{
-			MarkDirty();
+			BeforeStructureChange();
 			// An empty layout stays empty. Otherwise every cell is re-split from the full page.
-			if (items.Count <= 0)
+			if (Items.Count <= 0)
 			{
 				return;
 			}
-			items.Clear();
-			ArrayList arrayList = GetNamesInOrder();
+			Items.Clear();
+			ArrayList arrayList = GetImagePathsForRebuild();
 			foreach (string item in arrayList)
 			{
 				int num = IndexOfLargest();
@@ -449,56 +449,56 @@ namespace App.Printing
 					Rect bounds2 = SplitAreaAt(num);
 					slot = new ViewportState(item, bounds2);
 				}
-				items.Add(slot);
+				Items.Add(slot);
 			}
 			ReassignNames();
 		}
 
 		public override void DeleteSelected()
 		{
-			if (selectedIndex >= 0)
+			if (SelectedImageIndex >= 0)
 			{
-				int num = names.IndexOf(((ViewportState)items[selectedIndex]).Title);
+				int num = ImagePaths.IndexOf(((ViewportState)Items[SelectedImageIndex]).Title);
 				ArrayList arrayList = new ArrayList();
 				arrayList.Add(num);
 				RemoveItems(arrayList);
 				ClearSelection();
 				// The rebuild drops the duplicate photos that RemoveItems left in the refilled
 				// cells.
-				RebuildItems();
+				Reset();
 			}
 		}
 
 		public override void OpenSelected()
 		{
-			if (selectedIndex >= 0)
+			if (SelectedImageIndex >= 0)
 			{
-				string filename = ((ViewportState)items[selectedIndex]).Title;
-				RenameImage(filename);
+				string filename = ((ViewportState)Items[SelectedImageIndex]).Title;
+				SetBackgroundImage(filename);
 			}
 		}
 
 		public override void Transpose(int orientation)
 		{
-			MarkDirty();
+			BeforeStructureChange();
 			// 0 forces landscape and 1 forces portrait. Nothing happens if the page already has
 			// that orientation.
 			if (orientation == 0)
 			{
-				if (PageHeight > PageWidth)
+				if (Height > Width)
 				{
-					int num = PageHeight;
-					PageHeight = PageWidth;
-					PageWidth = num;
-					RebuildItems();
+					int num = Height;
+					Height = Width;
+					Width = num;
+					Reset();
 				}
 			}
-			else if (orientation == 1 && PageHeight < PageWidth)
+			else if (orientation == 1 && Height < Width)
 			{
-				int num2 = PageHeight;
-				PageHeight = PageWidth;
-				PageWidth = num2;
-				RebuildItems();
+				int num2 = Height;
+				Height = Width;
+				Width = num2;
+				Reset();
 			}
 		}
 
@@ -511,15 +511,15 @@ namespace App.Printing
 			IsOverRightHandle = false;
 			// Handles are tested before cells, so a handle lying over another cell still takes the
 			// press.
-			if (selectedIndex >= 0)
+			if (SelectedImageIndex >= 0)
 			{
-				if (new Rect(LeftHandlePosition.X, LeftHandlePosition.Y, LeftHandleImage.Width, LeftHandleImage.Height).Contains(PressPoint))
+				if (new Rect(PanHandlePosition.X, PanHandlePosition.Y, PanHandleImage.Width, PanHandleImage.Height).Contains(PressPoint))
 				{
 					IsOverLeftHandle = true;
 					IsOverRightHandle = false;
 					host.Cursor = Cursors.Hand;
 				}
-				else if (new Rect(RightHandlePosition.X, RightHandlePosition.Y, RightHandleImage.Width, RightHandleImage.Height).Contains(PressPoint))
+				else if (new Rect(ZoomHandlePosition.X, ZoomHandlePosition.Y, ZoomHandleImage.Width, ZoomHandleImage.Height).Contains(PressPoint))
 				{
 					IsOverLeftHandle = false;
 					IsOverRightHandle = true;
@@ -532,20 +532,20 @@ namespace App.Printing
 				int num = HitTestItem(point, width, height);
 				if (num >= 0)
 				{
-					BeginSelection();
-					selectedIndex = num;
+					OnPictureSelecting();
+					SelectedImageIndex = num;
 					UpdateHandlePositions(width, height);
 					host.Cursor = Cursors.Hand;
 				}
 			}
-			if (selectedIndex >= 0)
+			if (SelectedImageIndex >= 0)
 			{
-				SerializableState selected = (SerializableState)items[selectedIndex];
+				SerializableState selected = (SerializableState)Items[SelectedImageIndex];
 				if (selected.Extra != null)
 				{
-					// Scale holds the zoom at press time, which the right-handle zoom in
+					// ZoomAtPress holds the zoom at press time, which the right-handle zoom in
 					// OnMouseMove is measured against.
-					Scale = selected.Extra.Zoom;
+					ZoomAtPress = selected.Extra.Zoom;
 				}
 			}
 		}
@@ -555,12 +555,12 @@ namespace App.Printing
 			IsDragging = true;
 			PreviousPoint = CurrentPoint;
 			CurrentPoint = point;
-			if (selectedIndex < 0)
+			if (SelectedImageIndex < 0)
 			{
 				return;
 			}
 			double padding = ComputeCellPadding(width, height);
-			ViewportState slot = (ViewportState)items[selectedIndex];
+			ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 			double num = slot.Bounds.Width * width - 2.0 * padding;
 			double num2 = slot.Bounds.Height * height - 2.0 * padding;
 			if (IsOverLeftHandle || IsOverRightHandle)
@@ -569,17 +569,17 @@ namespace App.Printing
 				double num3 = CurrentPoint.X - PreviousPoint.X;
 				double num4 = CurrentPoint.Y - PreviousPoint.Y;
 				Highlight highlight = slot.Extra;
-				BitmapImage image = imageCache[slot.Title];
+				BitmapImage image = Images[slot.Title];
 				if (highlight == null)
 				{
 					highlight = Highlight.Create(image, num, num2);
-					Scale = highlight.Zoom;
+					ZoomAtPress = highlight.Zoom;
 				}
-				// FitTo runs before and after the change to keep the crop within the image. Scale
-				// follows whenever FitTo adjusts the zoom.
+				// FitTo runs before and after the change to keep the crop within the image.
+				// ZoomAtPress follows whenever FitTo adjusts the zoom.
 				if (highlight.FitTo(image, num, num2))
 				{
-					Scale = highlight.Zoom;
+					ZoomAtPress = highlight.Zoom;
 				}
 				if (IsOverLeftHandle)
 				{
@@ -592,9 +592,9 @@ namespace App.Printing
 					double num5 = BusyIndicator.Distance(center, PressPoint);
 					double num6 = BusyIndicator.Distance(center, CurrentPoint);
 					// Zoom is relative to the press. Pressing 100 px from the centre and moving to
-					// 200 px gives Scale × 0.5. The result is capped at 1.0, which also covers a
-					// zero current distance.
-					double num7 = Scale * (num5 / num6);
+					// 200 px gives ZoomAtPress × 0.5. The result is capped at 1.0, which also covers
+					// a zero current distance.
+					double num7 = ZoomAtPress * (num5 / num6);
 					if (num7 > 1.0)
 					{
 						num7 = 1.0;
@@ -603,9 +603,9 @@ namespace App.Printing
 				}
 				if (highlight.FitTo(image, num, num2))
 				{
-					Scale = highlight.Zoom;
+					ZoomAtPress = highlight.Zoom;
 				}
-				((SerializableState)items[selectedIndex]).Extra = highlight;
+				((SerializableState)Items[SelectedImageIndex]).Extra = highlight;
 			}
 		}
 
@@ -614,7 +614,7 @@ namespace App.Printing
 			IsDragging = false;
 			PreviousPoint = CurrentPoint;
 			CurrentPoint = point;
-			if (selectedIndex >= 0)
+			if (SelectedImageIndex >= 0)
 			{
 				host.Cursor = Cursors.Arrow;
 				if (!IsOverLeftHandle && !IsOverRightHandle)
@@ -622,17 +622,17 @@ namespace App.Printing
 					int num = HitTestItem(point, width, height);
 					// Dropping on another cell swaps photos together with their crops, and the
 					// selection follows the dragged photo.
-					if (num >= 0 && selectedIndex != num)
+					if (num >= 0 && SelectedImageIndex != num)
 					{
-						ViewportState slot = (ViewportState)items[selectedIndex];
-						ViewportState slot2 = (ViewportState)items[num];
+						ViewportState slot = (ViewportState)Items[SelectedImageIndex];
+						ViewportState slot2 = (ViewportState)Items[num];
 						string title = slot.Title;
 						Highlight extra = slot.Extra;
 						slot.Title = slot2.Title;
 						slot.Extra = slot2.Extra;
 						slot2.Title = title;
 						slot2.Extra = extra;
-						selectedIndex = num;
+						SelectedImageIndex = num;
 					}
 				}
 				UpdateHandlePositions(width, height);

@@ -16,8 +16,8 @@ namespace App.Printing {
         public bool IsOverSecondHandle = false;
 
         public TileGrid() {
-            layoutName = PackedStrings.ReadPackedString(2151);
-            marginInPercent = 0.06;
+            LayoutType = PackedStrings.ReadPackedString(2151);
+            Spacing = 0.06;
 
             // An empty 0x0 grid. The first AddItems grows it.
             Rows = 0;
@@ -25,14 +25,14 @@ namespace App.Printing {
         }
 
         public void RebuildTiles() {
-            imageSources.Clear();
-            if (numberedSources.Count <= 0) { Rows = 0; Columns = 0; return; }
+            Items.Clear();
+            if (ImagePaths.Count <= 0) { Rows = 0; Columns = 0; return; }
 
             for (int i = 0; i < Rows * Columns; i++) {
                 // New StringState objects are built from titles only, and cell i gets picture i
                 // mod count. For example, 3 pictures in 2x3 give 0,1,2,0,1,2.
-                StringState imageSource = new StringState((string)numberedSources[i % numberedSources.Count]);
-                int temp = imageSources.Add(imageSource);
+                StringState imageSource = new StringState((string)ImagePaths[i % ImagePaths.Count]);
+                int temp = Items.Add(imageSource);
             }
         }
 
@@ -40,10 +40,10 @@ namespace App.Printing {
             double sizeOfBlockW = W / Columns;
             double sizeOfBlockH = H / Rows;
 
-            // The margin is marginInPercent of the smaller raw cell side, and there are Columns +
+            // The margin is Spacing of the smaller raw cell side, and there are Columns +
             // 1 and Rows + 1 gaps. For example, W=1000, H=600 in 4x2 gives a margin of
             // 0.06*250=15, cells of (1000-5*15)/4=231.25 by (600-3*15)/2=277.5.
-            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * marginInPercent : sizeOfBlockH * marginInPercent;
+            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * Spacing : sizeOfBlockH * Spacing;
 
             sizeOfBlockW = (W - (Columns + 1) * margin) / Columns;
             sizeOfBlockH = (H - (Rows + 1) * margin) / Rows;
@@ -74,19 +74,19 @@ namespace App.Printing {
         }
         
         public void PositionHandles(double W, double H) {
-            if (dragedImageId < 0)
+            if (SelectedImageIndex < 0)
                 return;
 
             double sizeOfBlockW = W / Columns;
             double sizeOfBlockH = H / Rows;
 
-            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * marginInPercent : sizeOfBlockH * marginInPercent;
+            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * Spacing : sizeOfBlockH * Spacing;
 
             sizeOfBlockW = (W - (Columns + 1) * margin) / Columns;
             sizeOfBlockH = (H - (Rows + 1) * margin) / Rows;
             
-            int row = dragedImageId / Columns;
-            int col = dragedImageId % Columns;
+            int row = SelectedImageIndex / Columns;
+            int col = SelectedImageIndex % Columns;
 
             Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
 
@@ -95,12 +95,12 @@ namespace App.Printing {
             // its edge, and are centred vertically on the cell. For example, a cell centred at
             // x=125 and 231.25 wide puts the first handle at 125+115.6+40=280.6.
             if (buttonPosition.X < W / 2) {
-                zoomInButtonPosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 40, buttonPosition.Y - zoomInButton.Height / 2);
-                zoomOutButtonPosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 80, buttonPosition.Y - zoomOutButton.Height / 2);
+                PanHandlePosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 40, buttonPosition.Y - PanHandleImage.Height / 2);
+                ZoomHandlePosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 80, buttonPosition.Y - ZoomHandleImage.Height / 2);
             }
             else {
-                zoomInButtonPosition = new Point(buttonPosition.X - sizeOfBlockW / 2 - 40, buttonPosition.Y - zoomInButton.Height / 2);
-                zoomOutButtonPosition = new Point(buttonPosition.X - sizeOfBlockW / 2 - 80, buttonPosition.Y - zoomOutButton.Height / 2);
+                PanHandlePosition = new Point(buttonPosition.X - sizeOfBlockW / 2 - 40, buttonPosition.Y - PanHandleImage.Height / 2);
+                ZoomHandlePosition = new Point(buttonPosition.X - sizeOfBlockW / 2 - 80, buttonPosition.Y - ZoomHandleImage.Height / 2);
             }
         }
         
@@ -128,18 +128,18 @@ namespace App.Printing {
         }
 
         public override void AddItems(ArrayList pictureforCollage, Dictionary<string, BitmapImage> cache) {
-            InitializeThreadSources();
+            BeforeStructureChange();
             if (pictureforCollage == null || pictureforCollage.Count <= 0)
                 return;
 
-            int totalNumberOfPictures = numberedSources.Count + pictureforCollage.Count;
+            int totalNumberOfPictures = ImagePaths.Count + pictureforCollage.Count;
 
             if (Rows * Columns < totalNumberOfPictures) {
                 // Alternates between adding a row and adding a column until every picture has a
-                // cell. For example, from 0x0 with 5 pictures and initForWidth <= initForHeight,
+                // cell. For example, from 0x0 with 5 pictures and Height <= Width,
                 // the columns grow first: 0x1, 1x1, 1x2, 2x2, 2x3, which ends at 2 rows and 3
                 // columns.
-                bool addRow = (Columns > Rows || (Columns == Rows && initForWidth > initForHeight));
+                bool addRow = (Columns > Rows || (Columns == Rows && Height > Width));
 
                 while (Rows * Columns < totalNumberOfPictures) {
                     if (addRow) {
@@ -159,20 +159,20 @@ namespace App.Printing {
 
             // First fill of an empty collage: the new URLs are cycled over all cells. For example,
             // 5 URLs in 6 cells put URL 0 in cell 5 as well.
-            if (Rows * Columns > imageSources.Count && numberedSources.Count == 0) {
+            if (Rows * Columns > Items.Count && ImagePaths.Count == 0) {
                 for (int i = 0; i < Rows * Columns; i++) {
                     StringState imageSource = new StringState((string)urlList[i % urlList.Count]);
-                    int temp = imageSources.Add(imageSource);
+                    int temp = Items.Add(imageSource);
                 }
             }
             else {
                 // The grid grew, so the new cells are first filled by cycling the pictures already
                 // present. Some of those copies are then replaced below.
-                if (Rows * Columns > imageSources.Count && numberedSources.Count > 0) {
-                    int existingCount = imageSources.Count;
+                if (Rows * Columns > Items.Count && ImagePaths.Count > 0) {
+                    int existingCount = Items.Count;
                     for (int i = 0; i < Rows * Columns - existingCount; i++) {
-                        StringState imageSource = new StringState((string)numberedSources[i % numberedSources.Count]);
-                        imageSources.Add(imageSource);
+                        StringState imageSource = new StringState((string)ImagePaths[i % ImagePaths.Count]);
+                        Items.Add(imageSource);
                     }
                 }
 
@@ -184,8 +184,8 @@ namespace App.Printing {
                 // already in the collage keeps at least one cell.
                 ArrayList duplicatePositions = new ArrayList();
                 ArrayList seenUrls = new ArrayList();
-                for (int i = 0; i < imageSources.Count; i++) {
-                    string url = ((StringState)imageSources[i]).Title;
+                for (int i = 0; i < Items.Count; i++) {
+                    string url = ((StringState)Items[i]).Title;
                     if (seenUrls.Contains(url))
                         duplicatePositions.Add(i);
                     else
@@ -199,40 +199,40 @@ namespace App.Printing {
                 int step = duplicatePositions.Count / numberOfReplacements;
                 for (int i = 0; i < numberOfReplacements; i++) {
                     StringState imageSource = new StringState((string)urlList[i % urlList.Count]);
-                    imageSources[(int)duplicatePositions[i * step]] = imageSource;
+                    Items[(int)duplicatePositions[i * step]] = imageSource;
                 }
             }
 
             // Runs last because the grid growth and the branch above depend on the old
-            // numberedSources count. Every new URL must be a key in cache, because the Dictionary
+            // ImagePaths count. Every new URL must be a key in cache, because the Dictionary
             // indexer throws for a missing key.
             foreach (string s in pictureforCollage) {
-                numberedSources.Add(s);
-                imageLoader.Add(s, cache[s]);
+                ImagePaths.Add(s);
+                Images.Add(s, cache[s]);
             }
         }
 
         public override void RemoveItems(ArrayList pictureNumbersToRemove) {
-            InitializeThreadSources();
-            if (pictureNumbersToRemove == null || pictureNumbersToRemove.Count == 0 || numberedSources == null || numberedSources.Count <= 0)
+            BeforeStructureChange();
+            if (pictureNumbersToRemove == null || pictureNumbersToRemove.Count == 0 || ImagePaths == null || ImagePaths.Count <= 0)
                 return;
 
             // Sorting puts the smallest and largest index at the ends for the two range checks.
             // Every element must be an int.
             pictureNumbersToRemove.Sort();
 
-            if ((int)pictureNumbersToRemove[0] >= numberedSources.Count)
+            if ((int)pictureNumbersToRemove[0] >= ImagePaths.Count)
                 return;
 
-            if ((int)pictureNumbersToRemove[pictureNumbersToRemove.Count - 1] >= numberedSources.Count)
+            if ((int)pictureNumbersToRemove[pictureNumbersToRemove.Count - 1] >= ImagePaths.Count)
                 return;
 
             ArrayList pictureUrlsToRemove = new ArrayList();
             foreach (int i in pictureNumbersToRemove)
-                pictureUrlsToRemove.Add(numberedSources[(int)i]);
+                pictureUrlsToRemove.Add(ImagePaths[(int)i]);
 
             ArrayList elemsNotInCollage = new ArrayList();
-            foreach (string s in numberedSources) {
+            foreach (string s in ImagePaths) {
                 if (!pictureUrlsToRemove.Contains(s))
                     elemsNotInCollage.Add(s);
             }
@@ -241,25 +241,25 @@ namespace App.Printing {
             if (elemsNotInCollage.Count <= 0) {
                 Rows = 0;
                 Columns = 0;
-                imageSources.Clear();
+                Items.Clear();
             }
             else {
                 // The refill starts at a random remaining picture and walks through the rest in
                 // turn, so the freed cells are spread over them.
                 int newPos = BusyIndicator.NextRandom() % elemsNotInCollage.Count;
-                for (int i = 0; i < imageSources.Count; i++) {
-                    if (pictureUrlsToRemove.Contains((imageSources[i] as StringState).Title)) {
+                for (int i = 0; i < Items.Count; i++) {
+                    if (pictureUrlsToRemove.Contains((Items[i] as StringState).Title)) {
                         StringState imageSource = new StringState((string)elemsNotInCollage[newPos % elemsNotInCollage.Count]);
-                        imageSources[i] = imageSource;
+                        Items[i] = imageSource;
                         newPos++;
                     }
                 }
             }
 
-            // numberedSources is changed last because the URLs were looked up by the old indices.
+            // ImagePaths is changed last because the URLs were looked up by the old indices.
             foreach (string s in pictureUrlsToRemove) {
-                numberedSources.Remove(s);
-                imageLoader.Remove(s);
+                ImagePaths.Remove(s);
+                Images.Remove(s);
             }
         }
 
@@ -268,15 +268,15 @@ namespace App.Printing {
                 return;
 
             ContainerVisual containerVisual = new ContainerVisual();
-            if (useShadow) {
+            if (DrawShadow) {
                 DropShadowEffect dropShadowEffect = new DropShadowEffect();
                 // The shadow is scaled to a 2400-wide canvas, with both offsets scaled by width.
                 // For example, w=1200 and offsets 1,1 give shadowX=shadowY=15, Direction -45 and
                 // ShadowDepth about 21.2.
-                dropShadowEffect.BlurRadius = shadowBlurRadius * 30 * (w / 2400);
+                dropShadowEffect.BlurRadius = ShadowBlur * 30 * (w / 2400);
                 dropShadowEffect.Opacity = 0.7;
-                double shadowX = shadowOffsetX * (w / 2400) * 30;
-                double shadowY = shadowOffsetY * (w / 2400) * 30;
+                double shadowX = ShadowXOffset * (w / 2400) * 30;
+                double shadowY = ShadowYOffset * (w / 2400) * 30;
                 dropShadowEffect.Direction = Math.Atan2(-shadowY, shadowX) * 180 / Math.PI;
                 dropShadowEffect.ShadowDepth = Math.Sqrt((shadowX * shadowX) + (shadowY * shadowY));
 
@@ -293,8 +293,8 @@ namespace App.Printing {
             double sizeOfBlockW = w / Columns;
             double sizeOfBlockH = h / Rows;
 
-            double cornerRadius = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * cornerRadiusInPercent : sizeOfBlockH * cornerRadiusInPercent;
-            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * marginInPercent : sizeOfBlockH * marginInPercent;
+            double cornerRadius = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * CornerRadius : sizeOfBlockH * CornerRadius;
+            double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * Spacing : sizeOfBlockH * Spacing;
 
             sizeOfBlockW = (w - (Columns + 1) * margin) / Columns;
             sizeOfBlockH = (h - (Rows + 1) * margin) / Rows;
@@ -302,16 +302,16 @@ namespace App.Printing {
             double dashThickness = 1;
 
             // While a handle is held on screen, the selected photo is drawn first through
-            // drawAdjustedImage. The loop below skips its cell, and every other cell gets
+            // DrawFullImage. The loop below skips its cell, and every other cell gets
             // dashThickness 0.2 instead of 1.
-            if (dragedImageId >= 0) {
+            if (SelectedImageIndex >= 0) {
                 if (IsOverFirstHandle || IsOverSecondHandle) {
                     if (!isForSaving) {
-                        int row = dragedImageId / Columns;
-                        int col = dragedImageId % Columns;
+                        int row = SelectedImageIndex / Columns;
+                        int col = SelectedImageIndex % Columns;
                         Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
 
-                        drawAdjustedImage(containerVisual, getImageForUrl(((StringState)imageSources[dragedImageId]).Title, isForSaving, -1), r, ((StringState)imageSources[dragedImageId]).Extra, 1);
+                        DrawFullImage(containerVisual, GetImage(((StringState)Items[SelectedImageIndex]).Title, isForSaving, -1), r, ((StringState)Items[SelectedImageIndex]).Extra, 1);
                         dashThickness = 0.2;
                     }
                 }
@@ -322,10 +322,10 @@ namespace App.Printing {
             for (int j = 0; j < Rows; j++) {
                 for (int i = 0; i < Columns; i++) {
                     Rect r = new Rect((i * sizeOfBlockW + (i + 1) * margin), (j * sizeOfBlockH + (j + 1) * margin), sizeOfBlockW, sizeOfBlockH);
-                    if (dragedImageId != (j * Columns + i) || !(IsOverFirstHandle || IsOverSecondHandle) || isForSaving) {
-                        generateDash(containerVisual, ((StringState)imageSources[j * Columns + i]).Title, isForSaving, false, r, ((StringState)imageSources[j * Columns + i]).Extra, dashThickness, cornerRadius);
+                    if (SelectedImageIndex != (j * Columns + i) || !(IsOverFirstHandle || IsOverSecondHandle) || isForSaving) {
+                        DrawImageItem(containerVisual, ((StringState)Items[j * Columns + i]).Title, isForSaving, false, r, ((StringState)Items[j * Columns + i]).Extra, dashThickness, cornerRadius);
                     }
-                    if (!isForSaving && dragedImageId == (j * Columns + i)) {
+                    if (!isForSaving && SelectedImageIndex == (j * Columns + i)) {
                         groupRectangle = r;
                         DrawingVisual dv = new DrawingVisual();
                         using (DrawingContext dc = dv.RenderOpen()) {
@@ -351,52 +351,52 @@ namespace App.Printing {
 
             int index = renderTarget.Children.Add(containerVisual);
 
-            if (dragedImageId >= 0 && !isForSaving) {
+            if (SelectedImageIndex >= 0 && !isForSaving) {
                 // During a cell drag, a copy of the photo follows the pointer offset from the
                 // press point. Handles are not drawn meanwhile.
-                if (draggedImageMoved && !IsOverFirstHandle && !IsOverSecondHandle) {
-                    Rect r = new Rect(groupRectangle.X + (currMousePoint - zoomInMousePoint).X,
-                                        groupRectangle.Y + (currMousePoint - zoomInMousePoint).Y,
+                if (IsDragging && !IsOverFirstHandle && !IsOverSecondHandle) {
+                    Rect r = new Rect(groupRectangle.X + (CurrentPoint - PressPoint).X,
+                                        groupRectangle.Y + (CurrentPoint - PressPoint).Y,
                                         groupRectangle.Width,
                                         groupRectangle.Height);
 
-                    generateDash(renderTarget, ((StringState)imageSources[dragedImageId]).Title, isForSaving, false, r, ((StringState)imageSources[dragedImageId]).Extra, 0.7);
+                    DrawImageItem(renderTarget, ((StringState)Items[SelectedImageIndex]).Title, isForSaving, false, r, ((StringState)Items[SelectedImageIndex]).Extra, 0.7);
 
                     return;
                 }
 
                 // Both handles show while nothing moves. During a handle drag, only the held one
                 // is drawn, and it follows the pointer.
-                if (!draggedImageMoved || IsOverFirstHandle) {
-                    Point pointOff = zoomInButtonPosition;
-                    if (draggedImageMoved && IsOverFirstHandle) {
-                        pointOff.X += (currMousePoint - zoomInMousePoint).X;
-                        pointOff.Y += (currMousePoint - zoomInMousePoint).Y;
+                if (!IsDragging || IsOverFirstHandle) {
+                    Point pointOff = PanHandlePosition;
+                    if (IsDragging && IsOverFirstHandle) {
+                        pointOff.X += (CurrentPoint - PressPoint).X;
+                        pointOff.Y += (CurrentPoint - PressPoint).Y;
                     }
                     DrawingVisual dvZoomInButton = new DrawingVisual();
                     using (DrawingContext dc = dvZoomInButton.RenderOpen()) {
-                        dc.DrawImage(zoomInButton,
+                        dc.DrawImage(PanHandleImage,
                             new Rect(pointOff.X,
                                      pointOff.Y,
-                                     zoomInButton.Width,
-                                     zoomInButton.Height));
+                                     PanHandleImage.Width,
+                                     PanHandleImage.Height));
                     }
                     int petart = renderTarget.Children.Add(dvZoomInButton);
                 }
 
-                if (!draggedImageMoved || IsOverSecondHandle) {
-                    Point pointOff = zoomOutButtonPosition;
-                    if (draggedImageMoved && IsOverSecondHandle) {
-                        pointOff.X += (currMousePoint - zoomInMousePoint).X;
-                        pointOff.Y += (currMousePoint - zoomInMousePoint).Y;
+                if (!IsDragging || IsOverSecondHandle) {
+                    Point pointOff = ZoomHandlePosition;
+                    if (IsDragging && IsOverSecondHandle) {
+                        pointOff.X += (CurrentPoint - PressPoint).X;
+                        pointOff.Y += (CurrentPoint - PressPoint).Y;
                     }
                     DrawingVisual dvZoomOutButton = new DrawingVisual();
                     using (DrawingContext dc = dvZoomOutButton.RenderOpen()) {
-                        dc.DrawImage(zoomOutButton,
+                        dc.DrawImage(ZoomHandleImage,
                             new Rect(pointOff.X,
                                      pointOff.Y,
-                                     zoomOutButton.Width,
-                                     zoomOutButton.Height));
+                                     ZoomHandleImage.Width,
+                                     ZoomHandleImage.Height));
                     }
                     int atrouser = renderTarget.Children.Add(dvZoomOutButton);
                 }
@@ -404,15 +404,15 @@ namespace App.Printing {
         }
         
         public override void Transpose(int direction) {
-            InitializeThreadSources();
+            BeforeStructureChange();
             if (direction == 0) {
-                // Direction 0 makes it landscape and 1 portrait (initForWidth is the height). Other values,
-                // or a collage already in that orientation, change nothing. imageSources keeps its
-                // order, so cells refill row by row in the new shape.
-                if (initForWidth > initForHeight) {
-                    int temp = initForWidth;
-                    initForWidth = initForHeight;
-                    initForHeight = temp;
+                // Direction 0 makes it landscape and 1 portrait. Other values, or a collage already
+                // in that orientation, change nothing. Items keeps its order, so cells refill row
+                // by row in the new shape.
+                if (Height > Width) {
+                    int temp = Height;
+                    Height = Width;
+                    Width = temp;
 
                     temp = Rows;
                     Rows = Columns;
@@ -420,10 +420,10 @@ namespace App.Printing {
                 }
             }
             else if (direction == 1) {
-                if (initForWidth < initForHeight) {
-                    int temp = initForWidth;
-                    initForWidth = initForHeight;
-                    initForHeight = temp;
+                if (Height < Width) {
+                    int temp = Height;
+                    Height = Width;
+                    Width = temp;
 
                     temp = Rows;
                     Rows = Columns;
@@ -433,15 +433,15 @@ namespace App.Printing {
         }
         
         public void SetRows(int v) {
-            InitializeThreadSources();
+            BeforeStructureChange();
 
             if (Rows != v) {
                 // If the new shape cannot show every picture once, columns grow to the smallest
                 // count that can. For example, 7 pictures, 3 columns and v=2 give 4 columns.
-                if (v * Columns < imageSources.Count) {
-                    if (v * Columns < numberedSources.Count) {
+                if (v * Columns < Items.Count) {
+                    if (v * Columns < ImagePaths.Count) {
                         int i = Columns;
-                        for (; v * i < numberedSources.Count; i++) {
+                        for (; v * i < ImagePaths.Count; i++) {
                         }
                         Columns = i;
                     }
@@ -452,15 +452,15 @@ namespace App.Printing {
             }
         }
         public void SetColumns(int v) {
-            InitializeThreadSources();
+            BeforeStructureChange();
 
             if (Columns != v) {
                 // Same rule as SetRows with the roles swapped: rows grow until Rows * v holds
                 // every picture.
-                if (Rows * v < imageSources.Count) {
-                    if (v * Rows < numberedSources.Count) {
+                if (Rows * v < Items.Count) {
+                    if (v * Rows < ImagePaths.Count) {
                         int i = Rows;
-                        for (; i * v < numberedSources.Count; i++) {
+                        for (; i * v < ImagePaths.Count; i++) {
                         }
                         Rows = i;
                     }
@@ -494,79 +494,79 @@ namespace App.Printing {
         }
 
         public override void Reset() {
-            if (numberedSources.Count <= 0)
+            if (ImagePaths.Count <= 0)
                 return;
 
-            InitializeThreadSources();
+            BeforeStructureChange();
 
             ArrayList newOrder = new ArrayList();
 
-            foreach (object o in imageSources)
+            foreach (object o in Items)
                 newOrder.Add(o);
 
-            imageSources.Clear();
+            Items.Clear();
 
             while (newOrder.Count > 0) {
                 // Moves the existing StringState objects, so each cell keeps its pan and zoom
                 // adjustment.
                 int i = BusyIndicator.NextRandom() % newOrder.Count;
                 StringState imageSource = (StringState)newOrder[i];
-                int index = imageSources.Add(imageSource);
+                int index = Items.Add(imageSource);
 
                 newOrder.RemoveAt(i);
             }
         }
 
         public override void DeleteSelected() {
-            if (dragedImageId >= 0) {
+            if (SelectedImageIndex >= 0) {
                 // Removing by picture clears every cell that shows the same URL, not only the
                 // selected one.
-                int newId = numberedSources.IndexOf(((StringState)imageSources[dragedImageId]).Title);
+                int newId = ImagePaths.IndexOf(((StringState)Items[SelectedImageIndex]).Title);
 
                 ArrayList indexes = new ArrayList();
                 indexes.Add(newId);
 
                 RemoveItems(indexes);
 
-                clearSelection();
-                ShuffleTiles();
+                ClearSelection();
+                Reset();
             }
         }
         public override void OpenSelected() {
-            if (dragedImageId >= 0) {
-                String url = ((StringState)imageSources[dragedImageId]).Title;
+            if (SelectedImageIndex >= 0) {
+                String url = ((StringState)Items[SelectedImageIndex]).Title;
 
-                zoomOnSignleImage(url);
+                SetBackgroundImage(url);
             }
         }
 
         public override void OnPointerDown(ImagePreviewHost customCanvas, Point pt, double w, double h) {
-            zoomInMousePoint = pt;
-            prevMousePoint = pt;
-            currMousePoint = pt;
+            PressPoint = pt;
+            PreviousPoint = pt;
+            CurrentPoint = pt;
 
             IsOverFirstHandle = false;
             IsOverSecondHandle = false;
             
-            if (dragedImageId >= 0) {
-                Rect zoomInRect = new Rect(zoomInButtonPosition.X,
-                                            zoomInButtonPosition.Y,
-                                            zoomInButton.Width,
-                                            zoomInButton.Height);
+            if (SelectedImageIndex >= 0) {
+                Rect zoomInRect = new Rect(PanHandlePosition.X,
+                                            PanHandlePosition.Y,
+                                            PanHandleImage.Width,
+                                            PanHandleImage.Height);
 
-                Rect zoomOutRect = new Rect(zoomOutButtonPosition.X,
-                                            zoomOutButtonPosition.Y,
-                                            zoomOutButton.Width,
-                                            zoomOutButton.Height);
+                Rect zoomOutRect = new Rect(ZoomHandlePosition.X,
+                                            ZoomHandlePosition.Y,
+                                            ZoomHandleImage.Width,
+                                            ZoomHandleImage.Height);
 
                 // Hit-testing uses the handle positions from the last PositionHandles. A handle
                 // takes precedence over any cell beneath it.
-                if (zoomInRect.Contains(zoomInMousePoint)) {
+                if (zoomInRect.Contains(PressPoint)) {
                     IsOverFirstHandle = true;
                     IsOverSecondHandle = false;
                     customCanvas.Cursor = Cursors.Hand;
                 }
-                else if (zoomOutRect.Contains(zoomInMousePoint)) {
+                else if (zoomOutRect.Contains(PressPoint)) {
                     IsOverFirstHandle = false;
                     IsOverSecondHandle = true;
                     customCanvas.Cursor = Cursors.Hand;
@@ -574,14 +574,14 @@ namespace App.Printing {
             }
 
             if (!IsOverFirstHandle && !IsOverSecondHandle) {
-                clearSelection();
+                ClearSelection();
 
                 int draggedId = GetCellIndexAt(pt, w, h);
                 if (draggedId >= 0) {
                     // The undo point is saved before the selection changes, so it precedes any
                     // later swap or adjustment.
-                    saveUndoState();
-                    dragedImageId = draggedId;
+                    OnPictureSelecting();
+                    SelectedImageIndex = draggedId;
 
                     PositionHandles(w, h);
 
@@ -589,45 +589,45 @@ namespace App.Printing {
                 }
             }
 
-            if (dragedImageId >= 0) {
-                SerializableState imageSource = (SerializableState)imageSources[dragedImageId];
+            if (SelectedImageIndex >= 0) {
+                SerializableState imageSource = (SerializableState)Items[SelectedImageIndex];
                 if (imageSource.Extra != null) {
                     // Captured at press as the base that the zoom drag scales.
-                    initialSchinkDegree = imageSource.Extra.ShrinkDegree;
+                    ZoomAtPress = imageSource.Extra.ShrinkDegree;
                 }
             }
         }
 
         public override void OnPointerMove(ImagePreviewHost customCanvas, Point pt, double w, double h) {
-            draggedImageMoved = true;
-            prevMousePoint = currMousePoint;
-            currMousePoint = pt;
+            IsDragging = true;
+            PreviousPoint = CurrentPoint;
+            CurrentPoint = pt;
 
-            if (dragedImageId >= 0) {
+            if (SelectedImageIndex >= 0) {
                 double sizeOfBlockW = w / Columns;
                 double sizeOfBlockH = h / Rows;
 
-                double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * marginInPercent : sizeOfBlockH * marginInPercent;
+                double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * Spacing : sizeOfBlockH * Spacing;
 
                 sizeOfBlockW = (w - (Columns + 1) * margin) / Columns;
                 sizeOfBlockH = (h - (Rows + 1) * margin) / Rows;
 
                 if (IsOverFirstHandle || IsOverSecondHandle) {
-                    double deltaX = currMousePoint.X - prevMousePoint.X;
-                    double deltaY = currMousePoint.Y - prevMousePoint.Y;
+                    double deltaX = CurrentPoint.X - PreviousPoint.X;
+                    double deltaY = CurrentPoint.Y - PreviousPoint.Y;
 
-                    Highlight adjustment = ((StringState)imageSources[dragedImageId]).Extra;
-                    BitmapImage bitmap = imageLoader[((StringState)imageSources[dragedImageId]).Title];
+                    Highlight adjustment = ((StringState)Items[SelectedImageIndex]).Extra;
+                    BitmapImage bitmap = Images[((StringState)Items[SelectedImageIndex]).Title];
 
                     if (adjustment == null) {
                         adjustment = Highlight.Create(bitmap, sizeOfBlockW, sizeOfBlockH);
-                        initialSchinkDegree = adjustment.ShrinkDegree;
+                        ZoomAtPress = adjustment.ShrinkDegree;
                     }
 
                     // Fit runs both before and after the change. When it alters the adjustment,
                     // the zoom base is rebased so later ratios start from the fitted degree.
                     if (adjustment.Fit(bitmap, sizeOfBlockW, sizeOfBlockH)) {
-                        initialSchinkDegree = adjustment.ShrinkDegree;
+                        ZoomAtPress = adjustment.ShrinkDegree;
                     }
 
                     // The move uses the step since the previous drag event, while the zoom above
@@ -636,19 +636,19 @@ namespace App.Printing {
                         adjustment.Move(bitmap, sizeOfBlockW, sizeOfBlockH, deltaX, deltaY);
                     }
                     else if (IsOverSecondHandle) {
-                        int row = dragedImageId / Columns;
-                        int col = dragedImageId % Columns;
+                        int row = SelectedImageIndex / Columns;
+                        int col = SelectedImageIndex % Columns;
                         Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
                         Point center = new Point((r.X + r.Width / 2), (r.Y + r.Height / 2));
 
-                        double initialDistance = BusyIndicator.Distance(center, zoomInMousePoint);
-                        double currentDistance = BusyIndicator.Distance(center, currMousePoint);
+                        double initialDistance = BusyIndicator.Distance(center, PressPoint);
+                        double currentDistance = BusyIndicator.Distance(center, CurrentPoint);
 
                         // The zoom is measured against the press point, not the previous move.
                         // Pulling away from the cell centre lowers the degree. For example, 0.8
                         // with the press 100 px from the centre and the pointer now at 200 px
                         // gives 0.4. The cap keeps the value at most 1.
-                        double shrink = initialSchinkDegree * (initialDistance / currentDistance);
+                        double shrink = ZoomAtPress * (initialDistance / currentDistance);
 
                         if (shrink > 1)
                             shrink = 1;
@@ -657,32 +657,32 @@ namespace App.Printing {
                     }
 
                     if (adjustment.Fit(bitmap, sizeOfBlockW, sizeOfBlockH)) {
-                        initialSchinkDegree = adjustment.ShrinkDegree;
+                        ZoomAtPress = adjustment.ShrinkDegree;
                     }
 
-                    ((SerializableState)imageSources[dragedImageId]).Extra = adjustment;
+                    ((SerializableState)Items[SelectedImageIndex]).Extra = adjustment;
                 }
             }
         }
 
         public override void OnPointerUp(ImagePreviewHost customCanvas, Point pt, double w, double h) {
-            draggedImageMoved = false;
-            prevMousePoint = currMousePoint;
-            currMousePoint = pt;
+            IsDragging = false;
+            PreviousPoint = CurrentPoint;
+            CurrentPoint = pt;
 
-            if (dragedImageId >= 0) {
+            if (SelectedImageIndex >= 0) {
                 customCanvas.Cursor = Cursors.Arrow;
 
                 if (!IsOverFirstHandle && !IsOverSecondHandle) {
                     int dropId = GetCellIndexAt(pt, w, h);
                     // A drop in a margin, outside the grid or on the same cell keeps the order. A
                     // swap moves the selection with the dragged photo.
-                    if (dropId >= 0 && dragedImageId != dropId) {
-                        StringState draggedSource = (StringState)imageSources[dragedImageId];
-                        StringState targetSource = (StringState)imageSources[dropId];
-                        imageSources[dragedImageId] = targetSource;
-                        imageSources[dropId] = draggedSource;
-                        dragedImageId = dropId;
+                    if (dropId >= 0 && SelectedImageIndex != dropId) {
+                        StringState draggedSource = (StringState)Items[SelectedImageIndex];
+                        StringState targetSource = (StringState)Items[dropId];
+                        Items[SelectedImageIndex] = targetSource;
+                        Items[dropId] = draggedSource;
+                        SelectedImageIndex = dropId;
                     }
                 }
 
