@@ -103,10 +103,6 @@ namespace App.Printing
             }
         }
 
-        // Other names for the same two draws, as the layouts call them.
-        public static int NextRandom(int n) { return RandomInt(n); }
-        public static int Next() { return NextRandom(); }
-
         // ---- Images ----
 
         /// <summary>
@@ -137,9 +133,6 @@ namespace App.Printing
                 return null;
             }
         }
-
-        // Another name for the same loader (the background and orientation thumbnails).
-        public static BitmapImage LoadThumbnail(string path, bool highQuality, int decodeSize) { return LoadImage(path, highQuality, decodeSize); }
 
         // ---- Dictionary forms (flat, string keys; read back after a JSON round trip) ----
 
@@ -217,16 +210,11 @@ namespace App.Printing
         /// freed bitmaps and collects what they released. It keeps no state and touches no UI,
         /// so it may be called from any thread and in any number.
         /// </summary>
-        public static void Toggle()
+        public static void ReleaseMemory()
         {
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
         }
-
-        // Other names for the same release, as the window and the workers call it.
-        public static void ToggleKeyboardInput() { Toggle(); }
-        public static void Hide() { Toggle(); }
-        public static void Refresh() { Toggle(); }
     }
 }

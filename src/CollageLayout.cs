@@ -142,11 +142,11 @@ namespace App.Printing
             {
                 // cam is the side of the square center, from 0.4 to 0.49. Taking cam = 0.4, the
                 // middle band spans y 0.3 to 0.7, and the side cells are 0.3 wide.
-                double cam = 0.4 + BusyIndicator.NextRandom(10) / 100.0;
+                double cam = 0.4 + BusyIndicator.RandomInt(10) / 100.0;
                 // The split point between the two bottom cells is 0.5 when mirroring is on, and
                 // random in 0.4 to 0.59 otherwise. The top row picks its own split point
                 // independently below.
-                double center = CanSplit() ? 0.5 : 0.4 + BusyIndicator.NextRandom(20) / 100.0;
+                double center = CanSplit() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
                 // The modulo wraps around, so fewer than 7 photos repeat across the seed cells.
                 // These repeats are what the duplicate branch later replaces.
                 url = (string)photos[index % photos.Count];
@@ -170,7 +170,7 @@ namespace App.Printing
                 nextTile = new FlaggedState(url, new Rect((1 + cam) / 2.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
                 Items.Add(nextTile);
                 ++index;
-                double center2 = CanSplit() ? 0.5 : 0.4 + BusyIndicator.NextRandom(20) / 100.0;
+                double center2 = CanSplit() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
                 url = (string)photos[index % photos.Count];
                 nextTile = new FlaggedState(url, new Rect(0.0, 0.0, center2, (1 - cam) / 2.0), false);
                 Items.Add(nextTile);

@@ -532,7 +532,7 @@ namespace App.Printing {
         /// handler stored in e.Result.
         /// </summary>
         private void OnWorkCompleted(object s, RunWorkerCompletedEventArgs args) {
-            BusyIndicator.Hide();
+            BusyIndicator.ReleaseMemory();
 
             // A failed render has no Result to read (reading it rethrows the error), so it counts as
             // no file.
@@ -547,7 +547,7 @@ namespace App.Printing {
             
             // EndBusyAndLoad is called here with null after the output file has been opened.
             this.EndBusyAndLoad(null);
-            BusyIndicator.Hide();
+            BusyIndicator.ReleaseMemory();
         }
 
         /// <summary>
@@ -589,7 +589,7 @@ namespace App.Printing {
             // The rendered file's name is returned and later opened when the work completes.
             fileName = RenderToPng(@collageWidth, @collageHeight);
 
-            BusyIndicator.Hide();
+            BusyIndicator.ReleaseMemory();
 
             // return the result through the event so we don't need to call Invoke()
             e.Result = fileName;

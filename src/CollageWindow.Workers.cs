@@ -24,7 +24,7 @@ namespace App.Printing {
         private void OnImagePrepared(object s, RunWorkerCompletedEventArgs args) {
             // This handler runs when the worker finishes, and args.Result holds the path of the
             // encoded image file.
-            BusyIndicator.Toggle();
+            BusyIndicator.ReleaseMemory();
             EndBusyAndLoad(null);
             // A failed render has no Result to read (reading it rethrows the error).
             if (args.Error != null) {
@@ -59,7 +59,7 @@ namespace App.Printing {
             // post is still in flight.
             client.PostAsync("me/photos", parameters);
             ShowBusy("Images successfully posted to your Facebook photo album. Opening album in browser.");
-            BusyIndicator.Toggle();
+            BusyIndicator.ReleaseMemory();
         }
 
         private static class CallSiteCache {
@@ -151,7 +151,7 @@ namespace App.Printing {
 
             // LAMBDA
             public void OnImagesLoaded(object sender, RunWorkerCompletedEventArgs args) {
-                BusyIndicator.Toggle();
+                BusyIndicator.ReleaseMemory();
                 OwnerWindow.EndBusyAndLoad("Updating canvas . . .");
                 var inputMissing = false;
                 if (FailedIndices.Count>0) {
@@ -164,7 +164,7 @@ namespace App.Printing {
                 if (Document.BackgroundImagePath!=null) {
                     // The orientation image is loaded here on the UI thread, as a thumbnail capped
                     // at 640.
-                    BitmapImage orientationImage = BusyIndicator.LoadThumbnail(Document.BackgroundImagePath,false,640);
+                    BitmapImage orientationImage = BusyIndicator.LoadImage(Document.BackgroundImagePath,false,640);
                     if (orientationImage!=null) {
                         Document.BackgroundImage = orientationImage;
                         OwnerWindow.PreviewImage.Source = orientationImage;
@@ -203,7 +203,7 @@ namespace App.Printing {
                 // the title unchanged.
                 OwnerWindow.documentPath = CurrentPath;
                 OwnerWindow.UpdateTitle();
-                BusyIndicator.Toggle();
+                BusyIndicator.ReleaseMemory();
             }
         }
 
@@ -213,7 +213,7 @@ namespace App.Printing {
 
             // LAMBDA
             public void SaveFile(object sender, DoWorkEventArgs args) {
-                BusyIndicator.Toggle();
+                BusyIndicator.ReleaseMemory();
                 string extension = System.IO.Path.GetExtension(FilePath).ToLower();
                 string encodeType = OwnerWindow.GetEncodeType(FilePath);
                 // JPEG output always gets a ".jpg" name, for example "a.jpeg" becomes "a.jpg". A
@@ -259,7 +259,7 @@ namespace App.Printing {
 
             // LAMBDA
             public void OnSaveCompleted(object sender, RunWorkerCompletedEventArgs args) {
-                BusyIndicator.Toggle();
+                BusyIndicator.ReleaseMemory();
                 var result =(Dictionary<string,object>)args.Result;
                 String encodeType = (String)result["_encode_type"];
                 var success = false;
@@ -322,7 +322,7 @@ namespace App.Printing {
                     MessageBoxResult answer = MessageBox.Show("I\'m sorry, but an error occured encoding the image you\nwanted to save at this resolution. Try reducing the\nsize of your output collage.", "An error occured converting your collage into the desired format.",MessageBoxButton.OK,MessageBoxImage.Warning);
                 }
                 OwnerWindow.UpdateTitle();
-                BusyIndicator.Toggle();
+                BusyIndicator.ReleaseMemory();
             }
 
         }

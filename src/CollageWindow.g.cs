@@ -311,7 +311,7 @@ namespace App.Printing {
         }
 
         public System.Windows.Media.Imaging.BitmapEncoder EncodePage(string format, double quality, int width, int height, bool includeMetadata) {
-            BusyIndicator.Refresh();
+            BusyIndicator.ReleaseMemory();
             System.Windows.Media.Imaging.RenderTargetBitmap bitmap = this.RenderBitmap(width, height);
             return this.EncodeBitmap(bitmap, quality, format, includeMetadata);
         }
@@ -366,7 +366,7 @@ namespace App.Printing {
 
             encoder.Frames.Add(frame);
 
-            BusyIndicator.Refresh();
+            BusyIndicator.ReleaseMemory();
 
             return encoder;
         }

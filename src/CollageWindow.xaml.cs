@@ -130,9 +130,8 @@ namespace App.Printing {
 				RefreshEditorControls ();
 				RefreshPreview ();
 				UpdateButtonStates ();
-				// This re-enables keyboard input to pair with a toggle made during the add.
-				// EndBusyAndLoad then clears the busy state last.
-				BusyIndicator.ToggleKeyboardInput();
+				// Memory is released after the add. EndBusyAndLoad then clears the busy state last.
+				BusyIndicator.ReleaseMemory();
 				EndBusyAndLoad (PackedStrings.ReadPackedString (4790));
 			};
 			bw.RunWorkerAsync();
@@ -144,9 +143,8 @@ namespace App.Printing {
 		 */
 		public void removeImagesAtIndices(System.Collections.ArrayList indices)
 		{
-			// Keyboard input is toggled off and back on around the removal, so every path through
-			// here must reach the second toggle.
-			BusyIndicator.ToggleKeyboardInput();
+			// Memory is released before and after the removal.
+			BusyIndicator.ReleaseMemory();
 			MarkModified ();
 
 			document.RemoveItems (indices);
@@ -156,7 +154,7 @@ namespace App.Printing {
 			RefreshEditorControls ();
 			RefreshPreview ();
 			UpdateButtonStates ();
-			BusyIndicator.ToggleKeyboardInput();
+			BusyIndicator.ReleaseMemory();
 		}
 
 		/** This function tells the user that the given data is not a readable collage file.
@@ -331,9 +329,9 @@ namespace App.Printing {
 		 */
 		public String renderSmartCollageToDisk(int width, int height)
 		{
-			// Keyboard input is toggled here and toggled back after the try block on both the
-			// success and the failure path.
-			BusyIndicator.ToggleKeyboardInput();
+			// Memory is released here and again after the try block, on both the success and the
+			// failure path.
+			BusyIndicator.ReleaseMemory();
 
 			var thisCollage = GetImageFormat (documentPath);
 			// This format is written as the one chosen below instead of being encoded as itself.
@@ -374,7 +372,7 @@ namespace App.Printing {
 				}
 			}
 
-			BusyIndicator.ToggleKeyboardInput();
+			BusyIndicator.ReleaseMemory();
 
 			if (result == true) {
 				return fileNameCollage;

@@ -59,8 +59,8 @@ namespace App.Printing
 			// For a non-negative Next(), each ratio falls in 0.42..0.58, so neither half gets
 			// thinner than 42% of the tile. A draw of 7 gives 0.49, which puts the cut point 49%
 			// of the way from p1 toward p0.
-			double ratioW = 0.42 + (BusyIndicator.Next()%17)/100.0;
-			double ratioH = 0.42 + (BusyIndicator.Next()%17)/100.0;			
+			double ratioW = 0.42 + (BusyIndicator.NextRandom()%17)/100.0;
+			double ratioH = 0.42 + (BusyIndicator.NextRandom()%17)/100.0;			
 
 			int vNum = (int)T.calcSizeRatio(Width, Height)[PackedStrings.ReadPackedString(1272)];
 			Point p0 = (Point)T.tileBorderLinePointsDiv[0];
@@ -304,7 +304,7 @@ namespace App.Printing
 			
 			if(tileNmsRemained.Count > 0)
 			{
-				int rndIdx = BusyIndicator.Next()%tileNmsRemained.Count;
+				int rndIdx = BusyIndicator.NextRandom()%tileNmsRemained.Count;
 				for(int i=0; i<Items.Count; i++)
 				{
 					Node T = (Node)(Items[i]);
@@ -579,7 +579,7 @@ namespace App.Printing
 				if(T.Extra != null)
 				{
 					// This value is the baseline the second handle scales from for the whole drag.
-					ZoomAtPress = T.Extra.sourceRotationDegree;
+					ZoomAtPress = T.Extra.Zoom;
 				}
 			}
 		}
@@ -609,17 +609,17 @@ namespace App.Printing
 					BitmapImage tileBmp = Images[T.Title];
 					if(T_tileImageData == null)
 					{
-						T_tileImageData = Highlight.createFilter(tileBmp, profileWidth, profileHeight);
-						ZoomAtPress = T_tileImageData.sourceRotationDegree;
+						T_tileImageData = Highlight.Create(tileBmp, profileWidth, profileHeight);
+						ZoomAtPress = T_tileImageData.Zoom;
 					}
 
-					if(T_tileImageData.changeFilters(tileBmp, profileWidth, profileHeight))
+					if(T_tileImageData.FitTo(tileBmp, profileWidth, profileHeight))
 					{
-						ZoomAtPress = T_tileImageData.sourceRotationDegree;
+						ZoomAtPress = T_tileImageData.Zoom;
 					}
 					if(IsOverFirstIcon)
 					{
-						T_tileImageData.setRotationScale(tileBmp, profileWidth, profileHeight, tdiffX, tdiffY);
+						T_tileImageData.Pan(tileBmp, profileWidth, profileHeight, tdiffX, tdiffY);
 					}
 					else if(IsOverSecondIcon)
 					{
@@ -633,11 +633,11 @@ namespace App.Printing
 						// 200 gives 0.4.
 						double tmpRotDeg = ZoomAtPress*(oriDis/newDis);
 						if(tmpRotDeg>1.0) tmpRotDeg = 1.0;
-						T_tileImageData.sourceRotationDegree = tmpRotDeg;
+						T_tileImageData.Zoom = tmpRotDeg;
 					}
-					if(T_tileImageData.changeFilters(tileBmp, profileWidth, profileHeight))
+					if(T_tileImageData.FitTo(tileBmp, profileWidth, profileHeight))
 					{
-						ZoomAtPress = T_tileImageData.sourceRotationDegree;
+						ZoomAtPress = T_tileImageData.Zoom;
 					}
 					((SerializableState)(Items[SelectedImageIndex])).Extra = T_tileImageData;
 				}

@@ -444,7 +444,7 @@ namespace App.Printing
 		public void SetBackgroundImage(string path)
 		{
 			BackgroundImagePath = path;
-			BackgroundImage = BusyIndicator.LoadThumbnail(path, false, 640);
+			BackgroundImage = BusyIndicator.LoadImage(path, false, 640);
 			UseBackgroundImage = true;
 			PatternRowCount = -1;
 		}

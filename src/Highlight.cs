@@ -115,15 +115,5 @@ namespace App.Printing
             if (center > 1.0 - half) center = 1.0 - half;
             return center;
         }
-
-        // Other names the layouts use for the same members: TileGrid (ShrinkDegree, Fit, Move) and
-        // DiagramEditor (sourceRotationDegree, createFilter, changeFilters, setRotationScale).
-        public double ShrinkDegree { get { return Zoom; } set { Zoom = value; } }
-        public double sourceRotationDegree { get { return Zoom; } set { Zoom = value; } }
-        public static Highlight createFilter(BitmapSource image, double w, double h) { return Create(image, w, h); }
-        public bool Fit(BitmapSource image, double w, double h) { return FitTo(image, w, h); }
-        public bool changeFilters(BitmapSource image, double w, double h) { return FitTo(image, w, h); }
-        public void Move(BitmapSource image, double w, double h, double dx, double dy) { Pan(image, w, h, dx, dy); }
-        public void setRotationScale(BitmapSource image, double w, double h, double dx, double dy) { Pan(image, w, h, dx, dy); }
     }
 }

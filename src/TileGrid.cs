@@ -593,7 +593,7 @@ namespace App.Printing {
                 SerializableState imageSource = (SerializableState)Items[SelectedImageIndex];
                 if (imageSource.Extra != null) {
                     // Captured at press as the base that the zoom drag scales.
-                    ZoomAtPress = imageSource.Extra.ShrinkDegree;
+                    ZoomAtPress = imageSource.Extra.Zoom;
                 }
             }
         }
@@ -621,19 +621,19 @@ namespace App.Printing {
 
                     if (adjustment == null) {
                         adjustment = Highlight.Create(bitmap, sizeOfBlockW, sizeOfBlockH);
-                        ZoomAtPress = adjustment.ShrinkDegree;
+                        ZoomAtPress = adjustment.Zoom;
                     }
 
                     // Fit runs both before and after the change. When it alters the adjustment,
                     // the zoom base is rebased so later ratios start from the fitted degree.
-                    if (adjustment.Fit(bitmap, sizeOfBlockW, sizeOfBlockH)) {
-                        ZoomAtPress = adjustment.ShrinkDegree;
+                    if (adjustment.FitTo(bitmap, sizeOfBlockW, sizeOfBlockH)) {
+                        ZoomAtPress = adjustment.Zoom;
                     }
 
                     // The move uses the step since the previous drag event, while the zoom above
                     // uses the total distance from the press point.
                     if (IsOverFirstHandle) {
-                        adjustment.Move(bitmap, sizeOfBlockW, sizeOfBlockH, deltaX, deltaY);
+                        adjustment.Pan(bitmap, sizeOfBlockW, sizeOfBlockH, deltaX, deltaY);
                     }
                     else if (IsOverSecondHandle) {
                         int row = SelectedImageIndex / Columns;
@@ -653,11 +653,11 @@ namespace App.Printing {
                         if (shrink > 1)
                             shrink = 1;
 
-                        adjustment.ShrinkDegree = shrink;
+                        adjustment.Zoom = shrink;
                     }
 
-                    if (adjustment.Fit(bitmap, sizeOfBlockW, sizeOfBlockH)) {
-                        ZoomAtPress = adjustment.ShrinkDegree;
+                    if (adjustment.FitTo(bitmap, sizeOfBlockW, sizeOfBlockH)) {
+                        ZoomAtPress = adjustment.Zoom;
                     }
 
                     ((SerializableState)Items[SelectedImageIndex]).Extra = adjustment;
