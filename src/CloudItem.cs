@@ -8,7 +8,7 @@ namespace App.Printing
     /// <summary>
     /// A photo placed in the image cloud. Position is the photo's centre as a fraction of the page,
     /// Rotation is in radians and Scale is the photo's width as a fraction of the page width. The
-    /// photo path is the base Title.
+    /// photo path is the base PhotoPath.
     /// </summary>
     internal class CloudItem : SerializableState
     {
@@ -17,20 +17,17 @@ namespace App.Printing
         public double Scale;
 
         public CloudItem() { }
-        public CloudItem(string key, double x, double y, double rotation, double scale) : base(key)
+        public CloudItem(string photoPath, double x, double y, double rotation, double scale) : base(photoPath)
         {
             Position = new Point(x, y);
             Rotation = rotation;
             Scale = scale;
         }
 
-        // The cloud's name for the photo path, stored as the base title.
-        public string ImageKey { get { return Title; } set { Title = value; } }
-
         public override Dictionary<object, object> WriteState(Dictionary<object, object> dict)
         {
             base.WriteState(dict);
-            // Written after the base title and highlight keys; none may already be in the dictionary.
+            // Written after the base photo path and crop keys; none may already be in the dictionary.
             dict.Add("PositionX", Position.X);
             dict.Add("PositionY", Position.Y);
             dict.Add("Rotation", Rotation);

@@ -12,13 +12,13 @@ namespace App.Printing
     /// </summary>
     class CollageLayout : LayoutStrategy
     {
-        public bool AllowSplit;
+        public bool SymmetricSplits;
 
         public CollageLayout() : base()
         {
             LayoutType = PackedStrings.ReadPackedString(1217);
             Spacing = 0.06;
-            AllowSplit = true;
+            SymmetricSplits = true;
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace App.Printing
                 FlaggedState tile = (FlaggedState)Items[i];
                 if (!tile.IsCenter)
                 {
-                    double area = tile.GetArea(Width, Height);
+                    double area = tile.ScaleToFit(Width, Height);
                     // The strict comparison means that when areas are equal, the earliest cell
                     // wins.
                     if (area > size)
@@ -57,7 +57,7 @@ namespace App.Printing
                 return index;
             }
 
-            if (!CanSplit())
+            if (!UsesSymmetricSplits())
             {
                 return index;
             }
@@ -69,7 +69,7 @@ namespace App.Printing
                 FlaggedState tile = (FlaggedState)Items[j];
                 if (!tile.IsCenter)
                 {
-                    double area = tile.GetArea(Width, Height);
+                    double area = tile.ScaleToFit(Width, Height);
                     // A 0.1% tolerance treats cells as equal in size despite floating-point drift.
                     // The largest cell always passes this test, so the list is never empty.
                     if (area > 0.999 * size && area < 1.001 * size)
@@ -117,7 +117,7 @@ namespace App.Printing
         /// <summary>
         /// This fills Items from the photos list. An empty layout gets the 7-cell seed. A layout
         /// that holds repeated photos has those duplicates replaced by new photos. Each remaining
-        /// photo then gets a cell carved out of the cell that ChooseSplitIndex picks.
+        /// photo then gets a cell carved out of the cell that IndexOfLargest picks.
         /// </summary>
         public void BuildLayout(ArrayList photos, System.Collections.Generic.Dictionary<string, BitmapImage> images)
         {
@@ -146,7 +146,7 @@ namespace App.Printing
                 // The split point between the two bottom cells is 0.5 when mirroring is on, and
                 // random in 0.4 to 0.59 otherwise. The top row picks its own split point
                 // independently below.
-                double center = CanSplit() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
+                double center = UsesSymmetricSplits() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
                 // The modulo wraps around, so fewer than 7 photos repeat across the seed cells.
                 // These repeats are what the duplicate branch later replaces.
                 url = (string)photos[index % photos.Count];
@@ -170,7 +170,7 @@ namespace App.Printing
                 nextTile = new FlaggedState(url, new Rect((1 + cam) / 2.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
                 Items.Add(nextTile);
                 ++index;
-                double center2 = CanSplit() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
+                double center2 = UsesSymmetricSplits() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
                 url = (string)photos[index % photos.Count];
                 nextTile = new FlaggedState(url, new Rect(0.0, 0.0, center2, (1 - cam) / 2.0), false);
                 Items.Add(nextTile);
@@ -200,7 +200,7 @@ namespace App.Printing
                                 pics[((SerializableState)Items[k]).PhotoPath] = pics[((SerializableState)Items[k]).PhotoPath] - 1;
                                 SerializableState tile = (SerializableState)Items[k];
                                 tile.PhotoPath = (string)photos[j];
-                                tile.Image = null;
+                                tile.Crop = null;
                                 break;
                             }
                         }
@@ -209,11 +209,11 @@ namespace App.Printing
             }
 
             // Each remaining photo either takes the whole canvas, when no cell can be split, or
-            // takes the rectangle returned by SplitCell.
+            // takes the rectangle returned by SplitAreaAt.
             for (int i = index; i < photos.Count; i++)
             {
                 url = (string)photos[i % photos.Count];
-                int bigTile = ChooseSplitIndex();
+                int bigTile = IndexOfLargest();
                 if (bigTile < 0)
                 {
                     Rect whole = new Rect(0.0, 0.0, 1.0, 1.0);
@@ -221,24 +221,24 @@ namespace App.Printing
                 }
                 else
                 {
-                    Rect rect = SplitCell(bigTile);
+                    Rect rect = SplitAreaAt(bigTile);
                     nextTile = new FlaggedState(url, rect, false);
                 }
                 Items.Add(nextTile);
             }
         }
         
-        public override bool IsCompactLayout()
+        public override bool UsesSymmetricSplits()
         {
-            return AllowSplit;
+            return SymmetricSplits;
         }
         
         public override Dictionary<object, object> SaveState(Dictionary<object, object> state)
         {
             Dictionary<object, object> dictionary = base.SaveState(state);
-            // Only the AllowSplit flag is added on top of whatever the base class saves. The entry
-            // is written into the caller's dictionary, and that same dictionary is returned.
-            state.Add(PackedStrings.ReadPackedString(1206), AllowSplit);
+            // Only the SymmetricSplits flag is added on top of whatever the base class saves. The
+            // entry is written into the caller's dictionary, and that same dictionary is returned.
+            state.Add(PackedStrings.ReadPackedString(1206), SymmetricSplits);
             return state;
         }
 
@@ -248,7 +248,7 @@ namespace App.Printing
             // The flag is optional in saved state, so state without it keeps the current value.
             if (state.ContainsKey(PackedStrings.ReadPackedString(1206)))
             {
-                AllowSplit = (bool)state[PackedStrings.ReadPackedString(1206)];
+                SymmetricSplits = (bool)state[PackedStrings.ReadPackedString(1206)];
             }
         }
         
@@ -265,7 +265,7 @@ namespace App.Printing
                 return;
             }
             bool start = false;
-            // This is recorded before building, so OnLayoutCreated fires only when the layout
+            // This is recorded before building, so ReassignNames runs only when the layout
             // starts out empty.
             if (Items.Count <= 0)
             {
@@ -286,7 +286,7 @@ namespace App.Printing
             }
             if (start)
             {
-                OnLayoutCreated();
+                ReassignNames();
             }
         }
 
@@ -301,7 +301,7 @@ namespace App.Printing
             }
             Items.Clear();
             BuildLayout(GetImagePathsForRebuild(), Images);
-            OnLayoutCreated();
+            ReassignNames();
         }
 
         /// <summary>
@@ -325,19 +325,14 @@ namespace App.Printing
                         }
                     }
                     string key = big.PhotoPath;
-                    var value = big.Image;
+                    var value = big.Crop;
                     big.PhotoPath = tile.PhotoPath;
-                    big.Image = tile.Image;
+                    big.Crop = tile.Crop;
                     tile.PhotoPath = key;
-                    tile.Image = value;
+                    tile.Crop = value;
                 }
                 ClearSelection();
             }
-        }
-        
-        public bool IsSplitAllowed()
-        {
-            return AllowSplit;
         }
     }
 }

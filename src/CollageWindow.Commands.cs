@@ -99,7 +99,7 @@ namespace App.Printing {
             BorderSlider.Value = document.Spacing;
             ContrastSlider.Value = document.CornerRadius;
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
-                IncludeTitleCheck.IsChecked = ((CollageLayout)(object)document).AllowSplit;
+                IncludeTitleCheck.IsChecked = ((CollageLayout)(object)document).SymmetricSplits;
             }
 
             IncludeDateCheck.IsChecked = document.TransparentBackground;

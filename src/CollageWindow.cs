@@ -260,7 +260,7 @@ namespace App.Printing {
             
             this.PrepareForChange();
             
-            document.SetSize(size.Width, size.Height, size.Unit);
+            document.SetSize(size.Width, size.Height, size.Resolution);
             
             // A new page size resets the pattern row count, as orientation and background image
             // changes do.
@@ -356,7 +356,7 @@ namespace App.Printing {
             // Remixing only affects the ImageCloudPanel layout. For other layouts it just redraws
             // and refreshes.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).AssignImageKeys();
+                ((ImageCloudPanel)(object)document).AssignPhotoPaths();
             }
             
             AppHost.InvalidateVisual();
@@ -529,7 +529,7 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
                 this.PrepareForChange();
                 
-                ((CollageLayout)(object)document).AllowSplit = IncludeTitleCheck.IsChecked.GetValueOrDefault();
+                ((CollageLayout)(object)document).SymmetricSplits = IncludeTitleCheck.IsChecked.GetValueOrDefault();
                 document.Reset();
                 AppHost.InvalidateVisual();
                 

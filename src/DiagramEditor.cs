@@ -194,20 +194,20 @@ namespace App.Printing
 			ArrayList tileImgNames = new ArrayList();
 			foreach(Node T in Items)
 			{
-				tileImgNames.Add(T.Title);
+				tileImgNames.Add(T.PhotoPath);
 			}
 			ImageNameComparer tileImgNamesComparer = new ImageNameComparer();
-			tileImgNamesComparer.innerDictRef = Images;
+			tileImgNamesComparer.imageCache = Images;
 			tileImgNames.Sort(tileImgNamesComparer);
 			
-			// Tiles and titles are sorted independently and titles are then dealt out in tile
-			// order. Extra is cleared because the stored pan and zoom were sized for the photo's
-			// previous tile.
+			// Tiles and photo paths are sorted independently and the paths are then dealt out in
+			// tile order. Crop is cleared because the stored pan and zoom were sized for the
+			// photo's previous tile.
 			for(int i=0; i<Items.Count; i++)
 			{
 				Node T = (Node)(Items[i]);
-				T.Title = (string)(tileImgNames[i]);
-				T.Extra = null;
+				T.PhotoPath = (string)(tileImgNames[i]);
+				T.Crop = null;
 			}
 		}
 		
@@ -308,13 +308,13 @@ namespace App.Printing
 				for(int i=0; i<Items.Count; i++)
 				{
 					Node T = (Node)(Items[i]);
-					if(tileNmsToDel.Contains(T.Title))
+					if(tileNmsToDel.Contains(T.PhotoPath))
 					{
 						// Tiles that lost their photo take the remaining photos round-robin from a
 						// random start, so the tile count is unchanged and one photo may fill
 						// several tiles.
-						T.Title = (string)(tileNmsRemained[(rndIdx)%tileNmsRemained.Count]);
-						T.Extra = null;
+						T.PhotoPath = (string)(tileNmsRemained[(rndIdx)%tileNmsRemained.Count]);
+						T.Crop = null;
 						rndIdx+=1;
 					}
 				}
@@ -369,7 +369,7 @@ namespace App.Printing
 			{
 				Node focused = (Node)(Items[SelectedImageIndex]);
 				Rect focusedRect = focused.calcTileRect(innerMgn, arbWidth, arbHeight);
-				DrawFullImage(tilesVisual, GetImage(focused.Title, isSnapShot, -1), focusedRect, focused.Extra, 1.0);
+				DrawFullImage(tilesVisual, GetImage(focused.PhotoPath, isSnapShot, -1), focusedRect, focused.Crop, 1.0);
 				tileOpacity = 0.2;
 			}
 			
@@ -383,7 +383,7 @@ namespace App.Printing
 				Rect tileRect = T.calcTileRect(innerMgn, arbWidth, arbHeight);
 				if(SelectedImageIndex != i || (!IsOverFirstIcon && !IsOverSecondIcon) || isSnapShot)
 				{
-					DrawImageItem(tileVisual, T.Title, isSnapShot, false, tileRect, T.Extra, tileOpacity);
+					DrawImageItem(tileVisual, T.PhotoPath, isSnapShot, false, tileRect, T.Crop, tileOpacity);
 				}
 				tilesVisual.Children.Add(tileVisual);
 				
@@ -411,7 +411,7 @@ namespace App.Printing
 				if(IsDragging && !IsOverFirstIcon && !IsOverSecondIcon)
 				{
 					Rect dragRect = new Rect(focusedTileRect.X + dragX, focusedTileRect.Y + dragY, focusedTileRect.Width, focusedTileRect.Height);
-					DrawImageItem(canvas, F.Title, isSnapShot, false, dragRect, F.Extra, 0.7);
+					DrawImageItem(canvas, F.PhotoPath, isSnapShot, false, dragRect, F.Crop, 0.7);
 					// During a tile drag only the photo preview is drawn, at 0.7 opacity, and the
 					// handles are left out.
 					return;
@@ -486,7 +486,7 @@ namespace App.Printing
 		{
 			if(SelectedImageIndex >= 0)
 			{
-				int innerIndex = ImagePaths.IndexOf(((Node)(Items[SelectedImageIndex])).Title);
+				int innerIndex = ImagePaths.IndexOf(((Node)(Items[SelectedImageIndex])).PhotoPath);
 				ArrayList idxs = new ArrayList();
 				idxs.Add(innerIndex);
 				RemoveItems(idxs);
@@ -499,7 +499,7 @@ namespace App.Printing
 		{
 			if(SelectedImageIndex >= 0)
 			{
-				string name = ((Node)(Items[SelectedImageIndex])).Title;
+				string name = ((Node)(Items[SelectedImageIndex])).PhotoPath;
 				SetBackgroundImage(name);
 			}
 		}
@@ -576,10 +576,10 @@ namespace App.Printing
 			if(SelectedImageIndex >= 0)
 			{
 				SerializableState T = (SerializableState)(Items[SelectedImageIndex]);
-				if(T.Extra != null)
+				if(T.Crop != null)
 				{
 					// This value is the baseline the second handle scales from for the whole drag.
-					ZoomAtPress = T.Extra.Zoom;
+					ZoomAtPress = T.Crop.Zoom;
 				}
 			}
 		}
@@ -605,8 +605,8 @@ namespace App.Printing
 				{
 					double tdiffX = CurrentPoint.X-PreviousPoint.X;
 					double tdiffY = CurrentPoint.Y-PreviousPoint.Y;
-					Highlight T_tileImageData = T.Extra;
-					BitmapImage tileBmp = Images[T.Title];
+					Highlight T_tileImageData = T.Crop;
+					BitmapImage tileBmp = Images[T.PhotoPath];
 					if(T_tileImageData == null)
 					{
 						T_tileImageData = Highlight.Create(tileBmp, profileWidth, profileHeight);
@@ -639,7 +639,7 @@ namespace App.Printing
 					{
 						ZoomAtPress = T_tileImageData.Zoom;
 					}
-					((SerializableState)(Items[SelectedImageIndex])).Extra = T_tileImageData;
+					((SerializableState)(Items[SelectedImageIndex])).Crop = T_tileImageData;
 				}
 			}
 		}
@@ -663,14 +663,14 @@ namespace App.Printing
 						Node End = (Node)(Items[SelectedImageIndex]);
 						Node Start = (Node)(Items[pt]);
 
-						string endTileImageFileName = End.Title;
-						Highlight endTileImageData = End.Extra;
+						string endTileImageFileName = End.PhotoPath;
+						Highlight endTileImageData = End.Crop;
 						
-						End.Title = Start.Title;
-						End.Extra = Start.Extra;
+						End.PhotoPath = Start.PhotoPath;
+						End.Crop = Start.Crop;
 						
-						Start.Title = endTileImageFileName;
-						Start.Extra = endTileImageData;
+						Start.PhotoPath = endTileImageFileName;
+						Start.Crop = endTileImageData;
 						
 						SelectedImageIndex = pt;
 					}

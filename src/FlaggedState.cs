@@ -5,27 +5,24 @@ namespace App.Printing
 {
     internal class FlaggedState : ViewportState
     {
-        public bool IsFlagged;
-
-        // CollageLayout's name for IsFlagged.
-        public bool IsCenter { get { return IsFlagged; } set { IsFlagged = value; } }
+        public bool IsCenter;
 
         public FlaggedState() { }
-        public FlaggedState(string title, Rect bounds, bool flagged) : base(title, bounds) { IsFlagged = flagged; }
+        public FlaggedState(string photoPath, Rect bounds, bool isCenter) : base(photoPath, bounds) { IsCenter = isCenter; }
 
         public override Dictionary<object, object> WriteState(Dictionary<object, object> dict)
         {
             base.WriteState(dict);
-            // Written after the title, highlight and bounds keys of the base classes.
-            dict.Add(PackedStrings.ReadPackedString(103), IsFlagged);
+            // Written after the photo path, crop and bounds keys of the base classes.
+            dict.Add(PackedStrings.ReadPackedString(103), IsCenter);
             return dict;
         }
 
         public override void ReadState(Dictionary<object, object> dict)
         {
             base.ReadState(dict);
-            // The cast requires a stored boolean. A missing key leaves IsFlagged unchanged.
-            if (dict.ContainsKey(PackedStrings.ReadPackedString(103))) IsFlagged = (bool)dict[PackedStrings.ReadPackedString(103)];
+            // The cast requires a stored boolean. A missing key leaves IsCenter unchanged.
+            if (dict.ContainsKey(PackedStrings.ReadPackedString(103))) IsCenter = (bool)dict[PackedStrings.ReadPackedString(103)];
         }
     }
 }

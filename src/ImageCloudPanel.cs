@@ -197,7 +197,7 @@ namespace App.Printing {
 				// rotated photos.
 				Point localPoint = transform.Inverse.Transform(point);
 
-				BitmapImage image = Images[item.ImageKey];
+				BitmapImage image = Images[item.PhotoPath];
 				double niw = width * item.Scale;
 				double nih = niw * (image.Height / image.Width);
 				Rect imageRect = new Rect(-niw / 2, -nih / 2, niw, nih);
@@ -376,14 +376,14 @@ namespace App.Printing {
 				removedUrls.Add(ImagePaths[index]);
 			}
 
-			// Removes every item whose key is in removedUrls, including duplicates of the same
+			// Removes every item whose photo path is in removedUrls, including duplicates of the same
 			// image, before the URL and its bitmap are dropped.
 			foreach (string url in removedUrls) {
 				CloudItem found = null;
 				do {
 					found = null;
 					foreach (CloudItem item in Items) {
-						if (removedUrls.Contains(item.ImageKey)) {
+						if (removedUrls.Contains(item.PhotoPath)) {
 							found = item;
 							break;
 						}
@@ -447,7 +447,7 @@ namespace App.Printing {
 					t.PushTransform(new TranslateTransform(width * item.Position.X, height * item.Position.Y));
 					t.PushTransform(new RotateTransform(item.Rotation * 180 / Math.PI));
 
-					BitmapImage image = GetImage(item.ImageKey, false, -1);
+					BitmapImage image = GetImage(item.PhotoPath, false, -1);
 					double iw = width * item.Scale;
 					double ih = iw * (image.Height / image.Width);
 					//	Width based pixels
@@ -472,7 +472,7 @@ namespace App.Printing {
 					if (highQuality) {
 						// Loaded again at the height of the drawn image, in pixels, for printing;
 						// the preview bitmap above is used only for its aspect ratio.
-						image = GetImage(item.ImageKey, true, (int) imageRect.Height);
+						image = GetImage(item.PhotoPath, true, (int) imageRect.Height);
 					}
 
 					t.DrawImage(image, imageRect);
@@ -619,7 +619,7 @@ namespace App.Printing {
 			}
 		}
 
-		public void AssignImageKeys() {
+		public void AssignPhotoPaths() {
 			BeforeStructureChange();
 
 			if (ImagePaths.Count <= 0) {
@@ -631,7 +631,7 @@ namespace App.Printing {
 			for (int i = 0; i < Items.Count; i++) {
 				CloudItem item = (CloudItem) Items[i];
 
-				item.ImageKey = (string) orderedUrls[i % orderedUrls.Count];
+				item.PhotoPath = (string) orderedUrls[i % orderedUrls.Count];
 			}
 		}
 
@@ -644,7 +644,7 @@ namespace App.Printing {
 
 		public override void DeleteSelected() {
 			if (SelectedImageIndex >= 0) {
-				int idx = ImagePaths.IndexOf(((CloudItem) Items[SelectedImageIndex]).ImageKey);
+				int idx = ImagePaths.IndexOf(((CloudItem) Items[SelectedImageIndex]).PhotoPath);
 				ArrayList indexes = new ArrayList();
 				indexes.Add(idx);
 				RemoveItems(indexes);
@@ -654,7 +654,7 @@ namespace App.Printing {
 
 		public override void OpenSelected() {
 			if (SelectedImageIndex >= 0) {
-				string url = ((CloudItem) Items[SelectedImageIndex]).ImageKey;
+				string url = ((CloudItem) Items[SelectedImageIndex]).PhotoPath;
 				SetBackgroundImage(url);
 			}
 		}

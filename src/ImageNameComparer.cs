@@ -13,9 +13,6 @@ namespace App.Printing
     {
         public Dictionary<string, BitmapImage> imageCache;
 
-        // DiagramEditor's name for the same dictionary.
-        public Dictionary<string, BitmapImage> innerDictRef { get { return imageCache; } set { imageCache = value; } }
-
         public ImageNameComparer() { }
 
         public int Compare(object x, object y)

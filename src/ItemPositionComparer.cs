@@ -5,7 +5,7 @@ namespace App.Printing
 {
     /// <summary>
     /// Orders layout cells by aspect ratio (width over height of their bounds), narrowest first,
-    /// then by title, so that cells and photos sorted the same way pair wide photos with wide cells.
+    /// then by photo path, so that cells and photos sorted the same way pair wide photos with wide cells.
     /// </summary>
     internal class ItemPositionComparer : IComparer
     {
@@ -18,7 +18,7 @@ namespace App.Printing
             // double.CompareTo orders NaN first, so a zero-sized cell still gives a consistent order.
             int result = a.GetAspectRatio().CompareTo(b.GetAspectRatio());
             if (result != 0) return result;
-            return String.CompareOrdinal(a.Title, b.Title);
+            return String.CompareOrdinal(a.PhotoPath, b.PhotoPath);
         }
     }
 }

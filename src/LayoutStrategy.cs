@@ -49,18 +49,12 @@ namespace App.Printing
 			return -1;
 		}
 
-		// CollageLayout's names for IndexOfLargest, IsCompactLayout, SplitAreaAt and ReassignNames.
-		public int ChooseSplitIndex() { return IndexOfLargest(); }
-		public bool CanSplit() { return IsCompactLayout(); }
-		public Rect SplitCell(int index) { return SplitAreaAt(index); }
-		public void OnLayoutCreated() { ReassignNames(); }
-
 		public Rect SplitAreaAt(int index)
 		{
 			ViewportState slot = (ViewportState)Items[index];
 			// Split ratio is exactly 0.5 for a compact layout. Otherwise it is 0.4 plus
 			// RandomInt(20)/100, so each rebuild yields a different arrangement.
-			double num = (IsCompactLayout() ? 0.5 : (0.4 + (double)BusyIndicator.RandomInt(20) / 100.0));
+			double num = (UsesSymmetricSplits() ? 0.5 : (0.4 + (double)BusyIndicator.RandomInt(20) / 100.0));
 			Rect bounds = slot.Bounds;
 			// The comparison is in page units, so the cell is cut across its longer side. For
 			// example, a 0.5×1.0 cell on a 1000×1500 page is 500 wide and 1500 tall, so its height
@@ -166,7 +160,7 @@ namespace App.Printing
 		}
 
 		/// <summary>
-		/// Items are ordered by position and names by ImageNameComparer, then paired up. Extra is
+		/// Items are ordered by position and names by ImageNameComparer, then paired up. Crop is
 		/// cleared because a crop belongs to the photo that used to be in the cell.
 		/// </summary>
 		public void ReassignNames()
@@ -178,7 +172,7 @@ namespace App.Printing
 				ArrayList arrayList = new ArrayList();
 				foreach (ViewportState item in Items)
 				{
-					arrayList.Add(item.Title);
+					arrayList.Add(item.PhotoPath);
 				}
 				ImageNameComparer comparer2 = new ImageNameComparer
 				{
@@ -188,13 +182,13 @@ namespace App.Printing
 				for (int i = 0; i < Items.Count; i++)
 				{
 					ViewportState slot = (ViewportState)Items[i];
-					slot.Title = (string)arrayList[i];
-					slot.Extra = null;
+					slot.PhotoPath = (string)arrayList[i];
+					slot.Crop = null;
 				}
 			}
 		}
 
-		public virtual bool IsCompactLayout()
+		public virtual bool UsesSymmetricSplits()
 		{
 			return false;
 		}
@@ -297,10 +291,10 @@ namespace App.Printing
 				for (int i = 0; i < Items.Count; i++)
 				{
 					ViewportState slot = (ViewportState)Items[i];
-					if (arrayList.Contains(slot.Title))
+					if (arrayList.Contains(slot.PhotoPath))
 					{
-						slot.Title = (string)arrayList2[num % arrayList2.Count];
-						slot.Extra = null;
+						slot.PhotoPath = (string)arrayList2[num % arrayList2.Count];
+						slot.Crop = null;
 						num++;
 					}
 				}
@@ -350,7 +344,7 @@ namespace App.Printing
 			{
 				ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 				Rect selectedRect = GetItemRect(slot, padding, width, height);
-				DrawFullImage(containerVisual, GetImage(slot.Title, highQuality, -1), selectedRect, slot.Extra, 1.0);
+				DrawFullImage(containerVisual, GetImage(slot.PhotoPath, highQuality, -1), selectedRect, slot.Crop, 1.0);
 				num3 = 0.2;
 			}
 			Rect rect3 = default(Rect);
@@ -360,7 +354,7 @@ namespace App.Printing
 				Rect itemRect = GetItemRect(slot2, padding, width, height);
 				if (SelectedImageIndex != i || ((!IsOverLeftHandle && !IsOverRightHandle) || highQuality))
 				{
-					DrawImageItem(containerVisual, slot2.Title, highQuality, false, itemRect, slot2.Extra, num3, rectRadius);
+					DrawImageItem(containerVisual, slot2.PhotoPath, highQuality, false, itemRect, slot2.Crop, num3, rectRadius);
 				}
 				if (highQuality || SelectedImageIndex != i)
 				{
@@ -388,7 +382,7 @@ namespace App.Printing
 			if (IsDragging && !IsOverLeftHandle && !IsOverRightHandle)
 			{
 				Rect rect4 = new Rect(rect3.X + (CurrentPoint.X - PressPoint.X), rect3.Y + (CurrentPoint.Y - PressPoint.Y), rect3.Width, rect3.Height);
-				DrawImageItem(container, selected.Title, highQuality, false, rect4, selected.Extra, 0.7);
+				DrawImageItem(container, selected.PhotoPath, highQuality, false, rect4, selected.Crop, 0.7);
 				return;
 			}
 			// During a handle drag only the dragged handle is drawn.
@@ -458,7 +452,7 @@ namespace App.Printing
 		{
 			if (SelectedImageIndex >= 0)
 			{
-				int num = ImagePaths.IndexOf(((ViewportState)Items[SelectedImageIndex]).Title);
+				int num = ImagePaths.IndexOf(((ViewportState)Items[SelectedImageIndex]).PhotoPath);
 				ArrayList arrayList = new ArrayList();
 				arrayList.Add(num);
 				RemoveItems(arrayList);
@@ -473,7 +467,7 @@ namespace App.Printing
 		{
 			if (SelectedImageIndex >= 0)
 			{
-				string filename = ((ViewportState)Items[SelectedImageIndex]).Title;
+				string filename = ((ViewportState)Items[SelectedImageIndex]).PhotoPath;
 				SetBackgroundImage(filename);
 			}
 		}
@@ -541,11 +535,11 @@ namespace App.Printing
 			if (SelectedImageIndex >= 0)
 			{
 				SerializableState selected = (SerializableState)Items[SelectedImageIndex];
-				if (selected.Extra != null)
+				if (selected.Crop != null)
 				{
 					// ZoomAtPress holds the zoom at press time, which the right-handle zoom in
 					// OnMouseMove is measured against.
-					ZoomAtPress = selected.Extra.Zoom;
+					ZoomAtPress = selected.Crop.Zoom;
 				}
 			}
 		}
@@ -568,8 +562,8 @@ namespace App.Printing
 				// Pan uses the step since the previous move, not the total since the press.
 				double num3 = CurrentPoint.X - PreviousPoint.X;
 				double num4 = CurrentPoint.Y - PreviousPoint.Y;
-				Highlight highlight = slot.Extra;
-				BitmapImage image = Images[slot.Title];
+				Highlight highlight = slot.Crop;
+				BitmapImage image = Images[slot.PhotoPath];
 				if (highlight == null)
 				{
 					highlight = Highlight.Create(image, num, num2);
@@ -605,7 +599,7 @@ namespace App.Printing
 				{
 					ZoomAtPress = highlight.Zoom;
 				}
-				((SerializableState)Items[SelectedImageIndex]).Extra = highlight;
+				((SerializableState)Items[SelectedImageIndex]).Crop = highlight;
 			}
 		}
 
@@ -626,12 +620,12 @@ namespace App.Printing
 					{
 						ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 						ViewportState slot2 = (ViewportState)Items[num];
-						string title = slot.Title;
-						Highlight extra = slot.Extra;
-						slot.Title = slot2.Title;
-						slot.Extra = slot2.Extra;
-						slot2.Title = title;
-						slot2.Extra = extra;
+						string title = slot.PhotoPath;
+						Highlight extra = slot.Crop;
+						slot.PhotoPath = slot2.PhotoPath;
+						slot.Crop = slot2.Crop;
+						slot2.PhotoPath = title;
+						slot2.Crop = extra;
 						SelectedImageIndex = num;
 					}
 				}

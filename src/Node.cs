@@ -17,7 +17,7 @@ namespace App.Printing
         public ArrayList tileBorderLinePointsDiv;
 
         public Node() { tileBorderLinePointsDiv = new ArrayList(); }
-        public Node(string title, ArrayList points) : base(title) { tileBorderLinePointsDiv = points; }
+        public Node(string photoPath, ArrayList points) : base(photoPath) { tileBorderLinePointsDiv = points; }
 
         /// <summary>
         /// Sizes of the tile on a w x h page: key 1240 is the longest side of its bounding box in

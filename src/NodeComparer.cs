@@ -6,7 +6,7 @@ namespace App.Printing
 {
     /// <summary>
     /// Orders diagram tiles by the aspect ratio of their bounding box in unit page coordinates,
-    /// narrowest first, then by title; the page's own aspect scales every tile alike, so the order
+    /// narrowest first, then by photo path; the page's own aspect scales every tile alike, so the order
     /// matches the one on any page.
     /// </summary>
     internal class NodeComparer : IComparer
@@ -22,7 +22,7 @@ namespace App.Printing
             // double.CompareTo orders NaN first, so a tile without area still gives a consistent order.
             int result = (boundsA.Width / boundsA.Height).CompareTo(boundsB.Width / boundsB.Height);
             if (result != 0) return result;
-            return String.CompareOrdinal(a.Title, b.Title);
+            return String.CompareOrdinal(a.PhotoPath, b.PhotoPath);
         }
     }
 }

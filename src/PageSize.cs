@@ -23,9 +23,6 @@ namespace App.Printing
             SecondFlag = secondFlag;
         }
 
-        // Another name for the resolution, as the window passes it to SetSize.
-        public int Unit { get { return Resolution; } }
-
         /// <summary>The text shown in the page size list: the name and the size in pixels.</summary>
         public string GetDisplayName()
         {

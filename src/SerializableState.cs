@@ -9,15 +9,11 @@ namespace App.Printing
     /// </summary>
     internal class SerializableState
     {
-        public string Title;
-        public Highlight Extra;
-
-        // CollageLayout's names for Title and Extra.
-        public string PhotoPath { get { return Title; } set { Title = value; } }
-        public Highlight Image { get { return Extra; } set { Extra = value; } }
+        public string PhotoPath;
+        public Highlight Crop;
 
         public SerializableState() { }
-        public SerializableState(string title) { Title = title; Extra = null; }
+        public SerializableState(string photoPath) { PhotoPath = photoPath; Crop = null; }
 
         public Dictionary<object, object> ToDictionary()
         {
@@ -28,21 +24,21 @@ namespace App.Printing
 
         public virtual Dictionary<object, object> WriteState(Dictionary<object, object> dict)
         {
-            // Add throws if the title key is already present, so the dictionary passed in must not
+            // Add throws if the photo path key is already present, so the dictionary passed in must not
             // already hold it.
-            dict.Add(PackedStrings.ReadPackedString(72), Title);
-            if (Extra != null) dict.Add(PackedStrings.ReadPackedString(85), BusyIndicator.HighlightToDict(Extra));
+            dict.Add(PackedStrings.ReadPackedString(72), PhotoPath);
+            if (Crop != null) dict.Add(PackedStrings.ReadPackedString(85), BusyIndicator.HighlightToDict(Crop));
             else dict.Remove(PackedStrings.ReadPackedString(85));
             return dict;
         }
 
         public virtual void ReadState(Dictionary<object, object> dict)
         {
-            if (dict.ContainsKey(PackedStrings.ReadPackedString(72))) Title = (string)dict[PackedStrings.ReadPackedString(72)];
+            if (dict.ContainsKey(PackedStrings.ReadPackedString(72))) PhotoPath = (string)dict[PackedStrings.ReadPackedString(72)];
             // After JSON parsing the nested value arrives as a JObject, so it is converted before
-            // decoding. A missing key clears Extra.
-            if (dict.ContainsKey(PackedStrings.ReadPackedString(85))) Extra = BusyIndicator.HighlightFromDict(((JObject)dict[PackedStrings.ReadPackedString(85)]).ToObject<Dictionary<object, object>>());
-            else Extra = null;
+            // decoding. A missing key clears Crop.
+            if (dict.ContainsKey(PackedStrings.ReadPackedString(85))) Crop = BusyIndicator.HighlightFromDict(((JObject)dict[PackedStrings.ReadPackedString(85)]).ToObject<Dictionary<object, object>>());
+            else Crop = null;
         }
     }
 }

@@ -29,8 +29,8 @@ namespace App.Printing {
             if (ImagePaths.Count <= 0) { Rows = 0; Columns = 0; return; }
 
             for (int i = 0; i < Rows * Columns; i++) {
-                // New StringState objects are built from titles only, and cell i gets picture i
-                // mod count. For example, 3 pictures in 2x3 give 0,1,2,0,1,2.
+                // New StringState objects are built from photo paths only, and cell i gets
+                // picture i mod count. For example, 3 pictures in 2x3 give 0,1,2,0,1,2.
                 StringState imageSource = new StringState((string)ImagePaths[i % ImagePaths.Count]);
                 int temp = Items.Add(imageSource);
             }
@@ -185,7 +185,7 @@ namespace App.Printing {
                 ArrayList duplicatePositions = new ArrayList();
                 ArrayList seenUrls = new ArrayList();
                 for (int i = 0; i < Items.Count; i++) {
-                    string url = ((StringState)Items[i]).Title;
+                    string url = ((StringState)Items[i]).PhotoPath;
                     if (seenUrls.Contains(url))
                         duplicatePositions.Add(i);
                     else
@@ -248,7 +248,7 @@ namespace App.Printing {
                 // turn, so the freed cells are spread over them.
                 int newPos = BusyIndicator.NextRandom() % elemsNotInCollage.Count;
                 for (int i = 0; i < Items.Count; i++) {
-                    if (pictureUrlsToRemove.Contains((Items[i] as StringState).Title)) {
+                    if (pictureUrlsToRemove.Contains((Items[i] as StringState).PhotoPath)) {
                         StringState imageSource = new StringState((string)elemsNotInCollage[newPos % elemsNotInCollage.Count]);
                         Items[i] = imageSource;
                         newPos++;
@@ -311,7 +311,7 @@ namespace App.Printing {
                         int col = SelectedImageIndex % Columns;
                         Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
 
-                        DrawFullImage(containerVisual, GetImage(((StringState)Items[SelectedImageIndex]).Title, isForSaving, -1), r, ((StringState)Items[SelectedImageIndex]).Extra, 1);
+                        DrawFullImage(containerVisual, GetImage(((StringState)Items[SelectedImageIndex]).PhotoPath, isForSaving, -1), r, ((StringState)Items[SelectedImageIndex]).Crop, 1);
                         dashThickness = 0.2;
                     }
                 }
@@ -323,7 +323,7 @@ namespace App.Printing {
                 for (int i = 0; i < Columns; i++) {
                     Rect r = new Rect((i * sizeOfBlockW + (i + 1) * margin), (j * sizeOfBlockH + (j + 1) * margin), sizeOfBlockW, sizeOfBlockH);
                     if (SelectedImageIndex != (j * Columns + i) || !(IsOverFirstHandle || IsOverSecondHandle) || isForSaving) {
-                        DrawImageItem(containerVisual, ((StringState)Items[j * Columns + i]).Title, isForSaving, false, r, ((StringState)Items[j * Columns + i]).Extra, dashThickness, cornerRadius);
+                        DrawImageItem(containerVisual, ((StringState)Items[j * Columns + i]).PhotoPath, isForSaving, false, r, ((StringState)Items[j * Columns + i]).Crop, dashThickness, cornerRadius);
                     }
                     if (!isForSaving && SelectedImageIndex == (j * Columns + i)) {
                         groupRectangle = r;
@@ -360,7 +360,7 @@ namespace App.Printing {
                                         groupRectangle.Width,
                                         groupRectangle.Height);
 
-                    DrawImageItem(renderTarget, ((StringState)Items[SelectedImageIndex]).Title, isForSaving, false, r, ((StringState)Items[SelectedImageIndex]).Extra, 0.7);
+                    DrawImageItem(renderTarget, ((StringState)Items[SelectedImageIndex]).PhotoPath, isForSaving, false, r, ((StringState)Items[SelectedImageIndex]).Crop, 0.7);
 
                     return;
                 }
@@ -521,7 +521,7 @@ namespace App.Printing {
             if (SelectedImageIndex >= 0) {
                 // Removing by picture clears every cell that shows the same URL, not only the
                 // selected one.
-                int newId = ImagePaths.IndexOf(((StringState)Items[SelectedImageIndex]).Title);
+                int newId = ImagePaths.IndexOf(((StringState)Items[SelectedImageIndex]).PhotoPath);
 
                 ArrayList indexes = new ArrayList();
                 indexes.Add(newId);
@@ -534,7 +534,7 @@ namespace App.Printing {
         }
         public override void OpenSelected() {
             if (SelectedImageIndex >= 0) {
-                String url = ((StringState)Items[SelectedImageIndex]).Title;
+                String url = ((StringState)Items[SelectedImageIndex]).PhotoPath;
 
                 SetBackgroundImage(url);
             }
@@ -591,9 +591,9 @@ namespace App.Printing {
 
             if (SelectedImageIndex >= 0) {
                 SerializableState imageSource = (SerializableState)Items[SelectedImageIndex];
-                if (imageSource.Extra != null) {
+                if (imageSource.Crop != null) {
                     // Captured at press as the base that the zoom drag scales.
-                    ZoomAtPress = imageSource.Extra.Zoom;
+                    ZoomAtPress = imageSource.Crop.Zoom;
                 }
             }
         }
@@ -616,8 +616,8 @@ namespace App.Printing {
                     double deltaX = CurrentPoint.X - PreviousPoint.X;
                     double deltaY = CurrentPoint.Y - PreviousPoint.Y;
 
-                    Highlight adjustment = ((StringState)Items[SelectedImageIndex]).Extra;
-                    BitmapImage bitmap = Images[((StringState)Items[SelectedImageIndex]).Title];
+                    Highlight adjustment = ((StringState)Items[SelectedImageIndex]).Crop;
+                    BitmapImage bitmap = Images[((StringState)Items[SelectedImageIndex]).PhotoPath];
 
                     if (adjustment == null) {
                         adjustment = Highlight.Create(bitmap, sizeOfBlockW, sizeOfBlockH);
@@ -660,7 +660,7 @@ namespace App.Printing {
                         ZoomAtPress = adjustment.Zoom;
                     }
 
-                    ((SerializableState)Items[SelectedImageIndex]).Extra = adjustment;
+                    ((SerializableState)Items[SelectedImageIndex]).Crop = adjustment;
                 }
             }
         }

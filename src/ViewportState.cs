@@ -9,7 +9,7 @@ namespace App.Printing
 		public Rect Bounds;
 
 		public ViewportState() { }
-        public ViewportState(string title, Rect bounds): base(title) { Bounds = bounds; }
+        public ViewportState(string photoPath, Rect bounds): base(photoPath) { Bounds = bounds; }
 
         /// <summary>
         /// Returns the larger of the two products. For example, 2 and 3 against a 10 x 4 rectangle
@@ -20,9 +20,6 @@ namespace App.Printing
 			double r1 = wdth * Bounds.Width, r2 = hght * Bounds.Height;
 			return r1 < r2 ? r2 : r1;
 		}
-
-		// CollageLayout's name for ScaleToFit.
-		public double GetArea(double wdth, double hght) { return ScaleToFit(wdth, hght); }
 
 		public double GetAspectRatio()
 		{
