@@ -14,23 +14,7 @@ namespace App.Printing {
     // Kept apart from CollageWindow.Connect.cs, whose WinForms using makes Button, MessageBox and
     // the file dialogs ambiguous there.
     public partial class CollageWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
-
-        // The window files call some existing members by other names; each name forwards to the
-        // one body.
-        private void PrepareForChange() { MarkModified(); }
-        private void SaveUndoState() { MarkModified(); }
-        private void RefreshImageList() { RefreshPageList(); }
-        private void RefreshLayout() { updateLayout(); }
-        private void UpdateLayoutControls() { updateLayout(); }
-        public void OpenDocument(byte[] data, string path) { loadCollage(data, path); }
-        public byte[] SerializeDocument() { return serializeCollage(); }
-        private BitmapImage LoadImage(string path) { return loadCachedImage(path); }
-        public string RenderToPng(int width, int height) { return renderSmartCollageToDisk(width, height); }
         public string GetEncodeType(string path) { string format = GetImageFormat(path); return format.Equals(PackedStrings.ReadPackedString(2875)) ? "svg" : format; }
-        private void RefreshPageControls() { RefreshPageSettings(); }
-        private void RefreshSelectionControls() { RefreshPageSettings(); }
-        private void RefreshPreview() { RefreshPageSettings(); }
-        private void RefreshSizeControls() { RefreshPageSettings(); }
 
         /// <summary>
         /// Tells the user that a post to Facebook failed (fb_PostCompleted reaches it on the UI
@@ -283,7 +267,7 @@ namespace App.Printing {
                 // that is not a collage's.
                 try {
                     byte[] data = File.ReadAllBytes(dialog.FileName);
-                    OpenDocument(data, dialog.FileName);
+                    loadCollage(data, dialog.FileName);
                 } catch (Exception) {
                     NotCollageFile();
                 }

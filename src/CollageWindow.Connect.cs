@@ -587,7 +587,7 @@ namespace App.Printing {
             }
 
             // The rendered file's name is returned and later opened when the work completes.
-            fileName = RenderToPng(@collageWidth, @collageHeight);
+            fileName = renderSmartCollageToDisk(@collageWidth, @collageHeight);
 
             BusyIndicator.ReleaseMemory();
 

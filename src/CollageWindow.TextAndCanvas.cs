@@ -12,8 +12,8 @@ namespace App.Printing {
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
-                SaveUndoState();
-                // The undo state is saved before the change so it holds the old wording.
+                MarkModified();
+                // The document is marked modified before the wording changes.
                 l.Text = FileNameBox.Text;
             }
             AppHost.InvalidateVisual();
@@ -23,10 +23,10 @@ namespace App.Printing {
             if (isRefreshPending) {
                 return;
             }
-            SaveUndoState();
+            MarkModified();
             // IsChecked is a nullable bool; the value and HasValue tests both have to pass, so a
-            // null (indeterminate) radio counts as unchecked. If no radio is checked, an undo
-            // state is still saved but the alignment stays as it was.
+            // null (indeterminate) radio counts as unchecked. If no radio is checked, the document
+            // is still marked modified but the alignment stays as it was.
             bool? l = PngRadio.IsChecked;
             if ((l.GetValueOrDefault() == true) 
                         && l.HasValue) {
@@ -50,7 +50,7 @@ namespace App.Printing {
             }
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshPageControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
 
@@ -61,16 +61,16 @@ namespace App.Printing {
                 m.StartingColor = l.Color;
                 m.Owner = this;
                 // Only an explicit true result applies the colour; cancelling or closing the
-                // dialog (false or null) leaves the caption and the undo history untouched.
+                // dialog (false or null) leaves the caption and the modified flag untouched.
                 bool? n = m.ShowDialog();
                 if (n.HasValue) {
                     if (n.Value) {
-                        SaveUndoState();
+                        MarkModified();
                         l.Color = m.SelectedColor;
                         AppHost.InvalidateVisual();
                         AccentRect.Fill = new System.Windows.Media.SolidColorBrush(l.Color);
                         this.RefreshEditorControls();
-                        this.RefreshPageControls();
+                        this.RefreshPageSettings();
                         this.UpdateButtonStates();
                     }
                 }
@@ -83,7 +83,7 @@ namespace App.Printing {
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
-                SaveUndoState();
+                MarkModified();
                 l.DrawShadow = ShadowCheck.IsChecked.GetValueOrDefault();
                 AppHost.InvalidateVisual();
                 // The three shadow sliders are usable only while a shadow is drawn, the same rule
@@ -100,7 +100,7 @@ namespace App.Printing {
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
-                SaveUndoState();
+                MarkModified();
                 l.ShadowXOffset = HeightSlider.Value;
                 AppHost.InvalidateVisual();
             }
@@ -112,7 +112,7 @@ namespace App.Printing {
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
-                SaveUndoState();
+                MarkModified();
                 l.ShadowYOffset = RotationSlider.Value;
                 AppHost.InvalidateVisual();
             }
@@ -124,7 +124,7 @@ namespace App.Printing {
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
-                SaveUndoState();
+                MarkModified();
                 l.ShadowBlur = SharpnessSlider.Value;
                 AppHost.InvalidateVisual();
             }
@@ -145,7 +145,7 @@ namespace App.Printing {
                 bool? n = m.DialogResult;
                 if ((n.GetValueOrDefault() == true) 
                             && n.HasValue) {
-                    SaveUndoState();
+                    MarkModified();
                     l.FontFamilyName = m.FontFamily.Source;
                     l.FontWeight = m.FontWeight;
                     l.FontStyle = m.FontStyle;
@@ -153,7 +153,7 @@ namespace App.Printing {
                 // Runs even when the dialog was cancelled, so the display is refreshed either way.
                 AppHost.InvalidateVisual();
                 this.RefreshEditorControls();
-                this.RefreshPageControls();
+                this.RefreshPageSettings();
                 this.UpdateButtonStates();
             }
         }
@@ -167,12 +167,12 @@ namespace App.Printing {
                 bool? n = m.ShowDialog();
                 if (n.HasValue) {
                     if (n.Value) {
-                        SaveUndoState();
+                        MarkModified();
                         l.BackgroundColor = m.SelectedColor;
                         AppHost.InvalidateVisual();
                         MarginRect.Fill = new System.Windows.Media.SolidColorBrush(l.BackgroundColor);
                         this.RefreshEditorControls();
-                        this.RefreshPageControls();
+                        this.RefreshPageSettings();
                         this.UpdateButtonStates();
                     }
                 }
@@ -183,7 +183,7 @@ namespace App.Printing {
             if (isRefreshPending) {
                 return;
             }
-            SaveUndoState();
+            MarkModified();
             // Applied through the document rather than to the selected caption, and unlike the
             // other handlers this one does not require a selection. AppHost is null-checked
             // because the slider can fire before the canvas host exists.
@@ -281,15 +281,15 @@ namespace App.Printing {
             }
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshPageControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
 
         private void onScreenDrawingView_MouseMove(object sender, System.Windows.Input.MouseEventArgs e) {
-            // Only drags are forwarded; plain hovering reaches the document not at all. An undo
-            // state is saved on every move event while the button is held, not once per drag.
+            // Only drags are forwarded; plain hovering reaches the document not at all. The document
+            // is marked modified on every move event while the button is held, not once per drag.
             if ((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)) {
-                SaveUndoState();
+                MarkModified();
                 System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
                 System.Windows.Point position = e.GetPosition(AppHost);
                 System.Windows.Point point = new System.Windows.Point((position.X - contentRect.X), (position.Y 
@@ -308,7 +308,7 @@ namespace App.Printing {
             document.OnMouseUp(AppHost, point, contentRect.Width, contentRect.Height);
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshPageControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
 
@@ -320,7 +320,7 @@ namespace App.Printing {
             document.OnMouseUp(AppHost, new System.Windows.Point(-1, -1), contentRect.Width, contentRect.Height);
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshPageControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
 
@@ -388,7 +388,7 @@ namespace App.Printing {
         public void RefreshEditorControls() {
             // Set before any control is written: assigning the text box, radios, check box and
             // sliders below raises their change handlers, and each handler returns early while
-            // this flag is set, so refreshing the panels records no undo state and does not write
+            // this flag is set, so refreshing the panels marks nothing modified and does not write
             // the values back into the selection.
             isRefreshPending = true;
             StyledText selectedText = document.GetSelectedText();

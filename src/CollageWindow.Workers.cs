@@ -91,8 +91,8 @@ namespace App.Printing {
 
             // LAMBDA
             public void ScanPaths(object sender, DoWorkEventArgs args) {
-                // This runs on a BackgroundWorker thread. Files that LoadImage cannot read are
-                // skipped, never reported.
+                // This runs on a BackgroundWorker thread. Files that loadCachedImage cannot read
+                // are skipped, never reported.
                 var foundPaths = new System.Collections.ArrayList();
                 var foundImages = new Dictionary<string,BitmapImage>();
                 if (Paths != null) {
@@ -103,14 +103,14 @@ namespace App.Printing {
                                 // recursive, so subfolders are ignored.
                                 var files = System.IO.Directory.GetFiles(path);
                                 foreach (var file in files) {
-                                    var image = OwnerWindow.LoadImage(file);
+                                    var image = OwnerWindow.loadCachedImage(file);
                                     if (image!=null) {
                                         foundPaths.Add(file);
                                         foundImages.Add(file, image);
                                     }
                                 }
                             } else if (System.IO.File.Exists(path)) {
-                                var image = OwnerWindow.LoadImage(path);
+                                var image = OwnerWindow.loadCachedImage(path);
                                 if (image!=null) {
                                     int info = foundPaths.Add(path);
                                     foundImages.Add(path, image);
@@ -138,7 +138,7 @@ namespace App.Printing {
                 // therefore stays in ascending order for RemoveItems.
                 for (int index=0; index<FilePaths.Count; index++) {
                     string path = (string)FilePaths[index];
-                    BitmapImage image = OwnerWindow.LoadImage(path);
+                    BitmapImage image = OwnerWindow.loadCachedImage(path);
                     if (image != null) {
                         // Entries are keyed by path, so a repeated path overwrites its earlier
                         // image instead of adding one.
@@ -193,10 +193,10 @@ namespace App.Printing {
                 // The document must be assigned before the Refresh calls, because they all read
                 // OwnerWindow.document.
                 OwnerWindow.document = Document;
-                OwnerWindow.RefreshLayout();
-                OwnerWindow.RefreshImageList();
+                OwnerWindow.updateLayout();
+                OwnerWindow.RefreshPageList();
                 OwnerWindow.RefreshEditorControls();
-                OwnerWindow.RefreshSizeControls();
+                OwnerWindow.RefreshPageSettings();
                 OwnerWindow.UpdateButtonStates();
                 OwnerWindow.AppHost.InvalidateVisual();
                 // documentPath is set only when the load succeeds, so a rejected project leaves
@@ -234,7 +234,7 @@ namespace App.Printing {
                 // are encoded on completion.
                 if (encodeType.Equals("svg")) {
                     try {
-                        var data = OwnerWindow.SerializeDocument();
+                        var data = OwnerWindow.serializeCollage();
                         System.IO.File.WriteAllBytes(FilePath,data);
                         success = true;
                     } catch (Exception) {
@@ -292,7 +292,7 @@ namespace App.Printing {
                         // not undo the success.
                         var projectPath = System.IO.Path.ChangeExtension(OwnerWindow.documentPath, ".tca");
                         try {
-                            var data = OwnerWindow.SerializeDocument();
+                            var data = OwnerWindow.serializeCollage();
                             System.IO.File.WriteAllBytes(projectPath,data);
                         } catch (Exception) {
                         }

@@ -23,12 +23,12 @@ namespace App.Printing {
             
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void changeBackgroundColor(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             // The preview image is cleared before the dialog opens; the refresh at the end shows
             // the document's background image again, also when the user cancels.
             PreviewImage.Source = null;
@@ -54,7 +54,7 @@ namespace App.Printing {
             }
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
@@ -62,7 +62,7 @@ namespace App.Printing {
             // Border colour applies only to this one layout type. For every other layout the
             // controls are refreshed but nothing changes.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                this.PrepareForChange();
+                this.MarkModified();
                 
                 // The cast is only reached after the layout type check above, so document is
                 // assumed to be an ImageCloudPanel here. Casting through object lets the compiler
@@ -86,12 +86,12 @@ namespace App.Printing {
             }
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void changeBackgroundImage(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = PackedStrings.ReadPackedString(2998);
@@ -117,20 +117,20 @@ namespace App.Printing {
                 AppHost.InvalidateVisual();
                 
                 this.RefreshEditorControls();
-                this.RefreshSelectionControls();
+                this.RefreshPageSettings();
                 this.UpdateButtonStates();
             }
         }
         
         private void changeSpacing(object sender, RoutedPropertyChangedEventArgs<double> e) {
             // This guard is needed because these handlers also fire when the refresh code sets
-            // control values itself. Returning here stops that echo from calling PrepareForChange
+            // control values itself. Returning here stops that echo from calling MarkModified
             // and from writing the control value back into the document.
             if (isRefreshPending) {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.Spacing = ZoomSlider.Value;
             AppHost.InvalidateVisual();
@@ -141,7 +141,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.Spacing = BorderSlider.Value;
             AppHost.InvalidateVisual();
@@ -152,7 +152,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.CornerRadius = ContrastSlider.Value;
             AppHost.InvalidateVisual();
@@ -163,7 +163,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             if (PortraitRadio.IsChecked.GetValueOrDefault()) {
                 document.Transpose(0);
@@ -176,7 +176,7 @@ namespace App.Printing {
             document.PatternRowCount = -1;
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
@@ -185,7 +185,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             // The three sliders below control shadow X, Y and blur. They are enabled only while
             // the shadow is drawn.
@@ -202,7 +202,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.ShadowXOffset = DpiSlider.Value;
             AppHost.InvalidateVisual();
@@ -213,7 +213,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.ShadowYOffset = QualitySlider.Value;
             AppHost.InvalidateVisual();
@@ -224,7 +224,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.ShadowBlur = OpacitySlider.Value;
             AppHost.InvalidateVisual();
@@ -235,7 +235,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.TransparentBackground = IncludeDateCheck.IsChecked.GetValueOrDefault();
             // Preview and Save As stay disabled while the background is transparent, and are
@@ -245,7 +245,7 @@ namespace App.Printing {
             
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
@@ -258,7 +258,7 @@ namespace App.Printing {
             // in the same order. An index of -1 (nothing selected) falls outside the list.
             PageSize size = (PageSize)drawnItems[PageSizeCombo.SelectedIndex];
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.SetSize(size.Width, size.Height, size.Resolution);
             
@@ -267,27 +267,27 @@ namespace App.Printing {
             document.PatternRowCount = -1;
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void removeSelectedPictureOrText(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             
             document.RemoveSelected();
-            this.RefreshImageList();
+            this.RefreshPageList();
             // The selection controls are cleared first, so they show nothing left over from the
             // removed item before the refresh below.
             this.ClearSelectionControls();
             AppHost.InvalidateVisual();
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void setSelectedPictureAsBackground(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             
             // The preview is updated from the document after the selected picture becomes the
             // background.
@@ -297,7 +297,7 @@ namespace App.Printing {
             AppHost.InvalidateVisual();
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
@@ -309,11 +309,11 @@ namespace App.Printing {
         private void increaseImagePatternRowCount(object sender, RoutedEventArgs e) {
             if (document.PatternRowCount > 0) {
                 if (document.BackgroundIsPattern) {
-                    this.PrepareForChange();
+                    this.MarkModified();
                     document.PatternRowCount = document.PatternRowCount + 1;
                     AppHost.InvalidateVisual();
                     this.RefreshEditorControls();
-                    this.RefreshSelectionControls();
+                    this.RefreshPageSettings();
                     this.UpdateButtonStates();
                 }
             }
@@ -324,11 +324,11 @@ namespace App.Printing {
             // For example, 2 goes to 1, and 1 stays at 1.
             if (document.PatternRowCount > 1) {
                 if (document.BackgroundIsPattern) {
-                    this.PrepareForChange();
+                    this.MarkModified();
                     document.PatternRowCount = document.PatternRowCount - 1;
                     AppHost.InvalidateVisual();
                     this.RefreshEditorControls();
-                    this.RefreshSelectionControls();
+                    this.RefreshPageSettings();
                     this.UpdateButtonStates();
                 }
             }
@@ -339,19 +339,19 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             // The checkbox state is read as false when it is indeterminate (null).
             document.BackgroundIsPattern = ShowGridCheck.IsChecked.GetValueOrDefault() ? true : false;
             AppHost.InvalidateVisual();
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void remix(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             
             // Remixing only affects the ImageCloudPanel layout. For other layouts it just redraws
             // and refreshes.
@@ -361,12 +361,12 @@ namespace App.Printing {
             
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void setAllRotationsZero(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             
             // Rotations are reset only for the ImageCloudPanel layout. This handler redraws
             // without refreshing the other controls.
@@ -378,7 +378,7 @@ namespace App.Printing {
         }
         
         private void moveSelectedPictureUp(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             
             // Bringing a picture forward only applies to the ImageCloudPanel layout.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
@@ -387,12 +387,12 @@ namespace App.Printing {
             
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void moveSelectedPictureDown(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             
             // Sending a picture back only applies to the ImageCloudPanel layout.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
@@ -401,7 +401,7 @@ namespace App.Printing {
             
             AppHost.InvalidateVisual();
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
@@ -410,7 +410,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             // The flag must be set before EncodeShapeModeNested is called, because that call works
             // from the current flag values.
@@ -427,7 +427,7 @@ namespace App.Printing {
                 return;
             }
             
-            this.PrepareForChange();
+            this.MarkModified();
             
             // UseCloudShape must be set before EncodeShapeMode runs, so the encoding uses the new
             // value.
@@ -442,7 +442,7 @@ namespace App.Printing {
         private void increaseRowCount(object sender, RoutedEventArgs e) {
             // The row and column buttons only apply to the TileGrid layout.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
-                this.PrepareForChange();
+                this.MarkModified();
                 
                 ((TileGrid)(object)document).AddRow();
                 AppHost.InvalidateVisual();
@@ -454,13 +454,13 @@ namespace App.Printing {
             }
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void decreaseRowCount(object sender, RoutedEventArgs e) {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
-                this.PrepareForChange();
+                this.MarkModified();
                 
                 ((TileGrid)(object)document).RemoveRow();
                 AppHost.InvalidateVisual();
@@ -470,13 +470,13 @@ namespace App.Printing {
             }
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void increaseColumnCount(object sender, RoutedEventArgs e) {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
-                this.PrepareForChange();
+                this.MarkModified();
                 
                 ((TileGrid)(object)document).AddColumn();
                 AppHost.InvalidateVisual();
@@ -486,13 +486,13 @@ namespace App.Printing {
             }
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void decreaseColumnCount(object sender, RoutedEventArgs e) {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
-                this.PrepareForChange();
+                this.MarkModified();
                 
                 ((TileGrid)(object)document).RemoveColumn();
                 AppHost.InvalidateVisual();
@@ -502,7 +502,7 @@ namespace App.Printing {
             }
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
@@ -510,14 +510,14 @@ namespace App.Printing {
             // Swapping the selected picture into the centre only applies to the CollageLayout
             // layout.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
-                this.PrepareForChange();
+                this.MarkModified();
                 
                 ((CollageLayout)(object)document).SwapSelected();
                 AppHost.InvalidateVisual();
             }
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
@@ -527,20 +527,20 @@ namespace App.Printing {
             }
             
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
-                this.PrepareForChange();
+                this.MarkModified();
                 
                 ((CollageLayout)(object)document).SymmetricSplits = IncludeTitleCheck.IsChecked.GetValueOrDefault();
                 document.Reset();
                 AppHost.InvalidateVisual();
                 
                 this.RefreshEditorControls();
-                this.RefreshSelectionControls();
+                this.RefreshPageSettings();
                 this.UpdateButtonStates();
             }
         }
         
         private void addTextButton_Click(object sender, RoutedEventArgs e) {
-            this.PrepareForChange();
+            this.MarkModified();
             
             // The text is added before the focus moves to the name box, so the box can edit the
             // new item.
@@ -550,7 +550,7 @@ namespace App.Printing {
             AppHost.InvalidateVisual();
             
             this.RefreshEditorControls();
-            this.RefreshSelectionControls();
+            this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
     }

@@ -230,7 +230,7 @@ namespace App.Printing {
             }
             this.LoadSettings();
             this.RefreshEditorControls();
-            this.UpdateLayoutControls();
+            this.updateLayout();
             this.UpdateButtonStates();
             this.UpdateTitle();
 
@@ -239,7 +239,7 @@ namespace App.Printing {
                 if ((startupPath != null)) {
                     try {
                         byte[] data = System.IO.File.ReadAllBytes(startupPath);
-                        this.OpenDocument(data, startupPath);
+                        this.loadCollage(data, startupPath);
                     }
                     catch (System.Exception ) {
                         this.NotCollageFile();

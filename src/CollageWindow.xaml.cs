@@ -128,7 +128,7 @@ namespace App.Printing {
 				RefreshPageList ();
 				AppHost.InvalidateVisual();
 				RefreshEditorControls ();
-				RefreshPreview ();
+				RefreshPageSettings ();
 				UpdateButtonStates ();
 				// Memory is released after the add. EndBusyAndLoad then clears the busy state last.
 				BusyIndicator.ReleaseMemory();
@@ -152,7 +152,7 @@ namespace App.Printing {
 			RefreshPageList ();
 			AppHost.InvalidateVisual();
 			RefreshEditorControls ();
-			RefreshPreview ();
+			RefreshPageSettings ();
 			UpdateButtonStates ();
 			BusyIndicator.ReleaseMemory();
 		}
@@ -508,7 +508,7 @@ namespace App.Printing {
 			// type.
 			updateLayout ();
 			RefreshEditorControls ();
-			RefreshPreview ();
+			RefreshPageSettings ();
 			UpdateButtonStates ();
 			AppHost.InvalidateVisual();
 		}
@@ -520,7 +520,7 @@ namespace App.Printing {
 			document.Reset ();
 			AppHost.InvalidateVisual();
 			RefreshEditorControls ();
-			RefreshPreview ();
+			RefreshPageSettings ();
 			UpdateButtonStates ();
 		}
 
@@ -534,7 +534,7 @@ namespace App.Printing {
 			}
 			AppHost.InvalidateVisual();
 			RefreshEditorControls ();
-			RefreshPreview ();
+			RefreshPageSettings ();
 			UpdateButtonStates ();
 		}
 	}

@@ -578,8 +578,8 @@ namespace App.Printing {
 
                 int draggedId = GetCellIndexAt(pt, w, h);
                 if (draggedId >= 0) {
-                    // The undo point is saved before the selection changes, so it precedes any
-                    // later swap or adjustment.
+                    // The caption selection is cleared before the picture is selected, so the two
+                    // never hold at once.
                     OnPictureSelecting();
                     SelectedImageIndex = draggedId;
 
