@@ -99,8 +99,8 @@ namespace App.Printing {
 
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
                 ImageCloudPanel cloud = (ImageCloudPanel)(object)document;
-                GrayscaleCheck.IsChecked = cloud.UseExtraHeight;
-                BorderCheck.IsChecked = cloud.UseCloudShape;
+                GrayscaleCheck.IsChecked = cloud.UseInstantCameraBorder;
+                BorderCheck.IsChecked = cloud.UseStampBorder;
                 PageBorderRect.Fill = new SolidColorBrush(cloud.BackgroundColor);
             }
 

@@ -373,14 +373,14 @@ namespace App.Printing {
 
         public void UpdateButtonStates() {
             UndoButton.IsEnabled = true;
-            RedoButton.IsEnabled = document.CanRedo();
-            NextPageButton.IsEnabled = (document.HasPages() 
+            RedoButton.IsEnabled = document.CanRemoveSelected();
+            NextPageButton.IsEnabled = (document.HasSelectedPicture() 
                         && !document.TransparentBackground);
             // Next is additionally blocked on the last page; previous is enabled whenever pages
             // exist.
-            PreviousPageButton.IsEnabled = document.HasPages();
-            ZoomInButton.IsEnabled = document.HasPages();
-            ZoomOutButton.IsEnabled = document.HasPages();
+            PreviousPageButton.IsEnabled = document.HasSelectedPicture();
+            ZoomInButton.IsEnabled = document.HasSelectedPicture();
+            ZoomOutButton.IsEnabled = document.HasSelectedPicture();
             FitButton.IsEnabled = true;
             ResetButton.IsEnabled = true;
         }

@@ -415,7 +415,7 @@ namespace App.Printing {
             // The flag must be set before EncodeShapeModeNested is called, because that call works
             // from the current flag values.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).UseExtraHeight = GrayscaleCheck.IsChecked.GetValueOrDefault();
+                ((ImageCloudPanel)(object)document).UseInstantCameraBorder = GrayscaleCheck.IsChecked.GetValueOrDefault();
                 ((ImageCloudPanel)(object)document).EncodeShapeModeNested();
             }
             
@@ -429,10 +429,10 @@ namespace App.Printing {
             
             this.MarkModified();
             
-            // UseCloudShape must be set before EncodeShapeMode runs, so the encoding uses the new
+            // UseStampBorder must be set before EncodeShapeMode runs, so the encoding uses the new
             // value.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).UseCloudShape = BorderCheck.IsChecked.GetValueOrDefault();
+                ((ImageCloudPanel)(object)document).UseStampBorder = BorderCheck.IsChecked.GetValueOrDefault();
                 ((ImageCloudPanel)(object)document).EncodeShapeMode();
             }
             

@@ -17,15 +17,15 @@ namespace App.Printing
 {
 	internal class DiagramEditor: DrawingView
 	{
-		public bool IsOverFirstIcon;
-		public bool IsOverSecondIcon;
+		public bool IsOverPanHandle;
+		public bool IsOverZoomHandle;
 		
 		public DiagramEditor(): base()
 		{
 			LayoutType = PackedStrings.ReadPackedString(2169);
 			Spacing = 0.06;
-			IsOverFirstIcon = false;
-			IsOverSecondIcon = false;
+			IsOverPanHandle = false;
+			IsOverZoomHandle = false;
 		}
 		
 		/// <summary>
@@ -38,11 +38,11 @@ namespace App.Printing
 			
 			int index = 0;
 			Node mT = (Node)(Items[0]);
-			double mR = mT.calcSizeRatio(Width, Height)[PackedStrings.ReadPackedString(1240)];
+			double mR = mT.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1240)];
 			for(int i=1; i<Items.Count; i++)
 			{
 				Node T = (Node)(Items[i]);
-				double sR = T.calcSizeRatio(Width, Height)[PackedStrings.ReadPackedString(1240)];
+				double sR = T.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1240)];
 				if(sR>mR)
 				{
 					mR = sR;
@@ -52,7 +52,7 @@ namespace App.Printing
 			return index;
 		}
 		
-		public System.Collections.ArrayList SplitCurve(int whichTile)
+		public System.Collections.ArrayList SplitTile(int whichTile)
 		{			
 			Node T = (Node)(Items[whichTile]);
 			
@@ -62,11 +62,11 @@ namespace App.Printing
 			double ratioW = 0.42 + (BusyIndicator.NextRandom()%17)/100.0;
 			double ratioH = 0.42 + (BusyIndicator.NextRandom()%17)/100.0;			
 
-			int vNum = (int)T.calcSizeRatio(Width, Height)[PackedStrings.ReadPackedString(1272)];
-			Point p0 = (Point)T.tileBorderLinePointsDiv[0];
-			Point p1 = (Point)T.tileBorderLinePointsDiv[1];
-			Point p2 = (Point)T.tileBorderLinePointsDiv[2];
-			Point p3 = (Point)T.tileBorderLinePointsDiv[3];
+			int vNum = (int)T.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1272)];
+			Point p0 = (Point)T.Corners[0];
+			Point p1 = (Point)T.Corners[1];
+			Point p2 = (Point)T.Corners[2];
+			Point p3 = (Point)T.Corners[3];
 			
 			// The parity of vNum picks which pair of opposite edges is cut. Even cuts p0-p1 and
 			// p3-p2; odd cuts p1-p2 and p0-p3.
@@ -82,7 +82,7 @@ namespace App.Printing
 				tileLines1.Add(p3);
 				// The existing tile is shrunk in place to one half. Only the other half's corners
 				// are returned, listed in the same winding as the original corner list.
-				T.tileBorderLinePointsDiv = tileLines1;
+				T.Corners = tileLines1;
 	
 				ArrayList tileLines2 = new ArrayList();
 				tileLines2.Add(p12);
@@ -101,7 +101,7 @@ namespace App.Printing
 				tileLines1.Add(p1);
 				tileLines1.Add(p12);
 				tileLines1.Add(p32);
-				T.tileBorderLinePointsDiv = tileLines1;
+				T.Corners = tileLines1;
 				
 				ArrayList tileLines2 = new ArrayList();
 				tileLines2.Add(p2);
@@ -118,10 +118,10 @@ namespace App.Printing
 			if(Items.Count <= 0) return 0.0;
 
 			Node first = (Node)(Items[0]);
-			double minMaxSideLen = first.calcSizeRatio(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
+			double minMaxSideLen = first.calcSizes(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
 			foreach(Node T in Items)
 			{
-				double maxSideLen = T.calcSizeRatio(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
+				double maxSideLen = T.calcSizes(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
 				if(maxSideLen<minMaxSideLen)
 				{
 					minMaxSideLen = maxSideLen;
@@ -253,7 +253,7 @@ namespace App.Printing
 				}
 				else
 				{
-					ArrayList tileLs = SplitCurve(iDtB);
+					ArrayList tileLs = SplitTile(iDtB);
 
 					T = new Node(imgN, tileLs);
 				}
@@ -365,7 +365,7 @@ namespace App.Printing
 			// While a handle is being dragged, the focused photo is drawn whole behind the tiles
 			// and every other tile fades to 0.2. The loop below skips the focused tile's clipped
 			// draw.
-			if(SelectedImageIndex >= 0 && (IsOverFirstIcon || IsOverSecondIcon) && !isSnapShot)
+			if(SelectedImageIndex >= 0 && (IsOverPanHandle || IsOverZoomHandle) && !isSnapShot)
 			{
 				Node focused = (Node)(Items[SelectedImageIndex]);
 				Rect focusedRect = focused.calcTileRect(innerMgn, arbWidth, arbHeight);
@@ -381,7 +381,7 @@ namespace App.Printing
 				DrawingVisual tileVisual = new DrawingVisual();
 				tileVisual.Clip = tileGeo;
 				Rect tileRect = T.calcTileRect(innerMgn, arbWidth, arbHeight);
-				if(SelectedImageIndex != i || (!IsOverFirstIcon && !IsOverSecondIcon) || isSnapShot)
+				if(SelectedImageIndex != i || (!IsOverPanHandle && !IsOverZoomHandle) || isSnapShot)
 				{
 					DrawImageItem(tileVisual, T.PhotoPath, isSnapShot, false, tileRect, T.Crop, tileOpacity);
 				}
@@ -408,7 +408,7 @@ namespace App.Printing
 				Node F = (Node)(Items[SelectedImageIndex]);
 				double dragX = CurrentPoint.X - PressPoint.X;
 				double dragY = CurrentPoint.Y - PressPoint.Y;
-				if(IsDragging && !IsOverFirstIcon && !IsOverSecondIcon)
+				if(IsDragging && !IsOverPanHandle && !IsOverZoomHandle)
 				{
 					Rect dragRect = new Rect(focusedTileRect.X + dragX, focusedTileRect.Y + dragY, focusedTileRect.Width, focusedTileRect.Height);
 					DrawImageItem(canvas, F.PhotoPath, isSnapShot, false, dragRect, F.Crop, 0.7);
@@ -416,10 +416,10 @@ namespace App.Printing
 					// handles are left out.
 					return;
 				}
-				if(!IsDragging || IsOverFirstIcon)
+				if(!IsDragging || IsOverPanHandle)
 				{
 					Point deletePos = PanHandlePosition;
-					if(IsDragging && IsOverFirstIcon)
+					if(IsDragging && IsOverPanHandle)
 					{
 						deletePos.X = deletePos.X + dragX;
 						deletePos.Y = deletePos.Y + dragY;
@@ -431,10 +431,10 @@ namespace App.Printing
 					}
 					canvas.Children.Add(deleteVisual);
 				}
-				if(!IsDragging || IsOverSecondIcon)
+				if(!IsDragging || IsOverZoomHandle)
 				{
 					Point twistPos = ZoomHandlePosition;
-					if(IsDragging && IsOverSecondIcon)
+					if(IsDragging && IsOverZoomHandle)
 					{
 						twistPos.X = twistPos.X + dragX;
 						twistPos.Y = twistPos.Y + dragY;
@@ -473,7 +473,7 @@ namespace App.Printing
 				}
 				else
 				{
-					ArrayList tileLs = SplitCurve(iDtB);
+					ArrayList tileLs = SplitTile(iDtB);
 
 					T = new Node(imgN, tileLs);
 				}
@@ -538,8 +538,8 @@ namespace App.Printing
 			PressPoint = mousePosWithinLine;
 			PreviousPoint = mousePosWithinLine;
 			CurrentPoint = mousePosWithinLine;
-			IsOverFirstIcon = false;
-			IsOverSecondIcon = false;
+			IsOverPanHandle = false;
+			IsOverZoomHandle = false;
 
 			if(SelectedImageIndex >= 0)
 			{
@@ -548,19 +548,19 @@ namespace App.Printing
 				// Handles are tested before tiles, so a handle lying over a tile takes the press.
 				if(deleteButtonRect.Contains(PressPoint))
 				{
-					IsOverFirstIcon = true;
-					IsOverSecondIcon = false;
+					IsOverPanHandle = true;
+					IsOverZoomHandle = false;
 					opt.Cursor = Cursors.Hand;
 				}
 				else if(twistButtonRect.Contains(PressPoint))
 				{
-					IsOverFirstIcon = false;
-					IsOverSecondIcon = true;
+					IsOverPanHandle = false;
+					IsOverZoomHandle = true;
 					opt.Cursor = Cursors.Hand;
 				}
 			}
 			
-			if(!IsOverFirstIcon && !IsOverSecondIcon)
+			if(!IsOverPanHandle && !IsOverZoomHandle)
 			{
 				ClearSelection();
 				int pt = HitTestNode(mousePosWithinLine, arbWidth, arbHeight);
@@ -578,7 +578,7 @@ namespace App.Printing
 				SerializableState T = (SerializableState)(Items[SelectedImageIndex]);
 				if(T.Crop != null)
 				{
-					// This value is the baseline the second handle scales from for the whole drag.
+					// This value is the baseline the zoom handle scales from for the whole drag.
 					ZoomAtPress = T.Crop.Zoom;
 				}
 			}
@@ -588,7 +588,7 @@ namespace App.Printing
 		{
 			IsDragging = true;
 			// The previous move position becomes the reference, so tdiffX and tdiffY below are
-			// per-event deltas. The second handle instead measures from PressPoint, the
+			// per-event deltas. The zoom handle instead measures from PressPoint, the
 			// press point.
 			PreviousPoint = CurrentPoint;
 			CurrentPoint = mousePosWithinLine;
@@ -601,7 +601,7 @@ namespace App.Printing
 				// photo has to fill.
 				double profileWidth = oriTileBndRect.Width*arbWidth - 2.0*old_tMgn;
 				double profileHeight = T.getTileBoundRect().Height*arbHeight - 2.0*old_tMgn;
-				if(IsOverFirstIcon || IsOverSecondIcon)
+				if(IsOverPanHandle || IsOverZoomHandle)
 				{
 					double tdiffX = CurrentPoint.X-PreviousPoint.X;
 					double tdiffY = CurrentPoint.Y-PreviousPoint.Y;
@@ -617,11 +617,11 @@ namespace App.Printing
 					{
 						ZoomAtPress = T_tileImageData.Zoom;
 					}
-					if(IsOverFirstIcon)
+					if(IsOverPanHandle)
 					{
 						T_tileImageData.Pan(tileBmp, profileWidth, profileHeight, tdiffX, tdiffY);
 					}
-					else if(IsOverSecondIcon)
+					else if(IsOverZoomHandle)
 					{
 						Rect oriTileRect = T.calcTileRect(old_tMgn, arbWidth, arbHeight);
 						Point tileCntr = new Point(oriTileRect.X+oriTileRect.Width/2.0, oriTileRect.Y+oriTileRect.Height/2.0);
@@ -652,7 +652,7 @@ namespace App.Printing
 			if(SelectedImageIndex >= 0)
 			{
 				opt.Cursor = Cursors.Arrow;
-				if(!IsOverFirstIcon && !IsOverSecondIcon)
+				if(!IsOverPanHandle && !IsOverZoomHandle)
 				{
 					int pt = HitTestNode(mousePosWithinLine, arbWidth, arbHeight);
 					// Dropping on another tile swaps photo and pan/zoom data between the two
@@ -679,8 +679,8 @@ namespace App.Printing
 			}
 			// The handle flags are cleared on release, so the next render shows both handles
 			// again.
-			IsOverFirstIcon = false;
-			IsOverSecondIcon = false;
+			IsOverPanHandle = false;
+			IsOverZoomHandle = false;
 		}
 	}
 }

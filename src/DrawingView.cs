@@ -479,13 +479,13 @@ namespace App.Printing
 		}
 
 		/// <summary>A picture or a caption is selected (something can be removed).</summary>
-		public bool CanRedo()
+		public bool CanRemoveSelected()
 		{
-			return HasPages() || (SelectedTextIndex >= 0 && SelectedTextIndex < Captions.Count);
+			return HasSelectedPicture() || (SelectedTextIndex >= 0 && SelectedTextIndex < Captions.Count);
 		}
 
 		/// <summary>A picture is selected.</summary>
-		public bool HasPages()
+		public bool HasSelectedPicture()
 		{
 			return SelectedImageIndex >= 0 && SelectedImageIndex < Items.Count;
 		}

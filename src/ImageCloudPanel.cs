@@ -15,9 +15,9 @@ namespace App.Printing {
 
 		public Color BackgroundColor;
 
-		public bool UseExtraHeight;
+		public bool UseInstantCameraBorder;
 
-		public bool UseCloudShape;
+		public bool UseStampBorder;
 
 		/// <summary>
 		/// 0 - None
@@ -27,7 +27,7 @@ namespace App.Printing {
 		/// </summary>
 		public int ShapeMode;
 
-		public bool IsPointerOverItem;
+		public bool IsOverHandle;
 		#endregion
 
 		public ImageCloudPanel()
@@ -37,9 +37,9 @@ namespace App.Printing {
 
 			BackgroundColor = Color.FromArgb(255, 255, 255, 255);
 			ShapeMode = 0;
-			UseExtraHeight = false;
-			UseCloudShape = false;
-			IsPointerOverItem = false;
+			UseInstantCameraBorder = false;
+			UseStampBorder = false;
+			IsOverHandle = false;
 		}
 
 		/// <summary>
@@ -57,7 +57,7 @@ namespace App.Printing {
 			return fe;
 		}
 
-		public Geometry BuildCloudOutline(Rect rect) {
+		public Geometry BuildStampOutline(Rect rect) {
 			//	首先画出矩形关键点
 			double diagonalLength = Math.Sqrt(rect.Width * rect.Width + rect.Height * rect.Height);
 
@@ -205,7 +205,7 @@ namespace App.Printing {
 				// The frame size must match RenderItems exactly, including the extra height below,
 				// or clicks on the visible border would miss.
 				Rect frameRect = new Rect(imageRect.X - padding, imageRect.Y - padding, imageRect.Width + 2 * padding, imageRect.Height + 2 * padding);
-				if (UseExtraHeight) {
+				if (UseInstantCameraBorder) {
 					double extraHeight = Math.Sqrt(frameRect.Height * frameRect.Height + frameRect.Width * frameRect.Width) * 0.22;
 					frameRect.Height = frameRect.Height + extraHeight;
 				}
@@ -223,7 +223,7 @@ namespace App.Printing {
 		/// width - page w in pixel
 		/// height - page h in pixel
 		/// </summary>
-		public void PositionCallout(double width, double height) {
+		public void PositionHandle(double width, double height) {
 			if (SelectedImageIndex < 0) {
 				return;
 			}
@@ -240,7 +240,7 @@ namespace App.Printing {
 		}
 
 
-		public double RandomScaleFactor() {
+		public double RandomPosition() {
 			// Yields a fraction of the page in [0.1, 0.9), assuming RandomInt(n) returns 0 to n -
 			// 1.
 			return (double) (BusyIndicator.RandomInt(80) / 100.0 + 0.1);
@@ -267,17 +267,17 @@ namespace App.Printing {
 
 			// An unknown ShapeMode leaves both flags as they were.
 			if (ShapeMode == 0) {
-				UseExtraHeight = false;
-				UseCloudShape = false;
+				UseInstantCameraBorder = false;
+				UseStampBorder = false;
 			} else if (ShapeMode == 1) {
-				UseExtraHeight = true;
-				UseCloudShape = false;
+				UseInstantCameraBorder = true;
+				UseStampBorder = false;
 			} else if (ShapeMode == 2) {
-				UseExtraHeight = false;
-				UseCloudShape = true;
+				UseInstantCameraBorder = false;
+				UseStampBorder = true;
 			} else if (ShapeMode == 3) {
-				UseExtraHeight = true;
-				UseCloudShape = true;
+				UseInstantCameraBorder = true;
+				UseStampBorder = true;
 			}
 		}
 
@@ -315,8 +315,8 @@ namespace App.Printing {
 
 			scale *= 1.2;
 
-			double x = RandomScaleFactor();
-			double y = RandomScaleFactor();
+			double x = RandomPosition();
+			double y = RandomPosition();
 
 			return new CloudItem(key, x, y, rotation, scale);
 		}
@@ -434,7 +434,7 @@ namespace App.Printing {
 				CloudItem item = (CloudItem) Items[i];
 				if (SelectedImageIndex >= 0) {
 					if (i != SelectedImageIndex && i == SelectedImageIndex + 1) {
-						if (IsPointerOverItem || IsDragging) {
+						if (IsOverHandle || IsDragging) {
 							if (!highQuality) {
 								opacity = 0.65;
 							}
@@ -454,14 +454,14 @@ namespace App.Printing {
 					Rect imageRect = new Rect(-iw / 2.0, -ih / 2.0, iw, ih);
 					double padding = ComputeFramePadding(iw, ih);
 					Rect frameRect = new Rect(imageRect.X - padding, imageRect.Y - padding, imageRect.Width + 2 * padding, imageRect.Height + 2 * padding);
-					if (UseExtraHeight) {
+					if (UseInstantCameraBorder) {
 						double extraHeight = Math.Sqrt(frameRect.Height * frameRect.Height + frameRect.Width * frameRect.Width) * 0.22;
 						frameRect.Height = frameRect.Height + extraHeight;
 					}
 
 					Geometry geo = null;
-					if (UseCloudShape == true) {
-						geo = BuildCloudOutline(frameRect);
+					if (UseStampBorder == true) {
+						geo = BuildStampOutline(frameRect);
 						// The clip is pushed before the background, so both the frame fill and the
 						// image are cut to the wavy outline.
 						t.PushClip(geo);
@@ -479,7 +479,7 @@ namespace App.Printing {
 
 					if (!highQuality) {
 						if (SelectedImageIndex == i) {
-							if (UseCloudShape == true) {
+							if (UseStampBorder == true) {
 								t.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0xff, 0xff, 0xff)), 2.5), geo);
 								t.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0x00, 0x00, 0xff)), 1.5), geo);
 							} else {
@@ -501,9 +501,9 @@ namespace App.Printing {
 			if (SelectedImageIndex >= 0 && !highQuality) {
 				// The handle is hidden while a photo is being moved and shown while it is rotated;
 				// during rotation it follows the pointer.
-				if (!IsDragging || IsPointerOverItem) {
+				if (!IsDragging || IsOverHandle) {
 					Point pa = HandlePosition;
-					if (IsDragging && IsPointerOverItem) {
+					if (IsDragging && IsOverHandle) {
 						pa.X += CurrentPoint.X - PressPoint.X;
 						pa.Y += CurrentPoint.Y - PressPoint.Y;
 					}
@@ -682,11 +682,11 @@ namespace App.Printing {
 		/// SaveState writes a matching ShapeMode.
 		/// </summary>
 		public void EncodeShapeMode() {
-			if (UseCloudShape == true && UseExtraHeight == true) {
+			if (UseStampBorder == true && UseInstantCameraBorder == true) {
 				ShapeMode = 3;
-			} else if (UseCloudShape == true) {
+			} else if (UseStampBorder == true) {
 				ShapeMode = 2;
-			} else if (UseExtraHeight == true) {
+			} else if (UseInstantCameraBorder == true) {
 				ShapeMode = 1;
 			} else {
 				ShapeMode = 0;
@@ -694,16 +694,16 @@ namespace App.Printing {
 		}
 
 		public void EncodeShapeModeNested() {
-			if (UseExtraHeight == true) {
-				if (UseCloudShape == true) {
+			if (UseInstantCameraBorder == true) {
+				if (UseStampBorder == true) {
 					ShapeMode = 3;
 					return;
 				}
 			}
 
-			if (UseCloudShape == true) {
+			if (UseStampBorder == true) {
 				ShapeMode = 2;
-			} else if (UseExtraHeight == true) {
+			} else if (UseInstantCameraBorder == true) {
 				ShapeMode = 1;
 			} else {
 				ShapeMode = 0;
@@ -715,20 +715,20 @@ namespace App.Printing {
 			PreviousPoint = point;
 			CurrentPoint = point;
 			IsDragging = false;
-			IsPointerOverItem = false;
+			IsOverHandle = false;
 
 			if (SelectedImageIndex >= 0) {
 				Rect handleRect = new Rect(HandlePosition.X, HandlePosition.Y, HandleImage.Width, HandleImage.Height);
 				// A press on the handle starts a rotate and scale of the selected item; any other
 				// press picks a new item by hit test.
 				if (handleRect.Contains(PressPoint)) {
-					IsPointerOverItem = true;
+					IsOverHandle = true;
 					DragStartRotation = ((CloudItem) Items[SelectedImageIndex]).Rotation;
 					host.Cursor = Cursors.Hand;
 				}
 			}
 
-			if (!IsPointerOverItem) {
+			if (!IsOverHandle) {
 				ClearSelection();
 
 				int idx = HitTestItem(point, width, height);
@@ -740,7 +740,7 @@ namespace App.Printing {
 					double pageWidth = width;
 					double pageHeight = height;
 
-					PositionCallout(pageWidth, pageHeight);
+					PositionHandle(pageWidth, pageHeight);
 					host.Cursor = Cursors.Hand;
 				}
 			}
@@ -753,7 +753,7 @@ namespace App.Printing {
 
 			if (SelectedImageIndex >= 0) {
 				CloudItem curCi = (CloudItem) Items[SelectedImageIndex];
-				if (IsPointerOverItem) {
+				if (IsOverHandle) {
 					Point center = new Point(curCi.Position.X * width, curCi.Position.Y * height);
 					double previousDistance = BusyIndicator.Distance(center, PreviousPoint);
 					double currentDistance = BusyIndicator.Distance(center, CurrentPoint);
@@ -789,9 +789,9 @@ namespace App.Printing {
 			if (SelectedImageIndex >= 0) {
 				host.Cursor = Cursors.Arrow;
 				// The handle is placed again after a drag, since the item's center may have moved.
-				PositionCallout(width, height);
+				PositionHandle(width, height);
 			}
-			IsPointerOverItem = false;
+			IsOverHandle = false;
 		}
 	}
 

@@ -11,16 +11,16 @@ namespace App.Printing
 {
 	internal class LayoutStrategy : DrawingView
 	{
-		public bool IsOverLeftHandle;
+		public bool IsOverPanHandle;
 
-		public bool IsOverRightHandle;
+		public bool IsOverZoomHandle;
 
 		public LayoutStrategy()
 		{
 			LayoutType = PackedStrings.ReadPackedString(1193);
 			Spacing = 0.06;
-			IsOverLeftHandle = false;
-			IsOverRightHandle = false;
+			IsOverPanHandle = false;
+			IsOverZoomHandle = false;
 		}
 
 		/// <summary>
@@ -144,7 +144,7 @@ namespace App.Printing
 				ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 				Point point = new Point((slot.Bounds.X + slot.Bounds.Width / 2.0) * width, (slot.Bounds.Y + slot.Bounds.Height / 2.0) * height);
 				// Handles go to the right of the cell centre, or are mirrored to the left within
-				// 160 px of the right edge. When mirrored, the right handle sits left of the left
+				// 160 px of the right edge. When mirrored, the zoom handle sits left of the pan
 				// handle.
 				if (point.X < width - 160.0)
 				{
@@ -340,7 +340,7 @@ namespace App.Printing
 			double num3 = 1.0;
 			// While a handle is used in the preview, the selected photo is drawn uncropped and
 			// every other cell is dimmed to 0.2.
-			if (SelectedImageIndex >= 0 && (IsOverLeftHandle || IsOverRightHandle) && !highQuality)
+			if (SelectedImageIndex >= 0 && (IsOverPanHandle || IsOverZoomHandle) && !highQuality)
 			{
 				ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 				Rect selectedRect = GetItemRect(slot, padding, width, height);
@@ -352,7 +352,7 @@ namespace App.Printing
 			{
 				ViewportState slot2 = (ViewportState)Items[i];
 				Rect itemRect = GetItemRect(slot2, padding, width, height);
-				if (SelectedImageIndex != i || ((!IsOverLeftHandle && !IsOverRightHandle) || highQuality))
+				if (SelectedImageIndex != i || ((!IsOverPanHandle && !IsOverZoomHandle) || highQuality))
 				{
 					DrawImageItem(containerVisual, slot2.PhotoPath, highQuality, false, itemRect, slot2.Crop, num3, rectRadius);
 				}
@@ -379,17 +379,17 @@ namespace App.Printing
 			ViewportState selected = (ViewportState)Items[SelectedImageIndex];
 			// Dragging a cell shows a 0.7-opacity copy that follows the pointer, and no handles
 			// are drawn.
-			if (IsDragging && !IsOverLeftHandle && !IsOverRightHandle)
+			if (IsDragging && !IsOverPanHandle && !IsOverZoomHandle)
 			{
 				Rect rect4 = new Rect(rect3.X + (CurrentPoint.X - PressPoint.X), rect3.Y + (CurrentPoint.Y - PressPoint.Y), rect3.Width, rect3.Height);
 				DrawImageItem(container, selected.PhotoPath, highQuality, false, rect4, selected.Crop, 0.7);
 				return;
 			}
 			// During a handle drag only the dragged handle is drawn.
-			if (!IsDragging || IsOverLeftHandle)
+			if (!IsDragging || IsOverPanHandle)
 			{
 				Point point = PanHandlePosition;
-				if (IsDragging && IsOverLeftHandle)
+				if (IsDragging && IsOverPanHandle)
 				{
 					point.X += CurrentPoint.X - PressPoint.X;
 					point.Y += CurrentPoint.Y - PressPoint.Y;
@@ -401,12 +401,12 @@ namespace App.Printing
 				}
 				container.Children.Add(drawingVisual2);
 			}
-			if (IsDragging && !IsOverRightHandle)
+			if (IsDragging && !IsOverZoomHandle)
 			{
 				return;
 			}
 			Point point2 = ZoomHandlePosition;
-			if (IsDragging && IsOverRightHandle)
+			if (IsDragging && IsOverZoomHandle)
 			{
 				point2.X += CurrentPoint.X - PressPoint.X;
 				point2.Y += CurrentPoint.Y - PressPoint.Y;
@@ -501,26 +501,26 @@ namespace App.Printing
 			PressPoint = point;
 			PreviousPoint = point;
 			CurrentPoint = point;
-			IsOverLeftHandle = false;
-			IsOverRightHandle = false;
+			IsOverPanHandle = false;
+			IsOverZoomHandle = false;
 			// Handles are tested before cells, so a handle lying over another cell still takes the
 			// press.
 			if (SelectedImageIndex >= 0)
 			{
 				if (new Rect(PanHandlePosition.X, PanHandlePosition.Y, PanHandleImage.Width, PanHandleImage.Height).Contains(PressPoint))
 				{
-					IsOverLeftHandle = true;
-					IsOverRightHandle = false;
+					IsOverPanHandle = true;
+					IsOverZoomHandle = false;
 					host.Cursor = Cursors.Hand;
 				}
 				else if (new Rect(ZoomHandlePosition.X, ZoomHandlePosition.Y, ZoomHandleImage.Width, ZoomHandleImage.Height).Contains(PressPoint))
 				{
-					IsOverLeftHandle = false;
-					IsOverRightHandle = true;
+					IsOverPanHandle = false;
+					IsOverZoomHandle = true;
 					host.Cursor = Cursors.Hand;
 				}
 			}
-			if (!IsOverLeftHandle && !IsOverRightHandle)
+			if (!IsOverPanHandle && !IsOverZoomHandle)
 			{
 				ClearSelection();
 				int num = HitTestItem(point, width, height);
@@ -537,7 +537,7 @@ namespace App.Printing
 				SerializableState selected = (SerializableState)Items[SelectedImageIndex];
 				if (selected.Crop != null)
 				{
-					// ZoomAtPress holds the zoom at press time, which the right-handle zoom in
+					// ZoomAtPress holds the zoom at press time, which the zoom handle's zoom in
 					// OnMouseMove is measured against.
 					ZoomAtPress = selected.Crop.Zoom;
 				}
@@ -557,7 +557,7 @@ namespace App.Printing
 			ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 			double num = slot.Bounds.Width * width - 2.0 * padding;
 			double num2 = slot.Bounds.Height * height - 2.0 * padding;
-			if (IsOverLeftHandle || IsOverRightHandle)
+			if (IsOverPanHandle || IsOverZoomHandle)
 			{
 				// Pan uses the step since the previous move, not the total since the press.
 				double num3 = CurrentPoint.X - PreviousPoint.X;
@@ -575,11 +575,11 @@ namespace App.Printing
 				{
 					ZoomAtPress = highlight.Zoom;
 				}
-				if (IsOverLeftHandle)
+				if (IsOverPanHandle)
 				{
 					highlight.Pan(image, num, num2, num3, num4);
 				}
-				else if (IsOverRightHandle)
+				else if (IsOverZoomHandle)
 				{
 					Rect itemRect = GetItemRect(slot, padding, width, height);
 					Point center = new Point(itemRect.X + itemRect.Width / 2.0, itemRect.Y + itemRect.Height / 2.0);
@@ -611,7 +611,7 @@ namespace App.Printing
 			if (SelectedImageIndex >= 0)
 			{
 				host.Cursor = Cursors.Arrow;
-				if (!IsOverLeftHandle && !IsOverRightHandle)
+				if (!IsOverPanHandle && !IsOverZoomHandle)
 				{
 					int num = HitTestItem(point, width, height);
 					// Dropping on another cell swaps photos together with their crops, and the
@@ -631,8 +631,8 @@ namespace App.Printing
 				}
 				UpdateHandlePositions(width, height);
 			}
-			IsOverLeftHandle = false;
-			IsOverRightHandle = false;
+			IsOverPanHandle = false;
+			IsOverZoomHandle = false;
 		}
 	}
 }

@@ -14,10 +14,10 @@ namespace App.Printing
     /// </summary>
     internal class Node : SerializableState
     {
-        public ArrayList tileBorderLinePointsDiv;
+        public ArrayList Corners;
 
-        public Node() { tileBorderLinePointsDiv = new ArrayList(); }
-        public Node(string photoPath, ArrayList points) : base(photoPath) { tileBorderLinePointsDiv = points; }
+        public Node() { Corners = new ArrayList(); }
+        public Node(string photoPath, ArrayList points) : base(photoPath) { Corners = points; }
 
         /// <summary>
         /// Sizes of the tile on a w x h page: key 1240 is the longest side of its bounding box in
@@ -26,7 +26,7 @@ namespace App.Printing
         /// lists the layout makes, the tile is at least as wide as tall) and 1 otherwise, so its
         /// parity names the pair of edges to cut and survives a corner list rotated by two.
         /// </summary>
-        public Dictionary<string, double> calcSizeRatio(double w, double h)
+        public Dictionary<string, double> calcSizes(double w, double h)
         {
             Rect bounds = getTileBoundRect();
             double pixelWidth = bounds.Width * w;
@@ -107,11 +107,11 @@ namespace App.Printing
         /// </summary>
         public Rect getTileBoundRect()
         {
-            if (tileBorderLinePointsDiv == null || tileBorderLinePointsDiv.Count == 0) return new Rect();
+            if (Corners == null || Corners.Count == 0) return new Rect();
 
-            Point first = (Point)tileBorderLinePointsDiv[0];
+            Point first = (Point)Corners[0];
             double minX = first.X, maxX = first.X, minY = first.Y, maxY = first.Y;
-            foreach (Point p in tileBorderLinePointsDiv)
+            foreach (Point p in Corners)
             {
                 if (p.X < minX) minX = p.X;
                 if (p.X > maxX) maxX = p.X;
@@ -141,9 +141,9 @@ namespace App.Printing
             base.WriteState(dict);
             // The corners are written flat as x0, y0, x1, y1, ... in unit page coordinates.
             ArrayList corners = new ArrayList();
-            if (tileBorderLinePointsDiv != null)
+            if (Corners != null)
             {
-                foreach (Point p in tileBorderLinePointsDiv)
+                foreach (Point p in Corners)
                 {
                     corners.Add(p.X);
                     corners.Add(p.Y);
@@ -175,17 +175,17 @@ namespace App.Printing
             {
                 points.Add(new Point(numbers[i], numbers[i + 1]));
             }
-            tileBorderLinePointsDiv = points;
+            Corners = points;
         }
 
         private Point[] GetPixelPoints(double w, double h)
         {
-            if (tileBorderLinePointsDiv == null) return new Point[0];
+            if (Corners == null) return new Point[0];
 
-            Point[] pts = new Point[tileBorderLinePointsDiv.Count];
+            Point[] pts = new Point[Corners.Count];
             for (int i = 0; i < pts.Length; i++)
             {
-                Point p = (Point)tileBorderLinePointsDiv[i];
+                Point p = (Point)Corners[i];
                 pts[i] = new Point(p.X * w, p.Y * h);
             }
             return pts;

@@ -12,8 +12,8 @@ namespace App.Printing {
         public int Rows;
         public int Columns;
 
-        public bool IsOverFirstHandle = false;
-        public bool IsOverSecondHandle = false;
+        public bool IsOverPanHandle = false;
+        public bool IsOverZoomHandle = false;
 
         public TileGrid() {
             LayoutType = PackedStrings.ReadPackedString(2151);
@@ -93,7 +93,7 @@ namespace App.Printing {
             Point buttonPosition = new Point((r.X + r.Width / 2), (r.Y + r.Height / 2));
             // The handles go on the side of the cell facing the canvas centre, 40 and 80 px beyond
             // its edge, and are centred vertically on the cell. For example, a cell centred at
-            // x=125 and 231.25 wide puts the first handle at 125+115.6+40=280.6.
+            // x=125 and 231.25 wide puts the pan handle at 125+115.6+40=280.6.
             if (buttonPosition.X < W / 2) {
                 PanHandlePosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 40, buttonPosition.Y - PanHandleImage.Height / 2);
                 ZoomHandlePosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 80, buttonPosition.Y - ZoomHandleImage.Height / 2);
@@ -305,7 +305,7 @@ namespace App.Printing {
             // DrawFullImage. The loop below skips its cell, and every other cell gets
             // dashThickness 0.2 instead of 1.
             if (SelectedImageIndex >= 0) {
-                if (IsOverFirstHandle || IsOverSecondHandle) {
+                if (IsOverPanHandle || IsOverZoomHandle) {
                     if (!isForSaving) {
                         int row = SelectedImageIndex / Columns;
                         int col = SelectedImageIndex % Columns;
@@ -322,7 +322,7 @@ namespace App.Printing {
             for (int j = 0; j < Rows; j++) {
                 for (int i = 0; i < Columns; i++) {
                     Rect r = new Rect((i * sizeOfBlockW + (i + 1) * margin), (j * sizeOfBlockH + (j + 1) * margin), sizeOfBlockW, sizeOfBlockH);
-                    if (SelectedImageIndex != (j * Columns + i) || !(IsOverFirstHandle || IsOverSecondHandle) || isForSaving) {
+                    if (SelectedImageIndex != (j * Columns + i) || !(IsOverPanHandle || IsOverZoomHandle) || isForSaving) {
                         DrawImageItem(containerVisual, ((StringState)Items[j * Columns + i]).PhotoPath, isForSaving, false, r, ((StringState)Items[j * Columns + i]).Crop, dashThickness, cornerRadius);
                     }
                     if (!isForSaving && SelectedImageIndex == (j * Columns + i)) {
@@ -354,7 +354,7 @@ namespace App.Printing {
             if (SelectedImageIndex >= 0 && !isForSaving) {
                 // During a cell drag, a copy of the photo follows the pointer offset from the
                 // press point. Handles are not drawn meanwhile.
-                if (IsDragging && !IsOverFirstHandle && !IsOverSecondHandle) {
+                if (IsDragging && !IsOverPanHandle && !IsOverZoomHandle) {
                     Rect r = new Rect(groupRectangle.X + (CurrentPoint - PressPoint).X,
                                         groupRectangle.Y + (CurrentPoint - PressPoint).Y,
                                         groupRectangle.Width,
@@ -367,9 +367,9 @@ namespace App.Printing {
 
                 // Both handles show while nothing moves. During a handle drag, only the held one
                 // is drawn, and it follows the pointer.
-                if (!IsDragging || IsOverFirstHandle) {
+                if (!IsDragging || IsOverPanHandle) {
                     Point pointOff = PanHandlePosition;
-                    if (IsDragging && IsOverFirstHandle) {
+                    if (IsDragging && IsOverPanHandle) {
                         pointOff.X += (CurrentPoint - PressPoint).X;
                         pointOff.Y += (CurrentPoint - PressPoint).Y;
                     }
@@ -384,9 +384,9 @@ namespace App.Printing {
                     int petart = renderTarget.Children.Add(dvZoomInButton);
                 }
 
-                if (!IsDragging || IsOverSecondHandle) {
+                if (!IsDragging || IsOverZoomHandle) {
                     Point pointOff = ZoomHandlePosition;
-                    if (IsDragging && IsOverSecondHandle) {
+                    if (IsDragging && IsOverZoomHandle) {
                         pointOff.X += (CurrentPoint - PressPoint).X;
                         pointOff.Y += (CurrentPoint - PressPoint).Y;
                     }
@@ -545,8 +545,8 @@ namespace App.Printing {
             PreviousPoint = pt;
             CurrentPoint = pt;
 
-            IsOverFirstHandle = false;
-            IsOverSecondHandle = false;
+            IsOverPanHandle = false;
+            IsOverZoomHandle = false;
             
             if (SelectedImageIndex >= 0) {
                 Rect zoomInRect = new Rect(PanHandlePosition.X,
@@ -562,18 +562,18 @@ namespace App.Printing {
                 // Hit-testing uses the handle positions from the last PositionHandles. A handle
                 // takes precedence over any cell beneath it.
                 if (zoomInRect.Contains(PressPoint)) {
-                    IsOverFirstHandle = true;
-                    IsOverSecondHandle = false;
+                    IsOverPanHandle = true;
+                    IsOverZoomHandle = false;
                     customCanvas.Cursor = Cursors.Hand;
                 }
                 else if (zoomOutRect.Contains(PressPoint)) {
-                    IsOverFirstHandle = false;
-                    IsOverSecondHandle = true;
+                    IsOverPanHandle = false;
+                    IsOverZoomHandle = true;
                     customCanvas.Cursor = Cursors.Hand;
                 }
             }
 
-            if (!IsOverFirstHandle && !IsOverSecondHandle) {
+            if (!IsOverPanHandle && !IsOverZoomHandle) {
                 ClearSelection();
 
                 int draggedId = GetCellIndexAt(pt, w, h);
@@ -612,7 +612,7 @@ namespace App.Printing {
                 sizeOfBlockW = (w - (Columns + 1) * margin) / Columns;
                 sizeOfBlockH = (h - (Rows + 1) * margin) / Rows;
 
-                if (IsOverFirstHandle || IsOverSecondHandle) {
+                if (IsOverPanHandle || IsOverZoomHandle) {
                     double deltaX = CurrentPoint.X - PreviousPoint.X;
                     double deltaY = CurrentPoint.Y - PreviousPoint.Y;
 
@@ -632,10 +632,10 @@ namespace App.Printing {
 
                     // The move uses the step since the previous drag event, while the zoom above
                     // uses the total distance from the press point.
-                    if (IsOverFirstHandle) {
+                    if (IsOverPanHandle) {
                         adjustment.Pan(bitmap, sizeOfBlockW, sizeOfBlockH, deltaX, deltaY);
                     }
-                    else if (IsOverSecondHandle) {
+                    else if (IsOverZoomHandle) {
                         int row = SelectedImageIndex / Columns;
                         int col = SelectedImageIndex % Columns;
                         Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
@@ -673,7 +673,7 @@ namespace App.Printing {
             if (SelectedImageIndex >= 0) {
                 customCanvas.Cursor = Cursors.Arrow;
 
-                if (!IsOverFirstHandle && !IsOverSecondHandle) {
+                if (!IsOverPanHandle && !IsOverZoomHandle) {
                     int dropId = GetCellIndexAt(pt, w, h);
                     // A drop in a margin, outside the grid or on the same cell keeps the order. A
                     // swap moves the selection with the dragged photo.
@@ -690,8 +690,8 @@ namespace App.Printing {
                 PositionHandles(w, h);
             }
 
-            IsOverFirstHandle = false;
-            IsOverSecondHandle = false;
+            IsOverPanHandle = false;
+            IsOverZoomHandle = false;
         }
     }
 }
