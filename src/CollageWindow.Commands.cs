@@ -43,11 +43,11 @@ namespace App.Printing {
         /// Hooks the canvas events that the markup does not: the canvas takes no event attributes.
         /// </summary>
         private void InitializeEventHandlers() {
-            AppHost.MouseLeftButtonDown += new MouseButtonEventHandler(onScreenDrawingView_MouseLeftButtonDown);
-            AppHost.MouseMove += new MouseEventHandler(onScreenDrawingView_MouseMove);
-            AppHost.MouseLeftButtonUp += new MouseButtonEventHandler(onScreenDrawingView_MouseLeftButtonUp);
-            AppHost.MouseLeave += new MouseEventHandler(onScreenDrawingView_MouseLeave);
-            AppHost.SizeChanged += new SizeChangedEventHandler(myDrawingView_SizeChanged);
+            CollageCanvas.MouseLeftButtonDown += new MouseButtonEventHandler(onScreenDrawingView_MouseLeftButtonDown);
+            CollageCanvas.MouseMove += new MouseEventHandler(onScreenDrawingView_MouseMove);
+            CollageCanvas.MouseLeftButtonUp += new MouseButtonEventHandler(onScreenDrawingView_MouseLeftButtonUp);
+            CollageCanvas.MouseLeave += new MouseEventHandler(onScreenDrawingView_MouseLeave);
+            CollageCanvas.SizeChanged += new SizeChangedEventHandler(myDrawingView_SizeChanged);
         }
 
         /// <summary>
@@ -64,82 +64,82 @@ namespace App.Printing {
         /// not cleared, because callers may already hold it.
         /// </summary>
         private void RefreshPageSettings() {
-            bool wasRefreshPending = isRefreshPending;
-            isRefreshPending = true;
+            bool wasRefreshPending = isRefreshing;
+            isRefreshing = true;
 
-            OrientationCombo.SelectedIndex = GetFontCategoryIndex();
-            PageSizeCombo.SelectedIndex = FindItemIndex();
+            CollageTypeCombo.SelectedIndex = GetLayoutTypeIndex();
+            PageSizeCombo.SelectedIndex = FindPageSizeIndex();
             // Orientation code 0 (the first radio) is landscape, so it is checked for a wide or
             // square page.
             if (document.Width >= document.Height) {
-                PortraitRadio.IsChecked = true;
-            } else {
                 LandscapeRadio.IsChecked = true;
+            } else {
+                PortraitRadio.IsChecked = true;
             }
 
             // Both sliders edit Spacing: the first for the tiled layouts, the second as the photo
             // pile's frame width.
-            ZoomSlider.Value = document.Spacing;
-            BorderSlider.Value = document.Spacing;
-            ContrastSlider.Value = document.CornerRadius;
+            SpacingSlider.Value = document.Spacing;
+            FrameWidthSlider.Value = document.Spacing;
+            CornerRadiusSlider.Value = document.CornerRadius;
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
-                IncludeTitleCheck.IsChecked = ((CollageLayout)(object)document).SymmetricSplits;
+                SymmetricSplitsCheck.IsChecked = ((CollageLayout)(object)document).SymmetricSplits;
             }
 
-            IncludeDateCheck.IsChecked = document.TransparentBackground;
-            PreviewButton.IsEnabled = !document.TransparentBackground;
-            SaveAsButton.IsEnabled = !document.TransparentBackground;
+            TransparentBackgroundCheck.IsChecked = document.TransparentBackground;
+            BackgroundImageButton.IsEnabled = !document.TransparentBackground;
+            BackgroundColorButton.IsEnabled = !document.TransparentBackground;
             if (document.UseBackgroundImage) {
-                PreviewImage.Source = document.BackgroundImage;
+                BackgroundImagePreview.Source = document.BackgroundImage;
             } else {
-                PreviewImage.Source = null;
+                BackgroundImagePreview.Source = null;
             }
-            ShowGridCheck.IsChecked = document.BackgroundIsPattern;
-            PageShadow.Fill = new SolidColorBrush(document.FillColor);
+            BackgroundPatternCheck.IsChecked = document.BackgroundIsPattern;
+            BackgroundColorSwatch.Fill = new SolidColorBrush(document.FillColor);
 
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
                 ImageCloudPanel cloud = (ImageCloudPanel)(object)document;
-                GrayscaleCheck.IsChecked = cloud.UseInstantCameraBorder;
-                BorderCheck.IsChecked = cloud.UseStampBorder;
-                PageBorderRect.Fill = new SolidColorBrush(cloud.BackgroundColor);
+                InstantCameraBorderCheck.IsChecked = cloud.UseInstantCameraBorder;
+                StampBorderCheck.IsChecked = cloud.UseStampBorder;
+                FrameColorSwatch.Fill = new SolidColorBrush(cloud.BackgroundColor);
             }
 
-            FitToPageCheck.IsChecked = document.DrawShadow;
-            DpiSlider.Value = document.ShadowXOffset;
-            QualitySlider.Value = document.ShadowYOffset;
-            OpacitySlider.Value = document.ShadowBlur;
-            DpiSlider.IsEnabled = document.DrawShadow;
-            QualitySlider.IsEnabled = document.DrawShadow;
-            OpacitySlider.IsEnabled = document.DrawShadow;
+            DrawShadowCheck.IsChecked = document.DrawShadow;
+            ShadowXOffsetSlider.Value = document.ShadowXOffset;
+            ShadowYOffsetSlider.Value = document.ShadowYOffset;
+            ShadowBlurSlider.Value = document.ShadowBlur;
+            ShadowXOffsetSlider.IsEnabled = document.DrawShadow;
+            ShadowYOffsetSlider.IsEnabled = document.DrawShadow;
+            ShadowBlurSlider.IsEnabled = document.DrawShadow;
 
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
-                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
 
             // The two lock handlers have no refresh guard and clear the flag through
             // RefreshEditorControls, so the locks are written last and only when they differ.
-            if (AutoRotateCheck.IsChecked.GetValueOrDefault() != document.LockPictures) {
-                AutoRotateCheck.IsChecked = document.LockPictures;
+            if (LockPicturesCheck.IsChecked.GetValueOrDefault() != document.LockPictures) {
+                LockPicturesCheck.IsChecked = document.LockPictures;
             }
-            if (CenterCheck.IsChecked.GetValueOrDefault() != document.LockText) {
-                CenterCheck.IsChecked = document.LockText;
+            if (LockTextCheck.IsChecked.GetValueOrDefault() != document.LockText) {
+                LockTextCheck.IsChecked = document.LockText;
             }
 
-            isRefreshPending = wasRefreshPending;
+            isRefreshing = wasRefreshPending;
         }
 
         /// <summary>
         /// Blanks the caption fields that showed an item just removed.
         /// </summary>
         private void ClearSelectionControls() {
-            bool wasRefreshPending = isRefreshPending;
-            isRefreshPending = true;
-            FileNameBox.Text = "";
-            FormatTitleLabel.Content = null;
-            AccentRect.Fill = null;
-            MarginRect.Fill = null;
-            isRefreshPending = wasRefreshPending;
+            bool wasRefreshPending = isRefreshing;
+            isRefreshing = true;
+            TextContentBox.Text = "";
+            FontNameLabel.Content = null;
+            TextColorSwatch.Fill = null;
+            TextBackgroundColorSwatch.Fill = null;
+            isRefreshing = wasRefreshPending;
         }
 
         /// <summary>
@@ -187,13 +187,13 @@ namespace App.Printing {
         private void CreateNewDocument() {
             document = new ImageCloudPanel();
             documentPath = null;
-            PreviewImage.Source = null;
+            BackgroundImagePreview.Source = null;
             updateLayout();
-            RefreshPageList();
+            RefreshPhotoList();
             RefreshEditorControls();
             RefreshPageSettings();
             UpdateButtonStates();
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             UpdateTitle();
         }
 

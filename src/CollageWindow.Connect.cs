@@ -73,43 +73,43 @@ namespace App.Printing {
             this.MainTabs = ((System.Windows.Controls.TabControl)(target));
             return;
             case 15:
-            this.PageSetupTab = ((System.Windows.Controls.TabItem)(target));
+            this.PhotosTab = ((System.Windows.Controls.TabItem)(target));
             return;
             case 16:
-            this.BrowseButton = ((System.Windows.Controls.Button)(target));
+            this.AddPhotosButton = ((System.Windows.Controls.Button)(target));
 
-            this.BrowseButton.Click += new System.Windows.RoutedEventHandler(this.addImagesButtonClicked);
+            this.AddPhotosButton.Click += new System.Windows.RoutedEventHandler(this.addImagesButtonClicked);
 
             return;
             case 17:
-            this.CancelButton = ((System.Windows.Controls.Button)(target));
+            this.RemovePhotosButton = ((System.Windows.Controls.Button)(target));
 
-            this.CancelButton.Click += new System.Windows.RoutedEventHandler(this.removeImageButtonClicked);
+            this.RemovePhotosButton.Click += new System.Windows.RoutedEventHandler(this.removeImageButtonClicked);
 
             return;
             case 18:
-            this.PageList = ((System.Windows.Controls.ListBox)(target));
+            this.PhotoList = ((System.Windows.Controls.ListBox)(target));
 
             // Pictures dropped or keys pressed on the list are routed to the image-browser
             // handlers.
-            this.PageList.Drop += new System.Windows.DragEventHandler(this.imageBrowser_Drop);
+            this.PhotoList.Drop += new System.Windows.DragEventHandler(this.imageBrowser_Drop);
 
-            this.PageList.KeyDown += new System.Windows.Input.KeyEventHandler(this.imageBrowser_KeyDown);
+            this.PhotoList.KeyDown += new System.Windows.Input.KeyEventHandler(this.imageBrowser_KeyDown);
 
             return;
             case 19:
-            this.SizeLabel = ((System.Windows.Controls.Label)(target));
+            this.PhotosHintLabel = ((System.Windows.Controls.Label)(target));
             return;
             case 20:
-            this.ExportTab = ((System.Windows.Controls.TabItem)(target));
+            this.CollageTab = ((System.Windows.Controls.TabItem)(target));
             return;
             case 21:
-            this.FormatLabel = ((System.Windows.Controls.Label)(target));
+            this.CollageTypeLabel = ((System.Windows.Controls.Label)(target));
             return;
             case 22:
-            this.OrientationCombo = ((System.Windows.Controls.ComboBox)(target));
+            this.CollageTypeCombo = ((System.Windows.Controls.ComboBox)(target));
 
-            this.OrientationCombo.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.changeCollageType);
+            this.CollageTypeCombo.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.changeCollageType);
 
             return;
             case 23:
@@ -119,392 +119,392 @@ namespace App.Printing {
 
             return;
             case 24:
-            this.PortraitRadio = ((System.Windows.Controls.RadioButton)(target));
+            this.LandscapeRadio = ((System.Windows.Controls.RadioButton)(target));
 
             // Both radios share one handler and hook only Checked; the handler runs for whichever
             // radio becomes checked.
-            this.PortraitRadio.Checked += new System.Windows.RoutedEventHandler(this.changeOrientation);
-
-            return;
-            case 25:
-            this.LandscapeRadio = ((System.Windows.Controls.RadioButton)(target));
-
             this.LandscapeRadio.Checked += new System.Windows.RoutedEventHandler(this.changeOrientation);
 
             return;
+            case 25:
+            this.PortraitRadio = ((System.Windows.Controls.RadioButton)(target));
+
+            this.PortraitRadio.Checked += new System.Windows.RoutedEventHandler(this.changeOrientation);
+
+            return;
             case 26:
-            this.OrientationPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.RowsPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 27:
-            this.MarginLabel = ((System.Windows.Controls.Label)(target));
+            this.RowsLabel = ((System.Windows.Controls.Label)(target));
             return;
             case 28:
-            this.MarginsButton = ((System.Windows.Controls.Button)(target));
+            this.AddRowButton = ((System.Windows.Controls.Button)(target));
 
-            this.MarginsButton.Click += new System.Windows.RoutedEventHandler(this.increaseRowCount);
+            this.AddRowButton.Click += new System.Windows.RoutedEventHandler(this.increaseRowCount);
 
             return;
             case 29:
-            this.ExportButton = ((System.Windows.Controls.Button)(target));
+            this.RemoveRowButton = ((System.Windows.Controls.Button)(target));
 
-            this.ExportButton.Click += new System.Windows.RoutedEventHandler(this.decreaseRowCount);
+            this.RemoveRowButton.Click += new System.Windows.RoutedEventHandler(this.decreaseRowCount);
 
             return;
             case 30:
-            this.ScalePanel = ((System.Windows.Controls.StackPanel)(target));
+            this.ColumnsPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 31:
-            this.ScaleLabel = ((System.Windows.Controls.Label)(target));
+            this.ColumnsLabel = ((System.Windows.Controls.Label)(target));
             return;
             case 32:
-            this.ScaleDownButton = ((System.Windows.Controls.Button)(target));
+            this.AddColumnButton = ((System.Windows.Controls.Button)(target));
 
-            this.ScaleDownButton.Click += new System.Windows.RoutedEventHandler(this.increaseColumnCount);
+            this.AddColumnButton.Click += new System.Windows.RoutedEventHandler(this.increaseColumnCount);
 
             return;
             case 33:
-            this.ScaleUpButton = ((System.Windows.Controls.Button)(target));
+            this.RemoveColumnButton = ((System.Windows.Controls.Button)(target));
 
-            this.ScaleUpButton.Click += new System.Windows.RoutedEventHandler(this.decreaseColumnCount);
+            this.RemoveColumnButton.Click += new System.Windows.RoutedEventHandler(this.decreaseColumnCount);
 
             return;
             case 34:
-            this.SliderPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.SpacingPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 35:
-            this.ZoomSlider = ((System.Windows.Controls.Slider)(target));
+            this.SpacingSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.ZoomSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeSpacing);
+            this.SpacingSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeSpacing);
 
             return;
             case 36:
-            this.ContrastPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.CornerRadiusPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 37:
-            this.ContrastSlider = ((System.Windows.Controls.Slider)(target));
+            this.CornerRadiusSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.ContrastSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeCornerRadius);
+            this.CornerRadiusSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeCornerRadius);
 
             return;
             case 38:
-            this.OptionsPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.SymmetricSplitsPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 39:
-            this.IncludeTitleCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.SymmetricSplitsCheck = ((System.Windows.Controls.CheckBox)(target));
 
             // Checked and Unchecked both go to the same handler, so the setting is reapplied on
             // every toggle, not only when it is turned on.
-            this.IncludeTitleCheck.Checked += new System.Windows.RoutedEventHandler(this.changeSymmetric);
+            this.SymmetricSplitsCheck.Checked += new System.Windows.RoutedEventHandler(this.changeSymmetric);
 
-            this.IncludeTitleCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeSymmetric);
+            this.SymmetricSplitsCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeSymmetric);
 
             return;
             case 40:
-            this.IncludeDateCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.TransparentBackgroundCheck = ((System.Windows.Controls.CheckBox)(target));
 
-            this.IncludeDateCheck.Checked += new System.Windows.RoutedEventHandler(this.changeBackgroundTransparency);
+            this.TransparentBackgroundCheck.Checked += new System.Windows.RoutedEventHandler(this.changeBackgroundTransparency);
 
-            this.IncludeDateCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeBackgroundTransparency);
+            this.TransparentBackgroundCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeBackgroundTransparency);
 
             return;
             case 41:
-            this.PreviewButton = ((System.Windows.Controls.Button)(target));
+            this.BackgroundImageButton = ((System.Windows.Controls.Button)(target));
 
-            this.PreviewButton.Click += new System.Windows.RoutedEventHandler(this.changeBackgroundImage);
+            this.BackgroundImageButton.Click += new System.Windows.RoutedEventHandler(this.changeBackgroundImage);
 
             return;
             case 42:
-            this.PreviewImage = ((System.Windows.Controls.Image)(target));
+            this.BackgroundImagePreview = ((System.Windows.Controls.Image)(target));
             return;
             case 43:
-            this.ShowGridCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.BackgroundPatternCheck = ((System.Windows.Controls.CheckBox)(target));
 
-            this.ShowGridCheck.Checked += new System.Windows.RoutedEventHandler(this.changeBackgroundPictureIsPattern);
+            this.BackgroundPatternCheck.Checked += new System.Windows.RoutedEventHandler(this.changeBackgroundPictureIsPattern);
 
-            this.ShowGridCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeBackgroundPictureIsPattern);
+            this.BackgroundPatternCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeBackgroundPictureIsPattern);
 
             return;
             case 44:
-            this.PrintButton = ((System.Windows.Controls.Button)(target));
+            this.AddPatternRowButton = ((System.Windows.Controls.Button)(target));
 
-            this.PrintButton.Click += new System.Windows.RoutedEventHandler(this.increaseImagePatternRowCount);
+            this.AddPatternRowButton.Click += new System.Windows.RoutedEventHandler(this.increaseImagePatternRowCount);
 
             return;
             case 45:
-            this.CopyButton = ((System.Windows.Controls.Button)(target));
+            this.RemovePatternRowButton = ((System.Windows.Controls.Button)(target));
 
-            this.CopyButton.Click += new System.Windows.RoutedEventHandler(this.decreaseImagePatternRowCount);
+            this.RemovePatternRowButton.Click += new System.Windows.RoutedEventHandler(this.decreaseImagePatternRowCount);
 
             return;
             case 46:
-            this.SaveAsButton = ((System.Windows.Controls.Button)(target));
+            this.BackgroundColorButton = ((System.Windows.Controls.Button)(target));
 
-            this.SaveAsButton.Click += new System.Windows.RoutedEventHandler(this.changeBackgroundColor);
+            this.BackgroundColorButton.Click += new System.Windows.RoutedEventHandler(this.changeBackgroundColor);
 
             return;
             case 47:
-            this.PageShadow = ((System.Windows.Shapes.Rectangle)(target));
+            this.BackgroundColorSwatch = ((System.Windows.Shapes.Rectangle)(target));
             return;
             case 48:
-            this.StatusPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.PhotoFramesPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 49:
-            this.GrayscaleCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.InstantCameraBorderCheck = ((System.Windows.Controls.CheckBox)(target));
 
-            this.GrayscaleCheck.Checked += new System.Windows.RoutedEventHandler(this.changeInstantCameraBorder);
+            this.InstantCameraBorderCheck.Checked += new System.Windows.RoutedEventHandler(this.changeInstantCameraBorder);
 
-            this.GrayscaleCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeInstantCameraBorder);
+            this.InstantCameraBorderCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeInstantCameraBorder);
 
             return;
             case 50:
-            this.BorderCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.StampBorderCheck = ((System.Windows.Controls.CheckBox)(target));
 
-            this.BorderCheck.Checked += new System.Windows.RoutedEventHandler(this.changeStampBorder);
+            this.StampBorderCheck.Checked += new System.Windows.RoutedEventHandler(this.changeStampBorder);
 
-            this.BorderCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeStampBorder);
+            this.StampBorderCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeStampBorder);
 
             return;
             case 51:
-            this.BorderSlider = ((System.Windows.Controls.Slider)(target));
+            this.FrameWidthSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.BorderSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeBorderWidth);
+            this.FrameWidthSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeBorderWidth);
 
             return;
             case 52:
-            this.ResetBorderButton = ((System.Windows.Controls.Button)(target));
+            this.FrameColorButton = ((System.Windows.Controls.Button)(target));
 
-            this.ResetBorderButton.Click += new System.Windows.RoutedEventHandler(this.changeBorderColor);
+            this.FrameColorButton.Click += new System.Windows.RoutedEventHandler(this.changeBorderColor);
 
             return;
             case 53:
-            this.PageBorderRect = ((System.Windows.Shapes.Rectangle)(target));
+            this.FrameColorSwatch = ((System.Windows.Shapes.Rectangle)(target));
             return;
             case 54:
-            this.FitToPageCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.DrawShadowCheck = ((System.Windows.Controls.CheckBox)(target));
 
-            this.FitToPageCheck.Checked += new System.Windows.RoutedEventHandler(this.changeDrawShadow);
+            this.DrawShadowCheck.Checked += new System.Windows.RoutedEventHandler(this.changeDrawShadow);
 
-            this.FitToPageCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeDrawShadow);
+            this.DrawShadowCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeDrawShadow);
 
             return;
             case 55:
-            this.DpiSlider = ((System.Windows.Controls.Slider)(target));
+            this.ShadowXOffsetSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.DpiSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeShadowXOffset);
+            this.ShadowXOffsetSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeShadowXOffset);
 
             return;
             case 56:
-            this.QualitySlider = ((System.Windows.Controls.Slider)(target));
+            this.ShadowYOffsetSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.QualitySlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeShadowYOffset);
+            this.ShadowYOffsetSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeShadowYOffset);
 
             return;
             case 57:
-            this.OpacitySlider = ((System.Windows.Controls.Slider)(target));
+            this.ShadowBlurSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.OpacitySlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeShadowBlur);
+            this.ShadowBlurSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeShadowBlur);
 
             return;
             case 58:
-            this.LayoutTab = ((System.Windows.Controls.TabItem)(target));
+            this.TextTab = ((System.Windows.Controls.TabItem)(target));
             return;
             case 59:
-            this.LayoutGrid = ((System.Windows.Controls.Grid)(target));
+            this.TextHintGrid = ((System.Windows.Controls.Grid)(target));
             return;
             case 60:
-            this.PreviewGrid = ((System.Windows.Controls.Grid)(target));
+            this.TextLockedGrid = ((System.Windows.Controls.Grid)(target));
             return;
             case 61:
-            this.RefreshButton = ((System.Windows.Controls.Button)(target));
+            this.AddTextButton = ((System.Windows.Controls.Button)(target));
 
-            this.RefreshButton.Click += new System.Windows.RoutedEventHandler(this.addTextButton_Click);
+            this.AddTextButton.Click += new System.Windows.RoutedEventHandler(this.addTextButton_Click);
 
             return;
             case 62:
-            this.FilenamePanel = ((System.Windows.Controls.StackPanel)(target));
+            this.TextContentPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 63:
-            this.FileNameBox = ((System.Windows.Controls.TextBox)(target));
+            this.TextContentBox = ((System.Windows.Controls.TextBox)(target));
 
-            this.FileNameBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.contentTextBox_TextChanged);
+            this.TextContentBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.contentTextBox_TextChanged);
 
             return;
             case 64:
-            this.FileNameLabel = ((System.Windows.Controls.Label)(target));
+            this.TextContentLabel = ((System.Windows.Controls.Label)(target));
             return;
             case 65:
-            this.FormatPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.FontPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 66:
-            this.FormatTitleLabel = ((System.Windows.Controls.Label)(target));
+            this.FontNameLabel = ((System.Windows.Controls.Label)(target));
             return;
             case 67:
-            this.BrowseOutputButton = ((System.Windows.Controls.Button)(target));
+            this.SelectFontButton = ((System.Windows.Controls.Button)(target));
 
-            this.BrowseOutputButton.Click += new System.Windows.RoutedEventHandler(this.selectFontButton_Click);
+            this.SelectFontButton.Click += new System.Windows.RoutedEventHandler(this.selectFontButton_Click);
 
             return;
             case 68:
-            this.PngRadio = ((System.Windows.Controls.RadioButton)(target));
+            this.AlignLeftRadio = ((System.Windows.Controls.RadioButton)(target));
 
             // The three radios share one handler, which runs once for whichever of them becomes
             // checked.
-            this.PngRadio.Checked += new System.Windows.RoutedEventHandler(this.changeTextAlignment);
+            this.AlignLeftRadio.Checked += new System.Windows.RoutedEventHandler(this.changeTextAlignment);
 
             return;
             case 69:
-            this.JpegRadio = ((System.Windows.Controls.RadioButton)(target));
+            this.AlignCenterRadio = ((System.Windows.Controls.RadioButton)(target));
 
-            this.JpegRadio.Checked += new System.Windows.RoutedEventHandler(this.changeTextAlignment);
+            this.AlignCenterRadio.Checked += new System.Windows.RoutedEventHandler(this.changeTextAlignment);
 
             return;
             case 70:
-            this.TiffRadio = ((System.Windows.Controls.RadioButton)(target));
+            this.AlignRightRadio = ((System.Windows.Controls.RadioButton)(target));
 
-            this.TiffRadio.Checked += new System.Windows.RoutedEventHandler(this.changeTextAlignment);
+            this.AlignRightRadio.Checked += new System.Windows.RoutedEventHandler(this.changeTextAlignment);
 
             return;
             case 71:
-            this.ConvertButton = ((System.Windows.Controls.Button)(target));
+            this.TextColorButton = ((System.Windows.Controls.Button)(target));
 
-            this.ConvertButton.Click += new System.Windows.RoutedEventHandler(this.changeTextColor);
+            this.TextColorButton.Click += new System.Windows.RoutedEventHandler(this.changeTextColor);
 
             return;
             case 72:
-            this.AccentRect = ((System.Windows.Shapes.Rectangle)(target));
+            this.TextColorSwatch = ((System.Windows.Shapes.Rectangle)(target));
             return;
             case 73:
-            this.BottomPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.TextBackgroundPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 74:
-            this.TopPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.TextBackgroundSettingsPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 75:
-            this.WidthSlider = ((System.Windows.Controls.Slider)(target));
+            this.TextBackgroundOpacitySlider = ((System.Windows.Controls.Slider)(target));
 
-            this.WidthSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.textBackgroundOpacityChanged);
+            this.TextBackgroundOpacitySlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.textBackgroundOpacityChanged);
 
             return;
             case 76:
-            this.CloseButton = ((System.Windows.Controls.Button)(target));
+            this.TextBackgroundColorButton = ((System.Windows.Controls.Button)(target));
 
-            this.CloseButton.Click += new System.Windows.RoutedEventHandler(this.changeTextBackgroundColor);
+            this.TextBackgroundColorButton.Click += new System.Windows.RoutedEventHandler(this.changeTextBackgroundColor);
 
             return;
             case 77:
-            this.MarginRect = ((System.Windows.Shapes.Rectangle)(target));
+            this.TextBackgroundColorSwatch = ((System.Windows.Shapes.Rectangle)(target));
             return;
             case 78:
-            this.BackgroundPanel = ((System.Windows.Controls.StackPanel)(target));
+            this.TextShadowPanel = ((System.Windows.Controls.StackPanel)(target));
             return;
             case 79:
-            this.ShadowCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.TextShadowCheck = ((System.Windows.Controls.CheckBox)(target));
 
-            this.ShadowCheck.Checked += new System.Windows.RoutedEventHandler(this.changeTextDrawShadow);
+            this.TextShadowCheck.Checked += new System.Windows.RoutedEventHandler(this.changeTextDrawShadow);
 
-            this.ShadowCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeTextDrawShadow);
+            this.TextShadowCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeTextDrawShadow);
 
             return;
             case 80:
-            this.HeightSlider = ((System.Windows.Controls.Slider)(target));
+            this.TextShadowXOffsetSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.HeightSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeTextShadowXOffset);
+            this.TextShadowXOffsetSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeTextShadowXOffset);
 
             return;
             case 81:
-            this.RotationSlider = ((System.Windows.Controls.Slider)(target));
+            this.TextShadowYOffsetSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.RotationSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeTextShadowYOffset);
+            this.TextShadowYOffsetSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeTextShadowYOffset);
 
             return;
             case 82:
-            this.SharpnessSlider = ((System.Windows.Controls.Slider)(target));
+            this.TextShadowBlurSlider = ((System.Windows.Controls.Slider)(target));
 
-            this.SharpnessSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeTextShadowBlur);
+            this.TextShadowBlurSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(this.changeTextShadowBlur);
 
             return;
             case 83:
-            this.PreviewBorder = ((System.Windows.Controls.Border)(target));
+            this.PictureButtonsBorder = ((System.Windows.Controls.Border)(target));
             return;
             case 84:
-            this.UndoButton = ((System.Windows.Controls.Button)(target));
+            this.ShuffleButton = ((System.Windows.Controls.Button)(target));
 
-            this.UndoButton.Click += new System.Windows.RoutedEventHandler(this.shuffle);
+            this.ShuffleButton.Click += new System.Windows.RoutedEventHandler(this.shuffle);
 
             return;
             case 85:
-            this.RedoButton = ((System.Windows.Controls.Button)(target));
+            this.RemoveSelectedButton = ((System.Windows.Controls.Button)(target));
 
-            this.RedoButton.Click += new System.Windows.RoutedEventHandler(this.removeSelectedPictureOrText);
+            this.RemoveSelectedButton.Click += new System.Windows.RoutedEventHandler(this.removeSelectedPictureOrText);
 
             return;
             case 86:
-            this.NextPageButton = ((System.Windows.Controls.Button)(target));
+            this.UseAsBackgroundButton = ((System.Windows.Controls.Button)(target));
 
-            this.NextPageButton.Click += new System.Windows.RoutedEventHandler(this.setSelectedPictureAsBackground);
+            this.UseAsBackgroundButton.Click += new System.Windows.RoutedEventHandler(this.setSelectedPictureAsBackground);
 
             return;
             case 87:
-            this.PreviousPageButton = ((System.Windows.Controls.Button)(target));
+            this.PutInCenterButton = ((System.Windows.Controls.Button)(target));
 
-            this.PreviousPageButton.Click += new System.Windows.RoutedEventHandler(this.setSelectedPictureAsCenter);
+            this.PutInCenterButton.Click += new System.Windows.RoutedEventHandler(this.setSelectedPictureAsCenter);
 
             return;
             case 88:
-            this.ZoomInButton = ((System.Windows.Controls.Button)(target));
+            this.BringToFrontButton = ((System.Windows.Controls.Button)(target));
 
-            this.ZoomInButton.Click += new System.Windows.RoutedEventHandler(this.moveSelectedPictureUp);
+            this.BringToFrontButton.Click += new System.Windows.RoutedEventHandler(this.moveSelectedPictureUp);
 
             return;
             case 89:
-            this.ZoomOutButton = ((System.Windows.Controls.Button)(target));
+            this.SendToBackButton = ((System.Windows.Controls.Button)(target));
 
-            this.ZoomOutButton.Click += new System.Windows.RoutedEventHandler(this.moveSelectedPictureDown);
+            this.SendToBackButton.Click += new System.Windows.RoutedEventHandler(this.moveSelectedPictureDown);
 
             return;
             case 90:
-            this.FitButton = ((System.Windows.Controls.Button)(target));
+            this.RemixButton = ((System.Windows.Controls.Button)(target));
 
-            this.FitButton.Click += new System.Windows.RoutedEventHandler(this.remix);
+            this.RemixButton.Click += new System.Windows.RoutedEventHandler(this.remix);
 
             return;
             case 91:
-            this.ResetButton = ((System.Windows.Controls.Button)(target));
+            this.StraightenAllButton = ((System.Windows.Controls.Button)(target));
 
-            this.ResetButton.Click += new System.Windows.RoutedEventHandler(this.setAllRotationsZero);
+            this.StraightenAllButton.Click += new System.Windows.RoutedEventHandler(this.setAllRotationsZero);
 
             return;
             case 92:
-            this.StatusBorder = ((System.Windows.Controls.Border)(target));
+            this.CanvasBorder = ((System.Windows.Controls.Border)(target));
             return;
             case 93:
             // This element is the custom ImagePreviewHost type, not a standard control, so the
             // cast depends on that type being used in the markup.
-            this.AppHost = ((ImagePreviewHost)(target));
+            this.CollageCanvas = ((ImagePreviewHost)(target));
             return;
             case 94:
             this.FooterBorder = ((System.Windows.Controls.Border)(target));
             return;
             case 95:
-            this.AutoRotateCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.LockPicturesCheck = ((System.Windows.Controls.CheckBox)(target));
 
-            this.AutoRotateCheck.Checked += new System.Windows.RoutedEventHandler(this.changeLockPictures);
+            this.LockPicturesCheck.Checked += new System.Windows.RoutedEventHandler(this.changeLockPictures);
 
-            this.AutoRotateCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeLockPictures);
+            this.LockPicturesCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeLockPictures);
 
             return;
             case 96:
-            this.CenterCheck = ((System.Windows.Controls.CheckBox)(target));
+            this.LockTextCheck = ((System.Windows.Controls.CheckBox)(target));
 
-            this.CenterCheck.Checked += new System.Windows.RoutedEventHandler(this.changeLockText);
+            this.LockTextCheck.Checked += new System.Windows.RoutedEventHandler(this.changeLockText);
 
-            this.CenterCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeLockText);
+            this.LockTextCheck.Unchecked += new System.Windows.RoutedEventHandler(this.changeLockText);
 
             return;
             case 97:
-            this.HelpButton = ((System.Windows.Controls.Button)(target));
+            this.FacebookButton = ((System.Windows.Controls.Button)(target));
 
-            this.HelpButton.Click += new System.Windows.RoutedEventHandler(this.facebookButton_Click);
+            this.FacebookButton.Click += new System.Windows.RoutedEventHandler(this.facebookButton_Click);
 
             return;
             case 98:
@@ -545,8 +545,8 @@ namespace App.Printing {
                 Process myProcess = Process.Start(outputFile);
             }
             
-            // EndBusyAndLoad is called here with null after the output file has been opened.
-            this.EndBusyAndLoad(null);
+            // EndBusy is called here with null after the output file has been opened.
+            this.EndBusy(null);
             BusyIndicator.ReleaseMemory();
         }
 

@@ -17,10 +17,10 @@ namespace App.Printing {
             if (((System.ComponentModel.AsyncCompletedEventArgs)e).Cancelled || ((System.ComponentModel.AsyncCompletedEventArgs)e).Error != null) {
                 // A null message ends the busy state on failure. The success branch passes a text
                 // instead.
-                this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<string>(EndBusyAndLoad), (object)null);
+                this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<string>(EndBusy), (object)null);
             }
             else {
-                this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<string>(EndBusyAndLoad), (object)PackedStrings.ReadPackedString(4274));
+                this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<string>(EndBusy), (object)PackedStrings.ReadPackedString(4274));
                 try {
                     object result = e.GetResultData();
                     object path = GetDynamicMember(result, PackedStrings.ReadPackedString(4317));

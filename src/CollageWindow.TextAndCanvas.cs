@@ -7,27 +7,27 @@ namespace App.Printing {
         private void contentTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
             // Skipped while the panels are being filled from the selection, so loading a caption's
             // text is not recorded as an edit.
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
                 MarkModified();
                 // The document is marked modified before the wording changes.
-                l.Text = FileNameBox.Text;
+                l.Text = TextContentBox.Text;
             }
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
         }
 
         private void changeTextAlignment(object sender, System.Windows.RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             MarkModified();
             // IsChecked is a nullable bool; the value and HasValue tests both have to pass, so a
             // null (indeterminate) radio counts as unchecked. If no radio is checked, the document
             // is still marked modified but the alignment stays as it was.
-            bool? l = PngRadio.IsChecked;
+            bool? l = AlignLeftRadio.IsChecked;
             if ((l.GetValueOrDefault() == true) 
                         && l.HasValue) {
                 // Alignment codes 0, 1, 2 go with the radios in the same order that
@@ -35,20 +35,20 @@ namespace App.Printing {
                 document.SetTextAlignment(0);
             }
             else {
-                bool? m = JpegRadio.IsChecked;
+                bool? m = AlignCenterRadio.IsChecked;
                 if ((m.GetValueOrDefault() == true) 
                             && m.HasValue) {
                     document.SetTextAlignment(1);
                 }
                 else {
-                    bool? n = TiffRadio.IsChecked;
+                    bool? n = AlignRightRadio.IsChecked;
                     if ((n.GetValueOrDefault() == true) 
                                 && n.HasValue) {
                         document.SetTextAlignment(2);
                     }
                 }
             }
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
@@ -67,8 +67,8 @@ namespace App.Printing {
                     if (n.Value) {
                         MarkModified();
                         l.Color = m.SelectedColor;
-                        AppHost.InvalidateVisual();
-                        AccentRect.Fill = new System.Windows.Media.SolidColorBrush(l.Color);
+                        CollageCanvas.InvalidateVisual();
+                        TextColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(l.Color);
                         this.RefreshEditorControls();
                         this.RefreshPageSettings();
                         this.UpdateButtonStates();
@@ -78,55 +78,55 @@ namespace App.Printing {
         }
 
         private void changeTextDrawShadow(object sender, System.Windows.RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
                 MarkModified();
-                l.DrawShadow = ShadowCheck.IsChecked.GetValueOrDefault();
-                AppHost.InvalidateVisual();
+                l.DrawShadow = TextShadowCheck.IsChecked.GetValueOrDefault();
+                CollageCanvas.InvalidateVisual();
                 // The three shadow sliders are usable only while a shadow is drawn, the same rule
                 // RefreshEditorControls applies.
-                HeightSlider.IsEnabled = l.DrawShadow;
-                RotationSlider.IsEnabled = l.DrawShadow;
-                SharpnessSlider.IsEnabled = l.DrawShadow;
+                TextShadowXOffsetSlider.IsEnabled = l.DrawShadow;
+                TextShadowYOffsetSlider.IsEnabled = l.DrawShadow;
+                TextShadowBlurSlider.IsEnabled = l.DrawShadow;
             }
         }
 
         private void changeTextShadowXOffset(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
                 MarkModified();
-                l.ShadowXOffset = HeightSlider.Value;
-                AppHost.InvalidateVisual();
+                l.ShadowXOffset = TextShadowXOffsetSlider.Value;
+                CollageCanvas.InvalidateVisual();
             }
         }
 
         private void changeTextShadowYOffset(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
                 MarkModified();
-                l.ShadowYOffset = RotationSlider.Value;
-                AppHost.InvalidateVisual();
+                l.ShadowYOffset = TextShadowYOffsetSlider.Value;
+                CollageCanvas.InvalidateVisual();
             }
         }
 
         private void changeTextShadowBlur(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             StyledText l = document.GetSelectedText();
             if (l != null) {
                 MarkModified();
-                l.ShadowBlur = SharpnessSlider.Value;
-                AppHost.InvalidateVisual();
+                l.ShadowBlur = TextShadowBlurSlider.Value;
+                CollageCanvas.InvalidateVisual();
             }
         }
 
@@ -151,7 +151,7 @@ namespace App.Printing {
                     l.FontStyle = m.FontStyle;
                 }
                 // Runs even when the dialog was cancelled, so the display is refreshed either way.
-                AppHost.InvalidateVisual();
+                CollageCanvas.InvalidateVisual();
                 this.RefreshEditorControls();
                 this.RefreshPageSettings();
                 this.UpdateButtonStates();
@@ -169,8 +169,8 @@ namespace App.Printing {
                     if (n.Value) {
                         MarkModified();
                         l.BackgroundColor = m.SelectedColor;
-                        AppHost.InvalidateVisual();
-                        MarginRect.Fill = new System.Windows.Media.SolidColorBrush(l.BackgroundColor);
+                        CollageCanvas.InvalidateVisual();
+                        TextBackgroundColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(l.BackgroundColor);
                         this.RefreshEditorControls();
                         this.RefreshPageSettings();
                         this.UpdateButtonStates();
@@ -180,16 +180,16 @@ namespace App.Printing {
         }
 
         private void textBackgroundOpacityChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             MarkModified();
             // Applied through the document rather than to the selected caption, and unlike the
-            // other handlers this one does not require a selection. AppHost is null-checked
+            // other handlers this one does not require a selection. CollageCanvas is null-checked
             // because the slider can fire before the canvas host exists.
-            document.SetTextBackgroundOpacity(WidthSlider.Value);
-            if ((AppHost != null)) {
-                AppHost.InvalidateVisual();
+            document.SetTextBackgroundOpacity(TextBackgroundOpacitySlider.Value);
+            if ((CollageCanvas != null)) {
+                CollageCanvas.InvalidateVisual();
             }
         }
 
@@ -259,13 +259,13 @@ namespace App.Printing {
 
         private void onScreenDrawingView_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             document.IsMouseDown = true;
-            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
-            System.Windows.Point position = e.GetPosition(AppHost);
+            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, CollageCanvas.ActualWidth, CollageCanvas.ActualHeight));
+            System.Windows.Point position = e.GetPosition(CollageCanvas);
             // Converts from view coordinates to coordinates relative to the letterboxed content
             // area; the document also receives the content width and height to scale further.
             System.Windows.Point point = new System.Windows.Point((position.X - contentRect.X), (position.Y 
                             - contentRect.Y));
-            document.OnMouseDown(AppHost, point, contentRect.Width, contentRect.Height);
+            document.OnMouseDown(CollageCanvas, point, contentRect.Width, contentRect.Height);
             // Switches the tab to match what was hit: images take precedence over text, and with
             // neither selected the current tab stays.
             if ((document.SelectedImageIndex != -1)) {
@@ -276,10 +276,10 @@ namespace App.Printing {
                     MainTabs.SelectedIndex = 2;
                     // Focus goes to the wording box so typing after clicking a caption edits it
                     // straight away.
-                    FileNameBox.Focus();
+                    TextContentBox.Focus();
                 }
             }
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
@@ -290,23 +290,23 @@ namespace App.Printing {
             // is marked modified on every move event while the button is held, not once per drag.
             if ((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)) {
                 MarkModified();
-                System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
-                System.Windows.Point position = e.GetPosition(AppHost);
+                System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, CollageCanvas.ActualWidth, CollageCanvas.ActualHeight));
+                System.Windows.Point position = e.GetPosition(CollageCanvas);
                 System.Windows.Point point = new System.Windows.Point((position.X - contentRect.X), (position.Y 
                                 - contentRect.Y));
-                document.OnMouseMove(AppHost, point, contentRect.Width, contentRect.Height);
-                AppHost.InvalidateVisual();
+                document.OnMouseMove(CollageCanvas, point, contentRect.Width, contentRect.Height);
+                CollageCanvas.InvalidateVisual();
             }
         }
 
         private void onScreenDrawingView_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             document.IsMouseDown = false;
-            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
-            System.Windows.Point position = e.GetPosition(AppHost);
+            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, CollageCanvas.ActualWidth, CollageCanvas.ActualHeight));
+            System.Windows.Point position = e.GetPosition(CollageCanvas);
             System.Windows.Point point = new System.Windows.Point((position.X - contentRect.X), (position.Y 
                             - contentRect.Y));
-            document.OnMouseUp(AppHost, point, contentRect.Width, contentRect.Height);
-            AppHost.InvalidateVisual();
+            document.OnMouseUp(CollageCanvas, point, contentRect.Width, contentRect.Height);
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
@@ -314,11 +314,11 @@ namespace App.Printing {
 
         private void onScreenDrawingView_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e) {
             document.IsMouseDown = false;
-            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, AppHost.ActualWidth, AppHost.ActualHeight));
+            System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, CollageCanvas.ActualWidth, CollageCanvas.ActualHeight));
             // A point of (-1, -1) lies outside the content area, so leaving the canvas ends a drag
             // as a release that cannot land on any item.
-            document.OnMouseUp(AppHost, new System.Windows.Point(-1, -1), contentRect.Width, contentRect.Height);
-            AppHost.InvalidateVisual();
+            document.OnMouseUp(CollageCanvas, new System.Windows.Point(-1, -1), contentRect.Width, contentRect.Height);
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
@@ -328,7 +328,7 @@ namespace App.Printing {
         /// Maps the document's font category to a list position; an unrecognised category falls
         /// back to 0, the same as the first entry.
         /// </summary>
-        public int GetFontCategoryIndex() {
+        public int GetLayoutTypeIndex() {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
                 return 0;
             }
@@ -352,10 +352,10 @@ namespace App.Printing {
         /// same resolution. When nothing matches it returns 0, which cannot be told apart from a
         /// match on the first entry.
         /// </summary>
-        public int FindItemIndex() {
+        public int FindPageSizeIndex() {
             int index = 0;
-            while ((index < drawnItems.Count)) {
-                PageSize item = ((PageSize)(drawnItems[index]));
+            while ((index < shownPageSizes.Count)) {
+                PageSize item = ((PageSize)(shownPageSizes[index]));
                 // Exact floating-point equality, so sizes that differ only by rounding are not
                 // matched.
                 if ((((item.Height == document.Height) 
@@ -372,17 +372,17 @@ namespace App.Printing {
         }
 
         public void UpdateButtonStates() {
-            UndoButton.IsEnabled = true;
-            RedoButton.IsEnabled = document.CanRemoveSelected();
-            NextPageButton.IsEnabled = (document.HasSelectedPicture() 
+            ShuffleButton.IsEnabled = true;
+            RemoveSelectedButton.IsEnabled = document.CanRemoveSelected();
+            UseAsBackgroundButton.IsEnabled = (document.HasSelectedPicture() 
                         && !document.TransparentBackground);
-            // Next is additionally blocked on the last page; previous is enabled whenever pages
-            // exist.
-            PreviousPageButton.IsEnabled = document.HasSelectedPicture();
-            ZoomInButton.IsEnabled = document.HasSelectedPicture();
-            ZoomOutButton.IsEnabled = document.HasSelectedPicture();
-            FitButton.IsEnabled = true;
-            ResetButton.IsEnabled = true;
+            // Use as background is additionally blocked while the background is transparent; the
+            // other picture buttons are enabled whenever a picture is selected.
+            PutInCenterButton.IsEnabled = document.HasSelectedPicture();
+            BringToFrontButton.IsEnabled = document.HasSelectedPicture();
+            SendToBackButton.IsEnabled = document.HasSelectedPicture();
+            RemixButton.IsEnabled = true;
+            StraightenAllButton.IsEnabled = true;
         }
 
         public void RefreshEditorControls() {
@@ -390,79 +390,79 @@ namespace App.Printing {
             // sliders below raises their change handlers, and each handler returns early while
             // this flag is set, so refreshing the panels marks nothing modified and does not write
             // the values back into the selection.
-            isRefreshPending = true;
+            isRefreshing = true;
             StyledText selectedText = document.GetSelectedText();
             if ((selectedText != null)) {
-                FilenamePanel.Visibility = global::System.Windows.Visibility.Visible;
-                FormatPanel.Visibility = global::System.Windows.Visibility.Visible;
-                BottomPanel.Visibility = global::System.Windows.Visibility.Visible;
-                BackgroundPanel.Visibility = global::System.Windows.Visibility.Visible;
-                LayoutGrid.Visibility = global::System.Windows.Visibility.Hidden;
-                PreviewGrid.Visibility = global::System.Windows.Visibility.Hidden;
-                FileNameBox.Text = selectedText.Text;
-                FormatTitleLabel.Content = selectedText.FontFamilyName;
-                FormatTitleLabel.FontFamily = new System.Windows.Media.FontFamily(selectedText.FontFamilyName);
-                FormatTitleLabel.FontStyle = selectedText.FontStyle;
-                FormatTitleLabel.FontWeight = selectedText.FontWeight;
-                FormatTitleLabel.FontStretch = selectedText.FontStretch;
+                TextContentPanel.Visibility = global::System.Windows.Visibility.Visible;
+                FontPanel.Visibility = global::System.Windows.Visibility.Visible;
+                TextBackgroundPanel.Visibility = global::System.Windows.Visibility.Visible;
+                TextShadowPanel.Visibility = global::System.Windows.Visibility.Visible;
+                TextHintGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                TextLockedGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                TextContentBox.Text = selectedText.Text;
+                FontNameLabel.Content = selectedText.FontFamilyName;
+                FontNameLabel.FontFamily = new System.Windows.Media.FontFamily(selectedText.FontFamilyName);
+                FontNameLabel.FontStyle = selectedText.FontStyle;
+                FontNameLabel.FontWeight = selectedText.FontWeight;
+                FontNameLabel.FontStretch = selectedText.FontStretch;
                 // An alignment other than Left, Center or Right leaves the radios as they were.
                 if ((selectedText.Alignment == System.Windows.TextAlignment.Left)) {
-                    PngRadio.IsChecked = true;
-                    JpegRadio.IsChecked = false;
-                    TiffRadio.IsChecked = false;
+                    AlignLeftRadio.IsChecked = true;
+                    AlignCenterRadio.IsChecked = false;
+                    AlignRightRadio.IsChecked = false;
                 }
                 else {
                     if ((selectedText.Alignment == System.Windows.TextAlignment.Center)) {
-                        PngRadio.IsChecked = false;
-                        JpegRadio.IsChecked = true;
-                        TiffRadio.IsChecked = false;
+                        AlignLeftRadio.IsChecked = false;
+                        AlignCenterRadio.IsChecked = true;
+                        AlignRightRadio.IsChecked = false;
                     }
                     else {
                         if ((selectedText.Alignment == System.Windows.TextAlignment.Right)) {
-                            PngRadio.IsChecked = false;
-                            JpegRadio.IsChecked = false;
-                            TiffRadio.IsChecked = true;
+                            AlignLeftRadio.IsChecked = false;
+                            AlignCenterRadio.IsChecked = false;
+                            AlignRightRadio.IsChecked = true;
                         }
                     }
                 }
-                AccentRect.Fill = new System.Windows.Media.SolidColorBrush(selectedText.Color);
-                ShadowCheck.IsChecked = selectedText.DrawShadow;
-                HeightSlider.Value = selectedText.ShadowXOffset;
-                RotationSlider.Value = selectedText.ShadowYOffset;
-                SharpnessSlider.Value = selectedText.ShadowBlur;
-                HeightSlider.IsEnabled = selectedText.DrawShadow;
-                RotationSlider.IsEnabled = selectedText.DrawShadow;
-                SharpnessSlider.IsEnabled = selectedText.DrawShadow;
-                WidthSlider.Value = selectedText.BackgroundOpacity;
-                MarginRect.Fill = new System.Windows.Media.SolidColorBrush(selectedText.BackgroundColor);
+                TextColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(selectedText.Color);
+                TextShadowCheck.IsChecked = selectedText.DrawShadow;
+                TextShadowXOffsetSlider.Value = selectedText.ShadowXOffset;
+                TextShadowYOffsetSlider.Value = selectedText.ShadowYOffset;
+                TextShadowBlurSlider.Value = selectedText.ShadowBlur;
+                TextShadowXOffsetSlider.IsEnabled = selectedText.DrawShadow;
+                TextShadowYOffsetSlider.IsEnabled = selectedText.DrawShadow;
+                TextShadowBlurSlider.IsEnabled = selectedText.DrawShadow;
+                TextBackgroundOpacitySlider.Value = selectedText.BackgroundOpacity;
+                TextBackgroundColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(selectedText.BackgroundColor);
             }
             else {
-                FilenamePanel.Visibility = global::System.Windows.Visibility.Hidden;
-                FormatPanel.Visibility = global::System.Windows.Visibility.Hidden;
-                BottomPanel.Visibility = global::System.Windows.Visibility.Hidden;
-                BackgroundPanel.Visibility = global::System.Windows.Visibility.Hidden;
+                TextContentPanel.Visibility = global::System.Windows.Visibility.Hidden;
+                FontPanel.Visibility = global::System.Windows.Visibility.Hidden;
+                TextBackgroundPanel.Visibility = global::System.Windows.Visibility.Hidden;
+                TextShadowPanel.Visibility = global::System.Windows.Visibility.Hidden;
                 // With no caption selected, the grid shown depends on state: the preview while the
                 // document is busy (refresh disabled), otherwise the layout grid, and only when
                 // there are images.
                 if (document.LockText) {
-                    RefreshButton.IsEnabled = false;
-                    LayoutGrid.Visibility = global::System.Windows.Visibility.Hidden;
-                    PreviewGrid.Visibility = global::System.Windows.Visibility.Visible;
+                    AddTextButton.IsEnabled = false;
+                    TextHintGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                    TextLockedGrid.Visibility = global::System.Windows.Visibility.Visible;
                 }
                 else {
-                    RefreshButton.IsEnabled = true;
+                    AddTextButton.IsEnabled = true;
                     if ((document.Images.Count > 0)) {
-                        LayoutGrid.Visibility = global::System.Windows.Visibility.Visible;
+                        TextHintGrid.Visibility = global::System.Windows.Visibility.Visible;
                     }
                     else {
-                        LayoutGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                        TextHintGrid.Visibility = global::System.Windows.Visibility.Hidden;
                     }
-                    PreviewGrid.Visibility = global::System.Windows.Visibility.Hidden;
+                    TextLockedGrid.Visibility = global::System.Windows.Visibility.Hidden;
                 }
             }
             // Cleared only at the end; if any step above throws, the flag stays set and every
             // guarded handler keeps ignoring user edits until the next refresh completes.
-            isRefreshPending = false;
+            isRefreshing = false;
         }
     }
 }

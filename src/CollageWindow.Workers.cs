@@ -25,7 +25,7 @@ namespace App.Printing {
             // This handler runs when the worker finishes, and args.Result holds the path of the
             // encoded image file.
             BusyIndicator.ReleaseMemory();
-            EndBusyAndLoad(null);
+            EndBusy(null);
             // A failed render has no Result to read (reading it rethrows the error).
             if (args.Error != null) {
                 shareStatus.ShareFailed();
@@ -152,7 +152,7 @@ namespace App.Printing {
             // LAMBDA
             public void OnImagesLoaded(object sender, RunWorkerCompletedEventArgs args) {
                 BusyIndicator.ReleaseMemory();
-                OwnerWindow.EndBusyAndLoad("Updating canvas . . .");
+                OwnerWindow.EndBusy("Updating canvas . . .");
                 var inputMissing = false;
                 if (FailedIndices.Count>0) {
                     inputMissing = true;
@@ -167,7 +167,7 @@ namespace App.Printing {
                     BitmapImage orientationImage = BusyIndicator.LoadImage(Document.BackgroundImagePath,false,640);
                     if (orientationImage!=null) {
                         Document.BackgroundImage = orientationImage;
-                        OwnerWindow.PreviewImage.Source = orientationImage;
+                        OwnerWindow.BackgroundImagePreview.Source = orientationImage;
                     } else {
                         inputMissing = true;
                         OwnerWindow.HandleMissingInputs();
@@ -194,11 +194,11 @@ namespace App.Printing {
                 // OwnerWindow.document.
                 OwnerWindow.document = Document;
                 OwnerWindow.updateLayout();
-                OwnerWindow.RefreshPageList();
+                OwnerWindow.RefreshPhotoList();
                 OwnerWindow.RefreshEditorControls();
                 OwnerWindow.RefreshPageSettings();
                 OwnerWindow.UpdateButtonStates();
-                OwnerWindow.AppHost.InvalidateVisual();
+                OwnerWindow.CollageCanvas.InvalidateVisual();
                 // documentPath is set only when the load succeeds, so a rejected project leaves
                 // the title unchanged.
                 OwnerWindow.documentPath = CurrentPath;
@@ -303,7 +303,7 @@ namespace App.Printing {
                     OwnerWindow.document.IsModified = true;
                 }
                 if (success) {
-                    OwnerWindow.EndBusyAndLoad("File successfully saved");
+                    OwnerWindow.EndBusy("File successfully saved");
                     if (!encodeType.Equals("svg")) {
                         // Posting is offered only for bitmap output, never for SVG.
                         MessageBoxResult answer = MessageBox.Show("Sucessfully encoded collage as an image.\n\nWould you like to post it to Facebook?", "Post image to Facebook album?",MessageBoxButton.YesNo);
@@ -318,7 +318,7 @@ namespace App.Printing {
                         }
                     }
                 } else {
-                    OwnerWindow.EndBusyAndLoad(null);
+                    OwnerWindow.EndBusy(null);
                     MessageBoxResult answer = MessageBox.Show("I\'m sorry, but an error occured encoding the image you\nwanted to save at this resolution. Try reducing the\nsize of your output collage.", "An error occured converting your collage into the desired format.",MessageBoxButton.OK,MessageBoxImage.Warning);
                 }
                 OwnerWindow.UpdateTitle();

@@ -15,13 +15,13 @@ namespace App.Printing {
         /// while they are locked. Unlocking leaves the selection as it is.
         /// </summary>
         private void changeLockPictures(object sender, RoutedEventArgs e) {
-            document.LockPictures = AutoRotateCheck.IsChecked.GetValueOrDefault();
+            document.LockPictures = LockPicturesCheck.IsChecked.GetValueOrDefault();
             
-            if (AutoRotateCheck.IsChecked.GetValueOrDefault()) {
+            if (LockPicturesCheck.IsChecked.GetValueOrDefault()) {
                 document.SelectedImageIndex = -1;
             }
             
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
@@ -31,7 +31,7 @@ namespace App.Printing {
             this.MarkModified();
             // The preview image is cleared before the dialog opens; the refresh at the end shows
             // the document's background image again, also when the user cancels.
-            PreviewImage.Source = null;
+            BackgroundImagePreview.Source = null;
             
             ColorPickerDialog colorDialog = new ColorPickerDialog();
             colorDialog.StartingColor = document.FillColor;
@@ -46,10 +46,10 @@ namespace App.Printing {
                     // Choosing a colour turns off the background image, so the fill colour is what
                     // gets drawn.
                     document.UseBackgroundImage = false;
-                    AppHost.InvalidateVisual();
+                    CollageCanvas.InvalidateVisual();
                     // The page shadow rectangle is recoloured directly here, because the host
                     // redraw does not touch it.
-                    PageShadow.Fill = new SolidColorBrush(document.FillColor);
+                    BackgroundColorSwatch.Fill = new SolidColorBrush(document.FillColor);
                 }
             }
             
@@ -77,10 +77,10 @@ namespace App.Printing {
                 if (result.HasValue) {
                     if (result.Value) {
                         collage.BackgroundColor = colorDialog.SelectedColor;
-                        AppHost.InvalidateVisual();
+                        CollageCanvas.InvalidateVisual();
                         // The page border rectangle is recoloured directly to match the new
                         // collage colour.
-                        PageBorderRect.Fill = new SolidColorBrush(collage.BackgroundColor);
+                        FrameColorSwatch.Fill = new SolidColorBrush(collage.BackgroundColor);
                     }
                 }
             }
@@ -113,8 +113,8 @@ namespace App.Printing {
                 // +/- buttons, which require a count above 0.
                 document.PatternRowCount = -1;
                 // The preview shows whatever image the document now holds as its background.
-                PreviewImage.Source = document.BackgroundImage;
-                AppHost.InvalidateVisual();
+                BackgroundImagePreview.Source = document.BackgroundImage;
+                CollageCanvas.InvalidateVisual();
                 
                 this.RefreshEditorControls();
                 this.RefreshPageSettings();
@@ -126,62 +126,62 @@ namespace App.Printing {
             // This guard is needed because these handlers also fire when the refresh code sets
             // control values itself. Returning here stops that echo from calling MarkModified
             // and from writing the control value back into the document.
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
-            document.Spacing = ZoomSlider.Value;
-            AppHost.InvalidateVisual();
+            document.Spacing = SpacingSlider.Value;
+            CollageCanvas.InvalidateVisual();
         }
         
         private void changeBorderWidth(object sender, RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
-            document.Spacing = BorderSlider.Value;
-            AppHost.InvalidateVisual();
+            document.Spacing = FrameWidthSlider.Value;
+            CollageCanvas.InvalidateVisual();
         }
         
         private void changeCornerRadius(object sender, RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
-            document.CornerRadius = ContrastSlider.Value;
-            AppHost.InvalidateVisual();
+            document.CornerRadius = CornerRadiusSlider.Value;
+            CollageCanvas.InvalidateVisual();
         }
         
         private void changeOrientation(object sender, RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
-            if (PortraitRadio.IsChecked.GetValueOrDefault()) {
+            if (LandscapeRadio.IsChecked.GetValueOrDefault()) {
                 document.Transpose(0);
-            } else if (LandscapeRadio.IsChecked.GetValueOrDefault()) {
+            } else if (PortraitRadio.IsChecked.GetValueOrDefault()) {
                 document.Transpose(1);
             }
             
             // A change of orientation resets the pattern row count in the same way as a new
             // background image.
             document.PatternRowCount = -1;
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void changeDrawShadow(object sender, RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
@@ -189,74 +189,74 @@ namespace App.Printing {
             
             // The three sliders below control shadow X, Y and blur. They are enabled only while
             // the shadow is drawn.
-            document.DrawShadow = FitToPageCheck.IsChecked.GetValueOrDefault();
-            AppHost.InvalidateVisual();
+            document.DrawShadow = DrawShadowCheck.IsChecked.GetValueOrDefault();
+            CollageCanvas.InvalidateVisual();
             
-            DpiSlider.IsEnabled = document.DrawShadow;
-            QualitySlider.IsEnabled = document.DrawShadow;
-            OpacitySlider.IsEnabled = document.DrawShadow;
+            ShadowXOffsetSlider.IsEnabled = document.DrawShadow;
+            ShadowYOffsetSlider.IsEnabled = document.DrawShadow;
+            ShadowBlurSlider.IsEnabled = document.DrawShadow;
         }
         
         private void changeShadowXOffset(object sender, RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
-            document.ShadowXOffset = DpiSlider.Value;
-            AppHost.InvalidateVisual();
+            document.ShadowXOffset = ShadowXOffsetSlider.Value;
+            CollageCanvas.InvalidateVisual();
         }
         
         private void changeShadowYOffset(object sender, RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
-            document.ShadowYOffset = QualitySlider.Value;
-            AppHost.InvalidateVisual();
+            document.ShadowYOffset = ShadowYOffsetSlider.Value;
+            CollageCanvas.InvalidateVisual();
         }
         
         private void changeShadowBlur(object sender, RoutedPropertyChangedEventArgs<double> e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
-            document.ShadowBlur = OpacitySlider.Value;
-            AppHost.InvalidateVisual();
+            document.ShadowBlur = ShadowBlurSlider.Value;
+            CollageCanvas.InvalidateVisual();
         }
         
         private void changeBackgroundTransparency(object sender, RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
-            document.TransparentBackground = IncludeDateCheck.IsChecked.GetValueOrDefault();
+            document.TransparentBackground = TransparentBackgroundCheck.IsChecked.GetValueOrDefault();
             // Preview and Save As stay disabled while the background is transparent, and are
             // enabled again when it is turned off.
-            PreviewButton.IsEnabled = !document.TransparentBackground;
-            SaveAsButton.IsEnabled = !document.TransparentBackground;
+            BackgroundImageButton.IsEnabled = !document.TransparentBackground;
+            BackgroundColorButton.IsEnabled = !document.TransparentBackground;
             
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void changeCollageSize(object sender, SelectionChangedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
-            // The size is read from drawnItems using the combo's index, so the two lists must stay
+            // The size is read from shownPageSizes using the combo's index, so the two lists must stay
             // in the same order. An index of -1 (nothing selected) falls outside the list.
-            PageSize size = (PageSize)drawnItems[PageSizeCombo.SelectedIndex];
+            PageSize size = (PageSize)shownPageSizes[PageSizeCombo.SelectedIndex];
             
             this.MarkModified();
             
@@ -265,7 +265,7 @@ namespace App.Printing {
             // A new page size resets the pattern row count, as orientation and background image
             // changes do.
             document.PatternRowCount = -1;
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
@@ -275,11 +275,11 @@ namespace App.Printing {
             this.MarkModified();
             
             document.RemoveSelected();
-            this.RefreshPageList();
+            this.RefreshPhotoList();
             // The selection controls are cleared first, so they show nothing left over from the
             // removed item before the refresh below.
             this.ClearSelectionControls();
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             
             this.RefreshEditorControls();
             this.RefreshPageSettings();
@@ -293,8 +293,8 @@ namespace App.Printing {
             // background.
             document.OpenSelected();
             
-            PreviewImage.Source = document.BackgroundImage;
-            AppHost.InvalidateVisual();
+            BackgroundImagePreview.Source = document.BackgroundImage;
+            CollageCanvas.InvalidateVisual();
             
             this.RefreshEditorControls();
             this.RefreshPageSettings();
@@ -311,7 +311,7 @@ namespace App.Printing {
                 if (document.BackgroundIsPattern) {
                     this.MarkModified();
                     document.PatternRowCount = document.PatternRowCount + 1;
-                    AppHost.InvalidateVisual();
+                    CollageCanvas.InvalidateVisual();
                     this.RefreshEditorControls();
                     this.RefreshPageSettings();
                     this.UpdateButtonStates();
@@ -326,7 +326,7 @@ namespace App.Printing {
                 if (document.BackgroundIsPattern) {
                     this.MarkModified();
                     document.PatternRowCount = document.PatternRowCount - 1;
-                    AppHost.InvalidateVisual();
+                    CollageCanvas.InvalidateVisual();
                     this.RefreshEditorControls();
                     this.RefreshPageSettings();
                     this.UpdateButtonStates();
@@ -335,15 +335,15 @@ namespace App.Printing {
         }
         
         private void changeBackgroundPictureIsPattern(object sender, RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             this.MarkModified();
             
             // The checkbox state is read as false when it is indeterminate (null).
-            document.BackgroundIsPattern = ShowGridCheck.IsChecked.GetValueOrDefault() ? true : false;
-            AppHost.InvalidateVisual();
+            document.BackgroundIsPattern = BackgroundPatternCheck.IsChecked.GetValueOrDefault() ? true : false;
+            CollageCanvas.InvalidateVisual();
             
             this.RefreshEditorControls();
             this.RefreshPageSettings();
@@ -359,7 +359,7 @@ namespace App.Printing {
                 ((ImageCloudPanel)(object)document).AssignPhotoPaths();
             }
             
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
@@ -374,7 +374,7 @@ namespace App.Printing {
                 ((ImageCloudPanel)(object)document).ResetRotations();
             }
             
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
         }
         
         private void moveSelectedPictureUp(object sender, RoutedEventArgs e) {
@@ -385,7 +385,7 @@ namespace App.Printing {
                 ((ImageCloudPanel)(object)document).BringToFront();
             }
             
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
@@ -399,14 +399,14 @@ namespace App.Printing {
                 ((ImageCloudPanel)(object)document).SendToBack();
             }
             
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
             this.RefreshEditorControls();
             this.RefreshPageSettings();
             this.UpdateButtonStates();
         }
         
         private void changeInstantCameraBorder(object sender, RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
@@ -415,15 +415,15 @@ namespace App.Printing {
             // The flag must be set before EncodeShapeModeNested is called, because that call works
             // from the current flag values.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).UseInstantCameraBorder = GrayscaleCheck.IsChecked.GetValueOrDefault();
+                ((ImageCloudPanel)(object)document).UseInstantCameraBorder = InstantCameraBorderCheck.IsChecked.GetValueOrDefault();
                 ((ImageCloudPanel)(object)document).EncodeShapeModeNested();
             }
             
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
         }
         
         private void changeStampBorder(object sender, RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
@@ -432,11 +432,11 @@ namespace App.Printing {
             // UseStampBorder must be set before EncodeShapeMode runs, so the encoding uses the new
             // value.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).UseStampBorder = BorderCheck.IsChecked.GetValueOrDefault();
+                ((ImageCloudPanel)(object)document).UseStampBorder = StampBorderCheck.IsChecked.GetValueOrDefault();
                 ((ImageCloudPanel)(object)document).EncodeShapeMode();
             }
             
-            AppHost.InvalidateVisual();
+            CollageCanvas.InvalidateVisual();
         }
         
         private void increaseRowCount(object sender, RoutedEventArgs e) {
@@ -445,12 +445,12 @@ namespace App.Printing {
                 this.MarkModified();
                 
                 ((TileGrid)(object)document).AddRow();
-                AppHost.InvalidateVisual();
+                CollageCanvas.InvalidateVisual();
                 
                 // Both count labels are rewritten from the model after every change, so they show
                 // what the model actually accepted.
-                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -463,10 +463,10 @@ namespace App.Printing {
                 this.MarkModified();
                 
                 ((TileGrid)(object)document).RemoveRow();
-                AppHost.InvalidateVisual();
+                CollageCanvas.InvalidateVisual();
                 
-                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -479,10 +479,10 @@ namespace App.Printing {
                 this.MarkModified();
                 
                 ((TileGrid)(object)document).AddColumn();
-                AppHost.InvalidateVisual();
+                CollageCanvas.InvalidateVisual();
                 
-                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -495,10 +495,10 @@ namespace App.Printing {
                 this.MarkModified();
                 
                 ((TileGrid)(object)document).RemoveColumn();
-                AppHost.InvalidateVisual();
+                CollageCanvas.InvalidateVisual();
                 
-                MarginLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ScaleLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -513,7 +513,7 @@ namespace App.Printing {
                 this.MarkModified();
                 
                 ((CollageLayout)(object)document).SwapSelected();
-                AppHost.InvalidateVisual();
+                CollageCanvas.InvalidateVisual();
             }
             
             this.RefreshEditorControls();
@@ -522,16 +522,16 @@ namespace App.Printing {
         }
         
         private void changeSymmetric(object sender, RoutedEventArgs e) {
-            if (isRefreshPending) {
+            if (isRefreshing) {
                 return;
             }
             
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
                 this.MarkModified();
                 
-                ((CollageLayout)(object)document).SymmetricSplits = IncludeTitleCheck.IsChecked.GetValueOrDefault();
+                ((CollageLayout)(object)document).SymmetricSplits = SymmetricSplitsCheck.IsChecked.GetValueOrDefault();
                 document.Reset();
-                AppHost.InvalidateVisual();
+                CollageCanvas.InvalidateVisual();
                 
                 this.RefreshEditorControls();
                 this.RefreshPageSettings();
@@ -546,8 +546,8 @@ namespace App.Printing {
             // new item.
             document.AddText();
             
-            bool focused = FileNameBox.Focus();
-            AppHost.InvalidateVisual();
+            bool focused = TextContentBox.Focus();
+            CollageCanvas.InvalidateVisual();
             
             this.RefreshEditorControls();
             this.RefreshPageSettings();

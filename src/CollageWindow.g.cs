@@ -9,9 +9,9 @@ namespace App.Printing {
 
         private System.Collections.ArrayList pageSizes;
 
-        private System.Collections.ArrayList drawnItems;
+        private System.Collections.ArrayList shownPageSizes;
 
-        private bool isRefreshPending;
+        private bool isRefreshing;
 
         private bool isBusy;
 
@@ -21,171 +21,171 @@ namespace App.Printing {
 
         internal System.Windows.Controls.TabControl MainTabs;
 
-        internal System.Windows.Controls.TabItem PageSetupTab;
+        internal System.Windows.Controls.TabItem PhotosTab;
 
-        internal System.Windows.Controls.Button BrowseButton;
+        internal System.Windows.Controls.Button AddPhotosButton;
 
-        internal System.Windows.Controls.Button CancelButton;
+        internal System.Windows.Controls.Button RemovePhotosButton;
 
-        internal System.Windows.Controls.ListBox PageList;
+        internal System.Windows.Controls.ListBox PhotoList;
 
-        internal System.Windows.Controls.Label SizeLabel;
+        internal System.Windows.Controls.Label PhotosHintLabel;
 
-        internal System.Windows.Controls.TabItem ExportTab;
+        internal System.Windows.Controls.TabItem CollageTab;
 
-        internal System.Windows.Controls.Label FormatLabel;
+        internal System.Windows.Controls.Label CollageTypeLabel;
 
-        internal System.Windows.Controls.ComboBox OrientationCombo;
+        internal System.Windows.Controls.ComboBox CollageTypeCombo;
 
         internal System.Windows.Controls.ComboBox PageSizeCombo;
 
-        internal System.Windows.Controls.RadioButton PortraitRadio;
-
         internal System.Windows.Controls.RadioButton LandscapeRadio;
 
-        internal System.Windows.Controls.StackPanel OrientationPanel;
+        internal System.Windows.Controls.RadioButton PortraitRadio;
 
-        internal System.Windows.Controls.Label MarginLabel;
+        internal System.Windows.Controls.StackPanel RowsPanel;
 
-        internal System.Windows.Controls.Button MarginsButton;
+        internal System.Windows.Controls.Label RowsLabel;
 
-        internal System.Windows.Controls.Button ExportButton;
+        internal System.Windows.Controls.Button AddRowButton;
 
-        internal System.Windows.Controls.StackPanel ScalePanel;
+        internal System.Windows.Controls.Button RemoveRowButton;
 
-        internal System.Windows.Controls.Label ScaleLabel;
+        internal System.Windows.Controls.StackPanel ColumnsPanel;
 
-        internal System.Windows.Controls.Button ScaleDownButton;
+        internal System.Windows.Controls.Label ColumnsLabel;
 
-        internal System.Windows.Controls.Button ScaleUpButton;
+        internal System.Windows.Controls.Button AddColumnButton;
 
-        internal System.Windows.Controls.StackPanel SliderPanel;
+        internal System.Windows.Controls.Button RemoveColumnButton;
 
-        internal System.Windows.Controls.Slider ZoomSlider;
+        internal System.Windows.Controls.StackPanel SpacingPanel;
 
-        internal System.Windows.Controls.StackPanel ContrastPanel;
+        internal System.Windows.Controls.Slider SpacingSlider;
 
-        internal System.Windows.Controls.Slider ContrastSlider;
+        internal System.Windows.Controls.StackPanel CornerRadiusPanel;
 
-        internal System.Windows.Controls.StackPanel OptionsPanel;
+        internal System.Windows.Controls.Slider CornerRadiusSlider;
 
-        internal System.Windows.Controls.CheckBox IncludeTitleCheck;
+        internal System.Windows.Controls.StackPanel SymmetricSplitsPanel;
 
-        internal System.Windows.Controls.CheckBox IncludeDateCheck;
+        internal System.Windows.Controls.CheckBox SymmetricSplitsCheck;
 
-        internal System.Windows.Controls.Button PreviewButton;
+        internal System.Windows.Controls.CheckBox TransparentBackgroundCheck;
 
-        internal System.Windows.Controls.Image PreviewImage;
+        internal System.Windows.Controls.Button BackgroundImageButton;
 
-        internal System.Windows.Controls.CheckBox ShowGridCheck;
+        internal System.Windows.Controls.Image BackgroundImagePreview;
 
-        internal System.Windows.Controls.Button PrintButton;
+        internal System.Windows.Controls.CheckBox BackgroundPatternCheck;
 
-        internal System.Windows.Controls.Button CopyButton;
+        internal System.Windows.Controls.Button AddPatternRowButton;
 
-        internal System.Windows.Controls.Button SaveAsButton;
+        internal System.Windows.Controls.Button RemovePatternRowButton;
 
-        internal System.Windows.Shapes.Rectangle PageShadow;
+        internal System.Windows.Controls.Button BackgroundColorButton;
 
-        internal System.Windows.Controls.StackPanel StatusPanel;
+        internal System.Windows.Shapes.Rectangle BackgroundColorSwatch;
 
-        internal System.Windows.Controls.CheckBox GrayscaleCheck;
+        internal System.Windows.Controls.StackPanel PhotoFramesPanel;
 
-        internal System.Windows.Controls.CheckBox BorderCheck;
+        internal System.Windows.Controls.CheckBox InstantCameraBorderCheck;
 
-        internal System.Windows.Controls.Slider BorderSlider;
+        internal System.Windows.Controls.CheckBox StampBorderCheck;
 
-        internal System.Windows.Controls.Button ResetBorderButton;
+        internal System.Windows.Controls.Slider FrameWidthSlider;
 
-        internal System.Windows.Shapes.Rectangle PageBorderRect;
+        internal System.Windows.Controls.Button FrameColorButton;
 
-        internal System.Windows.Controls.CheckBox FitToPageCheck;
+        internal System.Windows.Shapes.Rectangle FrameColorSwatch;
 
-        internal System.Windows.Controls.Slider DpiSlider;
+        internal System.Windows.Controls.CheckBox DrawShadowCheck;
 
-        internal System.Windows.Controls.Slider QualitySlider;
+        internal System.Windows.Controls.Slider ShadowXOffsetSlider;
 
-        internal System.Windows.Controls.Slider OpacitySlider;
+        internal System.Windows.Controls.Slider ShadowYOffsetSlider;
 
-        internal System.Windows.Controls.TabItem LayoutTab;
+        internal System.Windows.Controls.Slider ShadowBlurSlider;
 
-        internal System.Windows.Controls.Grid LayoutGrid;
+        internal System.Windows.Controls.TabItem TextTab;
 
-        internal System.Windows.Controls.Grid PreviewGrid;
+        internal System.Windows.Controls.Grid TextHintGrid;
 
-        internal System.Windows.Controls.Button RefreshButton;
+        internal System.Windows.Controls.Grid TextLockedGrid;
 
-        internal System.Windows.Controls.StackPanel FilenamePanel;
+        internal System.Windows.Controls.Button AddTextButton;
 
-        internal System.Windows.Controls.TextBox FileNameBox;
+        internal System.Windows.Controls.StackPanel TextContentPanel;
 
-        internal System.Windows.Controls.Label FileNameLabel;
+        internal System.Windows.Controls.TextBox TextContentBox;
 
-        internal System.Windows.Controls.StackPanel FormatPanel;
+        internal System.Windows.Controls.Label TextContentLabel;
 
-        internal System.Windows.Controls.Label FormatTitleLabel;
+        internal System.Windows.Controls.StackPanel FontPanel;
 
-        internal System.Windows.Controls.Button BrowseOutputButton;
+        internal System.Windows.Controls.Label FontNameLabel;
 
-        internal System.Windows.Controls.RadioButton PngRadio;
+        internal System.Windows.Controls.Button SelectFontButton;
 
-        internal System.Windows.Controls.RadioButton JpegRadio;
+        internal System.Windows.Controls.RadioButton AlignLeftRadio;
 
-        internal System.Windows.Controls.RadioButton TiffRadio;
+        internal System.Windows.Controls.RadioButton AlignCenterRadio;
 
-        internal System.Windows.Controls.Button ConvertButton;
+        internal System.Windows.Controls.RadioButton AlignRightRadio;
 
-        internal System.Windows.Shapes.Rectangle AccentRect;
+        internal System.Windows.Controls.Button TextColorButton;
 
-        internal System.Windows.Controls.StackPanel BottomPanel;
+        internal System.Windows.Shapes.Rectangle TextColorSwatch;
 
-        internal System.Windows.Controls.StackPanel TopPanel;
+        internal System.Windows.Controls.StackPanel TextBackgroundPanel;
 
-        internal System.Windows.Controls.Slider WidthSlider;
+        internal System.Windows.Controls.StackPanel TextBackgroundSettingsPanel;
 
-        internal System.Windows.Controls.Button CloseButton;
+        internal System.Windows.Controls.Slider TextBackgroundOpacitySlider;
 
-        internal System.Windows.Shapes.Rectangle MarginRect;
+        internal System.Windows.Controls.Button TextBackgroundColorButton;
 
-        internal System.Windows.Controls.StackPanel BackgroundPanel;
+        internal System.Windows.Shapes.Rectangle TextBackgroundColorSwatch;
 
-        internal System.Windows.Controls.CheckBox ShadowCheck;
+        internal System.Windows.Controls.StackPanel TextShadowPanel;
 
-        internal System.Windows.Controls.Slider HeightSlider;
+        internal System.Windows.Controls.CheckBox TextShadowCheck;
 
-        internal System.Windows.Controls.Slider RotationSlider;
+        internal System.Windows.Controls.Slider TextShadowXOffsetSlider;
 
-        internal System.Windows.Controls.Slider SharpnessSlider;
+        internal System.Windows.Controls.Slider TextShadowYOffsetSlider;
 
-        internal System.Windows.Controls.Border PreviewBorder;
+        internal System.Windows.Controls.Slider TextShadowBlurSlider;
 
-        internal System.Windows.Controls.Button UndoButton;
+        internal System.Windows.Controls.Border PictureButtonsBorder;
 
-        internal System.Windows.Controls.Button RedoButton;
+        internal System.Windows.Controls.Button ShuffleButton;
 
-        internal System.Windows.Controls.Button NextPageButton;
+        internal System.Windows.Controls.Button RemoveSelectedButton;
 
-        internal System.Windows.Controls.Button PreviousPageButton;
+        internal System.Windows.Controls.Button UseAsBackgroundButton;
 
-        internal System.Windows.Controls.Button ZoomInButton;
+        internal System.Windows.Controls.Button PutInCenterButton;
 
-        internal System.Windows.Controls.Button ZoomOutButton;
+        internal System.Windows.Controls.Button BringToFrontButton;
 
-        internal System.Windows.Controls.Button FitButton;
+        internal System.Windows.Controls.Button SendToBackButton;
 
-        internal System.Windows.Controls.Button ResetButton;
+        internal System.Windows.Controls.Button RemixButton;
 
-        internal System.Windows.Controls.Border StatusBorder;
+        internal System.Windows.Controls.Button StraightenAllButton;
 
-        internal ImagePreviewHost AppHost;
+        internal System.Windows.Controls.Border CanvasBorder;
+
+        internal ImagePreviewHost CollageCanvas;
 
         internal System.Windows.Controls.Border FooterBorder;
 
-        internal System.Windows.Controls.CheckBox AutoRotateCheck;
+        internal System.Windows.Controls.CheckBox LockPicturesCheck;
 
-        internal System.Windows.Controls.CheckBox CenterCheck;
+        internal System.Windows.Controls.CheckBox LockTextCheck;
 
-        internal System.Windows.Controls.Button HelpButton;
+        internal System.Windows.Controls.Button FacebookButton;
 
         internal System.Windows.Controls.Primitives.StatusBar StatusBar;
 
@@ -215,15 +215,15 @@ namespace App.Printing {
             this.pageSizes.Add(new PageSize(7200, 5400, 96, PackedStrings.ReadPackedString(5331), false, false));
             this.pageSizes.Add(new PageSize(9000, 6000, 96, PackedStrings.ReadPackedString(5346), false, false));
 
-            this.drawnItems = new System.Collections.ArrayList();
+            this.shownPageSizes = new System.Collections.ArrayList();
             this.RebuildPageSizeList();
             this.document = new ImageCloudPanel();
             BusyIndicator.Initialize();
             this.InitializeComponent();
             this.InitializeEventHandlers();
-            this.AppHost.OwnerWindow = this;
+            this.CollageCanvas.OwnerWindow = this;
             this.PageSizeCombo.Items.Clear();
-            foreach (PageSize pageSize in this.drawnItems) {
+            foreach (PageSize pageSize in this.shownPageSizes) {
                 System.Windows.Controls.ComboBoxItem item = new System.Windows.Controls.ComboBoxItem();
                 item.Content = pageSize.GetDisplayName();
                 this.PageSizeCombo.Items.Add(item);
@@ -280,7 +280,7 @@ namespace App.Printing {
             this.MainGrid.IsEnabled = false;
         }
 
-        public void EndBusyAndLoad(string message) {
+        public void EndBusy(string message) {
             this.isBusy = false;
             this.MainGrid.IsEnabled = true;
             this.StatusBar.Items.Clear();
@@ -298,8 +298,8 @@ namespace App.Printing {
         }
 
         public void RebuildPageSizeList() {
-            this.drawnItems.Clear();
-            this.drawnItems.AddRange(this.pageSizes);
+            this.shownPageSizes.Clear();
+            this.shownPageSizes.AddRange(this.pageSizes);
         }
 
         private System.Windows.Media.Imaging.RenderTargetBitmap RenderBitmap(int width, int height) {

@@ -24,65 +24,65 @@ namespace App.Printing {
 			// Each branch sets all fourteen controls, so switching layouts never leaves a stale
 			// panel showing. A type matching no branch leaves the visibility unchanged.
 			if (document.LayoutType.Equals (PackedStrings.ReadPackedString (2151))) {
-				OrientationPanel.Visibility = Visibility.Visible;
-				ScalePanel.Visibility = Visibility.Visible;
-				SliderPanel.Visibility = Visibility.Visible;
-				ContrastPanel.Visibility = Visibility.Visible;
-				OptionsPanel.Visibility = Visibility.Collapsed;
-				StatusPanel.Visibility = Visibility.Collapsed;
-				UndoButton.Visibility = Visibility.Visible;
-				RedoButton.Visibility = Visibility.Visible;
-				NextPageButton.Visibility = Visibility.Visible;
-				PreviousPageButton.Visibility = Visibility.Collapsed;
-				ZoomInButton.Visibility = Visibility.Collapsed;
-				ZoomOutButton.Visibility = Visibility.Collapsed;
-				FitButton.Visibility = Visibility.Collapsed;
-				ResetButton.Visibility = Visibility.Collapsed;
+				RowsPanel.Visibility = Visibility.Visible;
+				ColumnsPanel.Visibility = Visibility.Visible;
+				SpacingPanel.Visibility = Visibility.Visible;
+				CornerRadiusPanel.Visibility = Visibility.Visible;
+				SymmetricSplitsPanel.Visibility = Visibility.Collapsed;
+				PhotoFramesPanel.Visibility = Visibility.Collapsed;
+				ShuffleButton.Visibility = Visibility.Visible;
+				RemoveSelectedButton.Visibility = Visibility.Visible;
+				UseAsBackgroundButton.Visibility = Visibility.Visible;
+				PutInCenterButton.Visibility = Visibility.Collapsed;
+				BringToFrontButton.Visibility = Visibility.Collapsed;
+				SendToBackButton.Visibility = Visibility.Collapsed;
+				RemixButton.Visibility = Visibility.Collapsed;
+				StraightenAllButton.Visibility = Visibility.Collapsed;
 			} else if (document.LayoutType.Equals (PackedStrings.ReadPackedString (2160))) {
-				OrientationPanel.Visibility = Visibility.Collapsed;
-				ScalePanel.Visibility = Visibility.Collapsed;
-				SliderPanel.Visibility = Visibility.Collapsed;
-				ContrastPanel.Visibility = Visibility.Collapsed;
-				OptionsPanel.Visibility = Visibility.Collapsed;
-				StatusPanel.Visibility = Visibility.Visible;
-				UndoButton.Visibility = Visibility.Visible;
-				RedoButton.Visibility = Visibility.Visible;
-				NextPageButton.Visibility = Visibility.Collapsed;
-				PreviousPageButton.Visibility = Visibility.Collapsed;
-				ZoomInButton.Visibility = Visibility.Visible;
-				ZoomOutButton.Visibility = Visibility.Visible;
-				FitButton.Visibility = Visibility.Visible;
-				ResetButton.Visibility = Visibility.Visible;
+				RowsPanel.Visibility = Visibility.Collapsed;
+				ColumnsPanel.Visibility = Visibility.Collapsed;
+				SpacingPanel.Visibility = Visibility.Collapsed;
+				CornerRadiusPanel.Visibility = Visibility.Collapsed;
+				SymmetricSplitsPanel.Visibility = Visibility.Collapsed;
+				PhotoFramesPanel.Visibility = Visibility.Visible;
+				ShuffleButton.Visibility = Visibility.Visible;
+				RemoveSelectedButton.Visibility = Visibility.Visible;
+				UseAsBackgroundButton.Visibility = Visibility.Collapsed;
+				PutInCenterButton.Visibility = Visibility.Collapsed;
+				BringToFrontButton.Visibility = Visibility.Visible;
+				SendToBackButton.Visibility = Visibility.Visible;
+				RemixButton.Visibility = Visibility.Visible;
+				StraightenAllButton.Visibility = Visibility.Visible;
 			} else if (document.LayoutType.Equals (PackedStrings.ReadPackedString (1193)) || document.LayoutType.Equals (PackedStrings.ReadPackedString (2169))) {
-				OrientationPanel.Visibility = Visibility.Collapsed;
-				ScalePanel.Visibility = Visibility.Collapsed;
-				SliderPanel.Visibility = Visibility.Visible;
-				ContrastPanel.Visibility = Visibility.Visible;
-				OptionsPanel.Visibility = Visibility.Collapsed;
-				StatusPanel.Visibility = Visibility.Collapsed;
-				UndoButton.Visibility = Visibility.Visible;
-				RedoButton.Visibility = Visibility.Visible;
-				NextPageButton.Visibility = Visibility.Visible;
-				PreviousPageButton.Visibility = Visibility.Collapsed;
-				ZoomInButton.Visibility = Visibility.Collapsed;
-				ZoomOutButton.Visibility = Visibility.Collapsed;
-				FitButton.Visibility = Visibility.Collapsed;
-				ResetButton.Visibility = Visibility.Collapsed;
+				RowsPanel.Visibility = Visibility.Collapsed;
+				ColumnsPanel.Visibility = Visibility.Collapsed;
+				SpacingPanel.Visibility = Visibility.Visible;
+				CornerRadiusPanel.Visibility = Visibility.Visible;
+				SymmetricSplitsPanel.Visibility = Visibility.Collapsed;
+				PhotoFramesPanel.Visibility = Visibility.Collapsed;
+				ShuffleButton.Visibility = Visibility.Visible;
+				RemoveSelectedButton.Visibility = Visibility.Visible;
+				UseAsBackgroundButton.Visibility = Visibility.Visible;
+				PutInCenterButton.Visibility = Visibility.Collapsed;
+				BringToFrontButton.Visibility = Visibility.Collapsed;
+				SendToBackButton.Visibility = Visibility.Collapsed;
+				RemixButton.Visibility = Visibility.Collapsed;
+				StraightenAllButton.Visibility = Visibility.Collapsed;
 			} else if (document.LayoutType.Equals (PackedStrings.ReadPackedString (1217))) {
-				OrientationPanel.Visibility = Visibility.Collapsed;
-				ScalePanel.Visibility = Visibility.Collapsed;
-				SliderPanel.Visibility = Visibility.Visible;
-				ContrastPanel.Visibility = Visibility.Visible;
-				OptionsPanel.Visibility = Visibility.Visible;
-				StatusPanel.Visibility = Visibility.Collapsed;
-				UndoButton.Visibility = Visibility.Visible;
-				RedoButton.Visibility = Visibility.Visible;
-				NextPageButton.Visibility = Visibility.Visible;
-				PreviousPageButton.Visibility = Visibility.Visible;
-				ZoomInButton.Visibility = Visibility.Collapsed;
-				ZoomOutButton.Visibility = Visibility.Collapsed;
-				FitButton.Visibility = Visibility.Collapsed;
-				ResetButton.Visibility = Visibility.Collapsed;
+				RowsPanel.Visibility = Visibility.Collapsed;
+				ColumnsPanel.Visibility = Visibility.Collapsed;
+				SpacingPanel.Visibility = Visibility.Visible;
+				CornerRadiusPanel.Visibility = Visibility.Visible;
+				SymmetricSplitsPanel.Visibility = Visibility.Visible;
+				PhotoFramesPanel.Visibility = Visibility.Collapsed;
+				ShuffleButton.Visibility = Visibility.Visible;
+				RemoveSelectedButton.Visibility = Visibility.Visible;
+				UseAsBackgroundButton.Visibility = Visibility.Visible;
+				PutInCenterButton.Visibility = Visibility.Visible;
+				BringToFrontButton.Visibility = Visibility.Collapsed;
+				SendToBackButton.Visibility = Visibility.Collapsed;
+				RemixButton.Visibility = Visibility.Collapsed;
+				StraightenAllButton.Visibility = Visibility.Collapsed;
 			}
 		}
 
@@ -125,14 +125,14 @@ namespace App.Printing {
 			// RunWorkerCompleted is raised on the thread that started the worker, so the UI
 			// refresh here runs on the UI thread.
 			bw.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs args) => {
-				RefreshPageList ();
-				AppHost.InvalidateVisual();
+				RefreshPhotoList ();
+				CollageCanvas.InvalidateVisual();
 				RefreshEditorControls ();
 				RefreshPageSettings ();
 				UpdateButtonStates ();
-				// Memory is released after the add. EndBusyAndLoad then clears the busy state last.
+				// Memory is released after the add. EndBusy then clears the busy state last.
 				BusyIndicator.ReleaseMemory();
-				EndBusyAndLoad (PackedStrings.ReadPackedString (4790));
+				EndBusy (PackedStrings.ReadPackedString (4790));
 			};
 			bw.RunWorkerAsync();
 		}
@@ -149,8 +149,8 @@ namespace App.Printing {
 
 			document.RemoveItems (indices);
 
-			RefreshPageList ();
-			AppHost.InvalidateVisual();
+			RefreshPhotoList ();
+			CollageCanvas.InvalidateVisual();
 			RefreshEditorControls ();
 			RefreshPageSettings ();
 			UpdateButtonStates ();
@@ -397,16 +397,16 @@ namespace App.Printing {
 			}
 		}
 
-		private void RefreshPageList()
+		private void RefreshPhotoList()
 		{
 			// The list is rebuilt from scratch, so its order always matches document.ImagePaths,
 			// which the removal code depends on.
-			PageList.Items.Clear();
+			PhotoList.Items.Clear();
 			if (document != null) {
 				if (document.ImagePaths != null) {
 					foreach (object o in document.ImagePaths) {
 						String item = (String)o;
-						int x = PageList.Items.Add (item);
+						int x = PhotoList.Items.Add (item);
 					}
 				}
 			}
@@ -448,7 +448,7 @@ namespace App.Printing {
 			// Rows are matched by path, so every copy of a duplicated selected path is removed.
 			// Indices are collected in ascending order.
 			for (int i = 0; i < document.ImagePaths.Count; i++) {
-				if (PageList.SelectedItems.Contains (document.ImagePaths [i])) {
+				if (PhotoList.SelectedItems.Contains (document.ImagePaths [i])) {
 					indices.Add (i);
 				}
 			}
@@ -474,25 +474,25 @@ namespace App.Printing {
 		{
 			// This ignores selection changes raised while the controls are being refreshed, so
 			// changing a control from code does not create a new layout.
-			if (isRefreshPending) {
+			if (isRefreshing) {
 				return;
 			}
 			DrawingView newDocument = null;
 			// Combo indices 0 to 4 map to the cloud, grid and three collage layout types. Choosing
 			// the type already in use leaves newDocument null and changes nothing.
-			if (OrientationCombo.SelectedIndex == 0 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (2160))) {
+			if (CollageTypeCombo.SelectedIndex == 0 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (2160))) {
 				MarkModified ();
 				newDocument = new ImageCloudPanel ();
-			} else if (OrientationCombo.SelectedIndex == 1 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (2151))) {
+			} else if (CollageTypeCombo.SelectedIndex == 1 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (2151))) {
 				MarkModified ();
 				newDocument = new TileGrid ();
-			} else if (OrientationCombo.SelectedIndex == 2 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (1193))) {
+			} else if (CollageTypeCombo.SelectedIndex == 2 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (1193))) {
 				MarkModified ();
 				newDocument = new LayoutStrategy ();
-			} else if (OrientationCombo.SelectedIndex == 3 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (1217))) {
+			} else if (CollageTypeCombo.SelectedIndex == 3 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (1217))) {
 				MarkModified ();
 				newDocument = new CollageLayout ();
-			} else if (OrientationCombo.SelectedIndex == 4 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (2169))) {
+			} else if (CollageTypeCombo.SelectedIndex == 4 && !document.LayoutType.Equals (PackedStrings.ReadPackedString (2169))) {
 				MarkModified ();
 				newDocument = new DiagramEditor ();
 			}
@@ -510,7 +510,7 @@ namespace App.Printing {
 			RefreshEditorControls ();
 			RefreshPageSettings ();
 			UpdateButtonStates ();
-			AppHost.InvalidateVisual();
+			CollageCanvas.InvalidateVisual();
 		}
 
 		private void shuffle(object sender, RoutedEventArgs e)
@@ -518,7 +518,7 @@ namespace App.Printing {
 			MarkModified ();
 			// Shuffling is a reset of the current layout. It counts as a modification.
 			document.Reset ();
-			AppHost.InvalidateVisual();
+			CollageCanvas.InvalidateVisual();
 			RefreshEditorControls ();
 			RefreshPageSettings ();
 			UpdateButtonStates ();
@@ -526,13 +526,13 @@ namespace App.Printing {
 
 		private void changeLockText(object sender, RoutedEventArgs e)
 		{
-			document.LockText = CenterCheck.IsChecked == true;
-			if (CenterCheck.IsChecked == true) {
+			document.LockText = LockTextCheck.IsChecked == true;
+			if (LockTextCheck.IsChecked == true) {
 				// Locking the text clears the caption selection, and -1 means no caption is
 				// selected.
 				document.SelectedTextIndex = -1;
 			}
-			AppHost.InvalidateVisual();
+			CollageCanvas.InvalidateVisual();
 			RefreshEditorControls ();
 			RefreshPageSettings ();
 			UpdateButtonStates ();
