@@ -31,20 +31,20 @@ namespace App.Printing
 		{
 			if (Items.Count > 0)
 			{
-				int num = 0;
+				int largestIndex = 0;
 				ViewportState slot = (ViewportState)Items[0];
-				double num2 = slot.ScaleToFit(Width, Height);
+				double largestSize = slot.ScaleToFit(Width, Height);
 				for (int i = 1; i < Items.Count; i++)
 				{
 					slot = (ViewportState)Items[i];
-					double num3 = slot.ScaleToFit(Width, Height);
-					if (num3 > num2)
+					double size = slot.ScaleToFit(Width, Height);
+					if (size > largestSize)
 					{
-						num2 = num3;
-						num = i;
+						largestSize = size;
+						largestIndex = i;
 					}
 				}
-				return num;
+				return largestIndex;
 			}
 			return -1;
 		}
@@ -54,7 +54,7 @@ namespace App.Printing
 			ViewportState slot = (ViewportState)Items[index];
 			// Split ratio is exactly 0.5 for a compact layout. Otherwise it is 0.4 plus
 			// RandomInt(20)/100, so each rebuild yields a different arrangement.
-			double num = (UsesSymmetricSplits() ? 0.5 : (0.4 + (double)BusyIndicator.RandomInt(20) / 100.0));
+			double ratio = (UsesSymmetricSplits() ? 0.5 : (0.4 + (double)BusyIndicator.RandomInt(20) / 100.0));
 			Rect bounds = slot.Bounds;
 			// The comparison is in page units, so the cell is cut across its longer side. For
 			// example, a 0.5×1.0 cell on a 1000×1500 page is 500 wide and 1500 tall, so its height
@@ -62,11 +62,11 @@ namespace App.Printing
 			// remainder.
 			if (slot.Bounds.Width * Width < slot.Bounds.Height * Height)
 			{
-				slot.Bounds = new Rect(bounds.X, bounds.Y, bounds.Width, bounds.Height * num);
-				return new Rect(bounds.X, bounds.Y + bounds.Height * num, bounds.Width, (1.0 - num) * bounds.Height);
+				slot.Bounds = new Rect(bounds.X, bounds.Y, bounds.Width, bounds.Height * ratio);
+				return new Rect(bounds.X, bounds.Y + bounds.Height * ratio, bounds.Width, (1.0 - ratio) * bounds.Height);
 			}
-			slot.Bounds = new Rect(bounds.X, bounds.Y, bounds.Width * num, bounds.Height);
-			return new Rect(bounds.X + bounds.Width * num, bounds.Y, (1.0 - num) * bounds.Width, bounds.Height);
+			slot.Bounds = new Rect(bounds.X, bounds.Y, bounds.Width * ratio, bounds.Height);
+			return new Rect(bounds.X + bounds.Width * ratio, bounds.Y, (1.0 - ratio) * bounds.Width, bounds.Height);
 		}
 
 		/// <summary>
@@ -77,21 +77,21 @@ namespace App.Printing
 		{
 			if (Items.Count > 0)
 			{
-				double num = width * ((ViewportState)Items[0]).Bounds.Width;
+				double minimum = width * ((ViewportState)Items[0]).Bounds.Width;
 				foreach (ViewportState item in Items)
 				{
-					double num2 = width * item.Bounds.Width;
-					if (num2 < num)
+					double cellWidth = width * item.Bounds.Width;
+					if (cellWidth < minimum)
 					{
-						num = num2;
+						minimum = cellWidth;
 					}
-					double num3 = height * item.Bounds.Height;
-					if (num3 < num)
+					double cellHeight = height * item.Bounds.Height;
+					if (cellHeight < minimum)
 					{
-						num = num3;
+						minimum = cellHeight;
 					}
 				}
-				return num;
+				return minimum;
 			}
 			return 0.0;
 		}
@@ -113,11 +113,11 @@ namespace App.Printing
 		{
 			// A side within 0.001 of the page border gets double padding. Between two cells each
 			// contributes one padding, so the outer margin equals the 2×padding gap between cells.
-			double num = ((slot.Bounds.X >= 0.001) ? padding : (2.0 * padding));
-			double num2 = ((slot.Bounds.X + slot.Bounds.Width <= 0.999) ? padding : (2.0 * padding));
-			double num3 = ((slot.Bounds.Y >= 0.001) ? padding : (2.0 * padding));
-			double num4 = ((slot.Bounds.Y + slot.Bounds.Height <= 0.999) ? padding : (2.0 * padding));
-			return new Rect(slot.Bounds.X * width + num, slot.Bounds.Y * height + num3, slot.Bounds.Width * width - (num + num2), slot.Bounds.Height * height - (num3 + num4));
+			double left = ((slot.Bounds.X >= 0.001) ? padding : (2.0 * padding));
+			double right = ((slot.Bounds.X + slot.Bounds.Width <= 0.999) ? padding : (2.0 * padding));
+			double top = ((slot.Bounds.Y >= 0.001) ? padding : (2.0 * padding));
+			double bottom = ((slot.Bounds.Y + slot.Bounds.Height <= 0.999) ? padding : (2.0 * padding));
+			return new Rect(slot.Bounds.X * width + left, slot.Bounds.Y * height + top, slot.Bounds.Width * width - (left + right), slot.Bounds.Height * height - (top + bottom));
 		}
 
 		/// <summary>
@@ -169,20 +169,20 @@ namespace App.Printing
 			{
 				ItemPositionComparer comparer = new ItemPositionComparer();
 				Items.Sort(comparer);
-				ArrayList arrayList = new ArrayList();
+				ArrayList paths = new ArrayList();
 				foreach (ViewportState item in Items)
 				{
-					arrayList.Add(item.PhotoPath);
+					paths.Add(item.PhotoPath);
 				}
-				ImageNameComparer comparer2 = new ImageNameComparer
+				ImageNameComparer pathComparer = new ImageNameComparer
 				{
 					imageCache = Images
 				};
-				arrayList.Sort(comparer2);
+				paths.Sort(pathComparer);
 				for (int i = 0; i < Items.Count; i++)
 				{
 					ViewportState slot = (ViewportState)Items[i];
-					slot.PhotoPath = (string)arrayList[i];
+					slot.PhotoPath = (string)paths[i];
 					slot.Crop = null;
 				}
 			}
@@ -216,36 +216,36 @@ namespace App.Printing
 			{
 				return;
 			}
-			bool flag = false;
+			bool wasEmpty = false;
 			if (Items.Count <= 0)
 			{
-				flag = true;
+				wasEmpty = true;
 			}
 			// Each new photo splits whichever cell is currently largest.
-			foreach (string item in fileNames)
+			foreach (string path in fileNames)
 			{
-				int num = IndexOfLargest();
+				int largest = IndexOfLargest();
 				ViewportState slot = null;
-				if (num < 0)
+				if (largest < 0)
 				{
 					Rect bounds = new Rect(0.0, 0.0, 1.0, 1.0);
-					slot = new ViewportState(item, bounds);
+					slot = new ViewportState(path, bounds);
 				}
 				else
 				{
-					Rect bounds2 = SplitAreaAt(num);
-					slot = new ViewportState(item, bounds2);
+					Rect remainder = SplitAreaAt(largest);
+					slot = new ViewportState(path, remainder);
 				}
 				Items.Add(slot);
 			}
-			foreach (string item2 in fileNames)
+			foreach (string path in fileNames)
 			{
-				ImagePaths.Add(item2);
-				Images.Add(item2, images[item2]);
+				ImagePaths.Add(path);
+				Images.Add(path, images[path]);
 			}
 			// Names are reordered only for a fresh layout, so adding to an existing one keeps the
 			// user's swaps.
-			if (flag)
+			if (wasEmpty)
 			{
 				ReassignNames();
 			}
@@ -265,20 +265,20 @@ namespace App.Printing
 			{
 				return;
 			}
-			ArrayList arrayList = new ArrayList();
-			foreach (int item2 in indices)
+			ArrayList removedPaths = new ArrayList();
+			foreach (int index in indices)
 			{
-				arrayList.Add(ImagePaths[item2]);
+				removedPaths.Add(ImagePaths[index]);
 			}
-			ArrayList arrayList2 = new ArrayList();
-			foreach (string item3 in ImagePaths)
+			ArrayList remainingPaths = new ArrayList();
+			foreach (string path in ImagePaths)
 			{
-				if (!arrayList.Contains(item3))
+				if (!removedPaths.Contains(path))
 				{
-					arrayList2.Add(item3);
+					remainingPaths.Add(path);
 				}
 			}
-			if (arrayList2.Count <= 0)
+			if (remainingPaths.Count <= 0)
 			{
 				Items.Clear();
 			}
@@ -287,22 +287,22 @@ namespace App.Printing
 				// Cells of removed photos are refilled round-robin from the remaining photos,
 				// starting at a random one. The cell count therefore stays the same until a
 				// rebuild.
-				int num = BusyIndicator.RandomInt(arrayList2.Count);
+				int next = BusyIndicator.RandomInt(remainingPaths.Count);
 				for (int i = 0; i < Items.Count; i++)
 				{
 					ViewportState slot = (ViewportState)Items[i];
-					if (arrayList.Contains(slot.PhotoPath))
+					if (removedPaths.Contains(slot.PhotoPath))
 					{
-						slot.PhotoPath = (string)arrayList2[num % arrayList2.Count];
+						slot.PhotoPath = (string)remainingPaths[next % remainingPaths.Count];
 						slot.Crop = null;
-						num++;
+						next++;
 					}
 				}
 			}
-			foreach (string item4 in arrayList)
+			foreach (string path in removedPaths)
 			{
-				ImagePaths.Remove(item4);
-				Images.Remove(item4);
+				ImagePaths.Remove(path);
+				Images.Remove(path);
 			}
 		}
 
@@ -320,11 +320,11 @@ namespace App.Printing
 				// print resolution.
 				dropShadowEffect.BlurRadius = ShadowBlur * 30.0 * (width / 2400.0);
 				dropShadowEffect.Opacity = 0.7;
-				double num = ShadowXOffset * (width / 2400.0) * 30.0;
-				double num2 = ShadowYOffset * (width / 2400.0) * 30.0;
+				double shadowX = ShadowXOffset * (width / 2400.0) * 30.0;
+				double shadowY = ShadowYOffset * (width / 2400.0) * 30.0;
 				// Converts the atan2 result from radians to degrees.
-				dropShadowEffect.Direction = Math.Atan2(-num2, num) * 57.29577951308232;
-				dropShadowEffect.ShadowDepth = Math.Sqrt(num * num + num2 * num2);
+				dropShadowEffect.Direction = Math.Atan2(-shadowY, shadowX) * 57.29577951308232;
+				dropShadowEffect.ShadowDepth = Math.Sqrt(shadowX * shadowX + shadowY * shadowY);
 				if (highQuality)
 				{
 					dropShadowEffect.RenderingBias = RenderingBias.Quality;
@@ -337,7 +337,7 @@ namespace App.Printing
 			}
 			double rectRadius = ComputeInsetOffset(width, height);
 			double padding = ComputeCellPadding(width, height);
-			double num3 = 1.0;
+			double opacity = 1.0;
 			// While a handle is used in the preview, the selected photo is drawn uncropped and
 			// every other cell is dimmed to 0.2.
 			if (SelectedImageIndex >= 0 && (IsOverPanHandle || IsOverZoomHandle) && !highQuality)
@@ -345,31 +345,31 @@ namespace App.Printing
 				ViewportState slot = (ViewportState)Items[SelectedImageIndex];
 				Rect selectedRect = GetItemRect(slot, padding, width, height);
 				DrawFullImage(containerVisual, GetImage(slot.PhotoPath, highQuality, -1), selectedRect, slot.Crop, 1.0);
-				num3 = 0.2;
+				opacity = 0.2;
 			}
-			Rect rect3 = default(Rect);
+			Rect selectedItemRect = default(Rect);
 			for (int i = 0; i < Items.Count; i++)
 			{
-				ViewportState slot2 = (ViewportState)Items[i];
-				Rect itemRect = GetItemRect(slot2, padding, width, height);
+				ViewportState slot = (ViewportState)Items[i];
+				Rect itemRect = GetItemRect(slot, padding, width, height);
 				if (SelectedImageIndex != i || ((!IsOverPanHandle && !IsOverZoomHandle) || highQuality))
 				{
-					DrawImageItem(containerVisual, slot2.PhotoPath, highQuality, false, itemRect, slot2.Crop, num3, rectRadius);
+					DrawImageItem(containerVisual, slot.PhotoPath, highQuality, false, itemRect, slot.Crop, opacity, rectRadius);
 				}
 				if (highQuality || SelectedImageIndex != i)
 				{
 					continue;
 				}
-				rect3 = itemRect;
-				DrawingVisual drawingVisual = new DrawingVisual();
-				using (DrawingContext drawingContext = drawingVisual.RenderOpen())
+				selectedItemRect = itemRect;
+				DrawingVisual frameVisual = new DrawingVisual();
+				using (DrawingContext frameContext = frameVisual.RenderOpen())
 				{
 					// White frame under a thinner blue one, so the selection shows on both light
 					// and dark photos.
-					drawingContext.DrawRoundedRectangle(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), 2.5), itemRect, rectRadius, rectRadius);
-					drawingContext.DrawRoundedRectangle(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 0, 0, 255)), 1.5), itemRect, rectRadius, rectRadius);
+					frameContext.DrawRoundedRectangle(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), 2.5), itemRect, rectRadius, rectRadius);
+					frameContext.DrawRoundedRectangle(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 0, 0, 255)), 1.5), itemRect, rectRadius, rectRadius);
 				}
-				containerVisual.Children.Add(drawingVisual);
+				containerVisual.Children.Add(frameVisual);
 			}
 			container.Children.Add(containerVisual);
 			if (SelectedImageIndex < 0 || highQuality)
@@ -381,42 +381,42 @@ namespace App.Printing
 			// are drawn.
 			if (IsDragging && !IsOverPanHandle && !IsOverZoomHandle)
 			{
-				Rect rect4 = new Rect(rect3.X + (CurrentPoint.X - PressPoint.X), rect3.Y + (CurrentPoint.Y - PressPoint.Y), rect3.Width, rect3.Height);
-				DrawImageItem(container, selected.PhotoPath, highQuality, false, rect4, selected.Crop, 0.7);
+				Rect dragRect = new Rect(selectedItemRect.X + (CurrentPoint.X - PressPoint.X), selectedItemRect.Y + (CurrentPoint.Y - PressPoint.Y), selectedItemRect.Width, selectedItemRect.Height);
+				DrawImageItem(container, selected.PhotoPath, highQuality, false, dragRect, selected.Crop, 0.7);
 				return;
 			}
 			// During a handle drag only the dragged handle is drawn.
 			if (!IsDragging || IsOverPanHandle)
 			{
-				Point point = PanHandlePosition;
+				Point panHandlePoint = PanHandlePosition;
 				if (IsDragging && IsOverPanHandle)
 				{
-					point.X += CurrentPoint.X - PressPoint.X;
-					point.Y += CurrentPoint.Y - PressPoint.Y;
+					panHandlePoint.X += CurrentPoint.X - PressPoint.X;
+					panHandlePoint.Y += CurrentPoint.Y - PressPoint.Y;
 				}
-				DrawingVisual drawingVisual2 = new DrawingVisual();
-				using (DrawingContext drawingContext2 = drawingVisual2.RenderOpen())
+				DrawingVisual panHandleVisual = new DrawingVisual();
+				using (DrawingContext panHandleContext = panHandleVisual.RenderOpen())
 				{
-					drawingContext2.DrawImage(PanHandleImage, new Rect(point.X, point.Y, PanHandleImage.Width, PanHandleImage.Height));
+					panHandleContext.DrawImage(PanHandleImage, new Rect(panHandlePoint.X, panHandlePoint.Y, PanHandleImage.Width, PanHandleImage.Height));
 				}
-				container.Children.Add(drawingVisual2);
+				container.Children.Add(panHandleVisual);
 			}
 			if (IsDragging && !IsOverZoomHandle)
 			{
 				return;
 			}
-			Point point2 = ZoomHandlePosition;
+			Point zoomHandlePoint = ZoomHandlePosition;
 			if (IsDragging && IsOverZoomHandle)
 			{
-				point2.X += CurrentPoint.X - PressPoint.X;
-				point2.Y += CurrentPoint.Y - PressPoint.Y;
+				zoomHandlePoint.X += CurrentPoint.X - PressPoint.X;
+				zoomHandlePoint.Y += CurrentPoint.Y - PressPoint.Y;
 			}
-			DrawingVisual drawingVisual3 = new DrawingVisual();
-			using (DrawingContext drawingContext3 = drawingVisual3.RenderOpen())
+			DrawingVisual zoomHandleVisual = new DrawingVisual();
+			using (DrawingContext zoomHandleContext = zoomHandleVisual.RenderOpen())
 			{
-				drawingContext3.DrawImage(ZoomHandleImage, new Rect(point2.X, point2.Y, ZoomHandleImage.Width, ZoomHandleImage.Height));
+				zoomHandleContext.DrawImage(ZoomHandleImage, new Rect(zoomHandlePoint.X, zoomHandlePoint.Y, ZoomHandleImage.Width, ZoomHandleImage.Height));
 			}
-			container.Children.Add(drawingVisual3);
+			container.Children.Add(zoomHandleVisual);
 		}
 
 		public override void Reset()
@@ -428,20 +428,20 @@ namespace App.Printing
 				return;
 			}
 			Items.Clear();
-			ArrayList arrayList = GetImagePathsForRebuild();
-			foreach (string item in arrayList)
+			ArrayList paths = GetImagePathsForRebuild();
+			foreach (string path in paths)
 			{
-				int num = IndexOfLargest();
+				int largest = IndexOfLargest();
 				ViewportState slot = null;
-				if (num < 0)
+				if (largest < 0)
 				{
 					Rect bounds = new Rect(0.0, 0.0, 1.0, 1.0);
-					slot = new ViewportState(item, bounds);
+					slot = new ViewportState(path, bounds);
 				}
 				else
 				{
-					Rect bounds2 = SplitAreaAt(num);
-					slot = new ViewportState(item, bounds2);
+					Rect remainder = SplitAreaAt(largest);
+					slot = new ViewportState(path, remainder);
 				}
 				Items.Add(slot);
 			}
@@ -452,10 +452,10 @@ namespace App.Printing
 		{
 			if (SelectedImageIndex >= 0)
 			{
-				int num = ImagePaths.IndexOf(((ViewportState)Items[SelectedImageIndex]).PhotoPath);
-				ArrayList arrayList = new ArrayList();
-				arrayList.Add(num);
-				RemoveItems(arrayList);
+				int pathIndex = ImagePaths.IndexOf(((ViewportState)Items[SelectedImageIndex]).PhotoPath);
+				ArrayList indices = new ArrayList();
+				indices.Add(pathIndex);
+				RemoveItems(indices);
 				ClearSelection();
 				// The rebuild drops the duplicate photos that RemoveItems left in the refilled
 				// cells.
@@ -481,17 +481,17 @@ namespace App.Printing
 			{
 				if (Height > Width)
 				{
-					int num = Height;
+					int oldHeight = Height;
 					Height = Width;
-					Width = num;
+					Width = oldHeight;
 					Reset();
 				}
 			}
 			else if (orientation == 1 && Height < Width)
 			{
-				int num2 = Height;
+				int oldHeight = Height;
 				Height = Width;
-				Width = num2;
+				Width = oldHeight;
 				Reset();
 			}
 		}
@@ -523,11 +523,11 @@ namespace App.Printing
 			if (!IsOverPanHandle && !IsOverZoomHandle)
 			{
 				ClearSelection();
-				int num = HitTestItem(point, width, height);
-				if (num >= 0)
+				int hitIndex = HitTestItem(point, width, height);
+				if (hitIndex >= 0)
 				{
 					OnPictureSelecting();
-					SelectedImageIndex = num;
+					SelectedImageIndex = hitIndex;
 					UpdateHandlePositions(width, height);
 					host.Cursor = Cursors.Hand;
 				}
@@ -555,47 +555,47 @@ namespace App.Printing
 			}
 			double padding = ComputeCellPadding(width, height);
 			ViewportState slot = (ViewportState)Items[SelectedImageIndex];
-			double num = slot.Bounds.Width * width - 2.0 * padding;
-			double num2 = slot.Bounds.Height * height - 2.0 * padding;
+			double cellWidth = slot.Bounds.Width * width - 2.0 * padding;
+			double cellHeight = slot.Bounds.Height * height - 2.0 * padding;
 			if (IsOverPanHandle || IsOverZoomHandle)
 			{
 				// Pan uses the step since the previous move, not the total since the press.
-				double num3 = CurrentPoint.X - PreviousPoint.X;
-				double num4 = CurrentPoint.Y - PreviousPoint.Y;
+				double dx = CurrentPoint.X - PreviousPoint.X;
+				double dy = CurrentPoint.Y - PreviousPoint.Y;
 				Highlight highlight = slot.Crop;
 				BitmapImage image = Images[slot.PhotoPath];
 				if (highlight == null)
 				{
-					highlight = Highlight.Create(image, num, num2);
+					highlight = Highlight.Create(image, cellWidth, cellHeight);
 					ZoomAtPress = highlight.Zoom;
 				}
 				// FitTo runs before and after the change to keep the crop within the image.
 				// ZoomAtPress follows whenever FitTo adjusts the zoom.
-				if (highlight.FitTo(image, num, num2))
+				if (highlight.FitTo(image, cellWidth, cellHeight))
 				{
 					ZoomAtPress = highlight.Zoom;
 				}
 				if (IsOverPanHandle)
 				{
-					highlight.Pan(image, num, num2, num3, num4);
+					highlight.Pan(image, cellWidth, cellHeight, dx, dy);
 				}
 				else if (IsOverZoomHandle)
 				{
 					Rect itemRect = GetItemRect(slot, padding, width, height);
 					Point center = new Point(itemRect.X + itemRect.Width / 2.0, itemRect.Y + itemRect.Height / 2.0);
-					double num5 = BusyIndicator.Distance(center, PressPoint);
-					double num6 = BusyIndicator.Distance(center, CurrentPoint);
+					double pressDistance = BusyIndicator.Distance(center, PressPoint);
+					double currentDistance = BusyIndicator.Distance(center, CurrentPoint);
 					// Zoom is relative to the press. Pressing 100 px from the centre and moving to
 					// 200 px gives ZoomAtPress × 0.5. The result is capped at 1.0, which also covers
 					// a zero current distance.
-					double num7 = ZoomAtPress * (num5 / num6);
-					if (num7 > 1.0)
+					double zoom = ZoomAtPress * (pressDistance / currentDistance);
+					if (zoom > 1.0)
 					{
-						num7 = 1.0;
+						zoom = 1.0;
 					}
-					highlight.Zoom = num7;
+					highlight.Zoom = zoom;
 				}
-				if (highlight.FitTo(image, num, num2))
+				if (highlight.FitTo(image, cellWidth, cellHeight))
 				{
 					ZoomAtPress = highlight.Zoom;
 				}
@@ -613,20 +613,20 @@ namespace App.Printing
 				host.Cursor = Cursors.Arrow;
 				if (!IsOverPanHandle && !IsOverZoomHandle)
 				{
-					int num = HitTestItem(point, width, height);
+					int dropIndex = HitTestItem(point, width, height);
 					// Dropping on another cell swaps photos together with their crops, and the
 					// selection follows the dragged photo.
-					if (num >= 0 && SelectedImageIndex != num)
+					if (dropIndex >= 0 && SelectedImageIndex != dropIndex)
 					{
 						ViewportState slot = (ViewportState)Items[SelectedImageIndex];
-						ViewportState slot2 = (ViewportState)Items[num];
-						string title = slot.PhotoPath;
-						Highlight extra = slot.Crop;
-						slot.PhotoPath = slot2.PhotoPath;
-						slot.Crop = slot2.Crop;
-						slot2.PhotoPath = title;
-						slot2.Crop = extra;
-						SelectedImageIndex = num;
+						ViewportState target = (ViewportState)Items[dropIndex];
+						string photoPath = slot.PhotoPath;
+						Highlight crop = slot.Crop;
+						slot.PhotoPath = target.PhotoPath;
+						slot.Crop = target.Crop;
+						target.PhotoPath = photoPath;
+						target.Crop = crop;
+						SelectedImageIndex = dropIndex;
 					}
 				}
 				UpdateHandlePositions(width, height);
