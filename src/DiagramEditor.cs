@@ -37,123 +37,123 @@ namespace App.Printing
 			if(Items.Count <= 0) return -1;
 			
 			int index = 0;
-			Node mT = (Node)(Items[0]);
-			double mR = mT.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1240)];
+			Node largest = (Node)(Items[0]);
+			double largestSize = largest.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1240)];
 			for(int i=1; i<Items.Count; i++)
 			{
-				Node T = (Node)(Items[i]);
-				double sR = T.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1240)];
-				if(sR>mR)
+				Node node = (Node)(Items[i]);
+				double size = node.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1240)];
+				if(size>largestSize)
 				{
-					mR = sR;
+					largestSize = size;
 					index = i;
 				}
 			}
 			return index;
 		}
 		
-		public System.Collections.ArrayList SplitTile(int whichTile)
+		public System.Collections.ArrayList SplitTile(int index)
 		{			
-			Node T = (Node)(Items[whichTile]);
+			Node tile = (Node)(Items[index]);
 			
-			// For a non-negative Next(), each ratio falls in 0.42..0.58, so neither half gets
+			// For a non-negative NextRandom(), each ratio falls in 0.42..0.58, so neither half gets
 			// thinner than 42% of the tile. A draw of 7 gives 0.49, which puts the cut point 49%
 			// of the way from p1 toward p0.
 			double ratioW = 0.42 + (BusyIndicator.NextRandom()%17)/100.0;
 			double ratioH = 0.42 + (BusyIndicator.NextRandom()%17)/100.0;			
 
-			int vNum = (int)T.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1272)];
-			Point p0 = (Point)T.Corners[0];
-			Point p1 = (Point)T.Corners[1];
-			Point p2 = (Point)T.Corners[2];
-			Point p3 = (Point)T.Corners[3];
+			int orientation = (int)tile.calcSizes(Width, Height)[PackedStrings.ReadPackedString(1272)];
+			Point p0 = (Point)tile.Corners[0];
+			Point p1 = (Point)tile.Corners[1];
+			Point p2 = (Point)tile.Corners[2];
+			Point p3 = (Point)tile.Corners[3];
 			
-			// The parity of vNum picks which pair of opposite edges is cut. Even cuts p0-p1 and
-			// p3-p2; odd cuts p1-p2 and p0-p3.
-			if(vNum%2==0)
+			// The parity of orientation picks which pair of opposite edges is cut. Even cuts p0-p1
+			// and p3-p2; odd cuts p1-p2 and p0-p3.
+			if(orientation%2==0)
 			{
 				Point p12 = new Point(p0.X*ratioW + p1.X*(1-ratioW), p0.Y*ratioW + p1.Y*(1-ratioW));
 				Point p32 = new Point(p2.X*ratioH + p3.X*(1-ratioH), p2.Y*ratioH + p3.Y*(1-ratioH));
 				
-				ArrayList tileLines1 = new ArrayList();
-				tileLines1.Add(p0);
-				tileLines1.Add(p12);
-				tileLines1.Add(p32);
-				tileLines1.Add(p3);
+				ArrayList keptCorners = new ArrayList();
+				keptCorners.Add(p0);
+				keptCorners.Add(p12);
+				keptCorners.Add(p32);
+				keptCorners.Add(p3);
 				// The existing tile is shrunk in place to one half. Only the other half's corners
 				// are returned, listed in the same winding as the original corner list.
-				T.Corners = tileLines1;
+				tile.Corners = keptCorners;
 	
-				ArrayList tileLines2 = new ArrayList();
-				tileLines2.Add(p12);
-				tileLines2.Add(p1);
-				tileLines2.Add(p2);
-				tileLines2.Add(p32);
-				return tileLines2;
+				ArrayList newCorners = new ArrayList();
+				newCorners.Add(p12);
+				newCorners.Add(p1);
+				newCorners.Add(p2);
+				newCorners.Add(p32);
+				return newCorners;
 			}
 			else
 			{
 				Point p12 = new Point(p1.X*ratioW + p2.X*(1-ratioW), p1.Y*ratioW + p2.Y*(1-ratioW));
 				Point p32 = new Point(p3.X*ratioH + p0.X*(1-ratioH), p3.Y*ratioH + p0.Y*(1-ratioH));
 				
-				ArrayList tileLines1 = new ArrayList();
-				tileLines1.Add(p0);
-				tileLines1.Add(p1);
-				tileLines1.Add(p12);
-				tileLines1.Add(p32);
-				T.Corners = tileLines1;
+				ArrayList keptCorners = new ArrayList();
+				keptCorners.Add(p0);
+				keptCorners.Add(p1);
+				keptCorners.Add(p12);
+				keptCorners.Add(p32);
+				tile.Corners = keptCorners;
 				
-				ArrayList tileLines2 = new ArrayList();
-				tileLines2.Add(p2);
-				tileLines2.Add(p3);
-				tileLines2.Add(p32);
-				tileLines2.Add(p12);
-				return tileLines2;
+				ArrayList newCorners = new ArrayList();
+				newCorners.Add(p2);
+				newCorners.Add(p3);
+				newCorners.Add(p32);
+				newCorners.Add(p12);
+				return newCorners;
 			}
 		}
 		
-		public double MinimumNodeValue(double arbWidth, double arbHeight)
+		public double MinimumNodeValue(double width, double height)
 		{
-			// With no tiles this gives 0, which makes both spacing and margin 0.
+			// With no tiles this gives 0, which makes both spacing and corner radius 0.
 			if(Items.Count <= 0) return 0.0;
 
 			Node first = (Node)(Items[0]);
-			double minMaxSideLen = first.calcSizes(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
-			foreach(Node T in Items)
+			double minimum = first.calcSizes(width, height)[PackedStrings.ReadPackedString(1255)];
+			foreach(Node node in Items)
 			{
-				double maxSideLen = T.calcSizes(arbWidth, arbHeight)[PackedStrings.ReadPackedString(1255)];
-				if(maxSideLen<minMaxSideLen)
+				double shortestSide = node.calcSizes(width, height)[PackedStrings.ReadPackedString(1255)];
+				if(shortestSide<minimum)
 				{
-					minMaxSideLen = maxSideLen;
+					minimum = shortestSide;
 				}
 			}
-			return minMaxSideLen;
+			return minimum;
 		}
 		
-		public double ComputeSpacing(double arbWidth, double arbHeight)
+		public double ComputeSpacing(double width, double height)
 		{
 			// With Spacing at 0.06, the spacing is 4.2% of the smallest tile value: 500
 			// gives 21.
-			return MinimumNodeValue(arbWidth, arbHeight)*0.7*Spacing;
+			return MinimumNodeValue(width, height)*0.7*Spacing;
 		}
 		
-		public double ComputeMargin(double arbWidth, double arbHeight)
+		public double ComputeCornerRadius(double width, double height)
 		{
-			return MinimumNodeValue(arbWidth, arbHeight)*CornerRadius;
+			return MinimumNodeValue(width, height)*CornerRadius;
 		}		
 		
-		public int HitTestNode(Point pt, double arbWidth, double arbHeight)
+		public int HitTestNode(Point point, double width, double height)
 		{
-			double mgn = ComputeSpacing(arbWidth, arbHeight);
+			double spacing = ComputeSpacing(width, height);
 			
 			for(int i=0; i<Items.Count; i++)
 			{
-				Node T = (Node)(Items[i]);
-				// The tile is inset by the spacing with no outer margin, so a point in the gap
+				Node tile = (Node)(Items[i]);
+				// The tile is inset by the spacing with no rounded corners, so a point in the gap
 				// between tiles hits nothing and returns -1.
-				Geometry tileGeo = T.getPolyTile(arbWidth, arbHeight, mgn, 0);
+				Geometry outline = tile.getPolyTile(width, height, spacing, 0);
 
-				if(tileGeo.FillContains(pt))
+				if(outline.FillContains(point))
 				{
 					return i;
 				}
@@ -161,26 +161,26 @@ namespace App.Printing
 			return -1;
 		}
 		
-		public void UpdateHandlePositions(double arbWidth, double arbHeight)
+		public void UpdateHandlePositions(double width, double height)
 		{
 			if(SelectedImageIndex<0) return;
 			
-			Node T = (Node)(Items[SelectedImageIndex]);
-			Rect retButtonRect = T.getTileBoundRect();
+			Node tile = (Node)(Items[SelectedImageIndex]);
+			Rect bounds = tile.getTileBoundRect();
 
-			Point posToUse = new Point((retButtonRect.X+retButtonRect.Width/2.0)*arbWidth, (retButtonRect.Y+retButtonRect.Height/2.0)*arbHeight);
+			Point center = new Point((bounds.X+bounds.Width/2.0)*width, (bounds.Y+bounds.Height/2.0)*height);
 			
 			// Handles sit 80 and 120 px right of the tile centre and flip to the left when the
 			// centre is within 160 px of the right edge.
-			if(posToUse.X<arbWidth-160.0)
+			if(center.X<width-160.0)
 			{
-				PanHandlePosition = new Point(posToUse.X+80.0, (posToUse.Y - PanHandleImage.Height/2.0));
-				ZoomHandlePosition = new Point(posToUse.X+120.0, (posToUse.Y - ZoomHandleImage.Height/2.0));
+				PanHandlePosition = new Point(center.X+80.0, (center.Y - PanHandleImage.Height/2.0));
+				ZoomHandlePosition = new Point(center.X+120.0, (center.Y - ZoomHandleImage.Height/2.0));
 			}
 			else
 			{
-				PanHandlePosition = new Point(posToUse.X-80.0, (posToUse.Y - PanHandleImage.Height/2.0));
-				ZoomHandlePosition = new Point(posToUse.X-120.0, (posToUse.Y - ZoomHandleImage.Height/2.0));
+				PanHandlePosition = new Point(center.X-80.0, (center.Y - PanHandleImage.Height/2.0));
+				ZoomHandlePosition = new Point(center.X-120.0, (center.Y - ZoomHandleImage.Height/2.0));
 			}
 		}
 		
@@ -188,26 +188,26 @@ namespace App.Printing
 		{
 			if(Items.Count <= 0) return;
 			
-			NodeComparer tileSort = new NodeComparer();
-			Items.Sort(tileSort);
+			NodeComparer tileComparer = new NodeComparer();
+			Items.Sort(tileComparer);
 			
-			ArrayList tileImgNames = new ArrayList();
-			foreach(Node T in Items)
+			ArrayList paths = new ArrayList();
+			foreach(Node node in Items)
 			{
-				tileImgNames.Add(T.PhotoPath);
+				paths.Add(node.PhotoPath);
 			}
-			ImageNameComparer tileImgNamesComparer = new ImageNameComparer();
-			tileImgNamesComparer.imageCache = Images;
-			tileImgNames.Sort(tileImgNamesComparer);
+			ImageNameComparer pathComparer = new ImageNameComparer();
+			pathComparer.imageCache = Images;
+			paths.Sort(pathComparer);
 			
 			// Tiles and photo paths are sorted independently and the paths are then dealt out in
 			// tile order. Crop is cleared because the stored pan and zoom were sized for the
 			// photo's previous tile.
 			for(int i=0; i<Items.Count; i++)
 			{
-				Node T = (Node)(Items[i]);
-				T.PhotoPath = (string)(tileImgNames[i]);
-				T.Crop = null;
+				Node node = (Node)(Items[i]);
+				node.PhotoPath = (string)(paths[i]);
+				node.Crop = null;
 			}
 		}
 		
@@ -227,95 +227,95 @@ namespace App.Printing
 			return new Node();
 		}
 		
-		public override void AddItems(System.Collections.ArrayList imgNames, System.Collections.Generic.Dictionary<string, BitmapImage> imgBmpDict)
+		public override void AddItems(System.Collections.ArrayList paths, System.Collections.Generic.Dictionary<string, BitmapImage> images)
 		{
 			BeforeStructureChange();
-			if(imgNames == null || imgNames.Count == 0) return;
+			if(paths == null || paths.Count == 0) return;
 			
-			bool TA = false;
+			bool wasEmpty = false;
 			if(Items.Count <= 0)
 			{
-				TA = true;
+				wasEmpty = true;
 			}
 			
-			foreach(string imgN in imgNames)
+			foreach(string path in paths)
 			{
-				int iDtB = FindLargestNodeIndex();
-				Node T = null;
-				if(iDtB<0)
+				int largest = FindLargestNodeIndex();
+				Node tile = null;
+				if(largest<0)
 				{
-					ArrayList tileLs = new ArrayList();
-					tileLs.Add(new Point(0.0, 0.0));
-					tileLs.Add(new Point(1.0, 0.0));
-					tileLs.Add(new Point(1.0, 1.0));
-					tileLs.Add(new Point(0.0, 1.0));
-					T = new Node(imgN, tileLs);
+					ArrayList corners = new ArrayList();
+					corners.Add(new Point(0.0, 0.0));
+					corners.Add(new Point(1.0, 0.0));
+					corners.Add(new Point(1.0, 1.0));
+					corners.Add(new Point(0.0, 1.0));
+					tile = new Node(path, corners);
 				}
 				else
 				{
-					ArrayList tileLs = SplitTile(iDtB);
+					ArrayList corners = SplitTile(largest);
 
-					T = new Node(imgN, tileLs);
+					tile = new Node(path, corners);
 				}
-				Items.Add(T);
+				Items.Add(tile);
 			}
 		 
-			foreach(string imgN in imgNames)
+			foreach(string path in paths)
 			{
-				ImagePaths.Add(imgN);
-				// Every added name must have a bitmap in imgBmpDict, otherwise the indexer throws.
-				Images[imgN] = imgBmpDict[imgN];
+				ImagePaths.Add(path);
+				// Every added name must have a bitmap in images, otherwise the indexer throws.
+				Images[path] = images[path];
 			}
 			
 			// Sorting only happens when the collage started empty, so adding photos to an existing
 			// layout does not reshuffle photos already placed.
-			if(TA)
+			if(wasEmpty)
 			{
 				SortNodes();
 			}
 		}
 		
-		public override void RemoveItems(ArrayList idxs)
+		public override void RemoveItems(ArrayList indices)
 		{
 			BeforeStructureChange();
-			if(idxs == null || idxs.Count == 0 || ImagePaths == null || ImagePaths.Count <= 0) return;
+			if(indices == null || indices.Count == 0 || ImagePaths == null || ImagePaths.Count <= 0) return;
 			
 			// Sorting puts the smallest and largest index at the ends, so the two bounds checks
 			// cover every index. The indices refer to positions in ImagePaths.
-			idxs.Sort();
-			if((int)(idxs[0])>=ImagePaths.Count) return;
-			if((int)(idxs[idxs.Count-1])>=ImagePaths.Count) return;
+			indices.Sort();
+			if((int)(indices[0])>=ImagePaths.Count) return;
+			if((int)(indices[indices.Count-1])>=ImagePaths.Count) return;
 			
-			ArrayList tileNmsToDel = new ArrayList();
+			ArrayList removedPaths = new ArrayList();
 		 
-			foreach(int idx in idxs)
+			foreach(int index in indices)
 			{
-				tileNmsToDel.Add(ImagePaths[idx]);
+				removedPaths.Add(ImagePaths[index]);
 			}
 			
-			ArrayList tileNmsRemained = new ArrayList();
-			foreach(string tn in ImagePaths)
+			ArrayList remainingPaths = new ArrayList();
+			foreach(string path in ImagePaths)
 			{
-				if(!(tileNmsToDel.Contains(tn)))
+				if(!(removedPaths.Contains(path)))
 				{
-					tileNmsRemained.Add(tn);
+					remainingPaths.Add(path);
 				}
 			}
 			
-			if(tileNmsRemained.Count > 0)
+			if(remainingPaths.Count > 0)
 			{
-				int rndIdx = BusyIndicator.NextRandom()%tileNmsRemained.Count;
+				int next = BusyIndicator.NextRandom()%remainingPaths.Count;
 				for(int i=0; i<Items.Count; i++)
 				{
-					Node T = (Node)(Items[i]);
-					if(tileNmsToDel.Contains(T.PhotoPath))
+					Node tile = (Node)(Items[i]);
+					if(removedPaths.Contains(tile.PhotoPath))
 					{
 						// Tiles that lost their photo take the remaining photos round-robin from a
 						// random start, so the tile count is unchanged and one photo may fill
 						// several tiles.
-						T.PhotoPath = (string)(tileNmsRemained[(rndIdx)%tileNmsRemained.Count]);
-						T.Crop = null;
-						rndIdx+=1;
+						tile.PhotoPath = (string)(remainingPaths[(next)%remainingPaths.Count]);
+						tile.Crop = null;
+						next+=1;
 					}
 				}
 			}
@@ -324,14 +324,14 @@ namespace App.Printing
 				// With no photos left, every tile is dropped.
 				Items.Clear();
 			}
-			foreach(string tn in tileNmsToDel)
+			foreach(string path in removedPaths)
 			{
-				ImagePaths.Remove(tn);
-				Images.Remove(tn);
+				ImagePaths.Remove(path);
+				Images.Remove(path);
 			}
 		}
 		
-		public override void RenderItems(ContainerVisual canvas, double arbWidth, double arbHeight, bool isSnapShot)
+		public override void RenderItems(ContainerVisual container, double width, double height, bool highQuality)
 		{
 			if(Items.Count <= 0) return;
 			
@@ -341,14 +341,14 @@ namespace App.Printing
 				DropShadowEffect shadow = new DropShadowEffect();
 				// Shadow sizes are tuned for a 2400-pixel-wide canvas and scale with width. An
 				// offset of 1 gives 30 px at 2400 wide and 15 px at 1200.
-				shadow.BlurRadius = ShadowBlur*30.0*(arbWidth/2400.0);
+				shadow.BlurRadius = ShadowBlur*30.0*(width/2400.0);
 				shadow.Opacity = 0.7;
-				double shadowX = ShadowXOffset*(arbWidth/2400.0)*30.0;
-				double shadowY = ShadowYOffset*(arbWidth/2400.0)*30.0;
+				double shadowX = ShadowXOffset*(width/2400.0)*30.0;
+				double shadowY = ShadowYOffset*(width/2400.0)*30.0;
 				shadow.Direction = Math.Atan2(-shadowY, shadowX)*(180.0/Math.PI);
 				shadow.ShadowDepth = Math.Sqrt(shadowX*shadowX + shadowY*shadowY);
 				// Snapshots use the slower, higher-quality shadow and carry no outline or handles.
-				if(isSnapShot)
+				if(highQuality)
 				{
 					shadow.RenderingBias = RenderingBias.Quality;
 				}
@@ -359,35 +359,35 @@ namespace App.Printing
 				tilesVisual.Effect = shadow;
 			}
 			
-			double outerMgn = ComputeMargin(arbWidth, arbHeight);
-			double innerMgn = ComputeSpacing(arbWidth, arbHeight);
+			double cornerRadius = ComputeCornerRadius(width, height);
+			double spacing = ComputeSpacing(width, height);
 			double tileOpacity = 1.0;
 			// While a handle is being dragged, the focused photo is drawn whole behind the tiles
 			// and every other tile fades to 0.2. The loop below skips the focused tile's clipped
 			// draw.
-			if(SelectedImageIndex >= 0 && (IsOverPanHandle || IsOverZoomHandle) && !isSnapShot)
+			if(SelectedImageIndex >= 0 && (IsOverPanHandle || IsOverZoomHandle) && !highQuality)
 			{
 				Node focused = (Node)(Items[SelectedImageIndex]);
-				Rect focusedRect = focused.calcTileRect(innerMgn, arbWidth, arbHeight);
-				DrawFullImage(tilesVisual, GetImage(focused.PhotoPath, isSnapShot, -1), focusedRect, focused.Crop, 1.0);
+				Rect focusedRect = focused.calcTileRect(spacing, width, height);
+				DrawFullImage(tilesVisual, GetImage(focused.PhotoPath, highQuality, -1), focusedRect, focused.Crop, 1.0);
 				tileOpacity = 0.2;
 			}
 			
 			Rect focusedTileRect = new Rect();
 			for(int i=0; i<Items.Count; i++)
 			{
-				Node T = (Node)(Items[i]);
-				Geometry tileGeo = T.getPolyTile(arbWidth, arbHeight, innerMgn, outerMgn);
+				Node tile = (Node)(Items[i]);
+				Geometry outline = tile.getPolyTile(width, height, spacing, cornerRadius);
 				DrawingVisual tileVisual = new DrawingVisual();
-				tileVisual.Clip = tileGeo;
-				Rect tileRect = T.calcTileRect(innerMgn, arbWidth, arbHeight);
-				if(SelectedImageIndex != i || (!IsOverPanHandle && !IsOverZoomHandle) || isSnapShot)
+				tileVisual.Clip = outline;
+				Rect tileRect = tile.calcTileRect(spacing, width, height);
+				if(SelectedImageIndex != i || (!IsOverPanHandle && !IsOverZoomHandle) || highQuality)
 				{
-					DrawImageItem(tileVisual, T.PhotoPath, isSnapShot, false, tileRect, T.Crop, tileOpacity);
+					DrawImageItem(tileVisual, tile.PhotoPath, highQuality, false, tileRect, tile.Crop, tileOpacity);
 				}
 				tilesVisual.Children.Add(tileVisual);
 				
-				if(!isSnapShot && SelectedImageIndex == i)
+				if(!highQuality && SelectedImageIndex == i)
 				{
 					focusedTileRect = tileRect;
 					DrawingVisual borderVisual = new DrawingVisual();
@@ -395,56 +395,56 @@ namespace App.Printing
 					{
 						// The wide white stroke under the narrow blue one keeps the outline
 						// visible on both dark and light photos.
-						dc.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), 2.5), tileGeo);
-						dc.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 0, 0, 255)), 1.5), tileGeo);
+						dc.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)), 2.5), outline);
+						dc.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(255, 0, 0, 255)), 1.5), outline);
 					}
 					tilesVisual.Children.Add(borderVisual);
 				}
 			}
-			canvas.Children.Add(tilesVisual);
+			container.Children.Add(tilesVisual);
 			
-			if(SelectedImageIndex >= 0 && !isSnapShot)
+			if(SelectedImageIndex >= 0 && !highQuality)
 			{
-				Node F = (Node)(Items[SelectedImageIndex]);
+				Node selected = (Node)(Items[SelectedImageIndex]);
 				double dragX = CurrentPoint.X - PressPoint.X;
 				double dragY = CurrentPoint.Y - PressPoint.Y;
 				if(IsDragging && !IsOverPanHandle && !IsOverZoomHandle)
 				{
 					Rect dragRect = new Rect(focusedTileRect.X + dragX, focusedTileRect.Y + dragY, focusedTileRect.Width, focusedTileRect.Height);
-					DrawImageItem(canvas, F.PhotoPath, isSnapShot, false, dragRect, F.Crop, 0.7);
+					DrawImageItem(container, selected.PhotoPath, highQuality, false, dragRect, selected.Crop, 0.7);
 					// During a tile drag only the photo preview is drawn, at 0.7 opacity, and the
 					// handles are left out.
 					return;
 				}
 				if(!IsDragging || IsOverPanHandle)
 				{
-					Point deletePos = PanHandlePosition;
+					Point panHandlePoint = PanHandlePosition;
 					if(IsDragging && IsOverPanHandle)
 					{
-						deletePos.X = deletePos.X + dragX;
-						deletePos.Y = deletePos.Y + dragY;
+						panHandlePoint.X = panHandlePoint.X + dragX;
+						panHandlePoint.Y = panHandlePoint.Y + dragY;
 					}
-					DrawingVisual deleteVisual = new DrawingVisual();
-					using(DrawingContext dc = deleteVisual.RenderOpen())
+					DrawingVisual panHandleVisual = new DrawingVisual();
+					using(DrawingContext dc = panHandleVisual.RenderOpen())
 					{
-						dc.DrawImage(PanHandleImage, new Rect(deletePos.X, deletePos.Y, PanHandleImage.Width, PanHandleImage.Height));
+						dc.DrawImage(PanHandleImage, new Rect(panHandlePoint.X, panHandlePoint.Y, PanHandleImage.Width, PanHandleImage.Height));
 					}
-					canvas.Children.Add(deleteVisual);
+					container.Children.Add(panHandleVisual);
 				}
 				if(!IsDragging || IsOverZoomHandle)
 				{
-					Point twistPos = ZoomHandlePosition;
+					Point zoomHandlePoint = ZoomHandlePosition;
 					if(IsDragging && IsOverZoomHandle)
 					{
-						twistPos.X = twistPos.X + dragX;
-						twistPos.Y = twistPos.Y + dragY;
+						zoomHandlePoint.X = zoomHandlePoint.X + dragX;
+						zoomHandlePoint.Y = zoomHandlePoint.Y + dragY;
 					}
-					DrawingVisual twistVisual = new DrawingVisual();
-					using(DrawingContext dc = twistVisual.RenderOpen())
+					DrawingVisual zoomHandleVisual = new DrawingVisual();
+					using(DrawingContext dc = zoomHandleVisual.RenderOpen())
 					{
-						dc.DrawImage(ZoomHandleImage, new Rect(twistPos.X, twistPos.Y, ZoomHandleImage.Width, ZoomHandleImage.Height));
+						dc.DrawImage(ZoomHandleImage, new Rect(zoomHandlePoint.X, zoomHandlePoint.Y, ZoomHandleImage.Width, ZoomHandleImage.Height));
 					}
-					canvas.Children.Add(twistVisual);
+					container.Children.Add(zoomHandleVisual);
 				}
 			}
 		}
@@ -457,27 +457,27 @@ namespace App.Printing
 			// Every tile is re-split from scratch with fresh random ratios, so each rebuild gives
 			// a new layout. The early return keeps an empty collage empty.
 			Items.Clear();
-			ArrayList imgNames = GetImagePathsForRebuild();
-			foreach(string imgN in imgNames)
+			ArrayList paths = GetImagePathsForRebuild();
+			foreach(string path in paths)
 			{
-				int iDtB = FindLargestNodeIndex();
-				Node T = null;
-				if(iDtB<0)
+				int largest = FindLargestNodeIndex();
+				Node tile = null;
+				if(largest<0)
 				{
-					ArrayList tileLs = new ArrayList();
-					tileLs.Add(new Point(0.0, 0.0));
-					tileLs.Add(new Point(1.0, 0.0));
-					tileLs.Add(new Point(1.0, 1.0));
-					tileLs.Add(new Point(0.0, 1.0));
-					T = new Node(imgN, tileLs);
+					ArrayList corners = new ArrayList();
+					corners.Add(new Point(0.0, 0.0));
+					corners.Add(new Point(1.0, 0.0));
+					corners.Add(new Point(1.0, 1.0));
+					corners.Add(new Point(0.0, 1.0));
+					tile = new Node(path, corners);
 				}
 				else
 				{
-					ArrayList tileLs = SplitTile(iDtB);
+					ArrayList corners = SplitTile(largest);
 
-					T = new Node(imgN, tileLs);
+					tile = new Node(path, corners);
 				}
-				Items.Add(T);
+				Items.Add(tile);
 			}
 			SortNodes();
 		}
@@ -486,10 +486,10 @@ namespace App.Printing
 		{
 			if(SelectedImageIndex >= 0)
 			{
-				int innerIndex = ImagePaths.IndexOf(((Node)(Items[SelectedImageIndex])).PhotoPath);
-				ArrayList idxs = new ArrayList();
-				idxs.Add(innerIndex);
-				RemoveItems(idxs);
+				int pathIndex = ImagePaths.IndexOf(((Node)(Items[SelectedImageIndex])).PhotoPath);
+				ArrayList indices = new ArrayList();
+				indices.Add(pathIndex);
+				RemoveItems(indices);
 				ClearSelection();
 				Reset();
 			}
@@ -504,178 +504,177 @@ namespace App.Printing
 			}
 		}
 		
-		public override void Transpose(int margOption)
+		public override void Transpose(int orientation)
 		{
 			BeforeStructureChange();
-			if(margOption==0)
+			if(orientation==0)
 			{
 				// Swapping Width and Height turns the page. Option 0 makes Height the smaller one
 				// and option 1 the larger, and the rebuild only happens when a swap took place.
 				if(Height>Width)
 				{
-					int tmpSwp = Height;
+					int oldHeight = Height;
 					Height = Width;
-					Width = tmpSwp;
+					Width = oldHeight;
 					Reset();
 					return;
 				}
 			}
-			else if(margOption==1)
+			else if(orientation==1)
 			{
 				if(Height<Width)
 				{
-					int tmpSwp = Height;
+					int oldHeight = Height;
 					Height = Width;
-					Width = tmpSwp;
+					Width = oldHeight;
 					Reset();
 					return;
 				}
 			}
 		}
 		
-		public override void OnPointerDown(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		public override void OnPointerDown(ImagePreviewHost host, Point point, double width, double height)
 		{
-			PressPoint = mousePosWithinLine;
-			PreviousPoint = mousePosWithinLine;
-			CurrentPoint = mousePosWithinLine;
+			PressPoint = point;
+			PreviousPoint = point;
+			CurrentPoint = point;
 			IsOverPanHandle = false;
 			IsOverZoomHandle = false;
 
 			if(SelectedImageIndex >= 0)
 			{
-				Rect deleteButtonRect = new Rect(PanHandlePosition.X, PanHandlePosition.Y, PanHandleImage.Width, PanHandleImage.Height);
-				Rect twistButtonRect = new Rect(ZoomHandlePosition.X, ZoomHandlePosition.Y, ZoomHandleImage.Width, ZoomHandleImage.Height);
+				Rect panHandleRect = new Rect(PanHandlePosition.X, PanHandlePosition.Y, PanHandleImage.Width, PanHandleImage.Height);
+				Rect zoomHandleRect = new Rect(ZoomHandlePosition.X, ZoomHandlePosition.Y, ZoomHandleImage.Width, ZoomHandleImage.Height);
 				// Handles are tested before tiles, so a handle lying over a tile takes the press.
-				if(deleteButtonRect.Contains(PressPoint))
+				if(panHandleRect.Contains(PressPoint))
 				{
 					IsOverPanHandle = true;
 					IsOverZoomHandle = false;
-					opt.Cursor = Cursors.Hand;
+					host.Cursor = Cursors.Hand;
 				}
-				else if(twistButtonRect.Contains(PressPoint))
+				else if(zoomHandleRect.Contains(PressPoint))
 				{
 					IsOverPanHandle = false;
 					IsOverZoomHandle = true;
-					opt.Cursor = Cursors.Hand;
+					host.Cursor = Cursors.Hand;
 				}
 			}
 			
 			if(!IsOverPanHandle && !IsOverZoomHandle)
 			{
 				ClearSelection();
-				int pt = HitTestNode(mousePosWithinLine, arbWidth, arbHeight);
-				if(pt >= 0)
+				int hitIndex = HitTestNode(point, width, height);
+				if(hitIndex >= 0)
 				{
 					OnPictureSelecting();
-					SelectedImageIndex = pt;
-					UpdateHandlePositions(arbWidth, arbHeight);
-					opt.Cursor = Cursors.Hand;
+					SelectedImageIndex = hitIndex;
+					UpdateHandlePositions(width, height);
+					host.Cursor = Cursors.Hand;
 				}
 			}
 			
 			if(SelectedImageIndex >= 0)
 			{
-				SerializableState T = (SerializableState)(Items[SelectedImageIndex]);
-				if(T.Crop != null)
+				SerializableState selected = (SerializableState)(Items[SelectedImageIndex]);
+				if(selected.Crop != null)
 				{
 					// This value is the baseline the zoom handle scales from for the whole drag.
-					ZoomAtPress = T.Crop.Zoom;
+					ZoomAtPress = selected.Crop.Zoom;
 				}
 			}
 		}
 		
-		public override void OnPointerMove(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		public override void OnPointerMove(ImagePreviewHost host, Point point, double width, double height)
 		{
 			IsDragging = true;
-			// The previous move position becomes the reference, so tdiffX and tdiffY below are
-			// per-event deltas. The zoom handle instead measures from PressPoint, the
-			// press point.
+			// The previous move position becomes the reference, so dx and dy below are per-event
+			// deltas. The zoom handle instead measures from PressPoint, the press point.
 			PreviousPoint = CurrentPoint;
-			CurrentPoint = mousePosWithinLine;
+			CurrentPoint = point;
 			if(SelectedImageIndex >= 0)
 			{
-				double old_tMgn = ComputeSpacing(arbWidth, arbHeight);
-				Node T = (Node)(Items[SelectedImageIndex]);
-				Rect oriTileBndRect = T.getTileBoundRect();
+				double spacing = ComputeSpacing(width, height);
+				Node tile = (Node)(Items[SelectedImageIndex]);
+				Rect bounds = tile.getTileBoundRect();
 				// This is the tile size in pixels less the spacing on both sides, the area the
 				// photo has to fill.
-				double profileWidth = oriTileBndRect.Width*arbWidth - 2.0*old_tMgn;
-				double profileHeight = T.getTileBoundRect().Height*arbHeight - 2.0*old_tMgn;
+				double cellWidth = bounds.Width*width - 2.0*spacing;
+				double cellHeight = tile.getTileBoundRect().Height*height - 2.0*spacing;
 				if(IsOverPanHandle || IsOverZoomHandle)
 				{
-					double tdiffX = CurrentPoint.X-PreviousPoint.X;
-					double tdiffY = CurrentPoint.Y-PreviousPoint.Y;
-					Highlight T_tileImageData = T.Crop;
-					BitmapImage tileBmp = Images[T.PhotoPath];
-					if(T_tileImageData == null)
+					double dx = CurrentPoint.X-PreviousPoint.X;
+					double dy = CurrentPoint.Y-PreviousPoint.Y;
+					Highlight crop = tile.Crop;
+					BitmapImage image = Images[tile.PhotoPath];
+					if(crop == null)
 					{
-						T_tileImageData = Highlight.Create(tileBmp, profileWidth, profileHeight);
-						ZoomAtPress = T_tileImageData.Zoom;
+						crop = Highlight.Create(image, cellWidth, cellHeight);
+						ZoomAtPress = crop.Zoom;
 					}
 
-					if(T_tileImageData.FitTo(tileBmp, profileWidth, profileHeight))
+					if(crop.FitTo(image, cellWidth, cellHeight))
 					{
-						ZoomAtPress = T_tileImageData.Zoom;
+						ZoomAtPress = crop.Zoom;
 					}
 					if(IsOverPanHandle)
 					{
-						T_tileImageData.Pan(tileBmp, profileWidth, profileHeight, tdiffX, tdiffY);
+						crop.Pan(image, cellWidth, cellHeight, dx, dy);
 					}
 					else if(IsOverZoomHandle)
 					{
-						Rect oriTileRect = T.calcTileRect(old_tMgn, arbWidth, arbHeight);
-						Point tileCntr = new Point(oriTileRect.X+oriTileRect.Width/2.0, oriTileRect.Y+oriTileRect.Height/2.0);
-						double oriDis = BusyIndicator.Distance(tileCntr, PressPoint);
-						double newDis = BusyIndicator.Distance(tileCntr, CurrentPoint);
+						Rect tileRect = tile.calcTileRect(spacing, width, height);
+						Point center = new Point(tileRect.X+tileRect.Width/2.0, tileRect.Y+tileRect.Height/2.0);
+						double pressDistance = BusyIndicator.Distance(center, PressPoint);
+						double currentDistance = BusyIndicator.Distance(center, CurrentPoint);
 						// Scales the value captured at press by how far the pointer now is from
 						// the tile centre compared with the press point, capped at 1.0. Dragging
 						// outward lowers it: a baseline of 0.8 with the distance going from 100 to
 						// 200 gives 0.4.
-						double tmpRotDeg = ZoomAtPress*(oriDis/newDis);
-						if(tmpRotDeg>1.0) tmpRotDeg = 1.0;
-						T_tileImageData.Zoom = tmpRotDeg;
+						double zoom = ZoomAtPress*(pressDistance/currentDistance);
+						if(zoom>1.0) zoom = 1.0;
+						crop.Zoom = zoom;
 					}
-					if(T_tileImageData.FitTo(tileBmp, profileWidth, profileHeight))
+					if(crop.FitTo(image, cellWidth, cellHeight))
 					{
-						ZoomAtPress = T_tileImageData.Zoom;
+						ZoomAtPress = crop.Zoom;
 					}
-					((SerializableState)(Items[SelectedImageIndex])).Crop = T_tileImageData;
+					((SerializableState)(Items[SelectedImageIndex])).Crop = crop;
 				}
 			}
 		}
 		
-		public override void OnPointerUp(ImagePreviewHost opt, Point mousePosWithinLine, double arbWidth, double arbHeight)
+		public override void OnPointerUp(ImagePreviewHost host, Point point, double width, double height)
 		{
 			IsDragging = false;
 			PreviousPoint = CurrentPoint;
-			CurrentPoint = mousePosWithinLine;
+			CurrentPoint = point;
 			if(SelectedImageIndex >= 0)
 			{
-				opt.Cursor = Cursors.Arrow;
+				host.Cursor = Cursors.Arrow;
 				if(!IsOverPanHandle && !IsOverZoomHandle)
 				{
-					int pt = HitTestNode(mousePosWithinLine, arbWidth, arbHeight);
+					int dropIndex = HitTestNode(point, width, height);
 					// Dropping on another tile swaps photo and pan/zoom data between the two
 					// tiles. Focus then moves to the drop target, so the selection follows the
 					// dragged photo.
-					if(pt >= 0 && SelectedImageIndex != pt)
+					if(dropIndex >= 0 && SelectedImageIndex != dropIndex)
 					{
-						Node End = (Node)(Items[SelectedImageIndex]);
-						Node Start = (Node)(Items[pt]);
+						Node dragged = (Node)(Items[SelectedImageIndex]);
+						Node target = (Node)(Items[dropIndex]);
 
-						string endTileImageFileName = End.PhotoPath;
-						Highlight endTileImageData = End.Crop;
+						string photoPath = dragged.PhotoPath;
+						Highlight crop = dragged.Crop;
 						
-						End.PhotoPath = Start.PhotoPath;
-						End.Crop = Start.Crop;
+						dragged.PhotoPath = target.PhotoPath;
+						dragged.Crop = target.Crop;
 						
-						Start.PhotoPath = endTileImageFileName;
-						Start.Crop = endTileImageData;
+						target.PhotoPath = photoPath;
+						target.Crop = crop;
 						
-						SelectedImageIndex = pt;
+						SelectedImageIndex = dropIndex;
 					}
 				}
-				UpdateHandlePositions(arbWidth, arbHeight);
+				UpdateHandlePositions(width, height);
 			}
 			// The handle flags are cleared on release, so the next render shows both handles
 			// again.
