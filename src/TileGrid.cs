@@ -36,23 +36,23 @@ namespace App.Printing {
             }
         }
 
-        public int GetCellIndexAt(Point pt, double W, double H) {
-            double sizeOfBlockW = W / Columns;
-            double sizeOfBlockH = H / Rows;
+        public int GetCellIndexAt(Point point, double width, double height) {
+            double sizeOfBlockW = width / Columns;
+            double sizeOfBlockH = height / Rows;
 
             // The margin is Spacing of the smaller raw cell side, and there are Columns +
-            // 1 and Rows + 1 gaps. For example, W=1000, H=600 in 4x2 gives a margin of
+            // 1 and Rows + 1 gaps. For example, width=1000, height=600 in 4x2 gives a margin of
             // 0.06*250=15, cells of (1000-5*15)/4=231.25 by (600-3*15)/2=277.5.
             double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * Spacing : sizeOfBlockH * Spacing;
 
-            sizeOfBlockW = (W - (Columns + 1) * margin) / Columns;
-            sizeOfBlockH = (H - (Rows + 1) * margin) / Rows;
+            sizeOfBlockW = (width - (Columns + 1) * margin) / Columns;
+            sizeOfBlockH = (height - (Rows + 1) * margin) / Rows;
 
             int row = -1;
             for (int i = 0; i < Rows; i++) {
                 // The bounds are strict, so a point in a margin or exactly on a cell edge matches
                 // no row and the method returns -1.
-                if (pt.Y > (i * sizeOfBlockH + (i + 1) * margin) && pt.Y < ((i + 1) * sizeOfBlockH + (i + 1) * margin)) {
+                if (point.Y > (i * sizeOfBlockH + (i + 1) * margin) && point.Y < ((i + 1) * sizeOfBlockH + (i + 1) * margin)) {
                     row = i;
                     break;
                 }
@@ -60,7 +60,7 @@ namespace App.Printing {
 
             int col = -1;
             for (int i = 0; i < Columns; i++) {
-                if (pt.X > (i * sizeOfBlockW + (i + 1) * margin) && pt.X < ((i + 1) * sizeOfBlockW + (i + 1) * margin)) {
+                if (point.X > (i * sizeOfBlockW + (i + 1) * margin) && point.X < ((i + 1) * sizeOfBlockW + (i + 1) * margin)) {
                     col = i;
                     break;
                 }
@@ -73,17 +73,17 @@ namespace App.Printing {
                 return -1;
         }
         
-        public void PositionHandles(double W, double H) {
+        public void PositionHandles(double width, double height) {
             if (SelectedImageIndex < 0)
                 return;
 
-            double sizeOfBlockW = W / Columns;
-            double sizeOfBlockH = H / Rows;
+            double sizeOfBlockW = width / Columns;
+            double sizeOfBlockH = height / Rows;
 
             double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * Spacing : sizeOfBlockH * Spacing;
 
-            sizeOfBlockW = (W - (Columns + 1) * margin) / Columns;
-            sizeOfBlockH = (H - (Rows + 1) * margin) / Rows;
+            sizeOfBlockW = (width - (Columns + 1) * margin) / Columns;
+            sizeOfBlockH = (height - (Rows + 1) * margin) / Rows;
             
             int row = SelectedImageIndex / Columns;
             int col = SelectedImageIndex % Columns;
@@ -94,7 +94,7 @@ namespace App.Printing {
             // The handles go on the side of the cell facing the canvas centre, 40 and 80 px beyond
             // its edge, and are centred vertically on the cell. For example, a cell centred at
             // x=125 and 231.25 wide puts the pan handle at 125+115.6+40=280.6.
-            if (buttonPosition.X < W / 2) {
+            if (buttonPosition.X < width / 2) {
                 PanHandlePosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 40, buttonPosition.Y - PanHandleImage.Height / 2);
                 ZoomHandlePosition = new Point(buttonPosition.X + sizeOfBlockW / 2 + 80, buttonPosition.Y - ZoomHandleImage.Height / 2);
             }
@@ -127,12 +127,12 @@ namespace App.Printing {
             return new StringState();
         }
 
-        public override void AddItems(ArrayList pictureforCollage, Dictionary<string, BitmapImage> cache) {
+        public override void AddItems(ArrayList paths, Dictionary<string, BitmapImage> images) {
             BeforeStructureChange();
-            if (pictureforCollage == null || pictureforCollage.Count <= 0)
+            if (paths == null || paths.Count <= 0)
                 return;
 
-            int totalNumberOfPictures = ImagePaths.Count + pictureforCollage.Count;
+            int totalNumberOfPictures = ImagePaths.Count + paths.Count;
 
             if (Rows * Columns < totalNumberOfPictures) {
                 // Alternates between adding a row and adding a column until every picture has a
@@ -154,7 +154,7 @@ namespace App.Printing {
             }
 
             ArrayList urlList = new ArrayList();
-            foreach (string s in pictureforCollage)
+            foreach (string s in paths)
                 urlList.Add(s);
 
             // First fill of an empty collage: the new URLs are cycled over all cells. For example,
@@ -192,7 +192,7 @@ namespace App.Printing {
                         seenUrls.Add(url);
                 }
 
-                int numberOfReplacements = pictureforCollage.Count * copiesPerPicture;
+                int numberOfReplacements = paths.Count * copiesPerPicture;
                 // Spreads the new pictures over the surplus positions at a fixed step, rounded
                 // down. For example, 12 duplicate positions and 4 replacements give step 3, so
                 // positions 0, 3, 6 and 9 of the duplicate list are overwritten.
@@ -204,11 +204,11 @@ namespace App.Printing {
             }
 
             // Runs last because the grid growth and the branch above depend on the old
-            // ImagePaths count. Every new URL must be a key in cache, because the Dictionary
+            // ImagePaths count. Every new URL must be a key in images, because the Dictionary
             // indexer throws for a missing key.
-            foreach (string s in pictureforCollage) {
+            foreach (string s in paths) {
                 ImagePaths.Add(s);
-                Images.Add(s, cache[s]);
+                Images.Add(s, images[s]);
             }
         }
 
@@ -263,7 +263,7 @@ namespace App.Printing {
             }
         }
 
-        public override void RenderItems(ContainerVisual renderTarget, double w, double h, bool isForSaving) {
+        public override void RenderItems(ContainerVisual container, double width, double height, bool highQuality) {
             if (Rows == 0 || Columns == 0)
                 return;
 
@@ -271,48 +271,48 @@ namespace App.Printing {
             if (DrawShadow) {
                 DropShadowEffect dropShadowEffect = new DropShadowEffect();
                 // The shadow is scaled to a 2400-wide canvas, with both offsets scaled by width.
-                // For example, w=1200 and offsets 1,1 give shadowX=shadowY=15, Direction -45 and
-                // ShadowDepth about 21.2.
-                dropShadowEffect.BlurRadius = ShadowBlur * 30 * (w / 2400);
+                // For example, width=1200 and offsets 1,1 give shadowX=shadowY=15, Direction -45
+                // and ShadowDepth about 21.2.
+                dropShadowEffect.BlurRadius = ShadowBlur * 30 * (width / 2400);
                 dropShadowEffect.Opacity = 0.7;
-                double shadowX = ShadowXOffset * (w / 2400) * 30;
-                double shadowY = ShadowYOffset * (w / 2400) * 30;
+                double shadowX = ShadowXOffset * (width / 2400) * 30;
+                double shadowY = ShadowYOffset * (width / 2400) * 30;
                 dropShadowEffect.Direction = Math.Atan2(-shadowY, shadowX) * 180 / Math.PI;
                 dropShadowEffect.ShadowDepth = Math.Sqrt((shadowX * shadowX) + (shadowY * shadowY));
 
-                if (isForSaving)
+                if (highQuality)
                     dropShadowEffect.RenderingBias = RenderingBias.Quality;
                 else
                     dropShadowEffect.RenderingBias = RenderingBias.Performance;
 
                 // The effect sits on the cell container only. The handles and the dragged copy are
-                // added to renderTarget directly and get no shadow.
+                // added to container directly and get no shadow.
                 containerVisual.Effect = dropShadowEffect;
             }
 
-            double sizeOfBlockW = w / Columns;
-            double sizeOfBlockH = h / Rows;
+            double sizeOfBlockW = width / Columns;
+            double sizeOfBlockH = height / Rows;
 
             double cornerRadius = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * CornerRadius : sizeOfBlockH * CornerRadius;
             double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * Spacing : sizeOfBlockH * Spacing;
 
-            sizeOfBlockW = (w - (Columns + 1) * margin) / Columns;
-            sizeOfBlockH = (h - (Rows + 1) * margin) / Rows;
+            sizeOfBlockW = (width - (Columns + 1) * margin) / Columns;
+            sizeOfBlockH = (height - (Rows + 1) * margin) / Rows;
             
-            double dashThickness = 1;
+            double opacity = 1;
 
             // While a handle is held on screen, the selected photo is drawn first through
             // DrawFullImage. The loop below skips its cell, and every other cell gets
-            // dashThickness 0.2 instead of 1.
+            // opacity 0.2 instead of 1.
             if (SelectedImageIndex >= 0) {
                 if (IsOverPanHandle || IsOverZoomHandle) {
-                    if (!isForSaving) {
+                    if (!highQuality) {
                         int row = SelectedImageIndex / Columns;
                         int col = SelectedImageIndex % Columns;
                         Rect r = new Rect((col * sizeOfBlockW + (col + 1) * margin), (row * sizeOfBlockH + (row + 1) * margin), sizeOfBlockW, sizeOfBlockH);
 
-                        DrawFullImage(containerVisual, GetImage(((StringState)Items[SelectedImageIndex]).PhotoPath, isForSaving, -1), r, ((StringState)Items[SelectedImageIndex]).Crop, 1);
-                        dashThickness = 0.2;
+                        DrawFullImage(containerVisual, GetImage(((StringState)Items[SelectedImageIndex]).PhotoPath, highQuality, -1), r, ((StringState)Items[SelectedImageIndex]).Crop, 1);
+                        opacity = 0.2;
                     }
                 }
             }
@@ -322,10 +322,10 @@ namespace App.Printing {
             for (int j = 0; j < Rows; j++) {
                 for (int i = 0; i < Columns; i++) {
                     Rect r = new Rect((i * sizeOfBlockW + (i + 1) * margin), (j * sizeOfBlockH + (j + 1) * margin), sizeOfBlockW, sizeOfBlockH);
-                    if (SelectedImageIndex != (j * Columns + i) || !(IsOverPanHandle || IsOverZoomHandle) || isForSaving) {
-                        DrawImageItem(containerVisual, ((StringState)Items[j * Columns + i]).PhotoPath, isForSaving, false, r, ((StringState)Items[j * Columns + i]).Crop, dashThickness, cornerRadius);
+                    if (SelectedImageIndex != (j * Columns + i) || !(IsOverPanHandle || IsOverZoomHandle) || highQuality) {
+                        DrawImageItem(containerVisual, ((StringState)Items[j * Columns + i]).PhotoPath, highQuality, false, r, ((StringState)Items[j * Columns + i]).Crop, opacity, cornerRadius);
                     }
-                    if (!isForSaving && SelectedImageIndex == (j * Columns + i)) {
+                    if (!highQuality && SelectedImageIndex == (j * Columns + i)) {
                         groupRectangle = r;
                         DrawingVisual dv = new DrawingVisual();
                         using (DrawingContext dc = dv.RenderOpen()) {
@@ -349,9 +349,9 @@ namespace App.Printing {
                 }
             }
 
-            int index = renderTarget.Children.Add(containerVisual);
+            int index = container.Children.Add(containerVisual);
 
-            if (SelectedImageIndex >= 0 && !isForSaving) {
+            if (SelectedImageIndex >= 0 && !highQuality) {
                 // During a cell drag, a copy of the photo follows the pointer offset from the
                 // press point. Handles are not drawn meanwhile.
                 if (IsDragging && !IsOverPanHandle && !IsOverZoomHandle) {
@@ -360,7 +360,7 @@ namespace App.Printing {
                                         groupRectangle.Width,
                                         groupRectangle.Height);
 
-                    DrawImageItem(renderTarget, ((StringState)Items[SelectedImageIndex]).PhotoPath, isForSaving, false, r, ((StringState)Items[SelectedImageIndex]).Crop, 0.7);
+                    DrawImageItem(container, ((StringState)Items[SelectedImageIndex]).PhotoPath, highQuality, false, r, ((StringState)Items[SelectedImageIndex]).Crop, 0.7);
 
                     return;
                 }
@@ -368,44 +368,44 @@ namespace App.Printing {
                 // Both handles show while nothing moves. During a handle drag, only the held one
                 // is drawn, and it follows the pointer.
                 if (!IsDragging || IsOverPanHandle) {
-                    Point pointOff = PanHandlePosition;
+                    Point handlePoint = PanHandlePosition;
                     if (IsDragging && IsOverPanHandle) {
-                        pointOff.X += (CurrentPoint - PressPoint).X;
-                        pointOff.Y += (CurrentPoint - PressPoint).Y;
+                        handlePoint.X += (CurrentPoint - PressPoint).X;
+                        handlePoint.Y += (CurrentPoint - PressPoint).Y;
                     }
-                    DrawingVisual dvZoomInButton = new DrawingVisual();
-                    using (DrawingContext dc = dvZoomInButton.RenderOpen()) {
+                    DrawingVisual panHandleVisual = new DrawingVisual();
+                    using (DrawingContext dc = panHandleVisual.RenderOpen()) {
                         dc.DrawImage(PanHandleImage,
-                            new Rect(pointOff.X,
-                                     pointOff.Y,
+                            new Rect(handlePoint.X,
+                                     handlePoint.Y,
                                      PanHandleImage.Width,
                                      PanHandleImage.Height));
                     }
-                    int petart = renderTarget.Children.Add(dvZoomInButton);
+                    int petart = container.Children.Add(panHandleVisual);
                 }
 
                 if (!IsDragging || IsOverZoomHandle) {
-                    Point pointOff = ZoomHandlePosition;
+                    Point handlePoint = ZoomHandlePosition;
                     if (IsDragging && IsOverZoomHandle) {
-                        pointOff.X += (CurrentPoint - PressPoint).X;
-                        pointOff.Y += (CurrentPoint - PressPoint).Y;
+                        handlePoint.X += (CurrentPoint - PressPoint).X;
+                        handlePoint.Y += (CurrentPoint - PressPoint).Y;
                     }
-                    DrawingVisual dvZoomOutButton = new DrawingVisual();
-                    using (DrawingContext dc = dvZoomOutButton.RenderOpen()) {
+                    DrawingVisual zoomHandleVisual = new DrawingVisual();
+                    using (DrawingContext dc = zoomHandleVisual.RenderOpen()) {
                         dc.DrawImage(ZoomHandleImage,
-                            new Rect(pointOff.X,
-                                     pointOff.Y,
+                            new Rect(handlePoint.X,
+                                     handlePoint.Y,
                                      ZoomHandleImage.Width,
                                      ZoomHandleImage.Height));
                     }
-                    int atrouser = renderTarget.Children.Add(dvZoomOutButton);
+                    int atrouser = container.Children.Add(zoomHandleVisual);
                 }
             }
         }
         
-        public override void Transpose(int direction) {
+        public override void Transpose(int orientation) {
             BeforeStructureChange();
-            if (direction == 0) {
+            if (orientation == 0) {
                 // Direction 0 makes it landscape and 1 portrait. Other values, or a collage already
                 // in that orientation, change nothing. Items keeps its order, so cells refill row
                 // by row in the new shape.
@@ -419,7 +419,7 @@ namespace App.Printing {
                     Columns = temp;
                 }
             }
-            else if (direction == 1) {
+            else if (orientation == 1) {
                 if (Height < Width) {
                     int temp = Height;
                     Height = Width;
@@ -432,41 +432,41 @@ namespace App.Printing {
             }
         }
         
-        public void SetRows(int v) {
+        public void SetRows(int rows) {
             BeforeStructureChange();
 
-            if (Rows != v) {
+            if (Rows != rows) {
                 // If the new shape cannot show every picture once, columns grow to the smallest
-                // count that can. For example, 7 pictures, 3 columns and v=2 give 4 columns.
-                if (v * Columns < Items.Count) {
-                    if (v * Columns < ImagePaths.Count) {
+                // count that can. For example, 7 pictures, 3 columns and rows=2 give 4 columns.
+                if (rows * Columns < Items.Count) {
+                    if (rows * Columns < ImagePaths.Count) {
                         int i = Columns;
-                        for (; v * i < ImagePaths.Count; i++) {
+                        for (; rows * i < ImagePaths.Count; i++) {
                         }
                         Columns = i;
                     }
                 }
 
-                Rows = v;
+                Rows = rows;
                 RebuildTiles();
             }
         }
-        public void SetColumns(int v) {
+        public void SetColumns(int columns) {
             BeforeStructureChange();
 
-            if (Columns != v) {
-                // Same rule as SetRows with the roles swapped: rows grow until Rows * v holds
+            if (Columns != columns) {
+                // Same rule as SetRows with the roles swapped: rows grow until Rows * columns holds
                 // every picture.
-                if (Rows * v < Items.Count) {
-                    if (v * Rows < ImagePaths.Count) {
+                if (Rows * columns < Items.Count) {
+                    if (columns * Rows < ImagePaths.Count) {
                         int i = Rows;
-                        for (; i * v < ImagePaths.Count; i++) {
+                        for (; i * columns < ImagePaths.Count; i++) {
                         }
                         Rows = i;
                     }
                 }
 
-                Columns = v;
+                Columns = columns;
                 RebuildTiles();
             }
         }
@@ -521,10 +521,10 @@ namespace App.Printing {
             if (SelectedImageIndex >= 0) {
                 // Removing by picture clears every cell that shows the same URL, not only the
                 // selected one.
-                int newId = ImagePaths.IndexOf(((StringState)Items[SelectedImageIndex]).PhotoPath);
+                int pathIndex = ImagePaths.IndexOf(((StringState)Items[SelectedImageIndex]).PhotoPath);
 
                 ArrayList indexes = new ArrayList();
-                indexes.Add(newId);
+                indexes.Add(pathIndex);
 
                 RemoveItems(indexes);
 
@@ -540,10 +540,10 @@ namespace App.Printing {
             }
         }
 
-        public override void OnPointerDown(ImagePreviewHost customCanvas, Point pt, double w, double h) {
-            PressPoint = pt;
-            PreviousPoint = pt;
-            CurrentPoint = pt;
+        public override void OnPointerDown(ImagePreviewHost host, Point point, double width, double height) {
+            PressPoint = point;
+            PreviousPoint = point;
+            CurrentPoint = point;
 
             IsOverPanHandle = false;
             IsOverZoomHandle = false;
@@ -564,76 +564,76 @@ namespace App.Printing {
                 if (zoomInRect.Contains(PressPoint)) {
                     IsOverPanHandle = true;
                     IsOverZoomHandle = false;
-                    customCanvas.Cursor = Cursors.Hand;
+                    host.Cursor = Cursors.Hand;
                 }
                 else if (zoomOutRect.Contains(PressPoint)) {
                     IsOverPanHandle = false;
                     IsOverZoomHandle = true;
-                    customCanvas.Cursor = Cursors.Hand;
+                    host.Cursor = Cursors.Hand;
                 }
             }
 
             if (!IsOverPanHandle && !IsOverZoomHandle) {
                 ClearSelection();
 
-                int draggedId = GetCellIndexAt(pt, w, h);
-                if (draggedId >= 0) {
+                int hitIndex = GetCellIndexAt(point, width, height);
+                if (hitIndex >= 0) {
                     // The caption selection is cleared before the picture is selected, so the two
                     // never hold at once.
                     OnPictureSelecting();
-                    SelectedImageIndex = draggedId;
+                    SelectedImageIndex = hitIndex;
 
-                    PositionHandles(w, h);
+                    PositionHandles(width, height);
 
-                    customCanvas.Cursor = Cursors.Hand;
+                    host.Cursor = Cursors.Hand;
                 }
             }
 
             if (SelectedImageIndex >= 0) {
-                SerializableState imageSource = (SerializableState)Items[SelectedImageIndex];
-                if (imageSource.Crop != null) {
+                SerializableState selected = (SerializableState)Items[SelectedImageIndex];
+                if (selected.Crop != null) {
                     // Captured at press as the base that the zoom drag scales.
-                    ZoomAtPress = imageSource.Crop.Zoom;
+                    ZoomAtPress = selected.Crop.Zoom;
                 }
             }
         }
 
-        public override void OnPointerMove(ImagePreviewHost customCanvas, Point pt, double w, double h) {
+        public override void OnPointerMove(ImagePreviewHost host, Point point, double width, double height) {
             IsDragging = true;
             PreviousPoint = CurrentPoint;
-            CurrentPoint = pt;
+            CurrentPoint = point;
 
             if (SelectedImageIndex >= 0) {
-                double sizeOfBlockW = w / Columns;
-                double sizeOfBlockH = h / Rows;
+                double sizeOfBlockW = width / Columns;
+                double sizeOfBlockH = height / Rows;
 
                 double margin = sizeOfBlockW < sizeOfBlockH ? sizeOfBlockW * Spacing : sizeOfBlockH * Spacing;
 
-                sizeOfBlockW = (w - (Columns + 1) * margin) / Columns;
-                sizeOfBlockH = (h - (Rows + 1) * margin) / Rows;
+                sizeOfBlockW = (width - (Columns + 1) * margin) / Columns;
+                sizeOfBlockH = (height - (Rows + 1) * margin) / Rows;
 
                 if (IsOverPanHandle || IsOverZoomHandle) {
                     double deltaX = CurrentPoint.X - PreviousPoint.X;
                     double deltaY = CurrentPoint.Y - PreviousPoint.Y;
 
-                    Highlight adjustment = ((StringState)Items[SelectedImageIndex]).Crop;
-                    BitmapImage bitmap = Images[((StringState)Items[SelectedImageIndex]).PhotoPath];
+                    Highlight crop = ((StringState)Items[SelectedImageIndex]).Crop;
+                    BitmapImage image = Images[((StringState)Items[SelectedImageIndex]).PhotoPath];
 
-                    if (adjustment == null) {
-                        adjustment = Highlight.Create(bitmap, sizeOfBlockW, sizeOfBlockH);
-                        ZoomAtPress = adjustment.Zoom;
+                    if (crop == null) {
+                        crop = Highlight.Create(image, sizeOfBlockW, sizeOfBlockH);
+                        ZoomAtPress = crop.Zoom;
                     }
 
-                    // Fit runs both before and after the change. When it alters the adjustment,
-                    // the zoom base is rebased so later ratios start from the fitted degree.
-                    if (adjustment.FitTo(bitmap, sizeOfBlockW, sizeOfBlockH)) {
-                        ZoomAtPress = adjustment.Zoom;
+                    // FitTo runs both before and after the change. When it alters the crop, the
+                    // zoom base is rebased so later ratios start from the fitted zoom.
+                    if (crop.FitTo(image, sizeOfBlockW, sizeOfBlockH)) {
+                        ZoomAtPress = crop.Zoom;
                     }
 
                     // The move uses the step since the previous drag event, while the zoom above
                     // uses the total distance from the press point.
                     if (IsOverPanHandle) {
-                        adjustment.Pan(bitmap, sizeOfBlockW, sizeOfBlockH, deltaX, deltaY);
+                        crop.Pan(image, sizeOfBlockW, sizeOfBlockH, deltaX, deltaY);
                     }
                     else if (IsOverZoomHandle) {
                         int row = SelectedImageIndex / Columns;
@@ -645,49 +645,49 @@ namespace App.Printing {
                         double currentDistance = BusyIndicator.Distance(center, CurrentPoint);
 
                         // The zoom is measured against the press point, not the previous move.
-                        // Pulling away from the cell centre lowers the degree. For example, 0.8
+                        // Pulling away from the cell centre lowers the zoom. For example, 0.8
                         // with the press 100 px from the centre and the pointer now at 200 px
                         // gives 0.4. The cap keeps the value at most 1.
-                        double shrink = ZoomAtPress * (initialDistance / currentDistance);
+                        double zoom = ZoomAtPress * (initialDistance / currentDistance);
 
-                        if (shrink > 1)
-                            shrink = 1;
+                        if (zoom > 1)
+                            zoom = 1;
 
-                        adjustment.Zoom = shrink;
+                        crop.Zoom = zoom;
                     }
 
-                    if (adjustment.FitTo(bitmap, sizeOfBlockW, sizeOfBlockH)) {
-                        ZoomAtPress = adjustment.Zoom;
+                    if (crop.FitTo(image, sizeOfBlockW, sizeOfBlockH)) {
+                        ZoomAtPress = crop.Zoom;
                     }
 
-                    ((SerializableState)Items[SelectedImageIndex]).Crop = adjustment;
+                    ((SerializableState)Items[SelectedImageIndex]).Crop = crop;
                 }
             }
         }
 
-        public override void OnPointerUp(ImagePreviewHost customCanvas, Point pt, double w, double h) {
+        public override void OnPointerUp(ImagePreviewHost host, Point point, double width, double height) {
             IsDragging = false;
             PreviousPoint = CurrentPoint;
-            CurrentPoint = pt;
+            CurrentPoint = point;
 
             if (SelectedImageIndex >= 0) {
-                customCanvas.Cursor = Cursors.Arrow;
+                host.Cursor = Cursors.Arrow;
 
                 if (!IsOverPanHandle && !IsOverZoomHandle) {
-                    int dropId = GetCellIndexAt(pt, w, h);
+                    int dropIndex = GetCellIndexAt(point, width, height);
                     // A drop in a margin, outside the grid or on the same cell keeps the order. A
                     // swap moves the selection with the dragged photo.
-                    if (dropId >= 0 && SelectedImageIndex != dropId) {
+                    if (dropIndex >= 0 && SelectedImageIndex != dropIndex) {
                         StringState draggedSource = (StringState)Items[SelectedImageIndex];
-                        StringState targetSource = (StringState)Items[dropId];
+                        StringState targetSource = (StringState)Items[dropIndex];
                         Items[SelectedImageIndex] = targetSource;
-                        Items[dropId] = draggedSource;
-                        SelectedImageIndex = dropId;
+                        Items[dropIndex] = draggedSource;
+                        SelectedImageIndex = dropIndex;
                     }
                 }
 
                 // Runs after the swap so the handles follow the photo to its new cell.
-                PositionHandles(w, h);
+                PositionHandles(width, height);
             }
 
             IsOverPanHandle = false;
