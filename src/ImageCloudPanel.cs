@@ -47,14 +47,14 @@ namespace App.Printing {
 		/// padding stay under the short edge. Example: 300 by 400 with ratio 0.02 gives 10.
 		/// </summary>
 		public double ComputeFramePadding(double width, double height) {
-			double fe = Spacing * Math.Sqrt(width * width + height * height);
+			double padding = Spacing * Math.Sqrt(width * width + height * height);
 
 			double shortEdge = width < height ? width : height;
-			if (fe > 0.45 * shortEdge) {
-				fe = 0.45 * shortEdge;
+			if (padding > 0.45 * shortEdge) {
+				padding = 0.45 * shortEdge;
 			}
 
-			return fe;
+			return padding;
 		}
 
 		public Geometry BuildStampOutline(Rect rect) {
@@ -198,10 +198,10 @@ namespace App.Printing {
 				Point localPoint = transform.Inverse.Transform(point);
 
 				BitmapImage image = Images[item.PhotoPath];
-				double niw = width * item.Scale;
-				double nih = niw * (image.Height / image.Width);
-				Rect imageRect = new Rect(-niw / 2, -nih / 2, niw, nih);
-				double padding = ComputeFramePadding(niw, nih);
+				double imageWidth = width * item.Scale;
+				double imageHeight = imageWidth * (image.Height / image.Width);
+				Rect imageRect = new Rect(-imageWidth / 2, -imageHeight / 2, imageWidth, imageHeight);
+				double padding = ComputeFramePadding(imageWidth, imageHeight);
 				// The frame size must match RenderItems exactly, including the extra height below,
 				// or clicks on the visible border would miss.
 				Rect frameRect = new Rect(imageRect.X - padding, imageRect.Y - padding, imageRect.Width + 2 * padding, imageRect.Height + 2 * padding);
@@ -228,8 +228,8 @@ namespace App.Printing {
 				return;
 			}
 
-			CloudItem dd = (CloudItem) Items[SelectedImageIndex];
-			Point center = new Point(dd.Position.X * width, dd.Position.Y * height);
+			CloudItem item = (CloudItem) Items[SelectedImageIndex];
+			Point center = new Point(item.Position.X * width, item.Position.Y * height);
 			// The handle sits 80 px right of the item's center, or to the left when the center is
 			// within 120 px of the right page edge.
 			if (center.X < width - 120) {
@@ -413,12 +413,12 @@ namespace App.Printing {
 				shadow.BlurRadius = ShadowBlur * 30 * (width / 2400);
 
 				shadow.Opacity = 0.7;
-				double ee = ShadowXOffset * (width / 2400) * 30;
-				double edds = ShadowYOffset * (width / 2400) * 30;
+				double shadowX = ShadowXOffset * (width / 2400) * 30;
+				double shadowY = ShadowYOffset * (width / 2400) * 30;
 				// The X and Y offsets (Y down the page) are turned into the angle in degrees
 				// (counter-clockwise, Y up) and the length that DropShadowEffect expects.
-				shadow.Direction = Math.Atan2(-edds, ee) * 180 / Math.PI;
-				shadow.ShadowDepth = Math.Sqrt(ee * ee + edds * edds);
+				shadow.Direction = Math.Atan2(-shadowY, shadowX) * 180 / Math.PI;
+				shadow.ShadowDepth = Math.Sqrt(shadowX * shadowX + shadowY * shadowY);
 				if (highQuality) {
 					shadow.RenderingBias = RenderingBias.Quality;
 				} else {
@@ -443,31 +443,31 @@ namespace App.Printing {
 				}
 
 				DrawingVisual visual = new DrawingVisual();
-				using (DrawingContext t = visual.RenderOpen()) {
-					t.PushTransform(new TranslateTransform(width * item.Position.X, height * item.Position.Y));
-					t.PushTransform(new RotateTransform(item.Rotation * 180 / Math.PI));
+				using (DrawingContext dc = visual.RenderOpen()) {
+					dc.PushTransform(new TranslateTransform(width * item.Position.X, height * item.Position.Y));
+					dc.PushTransform(new RotateTransform(item.Rotation * 180 / Math.PI));
 
 					BitmapImage image = GetImage(item.PhotoPath, false, -1);
-					double iw = width * item.Scale;
-					double ih = iw * (image.Height / image.Width);
+					double imageWidth = width * item.Scale;
+					double imageHeight = imageWidth * (image.Height / image.Width);
 					//	Width based pixels
-					Rect imageRect = new Rect(-iw / 2.0, -ih / 2.0, iw, ih);
-					double padding = ComputeFramePadding(iw, ih);
+					Rect imageRect = new Rect(-imageWidth / 2.0, -imageHeight / 2.0, imageWidth, imageHeight);
+					double padding = ComputeFramePadding(imageWidth, imageHeight);
 					Rect frameRect = new Rect(imageRect.X - padding, imageRect.Y - padding, imageRect.Width + 2 * padding, imageRect.Height + 2 * padding);
 					if (UseInstantCameraBorder) {
 						double extraHeight = Math.Sqrt(frameRect.Height * frameRect.Height + frameRect.Width * frameRect.Width) * 0.22;
 						frameRect.Height = frameRect.Height + extraHeight;
 					}
 
-					Geometry geo = null;
+					Geometry outline = null;
 					if (UseStampBorder == true) {
-						geo = BuildStampOutline(frameRect);
+						outline = BuildStampOutline(frameRect);
 						// The clip is pushed before the background, so both the frame fill and the
 						// image are cut to the wavy outline.
-						t.PushClip(geo);
+						dc.PushClip(outline);
 					}
 
-					t.DrawRectangle(new SolidColorBrush(BackgroundColor), null, frameRect);
+					dc.DrawRectangle(new SolidColorBrush(BackgroundColor), null, frameRect);
 
 					if (highQuality) {
 						// Loaded again at the height of the drawn image, in pixels, for printing;
@@ -475,16 +475,16 @@ namespace App.Printing {
 						image = GetImage(item.PhotoPath, true, (int) imageRect.Height);
 					}
 
-					t.DrawImage(image, imageRect);
+					dc.DrawImage(image, imageRect);
 
 					if (!highQuality) {
 						if (SelectedImageIndex == i) {
 							if (UseStampBorder == true) {
-								t.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0xff, 0xff, 0xff)), 2.5), geo);
-								t.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0x00, 0x00, 0xff)), 1.5), geo);
+								dc.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0xff, 0xff, 0xff)), 2.5), outline);
+								dc.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0x00, 0x00, 0xff)), 1.5), outline);
 							} else {
-								t.DrawRectangle(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0xff, 0xff, 0xff)), 2.5), frameRect);
-								t.DrawRectangle(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0x00, 0x00, 0xff)), 1.5), frameRect);
+								dc.DrawRectangle(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0xff, 0xff, 0xff)), 2.5), frameRect);
+								dc.DrawRectangle(null, new Pen(new SolidColorBrush(Color.FromArgb(0xff, 0x00, 0x00, 0xff)), 1.5), frameRect);
 							}
 						}
 					}
@@ -502,23 +502,23 @@ namespace App.Printing {
 				// The handle is hidden while a photo is being moved and shown while it is rotated;
 				// during rotation it follows the pointer.
 				if (!IsDragging || IsOverHandle) {
-					Point pa = HandlePosition;
+					Point handlePoint = HandlePosition;
 					if (IsDragging && IsOverHandle) {
-						pa.X += CurrentPoint.X - PressPoint.X;
-						pa.Y += CurrentPoint.Y - PressPoint.Y;
+						handlePoint.X += CurrentPoint.X - PressPoint.X;
+						handlePoint.Y += CurrentPoint.Y - PressPoint.Y;
 					}
 					DrawingVisual handleVisual = new DrawingVisual();
-					using (DrawingContext re = handleVisual.RenderOpen()) {
-						re.DrawImage(HandleImage, new Rect(pa.X, pa.Y, HandleImage.Width, HandleImage.Height));
+					using (DrawingContext handleContext = handleVisual.RenderOpen()) {
+						handleContext.DrawImage(HandleImage, new Rect(handlePoint.X, handlePoint.Y, HandleImage.Width, HandleImage.Height));
 					}
 					int handleIndex = container.Children.Add(handleVisual);
 					{
-						CloudItem curCi = (CloudItem) Items[SelectedImageIndex];
+						CloudItem selected = (CloudItem) Items[SelectedImageIndex];
 						{
 							DrawingVisual overlayVisual = new DrawingVisual();
 							using (DrawingContext overlayContext = overlayVisual.RenderOpen()) {
-								overlayContext.PushTransform(new TranslateTransform(width * curCi.Position.X, height * curCi.Position.Y));
-								overlayContext.PushTransform(new RotateTransform(curCi.Rotation * 180 / Math.PI));
+								overlayContext.PushTransform(new TranslateTransform(width * selected.Position.X, height * selected.Position.Y));
+								overlayContext.PushTransform(new RotateTransform(selected.Rotation * 180 / Math.PI));
 								Rect overlayRect = new Rect(-SelectionOverlayImage.Width / 2.0, -SelectionOverlayImage.Height / 2.0, SelectionOverlayImage.Width, SelectionOverlayImage.Height);
 								overlayContext.DrawImage(SelectionOverlayImage, overlayRect);
 							}
@@ -644,9 +644,9 @@ namespace App.Printing {
 
 		public override void DeleteSelected() {
 			if (SelectedImageIndex >= 0) {
-				int idx = ImagePaths.IndexOf(((CloudItem) Items[SelectedImageIndex]).PhotoPath);
+				int pathIndex = ImagePaths.IndexOf(((CloudItem) Items[SelectedImageIndex]).PhotoPath);
 				ArrayList indexes = new ArrayList();
-				indexes.Add(idx);
+				indexes.Add(pathIndex);
 				RemoveItems(indexes);
 				ClearSelection();
 			}
@@ -731,11 +731,11 @@ namespace App.Printing {
 			if (!IsOverHandle) {
 				ClearSelection();
 
-				int idx = HitTestItem(point, width, height);
+				int hitIndex = HitTestItem(point, width, height);
 
-				if (idx >= 0) {
+				if (hitIndex >= 0) {
 					OnPictureSelecting();
-					SelectedImageIndex = idx;
+					SelectedImageIndex = hitIndex;
 
 					double pageWidth = width;
 					double pageHeight = height;
@@ -752,15 +752,15 @@ namespace App.Printing {
 			CurrentPoint = point;
 
 			if (SelectedImageIndex >= 0) {
-				CloudItem curCi = (CloudItem) Items[SelectedImageIndex];
+				CloudItem selected = (CloudItem) Items[SelectedImageIndex];
 				if (IsOverHandle) {
-					Point center = new Point(curCi.Position.X * width, curCi.Position.Y * height);
+					Point center = new Point(selected.Position.X * width, selected.Position.Y * height);
 					double previousDistance = BusyIndicator.Distance(center, PreviousPoint);
 					double currentDistance = BusyIndicator.Distance(center, CurrentPoint);
 
 					// Scales by the ratio of the pointer's distance from the center. A move that
 					// starts at the exact center divides by zero.
-					curCi.Scale = curCi.Scale * (currentDistance / previousDistance);
+					selected.Scale = selected.Scale * (currentDistance / previousDistance);
 
 					double startAngle = AngleBetween(center, PressPoint);
 					double currentAngle = AngleBetween(center, CurrentPoint);
@@ -769,14 +769,14 @@ namespace App.Printing {
 					// The angle is cut to whole degrees, so rotation changes in 1 degree steps.
 					int degrees = (int) (newRotation / Math.PI * 180);
 
-					curCi.Rotation = degrees * Math.PI / 180;
+					selected.Rotation = degrees * Math.PI / 180;
 				} else {
 					// Movement is stored as a fraction of the page, so positions stay valid at any
 					// render size.
 					double dx = (CurrentPoint.X - PreviousPoint.X) / width;
 					double dy = (CurrentPoint.Y - PreviousPoint.Y) / height;
 
-					curCi.Position = new Point(curCi.Position.X + dx, curCi.Position.Y + dy);
+					selected.Position = new Point(selected.Position.X + dx, selected.Position.Y + dy);
 				}
 			}
 		}
