@@ -62,7 +62,7 @@ namespace App.Printing
                 return index;
             }
             
-            ArrayList equals = new ArrayList();
+            ArrayList equalSized = new ArrayList();
             int j = 0;
             while (j < Items.Count)
             {
@@ -74,31 +74,31 @@ namespace App.Printing
                     // The largest cell always passes this test, so the list is never empty.
                     if (area > 0.999 * size && area < 1.001 * size)
                     {
-                        equals.Add(j);
+                        equalSized.Add(j);
                     }
                 }
                 j++;
             }
-            for (int k = 0; k < equals.Count; k++)
+            for (int k = 0; k < equalSized.Count; k++)
             {
-                int x = (int)equals[k];
-                FlaggedState tile = (FlaggedState)Items[x];
-                Rect huh = tile.Bounds;
+                int candidate = (int)equalSized[k];
+                FlaggedState tile = (FlaggedState)Items[candidate];
+                Rect bounds = tile.Bounds;
                 // This mirrors the cell horizontally. For example, X=0.1, W=0.3 becomes X=0.6,
                 // W=0.3.
-                Rect symm = new Rect(1.0 - huh.Width - huh.X, huh.Y, huh.Width, huh.Height);
+                Rect mirror = new Rect(1.0 - bounds.Width - bounds.X, bounds.Y, bounds.Width, bounds.Height);
                 // The points are pulled 0.0001 inside the corners so that shared edges do not
                 // count as containment. The mirror is covered only if one cell holds both inset
                 // corners. A cell whose mirror is itself counts as covered.
-                Point start = new Point(symm.X + 0.0001, symm.Y + 0.0001);
-                Point end = new Point(symm.X + symm.Width - 0.0001, symm.Y + symm.Height - 0.0001);
+                Point start = new Point(mirror.X + 0.0001, mirror.Y + 0.0001);
+                Point end = new Point(mirror.X + mirror.Width - 0.0001, mirror.Y + mirror.Height - 0.0001);
                 bool unique = true;
-                for (int j2 = 0; j2 < Items.Count; j2++)
+                for (int other = 0; other < Items.Count; other++)
                 {
-                    FlaggedState two = (FlaggedState)Items[j2];
-                    if (two.Bounds.Contains(start))
+                    FlaggedState otherCell = (FlaggedState)Items[other];
+                    if (otherCell.Bounds.Contains(start))
                     {
-                        if (two.Bounds.Contains(end))
+                        if (otherCell.Bounds.Contains(end))
                         {
                             unique = false;
                         }
@@ -106,12 +106,12 @@ namespace App.Printing
                 }
                 if (unique)
                 {
-                    return x;
+                    return candidate;
                 }
             }
 
             // Every equal-sized cell already has a mirror partner, so the first one is used.
-            return (int)equals[0];
+            return (int)equalSized[0];
         }
         
         /// <summary>
@@ -124,80 +124,81 @@ namespace App.Printing
             int index = 0;
             ViewportState nextTile = null;
             string url = null;
-            Dictionary<string, int> pics = new Dictionary<string, int>();
+            Dictionary<string, int> photoCounts = new Dictionary<string, int>();
             // This counts how many cells show each photo path. A count above 1 means the cell is a
             // duplicate that can be overwritten.
             foreach (SerializableState tile in Items)
             {
-                if (pics.ContainsKey(tile.PhotoPath))
+                if (photoCounts.ContainsKey(tile.PhotoPath))
                 {
-                    pics[tile.PhotoPath] = 1 + pics[tile.PhotoPath];
+                    photoCounts[tile.PhotoPath] = 1 + photoCounts[tile.PhotoPath];
                 }
                 else
                 {
-                    pics.Add(tile.PhotoPath, 1);
+                    photoCounts.Add(tile.PhotoPath, 1);
                 }
             }
             if (Items.Count <= 0)
             {
-                // cam is the side of the square center, from 0.4 to 0.49. Taking cam = 0.4, the
-                // middle band spans y 0.3 to 0.7, and the side cells are 0.3 wide.
-                double cam = 0.4 + BusyIndicator.RandomInt(10) / 100.0;
+                // centerSide is the side of the square center, from 0.4 to 0.49. Taking
+                // centerSide = 0.4, the middle band spans y 0.3 to 0.7, and the side cells are
+                // 0.3 wide.
+                double centerSide = 0.4 + BusyIndicator.RandomInt(10) / 100.0;
                 // The split point between the two bottom cells is 0.5 when mirroring is on, and
                 // random in 0.4 to 0.59 otherwise. The top row picks its own split point
                 // independently below.
-                double center = UsesSymmetricSplits() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
+                double bottomSplit = UsesSymmetricSplits() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
                 // The modulo wraps around, so fewer than 7 photos repeat across the seed cells.
                 // These repeats are what the duplicate branch later replaces.
                 url = (string)photos[index % photos.Count];
-                nextTile = new FlaggedState(url, new Rect(0.0, (1 + cam) / 2.0, center, (1 - cam) / 2.0), false);
+                nextTile = new FlaggedState(url, new Rect(0.0, (1 + centerSide) / 2.0, bottomSplit, (1 - centerSide) / 2.0), false);
                 Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
-                nextTile = new FlaggedState(url, new Rect(center, (1 + cam) / 2.0, 1 - center, (1 - cam) / 2.0), false);
+                nextTile = new FlaggedState(url, new Rect(bottomSplit, (1 + centerSide) / 2.0, 1 - bottomSplit, (1 - centerSide) / 2.0), false);
                 Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
-                nextTile = new FlaggedState(url, new Rect(0.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
+                nextTile = new FlaggedState(url, new Rect(0.0, (1 - centerSide) / 2.0, (1 - centerSide) / 2.0, centerSide), false);
                 Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
                 // This is the square center tile, the only seed cell flagged as center.
-                nextTile = new FlaggedState(url, new Rect((1 - cam) / 2.0, (1 - cam) / 2.0, cam, cam), true);
+                nextTile = new FlaggedState(url, new Rect((1 - centerSide) / 2.0, (1 - centerSide) / 2.0, centerSide, centerSide), true);
                 Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
-                nextTile = new FlaggedState(url, new Rect((1 + cam) / 2.0, (1 - cam) / 2.0, (1 - cam) / 2.0, cam), false);
+                nextTile = new FlaggedState(url, new Rect((1 + centerSide) / 2.0, (1 - centerSide) / 2.0, (1 - centerSide) / 2.0, centerSide), false);
                 Items.Add(nextTile);
                 ++index;
-                double center2 = UsesSymmetricSplits() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
+                double topSplit = UsesSymmetricSplits() ? 0.5 : 0.4 + BusyIndicator.RandomInt(20) / 100.0;
                 url = (string)photos[index % photos.Count];
-                nextTile = new FlaggedState(url, new Rect(0.0, 0.0, center2, (1 - cam) / 2.0), false);
+                nextTile = new FlaggedState(url, new Rect(0.0, 0.0, topSplit, (1 - centerSide) / 2.0), false);
                 Items.Add(nextTile);
                 ++index;
                 url = (string)photos[index % photos.Count];
-                nextTile = new FlaggedState(url, new Rect(center2, 0.0, 1 - center2, (1 - cam) / 2.0), false);
+                nextTile = new FlaggedState(url, new Rect(topSplit, 0.0, 1 - topSplit, (1 - centerSide) / 2.0), false);
                 Items.Add(nextTile);
                 ++index;
             }
-            else if (pics.Keys.Count < 7)
+            else if (photoCounts.Keys.Count < 7)
             {
                 // Cells minus distinct photos equals the number of duplicate cells available for
                 // reuse. It is capped at the number of photos.
-                int start = Items.Count - pics.Keys.Count;
-                int effStart = start < photos.Count ? start : photos.Count;
-                for (int j = 0; j < effStart; j++)
+                int duplicateCount = Items.Count - photoCounts.Keys.Count;
+                int reuseCount = duplicateCount < photos.Count ? duplicateCount : photos.Count;
+                for (int j = 0; j < reuseCount; j++)
                 {
                     // index advances once per reused duplicate, so the split loop below skips the
                     // photos already placed.
                     ++index;
                     for (int k = 0; k < Items.Count; k++)
                     {
-                        if (pics.ContainsKey(((SerializableState)Items[k]).PhotoPath))
+                        if (photoCounts.ContainsKey(((SerializableState)Items[k]).PhotoPath))
                         {
-                            if (pics[((SerializableState)Items[k]).PhotoPath] > 1)
+                            if (photoCounts[((SerializableState)Items[k]).PhotoPath] > 1)
                             {
-                                pics[((SerializableState)Items[k]).PhotoPath] = pics[((SerializableState)Items[k]).PhotoPath] - 1;
+                                photoCounts[((SerializableState)Items[k]).PhotoPath] = photoCounts[((SerializableState)Items[k]).PhotoPath] - 1;
                                 SerializableState tile = (SerializableState)Items[k];
                                 tile.PhotoPath = (string)photos[j];
                                 tile.Crop = null;
@@ -213,15 +214,15 @@ namespace App.Printing
             for (int i = index; i < photos.Count; i++)
             {
                 url = (string)photos[i % photos.Count];
-                int bigTile = IndexOfLargest();
-                if (bigTile < 0)
+                int largest = IndexOfLargest();
+                if (largest < 0)
                 {
                     Rect whole = new Rect(0.0, 0.0, 1.0, 1.0);
                     nextTile = new FlaggedState(url, whole, false);
                 }
                 else
                 {
-                    Rect rect = SplitAreaAt(bigTile);
+                    Rect rect = SplitAreaAt(largest);
                     nextTile = new FlaggedState(url, rect, false);
                 }
                 Items.Add(nextTile);
@@ -264,27 +265,27 @@ namespace App.Printing
             {
                 return;
             }
-            bool start = false;
+            bool wasEmpty = false;
             // This is recorded before building, so ReassignNames runs only when the layout
             // starts out empty.
             if (Items.Count <= 0)
             {
-                start = true;
+                wasEmpty = true;
             }
-            ArrayList pics = new ArrayList();
+            ArrayList photos = new ArrayList();
             foreach (string s in paths)
             {
-                int index = pics.Add(s);
+                int index = photos.Add(s);
             }
             // The layout is built before the paths are recorded. Each path must have an entry in
             // images, or the lookup throws.
-            BuildLayout(pics, images);
+            BuildLayout(photos, images);
             foreach (string s in paths)
             {
                 int index = ImagePaths.Add(s);
                 Images.Add(s, images[s]);
             }
-            if (start)
+            if (wasEmpty)
             {
                 ReassignNames();
             }
@@ -315,21 +316,21 @@ namespace App.Printing
                 FlaggedState tile = (FlaggedState)Items[SelectedImageIndex];
                 if (!tile.IsCenter)
                 {
-                    FlaggedState big = null;
+                    FlaggedState center = null;
                     for (int i = 0; i < Items.Count; i++)
                     {
-                        big = (FlaggedState)Items[i];
-                        if (big.IsCenter)
+                        center = (FlaggedState)Items[i];
+                        if (center.IsCenter)
                         {
                             break;
                         }
                     }
-                    string key = big.PhotoPath;
-                    var value = big.Crop;
-                    big.PhotoPath = tile.PhotoPath;
-                    big.Crop = tile.Crop;
-                    tile.PhotoPath = key;
-                    tile.Crop = value;
+                    string photoPath = center.PhotoPath;
+                    var crop = center.Crop;
+                    center.PhotoPath = tile.PhotoPath;
+                    center.Crop = tile.Crop;
+                    tile.PhotoPath = photoPath;
+                    tile.Crop = crop;
                 }
                 ClearSelection();
             }
