@@ -10,11 +10,11 @@ namespace App.Printing {
             if (isRefreshing) {
                 return;
             }
-            StyledText l = document.GetSelectedText();
-            if (l != null) {
+            StyledText caption = document.GetSelectedText();
+            if (caption != null) {
                 MarkModified();
                 // The document is marked modified before the wording changes.
-                l.Text = TextContentBox.Text;
+                caption.Text = TextContentBox.Text;
             }
             CollageCanvas.InvalidateVisual();
         }
@@ -27,23 +27,23 @@ namespace App.Printing {
             // IsChecked is a nullable bool; the value and HasValue tests both have to pass, so a
             // null (indeterminate) radio counts as unchecked. If no radio is checked, the document
             // is still marked modified but the alignment stays as it was.
-            bool? l = AlignLeftRadio.IsChecked;
-            if ((l.GetValueOrDefault() == true) 
-                        && l.HasValue) {
+            bool? leftChecked = AlignLeftRadio.IsChecked;
+            if ((leftChecked.GetValueOrDefault() == true) 
+                        && leftChecked.HasValue) {
                 // Alignment codes 0, 1, 2 go with the radios in the same order that
                 // RefreshEditorControls maps from Left, Center and Right.
                 document.SetTextAlignment(0);
             }
             else {
-                bool? m = AlignCenterRadio.IsChecked;
-                if ((m.GetValueOrDefault() == true) 
-                            && m.HasValue) {
+                bool? centerChecked = AlignCenterRadio.IsChecked;
+                if ((centerChecked.GetValueOrDefault() == true) 
+                            && centerChecked.HasValue) {
                     document.SetTextAlignment(1);
                 }
                 else {
-                    bool? n = AlignRightRadio.IsChecked;
-                    if ((n.GetValueOrDefault() == true) 
-                                && n.HasValue) {
+                    bool? rightChecked = AlignRightRadio.IsChecked;
+                    if ((rightChecked.GetValueOrDefault() == true) 
+                                && rightChecked.HasValue) {
                         document.SetTextAlignment(2);
                     }
                 }
@@ -55,20 +55,20 @@ namespace App.Printing {
         }
 
         private void changeTextColor(object sender, System.Windows.RoutedEventArgs e) {
-            StyledText l = document.GetSelectedText();
-            if (l != null) {
-                ColorPickerDialog m = new ColorPickerDialog();
-                m.StartingColor = l.Color;
-                m.Owner = this;
+            StyledText caption = document.GetSelectedText();
+            if (caption != null) {
+                ColorPickerDialog dialog = new ColorPickerDialog();
+                dialog.StartingColor = caption.Color;
+                dialog.Owner = this;
                 // Only an explicit true result applies the colour; cancelling or closing the
                 // dialog (false or null) leaves the caption and the modified flag untouched.
-                bool? n = m.ShowDialog();
-                if (n.HasValue) {
-                    if (n.Value) {
+                bool? result = dialog.ShowDialog();
+                if (result.HasValue) {
+                    if (result.Value) {
                         MarkModified();
-                        l.Color = m.SelectedColor;
+                        caption.Color = dialog.SelectedColor;
                         CollageCanvas.InvalidateVisual();
-                        TextColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(l.Color);
+                        TextColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(caption.Color);
                         this.RefreshEditorControls();
                         this.RefreshPageSettings();
                         this.UpdateButtonStates();
@@ -81,16 +81,16 @@ namespace App.Printing {
             if (isRefreshing) {
                 return;
             }
-            StyledText l = document.GetSelectedText();
-            if (l != null) {
+            StyledText caption = document.GetSelectedText();
+            if (caption != null) {
                 MarkModified();
-                l.DrawShadow = TextShadowCheck.IsChecked.GetValueOrDefault();
+                caption.DrawShadow = TextShadowCheck.IsChecked.GetValueOrDefault();
                 CollageCanvas.InvalidateVisual();
                 // The three shadow sliders are usable only while a shadow is drawn, the same rule
                 // RefreshEditorControls applies.
-                TextShadowXOffsetSlider.IsEnabled = l.DrawShadow;
-                TextShadowYOffsetSlider.IsEnabled = l.DrawShadow;
-                TextShadowBlurSlider.IsEnabled = l.DrawShadow;
+                TextShadowXOffsetSlider.IsEnabled = caption.DrawShadow;
+                TextShadowYOffsetSlider.IsEnabled = caption.DrawShadow;
+                TextShadowBlurSlider.IsEnabled = caption.DrawShadow;
             }
         }
 
@@ -98,10 +98,10 @@ namespace App.Printing {
             if (isRefreshing) {
                 return;
             }
-            StyledText l = document.GetSelectedText();
-            if (l != null) {
+            StyledText caption = document.GetSelectedText();
+            if (caption != null) {
                 MarkModified();
-                l.ShadowXOffset = TextShadowXOffsetSlider.Value;
+                caption.ShadowXOffset = TextShadowXOffsetSlider.Value;
                 CollageCanvas.InvalidateVisual();
             }
         }
@@ -110,10 +110,10 @@ namespace App.Printing {
             if (isRefreshing) {
                 return;
             }
-            StyledText l = document.GetSelectedText();
-            if (l != null) {
+            StyledText caption = document.GetSelectedText();
+            if (caption != null) {
                 MarkModified();
-                l.ShadowYOffset = TextShadowYOffsetSlider.Value;
+                caption.ShadowYOffset = TextShadowYOffsetSlider.Value;
                 CollageCanvas.InvalidateVisual();
             }
         }
@@ -122,33 +122,33 @@ namespace App.Printing {
             if (isRefreshing) {
                 return;
             }
-            StyledText l = document.GetSelectedText();
-            if (l != null) {
+            StyledText caption = document.GetSelectedText();
+            if (caption != null) {
                 MarkModified();
-                l.ShadowBlur = TextShadowBlurSlider.Value;
+                caption.ShadowBlur = TextShadowBlurSlider.Value;
                 CollageCanvas.InvalidateVisual();
             }
         }
 
         private void selectFontButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-            StyledText l = document.GetSelectedText();
-            if (l != null) {
-                FontPickerDialog m = new FontPickerDialog();
-                m.Owner = this;
-                m.FontFamily = new System.Windows.Media.FontFamily(l.FontFamilyName);
+            StyledText caption = document.GetSelectedText();
+            if (caption != null) {
+                FontPickerDialog dialog = new FontPickerDialog();
+                dialog.Owner = this;
+                dialog.FontFamily = new System.Windows.Media.FontFamily(caption.FontFamilyName);
                 // The size is fixed for the dialog's sample display; only family, weight and style
                 // are carried back to the caption.
-                m.FontSize = 14D;
-                m.FontWeight = l.FontWeight;
-                m.FontStyle = l.FontStyle;
-                m.ShowDialog();
-                bool? n = m.DialogResult;
-                if ((n.GetValueOrDefault() == true) 
-                            && n.HasValue) {
+                dialog.FontSize = 14D;
+                dialog.FontWeight = caption.FontWeight;
+                dialog.FontStyle = caption.FontStyle;
+                dialog.ShowDialog();
+                bool? result = dialog.DialogResult;
+                if ((result.GetValueOrDefault() == true) 
+                            && result.HasValue) {
                     MarkModified();
-                    l.FontFamilyName = m.FontFamily.Source;
-                    l.FontWeight = m.FontWeight;
-                    l.FontStyle = m.FontStyle;
+                    caption.FontFamilyName = dialog.FontFamily.Source;
+                    caption.FontWeight = dialog.FontWeight;
+                    caption.FontStyle = dialog.FontStyle;
                 }
                 // Runs even when the dialog was cancelled, so the display is refreshed either way.
                 CollageCanvas.InvalidateVisual();
@@ -159,18 +159,18 @@ namespace App.Printing {
         }
 
         private void changeTextBackgroundColor(object sender, System.Windows.RoutedEventArgs e) {
-            StyledText l = document.GetSelectedText();
-            if (l != null) {
-                ColorPickerDialog m = new ColorPickerDialog();
-                m.StartingColor = l.BackgroundColor;
-                m.Owner = this;
-                bool? n = m.ShowDialog();
-                if (n.HasValue) {
-                    if (n.Value) {
+            StyledText caption = document.GetSelectedText();
+            if (caption != null) {
+                ColorPickerDialog dialog = new ColorPickerDialog();
+                dialog.StartingColor = caption.BackgroundColor;
+                dialog.Owner = this;
+                bool? result = dialog.ShowDialog();
+                if (result.HasValue) {
+                    if (result.Value) {
                         MarkModified();
-                        l.BackgroundColor = m.SelectedColor;
+                        caption.BackgroundColor = dialog.SelectedColor;
                         CollageCanvas.InvalidateVisual();
-                        TextBackgroundColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(l.BackgroundColor);
+                        TextBackgroundColorSwatch.Fill = new System.Windows.Media.SolidColorBrush(caption.BackgroundColor);
                         this.RefreshEditorControls();
                         this.RefreshPageSettings();
                         this.UpdateButtonStates();

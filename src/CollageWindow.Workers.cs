@@ -164,10 +164,10 @@ namespace App.Printing {
                 if (Document.BackgroundImagePath!=null) {
                     // The orientation image is loaded here on the UI thread, as a thumbnail capped
                     // at 640.
-                    BitmapImage orientationImage = BusyIndicator.LoadImage(Document.BackgroundImagePath,false,640);
-                    if (orientationImage!=null) {
-                        Document.BackgroundImage = orientationImage;
-                        OwnerWindow.BackgroundImagePreview.Source = orientationImage;
+                    BitmapImage backgroundImage = BusyIndicator.LoadImage(Document.BackgroundImagePath,false,640);
+                    if (backgroundImage!=null) {
+                        Document.BackgroundImage = backgroundImage;
+                        OwnerWindow.BackgroundImagePreview.Source = backgroundImage;
                     } else {
                         inputMissing = true;
                         OwnerWindow.HandleMissingInputs();

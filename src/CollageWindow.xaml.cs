@@ -95,8 +95,8 @@ namespace App.Printing {
 		 */
 		private BitmapImage loadCachedImage(string name)
 		{
-			foreach (string str in document.ImagePaths) {
-				if (str.Equals (name)) {
+			foreach (string path in document.ImagePaths) {
+				if (path.Equals (name)) {
 					return null;
 				}
 			}
@@ -172,12 +172,12 @@ namespace App.Printing {
 		 * The images of the stored collage are then loaded in the background.
 		 * 
 		 * @param bytes | The passed byte array with the encoded data of the previously saved collage.
-		 * @param reason | The path of the file the data was read from.
+		 * @param path | The path of the file the data was read from.
 		 */
-		public void loadCollage(Byte[] bytes, string reason)
+		public void loadCollage(Byte[] bytes, string path)
 		{
 			ImageLoadWorker worker = new ImageLoadWorker ();
-			worker.CurrentPath = reason;
+			worker.CurrentPath = path;
 			worker.OwnerWindow = this;
 			// A valid file has at least 202 bytes: 8 header bytes, a version byte, one more byte,
 			// a 32-byte length string, 128 reserved bytes and two 16-byte checksums, followed by
@@ -204,34 +204,34 @@ namespace App.Printing {
 				NotCollageFile ();
 				return;
 			}
-			// The comma-separated lengths sit in the 32-byte field that starts at offset 10, right
-			// after the header, the version byte and the byte after it.
-			var headerString = System.Text.Encoding.UTF8.GetString(bytes, 10, 32);
-			var parts = headerString.Split (',');
+			// The JSON payload's offset and length, comma-separated, sit in the 32-byte field that
+			// starts at offset 10, right after the header, the version byte and the byte after it.
+			var lengthField = System.Text.Encoding.UTF8.GetString(bytes, 10, 32);
+			var parts = lengthField.Split (',');
 			if (parts.Length < 2) {
 				NotCollageFile ();
 				return;
 			}
+			int jsonOffset;
 			int jsonLength;
-			int imageListLength;
-			if (!int.TryParse (parts [0], out jsonLength) || !int.TryParse (parts [1], out imageListLength)) {
+			if (!int.TryParse (parts [0], out jsonOffset) || !int.TryParse (parts [1], out jsonLength)) {
 				NotCollageFile ();
 				return;
 			}
-			// These bounds keep the range starting at jsonLength with length imageListLength
-			// inside the array, so the checksum and decoding below cannot read past the end.
-			if (jsonLength < 0 || imageListLength < 0 || jsonLength > bytes.Length || imageListLength > bytes.Length - jsonLength) {
+			// These bounds keep the range starting at jsonOffset with length jsonLength inside
+			// the array, so the checksum and decoding below cannot read past the end.
+			if (jsonOffset < 0 || jsonLength < 0 || jsonOffset > bytes.Length || jsonLength > bytes.Length - jsonOffset) {
 				NotCollageFile ();
 				return;
 			}
-			var imageListChecksum = BusyIndicator.ComputeChecksum (bytes, jsonLength, imageListLength);
+			var jsonChecksum = BusyIndicator.ComputeChecksum (bytes, jsonOffset, jsonLength);
 			// The second stored checksum, at offsets 186 to 201, must match the checksum of that
 			// range before it is parsed.
-			if (!BusyIndicator.BytesEqual (bytes, 186, 16, imageListChecksum, 0, 16)) {
+			if (!BusyIndicator.BytesEqual (bytes, 186, 16, jsonChecksum, 0, 16)) {
 				NotCollageFile ();
 				return;
 			}
-			var jsonString = System.Text.Encoding.UTF8.GetString(bytes, jsonLength, imageListLength);
+			var jsonString = System.Text.Encoding.UTF8.GetString(bytes, jsonOffset, jsonLength);
 			var dict = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<object,object>> (jsonString);
 			var typeString = (string)dict [PackedStrings.ReadPackedString (610)];
 			if (typeString.Equals (PackedStrings.ReadPackedString (2160))) {
@@ -277,45 +277,45 @@ namespace App.Printing {
 			// The length string is padded from the placeholder to exactly 32 characters, which
 			// fills offsets 10 to 41. Substring throws if the concatenation is already longer than
 			// 32 characters.
-			var strToHash = string.Concat (PackedStrings.ReadPackedString (2388), jsonBytes.Length, PackedStrings.ReadPackedString (2397));
-			var placeHolderString = PackedStrings.ReadPackedString (2400);
-			strToHash += placeHolderString.Substring (0, 32 - strToHash.Length);
-			var strBytes = System.Text.Encoding.UTF8.GetBytes (strToHash);
+			var lengthString = string.Concat (PackedStrings.ReadPackedString (2388), jsonBytes.Length, PackedStrings.ReadPackedString (2397));
+			var placeholder = PackedStrings.ReadPackedString (2400);
+			lengthString += placeholder.Substring (0, 32 - lengthString.Length);
+			var lengthBytes = System.Text.Encoding.UTF8.GetBytes (lengthString);
 
 			// The 202 fixed bytes match the minimum length checked in loadCollage. For example, a
 			// 1000-byte payload gives a 1202-byte file.
-			var finalArray = new Byte[202 + jsonBytes.Length];
-			var place = 0;
-			Array.Copy (headerBytes, 0, finalArray, place, headerBytes.Length);
-			place += headerBytes.Length;
+			var fileBytes = new Byte[202 + jsonBytes.Length];
+			var offset = 0;
+			Array.Copy (headerBytes, 0, fileBytes, offset, headerBytes.Length);
+			offset += headerBytes.Length;
 			// Version 5 is the highest version loadCollage accepts. The value 1 follows it at
 			// offset 9.
-			finalArray[place] = 5;
-			place += 1;
-			finalArray[place] = 1;
-			place += 1;
-			Array.Copy (strBytes, 0, finalArray, place, strBytes.Length);
-			place += strBytes.Length;
-			// The 128 reserved bytes stay zero, which puts place at 170, where the header checksum
+			fileBytes[offset] = 5;
+			offset += 1;
+			fileBytes[offset] = 1;
+			offset += 1;
+			Array.Copy (lengthBytes, 0, fileBytes, offset, lengthBytes.Length);
+			offset += lengthBytes.Length;
+			// The 128 reserved bytes stay zero, which puts offset at 170, where the header checksum
 			// goes.
-			place += 128;
+			offset += 128;
 
 			// The header checksum must be computed only after every byte in 0 to 169 has been
 			// written, or it will not match on load.
-			Byte[] checkArray = new Byte[170];
-			Array.Copy (finalArray, 0, checkArray, 0, 170);
-			var checkSum = BusyIndicator.ComputeChecksum (checkArray);
-			Array.Copy (checkSum, 0, finalArray, place, checkSum.Length);
-			place += checkSum.Length;
+			Byte[] header = new Byte[170];
+			Array.Copy (fileBytes, 0, header, 0, 170);
+			var headerChecksum = BusyIndicator.ComputeChecksum (header);
+			Array.Copy (headerChecksum, 0, fileBytes, offset, headerChecksum.Length);
+			offset += headerChecksum.Length;
 
 			// The payload checksum goes at offset 186 and the payload at 202, the same offsets
 			// loadCollage reads from.
-			Array.Copy (jsonChecksum, 0, finalArray, place, jsonChecksum.Length);
-			place += jsonChecksum.Length;
-			Array.Copy (jsonBytes, 0, finalArray, place, jsonBytes.Length);
-			place += jsonBytes.Length;
+			Array.Copy (jsonChecksum, 0, fileBytes, offset, jsonChecksum.Length);
+			offset += jsonChecksum.Length;
+			Array.Copy (jsonBytes, 0, fileBytes, offset, jsonBytes.Length);
+			offset += jsonBytes.Length;
 
-			return finalArray;
+			return fileBytes;
 		}
 
 		/** This function renders the current collage with the given size into a 
@@ -333,32 +333,32 @@ namespace App.Printing {
 			// failure path.
 			BusyIndicator.ReleaseMemory();
 
-			var thisCollage = GetImageFormat (documentPath);
+			var format = GetImageFormat (documentPath);
 			// This format is written as the one chosen below instead of being encoded as itself.
-			if (thisCollage.Equals (PackedStrings.ReadPackedString (2875))) {
-				thisCollage = PackedStrings.ReadPackedString (1785);
+			if (format.Equals (PackedStrings.ReadPackedString (2875))) {
+				format = PackedStrings.ReadPackedString (1785);
 			}
 
 			// A new GUID in the name keeps each export from overwriting an earlier one.
-			var fileNameCollage = Path.GetTempPath() + PackedStrings.ReadPackedString (2936) + Guid.NewGuid ().ToString ();
-			string addEnd = null;
-			if (thisCollage.Equals (PackedStrings.ReadPackedString (1785))) {
-				addEnd = PackedStrings.ReadPackedString (2969);
-			} else if (thisCollage.Equals (PackedStrings.ReadPackedString (2089))) {
-				addEnd = PackedStrings.ReadPackedString (2978);
-			} else if (thisCollage.Equals (PackedStrings.ReadPackedString (2117))) {
-				addEnd = PackedStrings.ReadPackedString (2987);
+			var fileName = Path.GetTempPath() + PackedStrings.ReadPackedString (2936) + Guid.NewGuid ().ToString ();
+			string extension = null;
+			if (format.Equals (PackedStrings.ReadPackedString (1785))) {
+				extension = PackedStrings.ReadPackedString (2969);
+			} else if (format.Equals (PackedStrings.ReadPackedString (2089))) {
+				extension = PackedStrings.ReadPackedString (2978);
+			} else if (format.Equals (PackedStrings.ReadPackedString (2117))) {
+				extension = PackedStrings.ReadPackedString (2987);
 			}
-			// If no format matches, addEnd stays null and the temporary file has no extension,
+			// If no format matches, extension stays null and the temporary file has no extension,
 			// because concatenating null adds nothing.
-			fileNameCollage += addEnd;
+			fileName += extension;
 
 			FileStream stream = null;
 			var result = false;
 			try {
-				BitmapEncoder encoder = EncodePage (thisCollage, 1, width, height, false);
+				BitmapEncoder encoder = EncodePage (format, 1, width, height, false);
 
-				stream = new FileStream (fileNameCollage, FileMode.Create);
+				stream = new FileStream (fileName, FileMode.Create);
 
 				encoder.Save (stream);
 				result = true;
@@ -375,7 +375,7 @@ namespace App.Printing {
 			BusyIndicator.ReleaseMemory();
 
 			if (result == true) {
-				return fileNameCollage;
+				return fileName;
 			} else {
 				return null;
 			}
