@@ -421,7 +421,7 @@ namespace App.Printing
 		/// Sets the page size and resolution. The page keeps its orientation, so a landscape entry
 		/// is turned on a portrait page. The layouts store relative geometry and need no rebuild.
 		/// </summary>
-		public void SetSize(int width, int height, int unit)
+		public void SetSize(int width, int height, int resolution)
 		{
 			bool portrait = Height > Width;
 			if ((portrait && width > height) || (!portrait && height > width))
@@ -434,7 +434,7 @@ namespace App.Printing
 				Width = width;
 				Height = height;
 			}
-			Resolution = unit;
+			Resolution = resolution;
 		}
 
 		/// <summary>

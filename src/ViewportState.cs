@@ -15,10 +15,10 @@ namespace App.Printing
         /// Returns the larger of the two products. For example, 2 and 3 against a 10 x 4 rectangle
         /// gives max(20, 12) = 20.
         /// </summary>
-        public double ScaleToFit(double wdth, double hght)
+        public double ScaleToFit(double width, double height)
 		{
-			double r1 = wdth * Bounds.Width, r2 = hght * Bounds.Height;
-			return r1 < r2 ? r2 : r1;
+			double scaledWidth = width * Bounds.Width, scaledHeight = height * Bounds.Height;
+			return scaledWidth < scaledHeight ? scaledHeight : scaledWidth;
 		}
 
 		public double GetAspectRatio()
