@@ -236,7 +236,7 @@ namespace App.Printing
         
         public override Dictionary<object, object> SaveState(Dictionary<object, object> state)
         {
-            Dictionary<object, object> dictionary = base.SaveState(state);
+            base.SaveState(state);
             // Only the SymmetricSplits flag is added on top of whatever the base class saves. The
             // entry is written into the caller's dictionary, and that same dictionary is returned.
             state.Add(PackedStrings.ReadPackedString(1206), SymmetricSplits);
@@ -275,7 +275,7 @@ namespace App.Printing
             ArrayList photos = new ArrayList();
             foreach (string s in paths)
             {
-                int index = photos.Add(s);
+                photos.Add(s);
             }
             // The layout is built before the paths are recorded. Each path must have an entry in
             // images, or the lookup throws.

@@ -83,7 +83,7 @@ namespace App.Printing {
             FrameWidthSlider.Value = document.Spacing;
             CornerRadiusSlider.Value = document.CornerRadius;
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
-                SymmetricSplitsCheck.IsChecked = ((CollageLayout)(object)document).SymmetricSplits;
+                SymmetricSplitsCheck.IsChecked = ((CollageLayout)document).SymmetricSplits;
             }
 
             TransparentBackgroundCheck.IsChecked = document.TransparentBackground;
@@ -98,7 +98,7 @@ namespace App.Printing {
             BackgroundColorSwatch.Fill = new SolidColorBrush(document.FillColor);
 
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ImageCloudPanel cloud = (ImageCloudPanel)(object)document;
+                ImageCloudPanel cloud = (ImageCloudPanel)document;
                 InstantCameraBorderCheck.IsChecked = cloud.UseInstantCameraBorder;
                 StampBorderCheck.IsChecked = cloud.UseStampBorder;
                 FrameColorSwatch.Fill = new SolidColorBrush(cloud.BackgroundColor);
@@ -113,8 +113,8 @@ namespace App.Printing {
             ShadowBlurSlider.IsEnabled = document.DrawShadow;
 
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
-                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)document).Columns;
             }
 
             // The two lock handlers have no refresh guard and clear the flag through

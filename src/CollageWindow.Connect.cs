@@ -542,7 +542,7 @@ namespace App.Printing {
             if (outputFile != null) {
                 // Starting a process with a file path opens the file in the program the shell
                 // associates with its type.
-                Process myProcess = Process.Start(outputFile);
+                Process.Start(outputFile);
             }
             
             // EndBusy is called here with null after the output file has been opened.
@@ -577,17 +577,17 @@ namespace App.Printing {
                     collageWidth = 960;
                     // The cast truncates toward zero, so 1000 by 333 gives 960 times 0.333, about
                     // 319.68, which becomes 319.
-                    collageHeight = (int)(960d * ((double)document.Height / (double)document.Width));
+                    collageHeight = (int)(960d * ((double)document.Height / document.Width));
                 }
                 else
                 {
                     collageHeight = 960;
-                    collageWidth = (int)(960d * ((double)document.Width / (double)document.Height));
+                    collageWidth = (int)(960d * ((double)document.Width / document.Height));
                 }
             }
 
             // The rendered file's name is returned and later opened when the work completes.
-            fileName = renderSmartCollageToDisk(@collageWidth, @collageHeight);
+            fileName = renderSmartCollageToDisk(collageWidth, collageHeight);
 
             BusyIndicator.ReleaseMemory();
 

@@ -12,15 +12,13 @@ namespace App.Printing {
     public partial class CollageWindow : Window {
         private void fb_PostCompleted(object sender, Facebook.FacebookApiEventArgs e) {
             bool shared = false;
-            // Cancelled and Error live on the AsyncCompletedEventArgs base type, which is why the
-            // cast is needed.
-            if (((System.ComponentModel.AsyncCompletedEventArgs)e).Cancelled || ((System.ComponentModel.AsyncCompletedEventArgs)e).Error != null) {
+            if (e.Cancelled || e.Error != null) {
                 // A null message ends the busy state on failure. The success branch passes a text
                 // instead.
-                this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<string>(EndBusy), (object)null);
+                this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<string>(EndBusy), null);
             }
             else {
-                this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<string>(EndBusy), (object)PackedStrings.ReadPackedString(4274));
+                this.Dispatcher.Invoke(DispatcherPriority.Send, new Action<string>(EndBusy), PackedStrings.ReadPackedString(4274));
                 try {
                     object result = e.GetResultData();
                     object path = GetDynamicMember(result, PackedStrings.ReadPackedString(4317));
@@ -44,7 +42,7 @@ namespace App.Printing {
             // This runs whenever shared is still false: cancelled, errored, any exception in the
             // follow-up, or a missing or empty link.
             if (!shared) {
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action<string>(ShareFailed), (object)null);
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action<string>(ShareFailed), null);
             }
         }
 

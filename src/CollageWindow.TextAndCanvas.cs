@@ -229,7 +229,7 @@ namespace App.Printing {
             visuals.Clear();
             System.Windows.Media.DrawingVisual background = new System.Windows.Media.DrawingVisual();
             using (System.Windows.Media.DrawingContext context = background.RenderOpen()) {
-                context.DrawRectangle(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(((byte)(255)), ((byte)(255)), ((byte)(255)), ((byte)(255)))), null, new System.Windows.Rect(0, 0, width, height));
+                context.DrawRectangle(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 255, 255)), null, new System.Windows.Rect(0, 0, width, height));
             }
             {
                 System.Windows.Rect contentRect = this.ComputeContentRect(new System.Windows.Rect(0, 0, width, height));

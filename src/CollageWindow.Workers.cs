@@ -42,7 +42,7 @@ namespace App.Printing {
             Facebook.FacebookMediaObject media = new Facebook.FacebookMediaObject();
             // The bytes are set on the same object that goes into "source", so the content type
             // set below travels with them.
-            Facebook.FacebookMediaObject mediaWithValue = media.SetValue(imageBytes);
+            media.SetValue(imageBytes);
             // The extension match is case-sensitive, so "x.PNG" takes no branch.
             if (imagePath.EndsWith(".png")) {
                 media.ContentType = "image/png";
@@ -112,7 +112,7 @@ namespace App.Printing {
                             } else if (System.IO.File.Exists(path)) {
                                 var image = OwnerWindow.loadCachedImage(path);
                                 if (image!=null) {
-                                    int info = foundPaths.Add(path);
+                                    foundPaths.Add(path);
                                     foundImages.Add(path, image);
                                 }
                             }
@@ -144,7 +144,7 @@ namespace App.Printing {
                         // image instead of adding one.
                         Document.Images[path] = image;
                     } else {
-                        int info = FailedIndices.Add(index);
+                        FailedIndices.Add(index);
                     }
                 }
             }
@@ -319,7 +319,7 @@ namespace App.Printing {
                     }
                 } else {
                     OwnerWindow.EndBusy(null);
-                    MessageBoxResult answer = MessageBox.Show("I\'m sorry, but an error occured encoding the image you\nwanted to save at this resolution. Try reducing the\nsize of your output collage.", "An error occured converting your collage into the desired format.",MessageBoxButton.OK,MessageBoxImage.Warning);
+                    MessageBox.Show("I\'m sorry, but an error occured encoding the image you\nwanted to save at this resolution. Try reducing the\nsize of your output collage.", "An error occured converting your collage into the desired format.",MessageBoxButton.OK,MessageBoxImage.Warning);
                 }
                 OwnerWindow.UpdateTitle();
                 BusyIndicator.ReleaseMemory();

@@ -65,9 +65,8 @@ namespace App.Printing {
                 this.MarkModified();
                 
                 // The cast is only reached after the layout type check above, so document is
-                // assumed to be an ImageCloudPanel here. Casting through object lets the compiler
-                // accept a conversion it cannot verify from the declared type.
-                ImageCloudPanel collage = (ImageCloudPanel)(object)document;
+                // assumed to be an ImageCloudPanel here.
+                ImageCloudPanel collage = (ImageCloudPanel)document;
                 
                 ColorPickerDialog colorDialog = new ColorPickerDialog();
                 colorDialog.StartingColor = collage.BackgroundColor;
@@ -356,7 +355,7 @@ namespace App.Printing {
             // Remixing only affects the ImageCloudPanel layout. For other layouts it just redraws
             // and refreshes.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).AssignPhotoPaths();
+                ((ImageCloudPanel)document).AssignPhotoPaths();
             }
             
             CollageCanvas.InvalidateVisual();
@@ -371,7 +370,7 @@ namespace App.Printing {
             // Rotations are reset only for the ImageCloudPanel layout. This handler redraws
             // without refreshing the other controls.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).ResetRotations();
+                ((ImageCloudPanel)document).ResetRotations();
             }
             
             CollageCanvas.InvalidateVisual();
@@ -382,7 +381,7 @@ namespace App.Printing {
             
             // Bringing a picture forward only applies to the ImageCloudPanel layout.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).BringToFront();
+                ((ImageCloudPanel)document).BringToFront();
             }
             
             CollageCanvas.InvalidateVisual();
@@ -396,7 +395,7 @@ namespace App.Printing {
             
             // Sending a picture back only applies to the ImageCloudPanel layout.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).SendToBack();
+                ((ImageCloudPanel)document).SendToBack();
             }
             
             CollageCanvas.InvalidateVisual();
@@ -415,8 +414,8 @@ namespace App.Printing {
             // The flag must be set before EncodeShapeModeNested is called, because that call works
             // from the current flag values.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).UseInstantCameraBorder = InstantCameraBorderCheck.IsChecked.GetValueOrDefault();
-                ((ImageCloudPanel)(object)document).EncodeShapeModeNested();
+                ((ImageCloudPanel)document).UseInstantCameraBorder = InstantCameraBorderCheck.IsChecked.GetValueOrDefault();
+                ((ImageCloudPanel)document).EncodeShapeModeNested();
             }
             
             CollageCanvas.InvalidateVisual();
@@ -432,8 +431,8 @@ namespace App.Printing {
             // UseStampBorder must be set before EncodeShapeMode runs, so the encoding uses the new
             // value.
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2160))) {
-                ((ImageCloudPanel)(object)document).UseStampBorder = StampBorderCheck.IsChecked.GetValueOrDefault();
-                ((ImageCloudPanel)(object)document).EncodeShapeMode();
+                ((ImageCloudPanel)document).UseStampBorder = StampBorderCheck.IsChecked.GetValueOrDefault();
+                ((ImageCloudPanel)document).EncodeShapeMode();
             }
             
             CollageCanvas.InvalidateVisual();
@@ -444,13 +443,13 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 this.MarkModified();
                 
-                ((TileGrid)(object)document).AddRow();
+                ((TileGrid)document).AddRow();
                 CollageCanvas.InvalidateVisual();
                 
                 // Both count labels are rewritten from the model after every change, so they show
                 // what the model actually accepted.
-                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -462,11 +461,11 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 this.MarkModified();
                 
-                ((TileGrid)(object)document).RemoveRow();
+                ((TileGrid)document).RemoveRow();
                 CollageCanvas.InvalidateVisual();
                 
-                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -478,11 +477,11 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 this.MarkModified();
                 
-                ((TileGrid)(object)document).AddColumn();
+                ((TileGrid)document).AddColumn();
                 CollageCanvas.InvalidateVisual();
                 
-                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -494,11 +493,11 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(2151))) {
                 this.MarkModified();
                 
-                ((TileGrid)(object)document).RemoveColumn();
+                ((TileGrid)document).RemoveColumn();
                 CollageCanvas.InvalidateVisual();
                 
-                RowsLabel.Content = "" + ((TileGrid)(object)document).Rows;
-                ColumnsLabel.Content = "" + ((TileGrid)(object)document).Columns;
+                RowsLabel.Content = "" + ((TileGrid)document).Rows;
+                ColumnsLabel.Content = "" + ((TileGrid)document).Columns;
             }
             
             this.RefreshEditorControls();
@@ -512,7 +511,7 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
                 this.MarkModified();
                 
-                ((CollageLayout)(object)document).SwapSelected();
+                ((CollageLayout)document).SwapSelected();
                 CollageCanvas.InvalidateVisual();
             }
             
@@ -529,7 +528,7 @@ namespace App.Printing {
             if (document.LayoutType.Equals(PackedStrings.ReadPackedString(1217))) {
                 this.MarkModified();
                 
-                ((CollageLayout)(object)document).SymmetricSplits = SymmetricSplitsCheck.IsChecked.GetValueOrDefault();
+                ((CollageLayout)document).SymmetricSplits = SymmetricSplitsCheck.IsChecked.GetValueOrDefault();
                 document.Reset();
                 CollageCanvas.InvalidateVisual();
                 
@@ -546,7 +545,7 @@ namespace App.Printing {
             // new item.
             document.AddText();
             
-            bool focused = TextContentBox.Focus();
+            TextContentBox.Focus();
             CollageCanvas.InvalidateVisual();
             
             this.RefreshEditorControls();

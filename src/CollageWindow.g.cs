@@ -328,9 +328,8 @@ namespace App.Printing {
                 metadata.Title = PackedStrings.ReadPackedString(1916);
                 metadata.Subject = PackedStrings.ReadPackedString(1916);
                 metadata.Comment = PackedStrings.ReadPackedString(1916);
-                System.Collections.Generic.List<string> keywordList = new System.Collections.Generic.List<string>();
-                keywordList.Add(PackedStrings.ReadPackedString(2064));
-                System.Collections.Generic.List<string> keywords = keywordList;
+                System.Collections.Generic.List<string> keywords = new System.Collections.Generic.List<string>();
+                keywords.Add(PackedStrings.ReadPackedString(2064));
                 metadata.Keywords = new System.Collections.ObjectModel.ReadOnlyCollection<string>(keywords);
             }
             else {
@@ -346,9 +345,8 @@ namespace App.Printing {
                         metadata.Title = PackedStrings.ReadPackedString(1916);
                         metadata.Subject = PackedStrings.ReadPackedString(1916);
                         metadata.Comment = PackedStrings.ReadPackedString(1916);
-                        System.Collections.Generic.List<string> keywordList = new System.Collections.Generic.List<string>();
-                        keywordList.Add(PackedStrings.ReadPackedString(2064));
-                        System.Collections.Generic.List<string> keywords = keywordList;
+                        System.Collections.Generic.List<string> keywords = new System.Collections.Generic.List<string>();
+                        keywords.Add(PackedStrings.ReadPackedString(2064));
                         metadata.Keywords = new System.Collections.ObjectModel.ReadOnlyCollection<string>(keywords);
                     }
                 }

@@ -195,7 +195,7 @@ namespace App.Printing {
 			// Files with a version byte above 5 were written by a newer format, so they get their
 			// own message rather than the generic "not a collage" one.
 			if (versionByte > 5) {
-				MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show (PackedStrings.ReadPackedString (2465), PackedStrings.ReadPackedString (2773), MessageBoxButton.OK);
+				System.Windows.MessageBox.Show (PackedStrings.ReadPackedString (2465), PackedStrings.ReadPackedString (2773), MessageBoxButton.OK);
 				return;
 			}
 			// The first checksum covers bytes 0 to 169, so it protects the header, version and
@@ -404,9 +404,8 @@ namespace App.Printing {
 			PhotoList.Items.Clear();
 			if (document != null) {
 				if (document.ImagePaths != null) {
-					foreach (object o in document.ImagePaths) {
-						String item = (String)o;
-						int x = PhotoList.Items.Add (item);
+					foreach (String item in document.ImagePaths) {
+						PhotoList.Items.Add (item);
 					}
 				}
 			}

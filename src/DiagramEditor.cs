@@ -213,7 +213,7 @@ namespace App.Printing
 		
 		public override System.Collections.Generic.Dictionary<object, object> SaveState(System.Collections.Generic.Dictionary<object, object> dict)
 		{
-			Dictionary<object, object> dict1 = base.SaveState(dict);
+			base.SaveState(dict);
 			return dict;
 		}
 		

@@ -243,11 +243,11 @@ namespace App.Printing {
 		public double RandomPosition() {
 			// Yields a fraction of the page in [0.1, 0.9), assuming RandomInt(n) returns 0 to n -
 			// 1.
-			return (double) (BusyIndicator.RandomInt(80) / 100.0 + 0.1);
+			return BusyIndicator.RandomInt(80) / 100.0 + 0.1;
 		}
 
 		public override Dictionary<object, object> SaveState(Dictionary<object, object> state) {
-			Dictionary<object, object> baseState = base.SaveState(state);
+			base.SaveState(state);
 			state.Add(PackedStrings.ReadPackedString(5396), BusyIndicator.ColorToDictionary(BackgroundColor));
 			state.Add(PackedStrings.ReadPackedString(5405), ShapeMode);
 			return state;
@@ -511,7 +511,7 @@ namespace App.Printing {
 					using (DrawingContext handleContext = handleVisual.RenderOpen()) {
 						handleContext.DrawImage(HandleImage, new Rect(handlePoint.X, handlePoint.Y, HandleImage.Width, HandleImage.Height));
 					}
-					int handleIndex = container.Children.Add(handleVisual);
+					container.Children.Add(handleVisual);
 					{
 						CloudItem selected = (CloudItem) Items[SelectedImageIndex];
 						{
@@ -523,7 +523,7 @@ namespace App.Printing {
 								overlayContext.DrawImage(SelectionOverlayImage, overlayRect);
 							}
 
-							int overlayIndex = container.Children.Add(overlayVisual);
+							container.Children.Add(overlayVisual);
 						}
 					}
 				}
@@ -737,10 +737,7 @@ namespace App.Printing {
 					OnPictureSelecting();
 					SelectedImageIndex = hitIndex;
 
-					double pageWidth = width;
-					double pageHeight = height;
-
-					PositionHandle(pageWidth, pageHeight);
+					PositionHandle(width, height);
 					host.Cursor = Cursors.Hand;
 				}
 			}

@@ -54,7 +54,7 @@ namespace App.Printing
 			ViewportState slot = (ViewportState)Items[index];
 			// Split ratio is exactly 0.5 for a compact layout. Otherwise it is 0.4 plus
 			// RandomInt(20)/100, so each rebuild yields a different arrangement.
-			double ratio = (UsesSymmetricSplits() ? 0.5 : (0.4 + (double)BusyIndicator.RandomInt(20) / 100.0));
+			double ratio = (UsesSymmetricSplits() ? 0.5 : (0.4 + BusyIndicator.RandomInt(20) / 100.0));
 			Rect bounds = slot.Bounds;
 			// The comparison is in page units, so the cell is cut across its longer side. For
 			// example, a 0.5×1.0 cell on a 1000×1500 page is 500 wide and 1500 tall, so its height
@@ -323,7 +323,7 @@ namespace App.Printing
 				double shadowX = ShadowXOffset * (width / 2400.0) * 30.0;
 				double shadowY = ShadowYOffset * (width / 2400.0) * 30.0;
 				// Converts the atan2 result from radians to degrees.
-				dropShadowEffect.Direction = Math.Atan2(-shadowY, shadowX) * 57.29577951308232;
+				dropShadowEffect.Direction = Math.Atan2(-shadowY, shadowX) * (180.0 / Math.PI);
 				dropShadowEffect.ShadowDepth = Math.Sqrt(shadowX * shadowX + shadowY * shadowY);
 				if (highQuality)
 				{

@@ -32,7 +32,7 @@ namespace App.Printing {
                 // New StringState objects are built from photo paths only, and cell i gets
                 // picture i mod count. For example, 3 pictures in 2x3 give 0,1,2,0,1,2.
                 StringState imageSource = new StringState((string)ImagePaths[i % ImagePaths.Count]);
-                int temp = Items.Add(imageSource);
+                Items.Add(imageSource);
             }
         }
 
@@ -105,7 +105,7 @@ namespace App.Printing {
         }
         
         public override Dictionary<object, object> SaveState(Dictionary<object, object> dict) {
-            var dictArray = base.SaveState(dict);
+            base.SaveState(dict);
             // Dictionary.Add throws if either key is already present in dict.
             dict.Add(PackedStrings.ReadPackedString(5515), Rows);
             dict.Add(PackedStrings.ReadPackedString(5522), Columns);
@@ -162,7 +162,7 @@ namespace App.Printing {
             if (Rows * Columns > Items.Count && ImagePaths.Count == 0) {
                 for (int i = 0; i < Rows * Columns; i++) {
                     StringState imageSource = new StringState((string)urlList[i % urlList.Count]);
-                    int temp = Items.Add(imageSource);
+                    Items.Add(imageSource);
                 }
             }
             else {
@@ -349,7 +349,7 @@ namespace App.Printing {
                 }
             }
 
-            int index = container.Children.Add(containerVisual);
+            container.Children.Add(containerVisual);
 
             if (SelectedImageIndex >= 0 && !highQuality) {
                 // During a cell drag, a copy of the photo follows the pointer offset from the
@@ -381,7 +381,7 @@ namespace App.Printing {
                                      PanHandleImage.Width,
                                      PanHandleImage.Height));
                     }
-                    int petart = container.Children.Add(panHandleVisual);
+                    container.Children.Add(panHandleVisual);
                 }
 
                 if (!IsDragging || IsOverZoomHandle) {
@@ -398,7 +398,7 @@ namespace App.Printing {
                                      ZoomHandleImage.Width,
                                      ZoomHandleImage.Height));
                     }
-                    int atrouser = container.Children.Add(zoomHandleVisual);
+                    container.Children.Add(zoomHandleVisual);
                 }
             }
         }
@@ -472,8 +472,7 @@ namespace App.Printing {
         }
 
         public void AddRow() {
-            int temp = Rows + 1;
-            SetRows(temp);
+            SetRows(Rows + 1);
         }
         public void RemoveRow() {
             int temp = Rows - 1;
@@ -483,8 +482,7 @@ namespace App.Printing {
             }
         }
         public void AddColumn() {
-            int temp = Columns + 1;
-            SetColumns(temp);
+            SetColumns(Columns + 1);
         }
         public void RemoveColumn() {
             int temp = Columns - 1;
@@ -511,7 +509,7 @@ namespace App.Printing {
                 // adjustment.
                 int i = BusyIndicator.NextRandom() % newOrder.Count;
                 StringState imageSource = (StringState)newOrder[i];
-                int index = Items.Add(imageSource);
+                Items.Add(imageSource);
 
                 newOrder.RemoveAt(i);
             }
