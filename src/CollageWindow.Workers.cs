@@ -20,7 +20,6 @@ using Facebook;
 namespace App.Printing {
     public partial class CollageWindow : Window {
 
-        // EVENT HANDLER
         private void OnImagePrepared(object s, RunWorkerCompletedEventArgs args) {
             // This handler runs when the worker finishes, and args.Result holds the path of the
             // encoded image file.
@@ -63,25 +62,15 @@ namespace App.Printing {
         }
 
         private static class CallSiteCache {
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, object, object>> ConvertToObjectSite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, object, string, object>> SetPropertySite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, Facebook.FacebookClient, object, object, object>> PostAsyncSite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, object, object>> UnwrapSite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, object, bool>> IsTrueSite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, object, object, object>> BinaryOpSite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, object, bool>> IsFalseSite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, object, bool, object>> AssignSite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<Func<System.Runtime.CompilerServices.CallSite, object, string>> ConvertToStringSite;
-            // CALLSITE STORAGE
             public static System.Runtime.CompilerServices.CallSite<System.Action<System.Runtime.CompilerServices.CallSite, System.Windows.Threading.Dispatcher, System.Windows.Threading.DispatcherPriority, Action<string>, object>> DispatcherInvokeSite;
         }
 
@@ -89,7 +78,6 @@ namespace App.Printing {
             public CollageWindow OwnerWindow;
             public string[] Paths;
 
-            // LAMBDA
             public void ScanPaths(object sender, DoWorkEventArgs args) {
                 // This runs on a BackgroundWorker thread. Files that loadCachedImage cannot read
                 // are skipped, never reported.
@@ -132,7 +120,6 @@ namespace App.Printing {
             public CollageWindow OwnerWindow;
             public string CurrentPath;
 
-            // LAMBDA
             public void LoadImages(object sender, DoWorkEventArgs args) {
                 // Each position in FilePaths is kept or recorded as failed. FailedIndices
                 // therefore stays in ascending order for RemoveItems.
@@ -149,7 +136,6 @@ namespace App.Printing {
                 }
             }
 
-            // LAMBDA
             public void OnImagesLoaded(object sender, RunWorkerCompletedEventArgs args) {
                 BusyIndicator.ReleaseMemory();
                 OwnerWindow.EndBusy("Updating canvas . . .");
@@ -211,7 +197,6 @@ namespace App.Printing {
             public CollageWindow OwnerWindow;
             public string FilePath;
 
-            // LAMBDA
             public void SaveFile(object sender, DoWorkEventArgs args) {
                 BusyIndicator.ReleaseMemory();
                 string extension = System.IO.Path.GetExtension(FilePath).ToLower();
@@ -257,7 +242,6 @@ namespace App.Printing {
                 args.Result = result;
             }
 
-            // LAMBDA
             public void OnSaveCompleted(object sender, RunWorkerCompletedEventArgs args) {
                 BusyIndicator.ReleaseMemory();
                 var result =(Dictionary<string,object>)args.Result;
