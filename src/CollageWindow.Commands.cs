@@ -43,11 +43,11 @@ namespace App.Printing {
         /// Hooks the canvas events that the markup does not: the canvas takes no event attributes.
         /// </summary>
         private void InitializeEventHandlers() {
-            CollageCanvas.MouseLeftButtonDown += new MouseButtonEventHandler(onScreenDrawingView_MouseLeftButtonDown);
-            CollageCanvas.MouseMove += new MouseEventHandler(onScreenDrawingView_MouseMove);
-            CollageCanvas.MouseLeftButtonUp += new MouseButtonEventHandler(onScreenDrawingView_MouseLeftButtonUp);
-            CollageCanvas.MouseLeave += new MouseEventHandler(onScreenDrawingView_MouseLeave);
-            CollageCanvas.SizeChanged += new SizeChangedEventHandler(myDrawingView_SizeChanged);
+            CollageCanvas.MouseLeftButtonDown += new MouseButtonEventHandler(collageCanvas_MouseLeftButtonDown);
+            CollageCanvas.MouseMove += new MouseEventHandler(collageCanvas_MouseMove);
+            CollageCanvas.MouseLeftButtonUp += new MouseButtonEventHandler(collageCanvas_MouseLeftButtonUp);
+            CollageCanvas.MouseLeave += new MouseEventHandler(collageCanvas_MouseLeave);
+            CollageCanvas.SizeChanged += new SizeChangedEventHandler(collageCanvas_SizeChanged);
         }
 
         /// <summary>

@@ -522,7 +522,7 @@ namespace App.Printing {
         /// This blocks the background worker thread, not the UI thread, for 10000 ms before it
         /// finishes.
         /// </summary>
-        private static void WaitBeforeWork(object s, DoWorkEventArgs args)
+        private static void WaitBeforeClearingStatus(object s, DoWorkEventArgs args)
         {
             Thread.Sleep(10000);
         }

@@ -257,7 +257,7 @@ namespace App.Printing {
             }
         }
 
-        private void onScreenDrawingView_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) {
+        private void collageCanvas_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             document.IsMouseDown = true;
             System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, CollageCanvas.ActualWidth, CollageCanvas.ActualHeight));
             System.Windows.Point position = e.GetPosition(CollageCanvas);
@@ -285,7 +285,7 @@ namespace App.Printing {
             this.UpdateButtonStates();
         }
 
-        private void onScreenDrawingView_MouseMove(object sender, System.Windows.Input.MouseEventArgs e) {
+        private void collageCanvas_MouseMove(object sender, System.Windows.Input.MouseEventArgs e) {
             // Only drags are forwarded; plain hovering reaches the document not at all. The document
             // is marked modified on every move event while the button is held, not once per drag.
             if ((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)) {
@@ -299,7 +299,7 @@ namespace App.Printing {
             }
         }
 
-        private void onScreenDrawingView_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
+        private void collageCanvas_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             document.IsMouseDown = false;
             System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, CollageCanvas.ActualWidth, CollageCanvas.ActualHeight));
             System.Windows.Point position = e.GetPosition(CollageCanvas);
@@ -312,7 +312,7 @@ namespace App.Printing {
             this.UpdateButtonStates();
         }
 
-        private void onScreenDrawingView_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e) {
+        private void collageCanvas_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e) {
             document.IsMouseDown = false;
             System.Windows.Rect contentRect = ComputeContentRect(new System.Windows.Rect(0, 0, CollageCanvas.ActualWidth, CollageCanvas.ActualHeight));
             // A point of (-1, -1) lies outside the content area, so leaving the canvas ends a drag

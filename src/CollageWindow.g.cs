@@ -259,7 +259,7 @@ namespace App.Printing {
             this.Title = ((PackedStrings.ReadPackedString(1751) + this.GetDocumentFileName()) + ((this.document.IsModified == true) ? PackedStrings.ReadPackedString(1782) : ""));
         }
 
-        private void myDrawingView_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e) {
+        private void collageCanvas_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e) {
         }
 
         public void ShowBusy(string message) {
@@ -290,7 +290,7 @@ namespace App.Printing {
                 this.StatusBar.Items.Add(textBlock);
             }
             System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
-            worker.DoWork += new System.ComponentModel.DoWorkEventHandler(WaitBeforeWork);
+            worker.DoWork += new System.ComponentModel.DoWorkEventHandler(WaitBeforeClearingStatus);
             worker.RunWorkerCompleted += delegate (object s, System.ComponentModel.RunWorkerCompletedEventArgs args) {
                 this.StatusBar.Items.Clear();
             };

@@ -104,7 +104,7 @@ namespace App.Printing
 			return MinimumCellSize(width, height) * 0.7 * Spacing;
 		}
 
-		public double ComputeInsetOffset(double width, double height)
+		public double ComputeCornerRadius(double width, double height)
 		{
 			return MinimumCellSize(width, height) * CornerRadius;
 		}
@@ -335,7 +335,7 @@ namespace App.Printing
 				}
 				containerVisual.Effect = dropShadowEffect;
 			}
-			double rectRadius = ComputeInsetOffset(width, height);
+			double rectRadius = ComputeCornerRadius(width, height);
 			double padding = ComputeCellPadding(width, height);
 			double opacity = 1.0;
 			// While a handle is used in the preview, the selected photo is drawn uncropped and
