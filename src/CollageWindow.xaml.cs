@@ -108,7 +108,7 @@ namespace App.Printing {
 		/** This function adds the given image paths to the image list of the current collage
 		 * 	in the background and refreshes the window afterwards.
 		 * 
-		 * @param imageFilePaths | A string array that transfers the file paths of the desired images that need to be added to the imageList.
+		 * @param imageFilePaths | A string array that transfers the file paths of the desired images that need to be added to the ImagePaths.
 		 */
 		public void addImages(string[] imageFilePaths)
 		{
@@ -137,9 +137,9 @@ namespace App.Printing {
 			bw.RunWorkerAsync();
 		}
 
-		/** This function removes all the images of the given indices from the imageList of the desired collage. 
+		/** This function removes all the images of the given indices from the ImagePaths of the desired collage. 
 		 * 
-		 * @param indices | An ArrayList of the indices that need to be removed from the imageList field of the given collage.
+		 * @param indices | An ArrayList of the indices that need to be removed from the ImagePaths field of the given collage.
 		 */
 		public void removeImagesAtIndices(System.Collections.ArrayList indices)
 		{

@@ -237,7 +237,7 @@ namespace App.Printing {
                     elemsNotInCollage.Add(s);
             }
 
-            // Removing every picture resets the grid to 0x0, which RenderGrid draws as nothing.
+            // Removing every picture resets the grid to 0x0, which RenderItems draws as nothing.
             if (elemsNotInCollage.Count <= 0) {
                 Rows = 0;
                 Columns = 0;
