@@ -14,6 +14,9 @@ namespace App.Printing {
     // Kept apart from CollageWindow.Connect.cs, whose WinForms using makes Button, MessageBox and
     // the file dialogs ambiguous there.
     public partial class CollageWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+        /// <summary>
+        /// The format the save worker writes: GetImageFormat's id, with "svg" for a project file.
+        /// </summary>
         public string GetEncodeType(string path) { string format = GetImageFormat(path); return format.Equals(PackedStrings.ReadPackedString(2875)) ? "svg" : format; }
 
         /// <summary>
@@ -64,7 +67,7 @@ namespace App.Printing {
         /// not cleared, because callers may already hold it.
         /// </summary>
         private void RefreshPageSettings() {
-            bool wasRefreshPending = isRefreshing;
+            bool wasRefreshing = isRefreshing;
             isRefreshing = true;
 
             CollageTypeCombo.SelectedIndex = GetLayoutTypeIndex();
@@ -126,20 +129,20 @@ namespace App.Printing {
                 LockTextCheck.IsChecked = document.LockText;
             }
 
-            isRefreshing = wasRefreshPending;
+            isRefreshing = wasRefreshing;
         }
 
         /// <summary>
         /// Blanks the caption fields that showed an item just removed.
         /// </summary>
         private void ClearSelectionControls() {
-            bool wasRefreshPending = isRefreshing;
+            bool wasRefreshing = isRefreshing;
             isRefreshing = true;
             TextContentBox.Text = "";
             FontNameLabel.Content = null;
             TextColorSwatch.Fill = null;
             TextBackgroundColorSwatch.Fill = null;
-            isRefreshing = wasRefreshPending;
+            isRefreshing = wasRefreshing;
         }
 
         /// <summary>
