@@ -24,26 +24,20 @@ namespace App.Printing {
                 return;
             }
             MarkModified();
-            // IsChecked is a nullable bool; the value and HasValue tests both have to pass, so a
-            // null (indeterminate) radio counts as unchecked. If no radio is checked, the document
-            // is still marked modified but the alignment stays as it was.
-            bool? leftChecked = AlignLeftRadio.IsChecked;
-            if ((leftChecked.GetValueOrDefault() == true) 
-                        && leftChecked.HasValue) {
+            // IsChecked is a nullable bool; only true counts, so a null (indeterminate) radio
+            // counts as unchecked. If no radio is checked, the document is still marked modified
+            // but the alignment stays as it was.
+            if (AlignLeftRadio.IsChecked == true) {
                 // Alignment codes 0, 1, 2 go with the radios in the same order that
                 // RefreshEditorControls maps from Left, Center and Right.
                 document.SetTextAlignment(0);
             }
             else {
-                bool? centerChecked = AlignCenterRadio.IsChecked;
-                if ((centerChecked.GetValueOrDefault() == true) 
-                            && centerChecked.HasValue) {
+                if (AlignCenterRadio.IsChecked == true) {
                     document.SetTextAlignment(1);
                 }
                 else {
-                    bool? rightChecked = AlignRightRadio.IsChecked;
-                    if ((rightChecked.GetValueOrDefault() == true) 
-                                && rightChecked.HasValue) {
+                    if (AlignRightRadio.IsChecked == true) {
                         document.SetTextAlignment(2);
                     }
                 }
@@ -142,9 +136,7 @@ namespace App.Printing {
                 dialog.FontWeight = caption.FontWeight;
                 dialog.FontStyle = caption.FontStyle;
                 dialog.ShowDialog();
-                bool? result = dialog.DialogResult;
-                if ((result.GetValueOrDefault() == true) 
-                            && result.HasValue) {
+                if (dialog.DialogResult == true) {
                     MarkModified();
                     caption.FontFamilyName = dialog.FontFamily.Source;
                     caption.FontWeight = dialog.FontWeight;
